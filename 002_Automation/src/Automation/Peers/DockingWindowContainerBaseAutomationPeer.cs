@@ -1,0 +1,128 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Avalonia;
+using Avalonia.Automation.Peers;
+using Avalonia.Controls;
+using Avalonia.Controls.Primitives;
+using QuaneniaSoftware.UI.Avalonia.Controls.Docking.Primitives;
+using QuaneniaSoftware.Internal;
+
+namespace QuaneniaSoftware.UI.Avalonia.Controls.Docking.Automation.Peers;
+
+public abstract class DockingWindowContainerBaseAutomationPeer : ControlAutomationPeer
+{
+	protected DockingWindowContainerBaseAutomationPeer(DockingWindowContainerBase owner) : base((Control)owner)
+	{
+	}
+
+	protected override AutomationControlType GetAutomationControlTypeCore()
+	{
+		return AutomationControlType.Tab;
+	}
+
+	protected override string GetAutomationIdCore()
+	{
+		string automationIdCore = base.GetAutomationIdCore();
+		if (!string.IsNullOrEmpty(automationIdCore))
+		{
+			return automationIdCore;
+		}
+		automationIdCore = GetClassNameCore();
+		AutomationPeer child = this;
+		AutomationPeer parent = child.GetParent();
+		while (parent != null)
+		{
+			bool isSplitContainer = parent is SplitContainerAutomationPeer;
+			bool isDockSite = parent is DockSiteAutomationPeer;
+			if (!isSplitContainer && !(parent is WorkspaceAutomationPeer) && !(parent is DockHostAutomationPeer) && !isDockSite)
+			{
+				break;
+			}
+			string parentId = parent.GetAutomationId();
+			bool hasParentId = !string.IsNullOrEmpty(parentId);
+			if (!hasParentId)
+			{
+				parentId = parent.GetClassName();
+			}
+			if (isSplitContainer)
+			{
+				int index = parent.GetChildren().ToList().IndexOf(child);
+				if (index != -1)
+				{
+					parentId += $"[{index}]";
+				}
+			}
+			automationIdCore = parentId + "__" + automationIdCore;
+			if (hasParentId || isDockSite)
+			{
+				break;
+			}
+			child = parent;
+			parent = child.GetParent();
+		}
+		return automationIdCore;
+	}
+
+	protected override IReadOnlyList<AutomationPeer> GetChildrenCore()
+	{
+		IReadOnlyList<AutomationPeer> children = base.GetChildrenCore();
+		List<AutomationPeer> list = ((children != null) ? children.OfType<TitleBarPanelAutomationPeer>().Cast<AutomationPeer>().ToList() : null);
+		List<AutomationPeer> list2 = list;
+		DockingWindowContainerBase dockingWindowContainerBase = base.Owner as DockingWindowContainerBase;
+		if (dockingWindowContainerBase != null)
+		{
+			Panel panel = dockingWindowContainerBase.TabControl?.ItemsPresenterPanel;
+			if (panel != null && panel.Children.OfType<Visual>().Any((Visual x) => x.IsVisible))
+			{
+				AutomationPeer automationPeer = ControlAutomationPeer.CreatePeerForElement(panel);
+				if (automationPeer != null)
+				{
+					list2 = list2 ?? new List<AutomationPeer>();
+					list2.Add(automationPeer);
+				}
+			}
+			AdvancedTabItem[] array = dockingWindowContainerBase.GetVisibleOrderedTabItems().ToArray();
+			if (array.Length != 0)
+			{
+				AdvancedTabItem[] array2 = array;
+				foreach (AdvancedTabItem advancedTabItem in array2)
+				{
+					if (advancedTabItem == null)
+					{
+						continue;
+					}
+					AutomationPeer automationPeer2 = ControlAutomationPeer.CreatePeerForElement(advancedTabItem);
+					if (automationPeer2 != null)
+					{
+						list2 = list2 ?? new List<AutomationPeer>();
+						list2.Add(automationPeer2);
+					}
+				}
+			}
+			else
+			{
+				IReadOnlyList<DockingWindow> windowsCore = dockingWindowContainerBase.WindowsCore;
+				foreach (DockingWindow item in windowsCore)
+				{
+					if (item == null)
+					{
+						continue;
+					}
+					AutomationPeer automationPeer3 = ControlAutomationPeer.CreatePeerForElement(item);
+					if (automationPeer3 != null)
+					{
+						list2 = list2 ?? new List<AutomationPeer>();
+						list2.Add(automationPeer3);
+					}
+				}
+			}
+		}
+		return list2?.AsReadOnly();
+	}
+
+	protected override string GetClassNameCore()
+	{
+		return this.Owner.GetType().Name;
+	}
+}

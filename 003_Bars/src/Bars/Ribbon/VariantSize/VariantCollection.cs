@@ -1,0 +1,10 @@
+using System.Collections.ObjectModel;
+
+namespace QuaneniaSoftware.UI.Avalonia.Controls.Bars;
+
+/// <summary>
+/// A collection of <see cref="VariantBase" /> objects.
+/// </summary>
+public class VariantCollection : ObservableCollection<VariantBase> {
+	
+}

@@ -1,0 +1,39 @@
+using Avalonia.Automation.Peers;
+
+namespace QuaneniaSoftware.UI.Avalonia.Controls.Bars.Automation.Peers;
+
+/////////////////////////////////////////////////////////////////////////////////////////////
+/// <summary>
+/// Represents the <see cref="QuaneniaSoftware.UI.Avalonia.Controls.Bars.Primitives.RibbonOptionsButton"/> as an automation peer class for
+/// UI automation.
+/// </summary>
+/////////////////////////////////////////////////////////////////////////////////////////////
+public class RibbonOptionsButtonAutomationPeer : BarPopupButtonBaseAutomationPeer {
+	// Methods
+	/////////////////////////////////////////////////////////////////////////////////////////////
+	/// <summary>
+	/// Initializes a new instance of the <see cref="RibbonOptionsButtonAutomationPeer"/> class.
+	/// </summary>
+	/// <param name="owner">
+	/// A <see cref="QuaneniaSoftware.UI.Avalonia.Controls.Bars.Primitives.RibbonOptionsButton"/> that is
+	/// associated with this <see cref="RibbonOptionsButtonAutomationPeer"/>.
+	/// </param>
+	/// <exception cref="ArgumentNullException"><paramref name="owner"/> is <c>null</c>.</exception>
+	/////////////////////////////////////////////////////////////////////////////////////////////
+	public RibbonOptionsButtonAutomationPeer(QuaneniaSoftware.UI.Avalonia.Controls.Bars.Primitives.RibbonOptionsButton owner) 
+		: base(owner) { }
+
+	// Methods
+	/////////////////////////////////////////////////////////////////////////////////////////////
+	/// <summary>
+	/// Gets the localized control type for the element that is associated with the <see cref="AutomationPeer"/>. This method is
+	/// called by GetLocalizedControlType.
+	/// </summary>
+	/// <returns>
+	/// The localized control type.
+	/// </returns>
+	/////////////////////////////////////////////////////////////////////////////////////////////
+	protected override string GetLocalizedControlTypeCore() {
+		return "ribbon options button";
+	}
+}

@@ -1,4 +1,5 @@
 using System;
+using Avalonia;
 using QuaneniaSoftware.Extensions;
 
 namespace QuaneniaSoftware.UI.Avalonia.Controls;

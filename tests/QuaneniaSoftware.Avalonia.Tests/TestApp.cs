@@ -18,6 +18,7 @@ namespace QuaneniaSoftware.Tests {
 
 		public override void Initialize() {
 			this.Styles.Add(new FluentTheme());
+			this.Styles.Add(new QuaneniaSoftware.UI.Avalonia.Themes.ModernTheme());
 		}
 
 	}

@@ -82,6 +82,6 @@ internal abstract class ControlAnimator
 			new Setter(ScaleTransform.ScaleXProperty, animateScale ? toScale : control.GetValue(ScaleTransform.ScaleXProperty)),
 			new Setter(ScaleTransform.ScaleYProperty, animateScale ? toScale : control.GetValue(ScaleTransform.ScaleYProperty))
 		};
-		state.m2t(control, new ItemList<Setter>(fromSetters), new ItemList<Setter>(toSetters), duration, isEntering ? AnimationSettings.Instance.StandardEnterEasing : AnimationSettings.Instance.StandardExitEasing, null);
+		state.RunAsync(control, new SetterList<Setter>(fromSetters), new SetterList<Setter>(toSetters), duration, isEntering ? AnimationSettings.Instance.StandardEnterEasing : AnimationSettings.Instance.StandardExitEasing, null);
 	}
 }

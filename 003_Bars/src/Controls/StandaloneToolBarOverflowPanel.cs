@@ -1,4 +1,5 @@
 using System.ComponentModel;
+using QuaneniaSoftware.UI.Avalonia.Controls.Bars.Primitives;
 
 namespace QuaneniaSoftware.UI.Avalonia.Controls.Bars;
 

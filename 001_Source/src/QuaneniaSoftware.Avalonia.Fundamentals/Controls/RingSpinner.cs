@@ -1,4 +1,3 @@
-namespace QuaneniaSoftware.UI.Avalonia.Controls;
 
 #nullable enable
 
@@ -16,6 +15,8 @@ using Avalonia.Input.Raw;
 using Avalonia.Interactivity;
 using Avalonia.Layout;
 using Avalonia.Media;
+
+namespace QuaneniaSoftware.UI.Avalonia.Controls;
 
 /// <summary>
 /// A control that presents a ring-shaped spinner with options for how it is displayed.

@@ -1,4 +1,3 @@
-namespace QuaneniaSoftware.UI.Avalonia.Controls;
 
 #nullable enable
 
@@ -21,6 +20,8 @@ using Avalonia.Styling;
 using Avalonia.Threading;
 using QuaneniaSoftware.UI.Avalonia.Controls.Automation.Peers;
 using System;
+
+namespace QuaneniaSoftware.UI.Avalonia.Controls;
 
 /// <summary>
 /// A control that allows users to select different items from a bar of segments.

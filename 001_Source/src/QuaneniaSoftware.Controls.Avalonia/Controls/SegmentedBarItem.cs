@@ -87,6 +87,22 @@ public class SegmentedBarItem : ContentControl, ISelectable
 	}
 
 	/// <inheritdoc/>
+	protected override void OnPointerReleased(PointerReleasedEventArgs e)
+	{
+		base.OnPointerReleased(e);
+
+		// A touch or pen tap selects when it is released near where it was pressed
+		var pressedPoint = this.pointerPressedPoint;
+		this.pointerPressedPoint = null;
+		if (pressedPoint is null || e.Handled)
+			return;
+
+		var delta = e.GetPosition(this) - pressedPoint.Value;
+		if (Math.Abs(delta.X) <= 4 && Math.Abs(delta.Y) <= 4 && ItemsControl.ItemsControlFromItemContainer(this) is SegmentedBar itemsControl)
+			e.Handled = itemsControl.UpdateSelectionFromPointerEvent(this, e);
+	}
+
+	/// <inheritdoc/>
 	protected override void OnSizeChanged(SizeChangedEventArgs e)
 	{
 		base.OnSizeChanged(e);

@@ -3,6 +3,7 @@ using QuaneniaSoftware.Extensions;
 using Avalonia;
 using Avalonia.Controls;
 using Avalonia.Controls.Primitives;
+using Avalonia.Input;
 using Avalonia.Layout;
 using Avalonia.Threading;
 using Avalonia.VisualTree;
@@ -203,12 +204,19 @@ internal class BadgeAdorner : Canvas, IDisposable
 
 		// Set clipping behavior depending on whether the badge is completely within the bounds or not
 		var preferredBadgeBounds = new Rect(left, top, badge.Bounds.Width, badge.Bounds.Height);
-		var adornedBounds = adornedNormal.Bounds;
+		var adornedBounds = new Rect(adornedSize);
 		var clipEnabled = adornedBounds.Contains(preferredBadgeBounds);
 		if (AdornerLayer.GetIsClipEnabled(this) != clipEnabled)
 		{
 			AdornerLayer.SetIsClipEnabled(this, clipEnabled);
 			adornerLayer?.InvalidateArrange();
+
+			// The layer reads the clip setting when the adorned element is set, so set it again
+			if (this.GetVisualParent() is AdornerLayer)
+			{
+				SetValue(AdornerLayer.AdornedElementProperty, null);
+				SetValue(AdornerLayer.AdornedElementProperty, adornedNormal);
+			}
 		}
 	}
 }

@@ -646,7 +646,10 @@ public class WindowControl : ContentControl
             return;
 
         if (!OnClosingCore())
+        {
+            IsVisible = false;
             OnClosedCore();
+        }
     }
 
     /// <summary>
@@ -1201,6 +1204,7 @@ public class WindowControl : ContentControl
         if (IsVisible)
             return;
 
+        IsVisible = true;
         OnOpenedCore();
     }
 

@@ -47,7 +47,7 @@ public class BadgeService
 	public static readonly AttachedProperty<AdornmentVerticalAlignment> VerticalAlignmentProperty = AvaloniaProperty.RegisterAttached<Visual, AdornmentVerticalAlignment>(
 		"VerticalAlignment",
 		typeof(BadgeService),
-		AdornmentVerticalAlignment.TopCenter);
+		AdornmentVerticalAlignment.CenterTop);
 
 	/// <summary>
 	/// Identifies the VerticalOffset attached property.
@@ -221,7 +221,7 @@ public class BadgeService
 	/// Gets the vertical alignment of this visual relative to its logical parent.
 	/// </summary>
 	/// <returns>
-	/// The <see cref="AdornmentVerticalAlignment">AdornmentVerticalAlignment</see>. The default is <see cref="AdornmentVerticalAlignment.TopCenter">AdornmentVerticalAlignment.TopCenter</see>.
+	/// The <see cref="AdornmentVerticalAlignment">AdornmentVerticalAlignment</see>. The default is <see cref="AdornmentVerticalAlignment.CenterTop">AdornmentVerticalAlignment.CenterTop</see>.
 	/// </returns>
 	public static AdornmentVerticalAlignment GetVerticalAlignment(AvaloniaObject obj)
 	{

@@ -705,7 +705,7 @@ public class BarComboBox : BarMenuGalleryHostBase, ISupportsStarSizing, IVariant
 	protected override void OnKeyDown(KeyEventArgs e) {
 		if (!e.Handled && !this.IsEditable) {
 			switch (e.Key) {
-				case Key.Back:
+				case global::Avalonia.Input.Key.Back:
 					e.Handled = true;
 
 					if (!string.IsNullOrEmpty(this.textSearchText)) {
@@ -714,16 +714,16 @@ public class BarComboBox : BarMenuGalleryHostBase, ISupportsStarSizing, IVariant
 						this.HighlightItemFromTextAndPerformCompletion(this.textSearchText);
 					}
 					break;
-				case Key.Enter:
-				case Key.Space:
+				case global::Avalonia.Input.Key.Enter:
+				case global::Avalonia.Input.Key.Space:
 					if (!this.IsPopupOpen) {
 						this.WasPopupOpenedWithKeyboard = true;
 						this.IsPopupOpen = true;
 						e.Handled = true;
 					}
 					break;
-				case Key.Up:
-				case Key.Down:
+				case global::Avalonia.Input.Key.Up:
+				case global::Avalonia.Input.Key.Down:
 					if (e.KeyModifiers.HasFlag(KeyModifiers.Alt)) {
 						if (!this.IsPopupOpen) {
 							this.WasPopupOpenedWithKeyboard = true;
@@ -962,7 +962,7 @@ public class BarComboBox : BarMenuGalleryHostBase, ISupportsStarSizing, IVariant
 		}
 
 		switch (e.Key) {
-			case Key.Enter:
+			case global::Avalonia.Input.Key.Enter:
 				this.CommitText();
 
 				if (this.StaysOpenOnClick)
@@ -973,7 +973,7 @@ public class BarComboBox : BarMenuGalleryHostBase, ISupportsStarSizing, IVariant
 				this.IsPopupOpen = false;
 				e.Handled = true;
 				break;
-			case Key.Escape:
+			case global::Avalonia.Input.Key.Escape:
 				if (e.KeyModifiers == KeyModifiers.None) {
 					if (this.IsInTextBoxMode) {
 						this.RevertText();
@@ -985,10 +985,10 @@ public class BarComboBox : BarMenuGalleryHostBase, ISupportsStarSizing, IVariant
 					e.Handled = true;
 				}
 				break;
-			case Key.Up:
-			case Key.Down: {
+			case global::Avalonia.Input.Key.Up:
+			case global::Avalonia.Input.Key.Down: {
 					if (this.IsPopupOpen) {
-						var item = this.InternalHighlightNextItem(e.Key == Key.Up ? NavigationDirection.Up : NavigationDirection.Down);
+						var item = this.InternalHighlightNextItem(e.Key == global::Avalonia.Input.Key.Up ? NavigationDirection.Up : NavigationDirection.Down);
 						if (item != null) {
 							this.SetTextQuietly(this.GetItemText(item));
 							this.TextBox?.SelectAll();
@@ -1002,10 +1002,10 @@ public class BarComboBox : BarMenuGalleryHostBase, ISupportsStarSizing, IVariant
 					e.Handled = true;
 				}
 				break;
-			case Key.Left:
-			case Key.Right: {
+			case global::Avalonia.Input.Key.Left:
+			case global::Avalonia.Input.Key.Right: {
 					if (this.IsPopupOpen && this.MaxMenuColumnCount > 1) {
-						var item = this.InternalHighlightNextItem(e.Key == Key.Left ? NavigationDirection.Left : NavigationDirection.Right);
+						var item = this.InternalHighlightNextItem(e.Key == global::Avalonia.Input.Key.Left ? NavigationDirection.Left : NavigationDirection.Right);
 						if (item != null) {
 							this.SetTextQuietly(this.GetItemText(item));
 							this.TextBox?.SelectAll();

@@ -18,12 +18,10 @@ using Avalonia.Media;
 using Avalonia.Styling;
 using Avalonia.VisualTree;
 using QuaneniaSoftware.Extensions;
-using QuaneniaSoftware.InternalUtility;
 using QuaneniaSoftware.Properties.Bars;
 using QuaneniaSoftware.UI.Avalonia.Controls.Bars.Automation.Peers;
 using QuaneniaSoftware.UI.Avalonia.Controls.Bars.Primitives;
 using QuaneniaSoftware.UI.Avalonia.Controls.Primitives;
-using QuaneniaSoftware.UI.Avalonia.Controls.Primitives.ResizablePopupHelpers;
 using QuaneniaSoftware.UI.Avalonia.Controls.Templates;
 using QuaneniaSoftware.UI.Avalonia.Data;
 using QuaneniaSoftware.UI.Avalonia.Input;
@@ -58,6 +56,11 @@ namespace QuaneniaSoftware.UI.Avalonia.Controls.Bars {
         public static readonly StyledProperty<bool> UseMenuItemAppearanceProperty = AvaloniaProperty.Register<BarMenuGallery, bool>(nameof(UseMenuItemAppearance));
         public static readonly StyledProperty<bool> UseMenuItemIndentProperty = AvaloniaProperty.Register<BarMenuGallery, bool>(nameof(UseMenuItemIndent));
         private BarMenuGalleryResizablePanel? resizablePanel;
+
+        /// <summary>
+        /// Gets whether the user has resized the gallery (its resizable panel has a requested size).
+        /// </summary>
+        internal bool HasRequestedSize => this.resizablePanel?.RequestedSize.HasValue == true;
 
         /// <summary>
         /// Gets or sets the surrounding bar menu item maximum width.

@@ -24,7 +24,7 @@ namespace QuaneniaSoftware.UI.Avalonia.Controls.Bars {
 		}
 
 		private void OnRibbonKeyDown(object? sender, KeyEventArgs e) {
-			P5I(e);
+			OnEmulatedKeyDown(e);
 		}
 
 		private void UpdateQuickAccessToolBarIsActive() {
@@ -37,8 +37,8 @@ namespace QuaneniaSoftware.UI.Avalonia.Controls.Bars {
 		private void ExecuteClearFooterContent(object parameter) => this.FooterContent = null;
 
 		private void CompletePendingUpdate() {
-			r5s();
-			Asm = false;
+			UpdateContextualTabGroups();
+			isLayoutUpdatePending = false;
 		}
 
 		private void UpdateAncestorTopLevel() => AncestorTopLevel = TopLevel.GetTopLevel(this);
@@ -51,7 +51,7 @@ namespace QuaneniaSoftware.UI.Avalonia.Controls.Bars {
 
 		private void ExecuteAddToQuickAccessToolBar(AvaloniaObject item) => this.AddToQuickAccessToolBar(item);
 
-		private bool CanExecuteAddToQuickAccessToolBar(AvaloniaObject item) => this.CanAddToQuickAccessToolBar(item) && (V56(item) == false);
+		private bool CanExecuteAddToQuickAccessToolBar(AvaloniaObject item) => this.CanAddToQuickAccessToolBar(item) && (IsInternalQuickAccessToolBar(item) == false);
 
 		private void ExecuteRemoveFromQuickAccessToolBar(AvaloniaObject item) => this.RemoveFromQuickAccessToolBar(item);
 
@@ -84,6 +84,7 @@ namespace QuaneniaSoftware.UI.Avalonia.Controls.Bars {
 
 			// Set a default label
 			LabelProperty.OverrideDefaultValue<RibbonApplicationButton>(label);
+			HasLabelProperty.OverrideDefaultValue<RibbonApplicationButton>(!string.IsNullOrEmpty(label));
 
 			// Configure the key tip
 			KeyTipTextProperty.OverrideDefaultValue<RibbonApplicationButton>(BarControlService.KeyTipTextGenerator.FromLabel(label));

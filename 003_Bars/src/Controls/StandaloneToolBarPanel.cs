@@ -1,4 +1,5 @@
 using Avalonia.Controls;
+using QuaneniaSoftware.UI.Avalonia.Controls.Bars.Primitives;
 
 namespace QuaneniaSoftware.UI.Avalonia.Controls.Bars;
 

@@ -181,7 +181,7 @@ public class RibbonGroupCollapsedButton : BarButton, IHasNestedKeyTipElements
 	{
 		switch (e.Key)
 		{
-			case Key.Down when e.KeyModifiers.HasFlag(KeyModifiers.Alt):
+			case global::Avalonia.Input.Key.Down when e.KeyModifiers.HasFlag(KeyModifiers.Alt):
 				if (!IsPopupOpen)
 				{
 					WasPopupOpenedWithKeyboard = true;
@@ -190,7 +190,7 @@ public class RibbonGroupCollapsedButton : BarButton, IHasNestedKeyTipElements
 				}
 				break;
 
-			case Key.Up when e.KeyModifiers.HasFlag(KeyModifiers.Alt):
+			case global::Avalonia.Input.Key.Up when e.KeyModifiers.HasFlag(KeyModifiers.Alt):
 				if (IsPopupOpen)
 				{
 					WasPopupOpenedWithKeyboard = true;

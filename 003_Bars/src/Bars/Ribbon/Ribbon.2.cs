@@ -1,6 +1,3 @@
-namespace QuaneniaSoftware.UI.Avalonia.Controls.Bars;
-
-using QuaneniaSoftware.ComponentModel;
 using QuaneniaSoftware.Logging;
 using QuaneniaSoftware.Properties.Bars;
 using QuaneniaSoftware.UI.Avalonia.Controls.Bars.Automation.Peers;
@@ -17,6 +14,8 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Windows.Input;
+
+namespace QuaneniaSoftware.UI.Avalonia.Controls.Bars;
 
 public partial class Ribbon : SelectingItemsControl, ICustomKeyboardNavigation, IRootBarControl
 {
@@ -80,7 +79,7 @@ public partial class Ribbon : SelectingItemsControl, ICustomKeyboardNavigation, 
 
         menu.Items.Add(MenuHelper.CreateBarMenuHeading(SR.GetString(SRName.UIRibbonMenuHeaderCustomizeQatText)));
 
-        List<BarMenuItem>? barMenuItems = this.CreateQuickAccessToolBarMenuItems();
+        List<BarMenuItem>? barMenuItems = this.GetQuickAccessToolBarCustomizeMenuItems();
 
         if (barMenuItems is not null)
         {
@@ -139,7 +138,7 @@ public partial class Ribbon : SelectingItemsControl, ICustomKeyboardNavigation, 
             // Copy small sized items as menu items
             foreach (IVariantSizeItem item in ownerRibbonGroup.GetContainedVariantSizeItems())
             {
-                if (item.VariantSize == RibbonItemSize.Small)
+                if (item.VariantSize == VariantSize.Collapsed)
                 {
                     object? menuItem = CloneItemForMenuContext(this.CloneService, item, out List<IDisposable>? newDisposables);
                     if (menuItem != null)
@@ -191,7 +190,7 @@ public partial class Ribbon : SelectingItemsControl, ICustomKeyboardNavigation, 
 
                 if (currentSubContainer != null)
                 {
-                    if (item.VariantSize != RibbonItemSize.Small)
+                    if (item.VariantSize != VariantSize.Collapsed)
                         hasMenuItems = true;
                     else if (!currentSubContainer.OverflowsToSelf)
                     {
@@ -267,7 +266,7 @@ public partial class Ribbon : SelectingItemsControl, ICustomKeyboardNavigation, 
         Control? placementTarget = MenuHelper.FindContextMenuTarget(sourceObj);
         if (placementTarget is not null)
         {
-            MenuFlyout? contextMenu = this.GetMenuForElement(placementTarget);
+            MenuFlyout? contextMenu = this.CreateQuickAccessToolBarContextMenu(placementTarget);
             if (contextMenu is not null)
             {
                 contextMenu.ShowAt(placementTarget, true);
@@ -295,9 +294,9 @@ public partial class Ribbon : SelectingItemsControl, ICustomKeyboardNavigation, 
     {
         if (IsMinimizedPopupOpen)
         {
-            using var scope = csN?.BeginScope();
+            using var scope = logger?.BeginScope();
 
-            bool wasPopupOpenedWithKeyboard = (Nsv is not null) && (Nsv.WasPopupOpenedWithKeyboard);
+            bool wasPopupOpenedWithKeyboard = (tabHeaderItemsControl is not null) && (tabHeaderItemsControl.WasPopupOpenedWithKeyboard);
             if (wasPopupOpenedWithKeyboard && viaKeyboard)
                 this.FocusFirstAvailableItemInClassicLayoutMode(true);
 
@@ -320,7 +319,7 @@ public partial class Ribbon : SelectingItemsControl, ICustomKeyboardNavigation, 
     {
         if (control is Ribbon ribbon)
         {
-            if (ribbon.QsO)
+            if (ribbon.isContainerPrepared)
                 return minimized;
         }
         return false;
@@ -334,7 +333,7 @@ public partial class Ribbon : SelectingItemsControl, ICustomKeyboardNavigation, 
 
         // Close the backstage and the popup
         IsBackstageOpen = false;
-        using (var scope = csN?.BeginScope())
+        using (var scope = logger?.BeginScope())
         {
             CloseMinimizedPopup(false);
         }
@@ -352,10 +351,10 @@ public partial class Ribbon : SelectingItemsControl, ICustomKeyboardNavigation, 
         if (!IsMinimized)
             return;
 
-        using var scope = csN?.BeginScope();
+        using var scope = logger?.BeginScope();
 
-        if (Nsv is not null)
-            Nsv.WasPopupOpenedWithKeyboard = focusFlyoutItems;
+        if (tabHeaderItemsControl is not null)
+            tabHeaderItemsControl.WasPopupOpenedWithKeyboard = focusFlyoutItems;
         IsMinimizedPopupOpen = true;
     }
 
@@ -379,24 +378,24 @@ public partial class Ribbon : SelectingItemsControl, ICustomKeyboardNavigation, 
     /// </summary>
     private void UpdatePrimaryContent()
     {
-        if (_part_primaryContentHostPresenter is null)
+        if (primaryContentHost is null)
             return;
 
         if (IsMinimized)
         {
             // Detach from the primary content host before attaching to the minimized popup
-            if ((_part_primaryContentHostPresenter.Child is null) || (this.ItemsPresenter is null))
+            if ((primaryContentHost.Child is null) || (this.TabHeaderItemsControl is null))
                 return;
-            _part_primaryContentHostPresenter.Child = null;
-            this.ItemsPresenter.MinimizedPopupContent = _minimizedPopupContentLogicalChild;
+            primaryContentHost.Child = null;
+            this.TabHeaderItemsControl.MinimizedPopupContent = primaryContent;
         }
         else
         {
             // Detach from the minimized popup before attaching to the primary content host
-            if ((_part_primaryContentHostPresenter.Child is not null) || (this.ItemsPresenter is null))
+            if ((primaryContentHost.Child is not null) || (this.TabHeaderItemsControl is null))
                 return;
-            this.ItemsPresenter.MinimizedPopupContent = null;
-            _part_primaryContentHostPresenter.Child = _minimizedPopupContentLogicalChild;
+            this.TabHeaderItemsControl.MinimizedPopupContent = null;
+            primaryContentHost.Child = primaryContent;
         }
     }
 
@@ -414,10 +413,10 @@ public partial class Ribbon : SelectingItemsControl, ICustomKeyboardNavigation, 
     /// </summary>
     private void UpdateTabHeaderItemsControlIsMinimizedPopupOpen()
     {
-        if (Nsv is null)
+        if (tabHeaderItemsControl is null)
             return;
 
-        Nsv.IsTabContentVisible = (!this.IsMinimized || IsMinimizedPopupOpen);
+        tabHeaderItemsControl.IsTabContentVisible = (!this.IsMinimized || IsMinimizedPopupOpen);
     }
 
     /// <summary>
@@ -450,7 +449,7 @@ public partial class Ribbon : SelectingItemsControl, ICustomKeyboardNavigation, 
     /// <summary>
     /// Gets the command to set the <see cref="IsMinimized"/> property, which controls whether the ribbon is minimized.
     /// </summary>
-    public ICommand SetIsMinimizedCommand => hUp ??= new DelegateCommand<bool>(this.ExecuteSetIsMinimizedCommand);
+    public ICommand SetIsMinimizedCommand => setIsMinimizedCommand ??= new DelegateCommand<bool>(this.SetIsMinimized);
 
     private static object? QuickAccessToolBarCoerceProc(AvaloniaObject obj, object? value)
     {

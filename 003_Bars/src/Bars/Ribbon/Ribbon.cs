@@ -95,7 +95,7 @@ public partial class Ribbon : global::Avalonia.Controls.Primitives.SelectingItem
 	/// <summary>
 	///   Gets the default command.
 	/// </summary>
-	private System.Windows.Input.ICommand? DefaultCommand => Fs0;
+	private System.Windows.Input.ICommand? DefaultCommand => clearFooterCommand;
 
 	/// <summary>
 	///   Gets a size that depends on the current scale unit.
@@ -141,7 +141,7 @@ public partial class Ribbon : global::Avalonia.Controls.Primitives.SelectingItem
 	/// </summary>
 	/// <param name="focus">Whether to also focus the tab header.</param>
 	private void BringSelectedTabHeaderIntoView(bool focus = false) {
-		if (Nsv == null)
+		if (tabHeaderItemsControl == null)
 			return;
 		if (SelectedIndex == -1)
 			return;
@@ -171,7 +171,7 @@ public partial class Ribbon : global::Avalonia.Controls.Primitives.SelectingItem
 	/// <param name="sender">The container for the item that was prepared to be displayed.</param>
 	/// <param name="e">The <see cref="ContainerPreparedEventArgs"/> that contains the event data.</param>
 	private void HandleContainerPrepared(object? sender, global::Avalonia.Controls.ContainerPreparedEventArgs e) {
-		QsO = true;
+		isContainerPrepared = true;
 		CoerceValue(IsMinimizedProperty);
 		EnsureTabSelected();
 		SyncTabHeaderItems();
@@ -203,16 +203,16 @@ public partial class Ribbon : global::Avalonia.Controls.Primitives.SelectingItem
 		var oldFooterControl = e.OldValue as RibbonFooterControl;
 		if (oldFooterControl != null) {
 				// Detach data context when it was directly set and no longer needed
-			if (NsA) oldFooterControl.DataContext = null;
+			if (isFooterContainerGenerated) oldFooterControl.DataContext = null;
 		}
 	}
 
 	private void UpdateStates() {
-		d5d();
-		B5D();
+		OnApplicationButtonContentChange();
+		OnBackstageContentChange();
 		RefreshContainersIfTemplateSelector();
-		l5j();
-		T59();
+		UpdateFooterControl();
+		UpdateQuickAccessToolBar();
 	}
 
 	private void HandleItemsCollectionChanged(object? sender, NotifyCollectionChangedEventArgs e) {
@@ -243,52 +243,52 @@ public partial class Ribbon : global::Avalonia.Controls.Primitives.SelectingItem
 		if (e.Source != this) return;
 		BringSelectedTabHeaderIntoView(false);
 		AnimateTabSelectionIndicator();
-		kr7();
-		if (Nsv == null) return;
-		var peer = ControlAutomationPeer.FromElement(Nsv) as RibbonTabHeaderItemsControlAutomationPeer;
+		AnimateConfirm();
+		if (tabHeaderItemsControl == null) return;
+		var peer = ControlAutomationPeer.FromElement(tabHeaderItemsControl) as RibbonTabHeaderItemsControlAutomationPeer;
 		if (peer != null) peer.NotifySelectionChanged();
 	}
 
 	private QuaneniaSoftware.UI.Avalonia.Controls.Bars.Primitives.RibbonContextualTabGroupItemsControl? ContextualTabGroupItemsControl {
 		get {
-			return Us9;
+			return contextualTabGroupItemsControl;
 		}
 		set {
-			if (Us9 == value)
+			if (contextualTabGroupItemsControl == value)
 				return;
-			if (Us9 != null)
-				global::QuaneniaSoftware.UI.Avalonia.Controls.Bars.BarsHelper.ClearCommonParentElementPropertyBindings(Us9);
+			if (contextualTabGroupItemsControl != null)
+				global::QuaneniaSoftware.UI.Avalonia.Controls.Bars.BarsHelper.ClearCommonParentElementPropertyBindings(contextualTabGroupItemsControl);
 
-			Us9 = value;
-			if (Us9 != null)
-				global::QuaneniaSoftware.UI.Avalonia.Controls.Bars.BarsHelper.BindToCommonPropertiesFromParentElement(Us9, this);
+			contextualTabGroupItemsControl = value;
+			if (contextualTabGroupItemsControl != null)
+				global::QuaneniaSoftware.UI.Avalonia.Controls.Bars.BarsHelper.BindToCommonPropertiesFromParentElement(contextualTabGroupItemsControl, this);
 		}
 	}
 
 	private global::Avalonia.Controls.Control? PrimaryContent {
 		get {
-			return Vs7;
+			return primaryContent;
 		}
 		set {
-			Vs7 = value;
+			primaryContent = value;
 		}
 	}
 
 	private global::Avalonia.Controls.Presenters.ContentPresenter? FooterPresenter {
 		get {
-			return Cs4;
+			return footerPresenter;
 		}
 		set {
-			Cs4 = value;
+			footerPresenter = value;
 		}
 	}
 
 	private global::Avalonia.Controls.Decorator? PrimaryContentHost {
 		get {
-			return Xsq;
+			return primaryContentHost;
 		}
 		set {
-			Xsq = value;
+			primaryContentHost = value;
 		}
 	}
 
@@ -314,14 +314,14 @@ public partial class Ribbon : global::Avalonia.Controls.Primitives.SelectingItem
 	/// </summary>
 	/// <param name="tabItem">A <see cref="RibbonTabItem"/>.</param>
 	/// <returns>The <see cref="RibbonTabHeader"/> for a specified tab item.</returns>
-	internal QuaneniaSoftware.UI.Avalonia.Controls.Bars.Primitives.RibbonTabHeader? GetTabHeaderForTabItem(RibbonTabItem tabItem) => Nsv?.ContainerFromItem(tabItem) as RibbonTabHeader;
+	internal QuaneniaSoftware.UI.Avalonia.Controls.Bars.Primitives.RibbonTabHeader? GetTabHeaderForTabItem(RibbonTabItem tabItem) => tabHeaderItemsControl?.ContainerFromItem(tabItem) as RibbonTabHeader;
 
 	/// <summary>
 	///   Notifies that a specified tab header got focus.
 	/// </summary>
 	/// <param name="tabHeader">The tab header that got focus.</param>
 	internal void NotifyTabHeaderFocused(RibbonTabHeader tabHeader) {
-		var index = Nsv is not null ? Nsv.IndexFromContainer(tabHeader) : -1;
+		var index = tabHeaderItemsControl is not null ? tabHeaderItemsControl.IndexFromContainer(tabHeader) : -1;
 		if (index != -1 && SelectedIndex != index)
 			SelectedIndex = index;
 	}
@@ -336,7 +336,7 @@ public partial class Ribbon : global::Avalonia.Controls.Primitives.SelectingItem
 
 		IsBackstageOpen = false;
 
-		var index = (tabHeader is not null && Nsv is not null) ? Nsv.IndexFromContainer(tabHeader) : -1;
+		var index = (tabHeader is not null && tabHeaderItemsControl is not null) ? tabHeaderItemsControl.IndexFromContainer(tabHeader) : -1;
 		if (index == -1)
 			return;
 
@@ -349,7 +349,7 @@ public partial class Ribbon : global::Avalonia.Controls.Primitives.SelectingItem
 		focus = (clickCount == 0);
 
 		if (SelectedIndex == index) {
-			p5y(focus);
+			BringSelectedTabHeaderIntoView(focus);
 			return;
 		}
 
@@ -358,7 +358,7 @@ public partial class Ribbon : global::Avalonia.Controls.Primitives.SelectingItem
 		/* Work-around to fix issue where selecting an item during the KeyDown
 		   will cause it to not set the focus onto the tab items properly.  It
 		   seems to involve the currently running tooltip/popup. */
-		global::Avalonia.Threading.Dispatcher.UIThread.InvokeAsync(new System.Action(() => p5y(focus)), global::Avalonia.Threading.DispatcherPriority.Input);
+		global::Avalonia.Threading.Dispatcher.UIThread.InvokeAsync(new System.Action(() => BringSelectedTabHeaderIntoView(focus)), global::Avalonia.Threading.DispatcherPriority.Input);
 	}
 
 	/// <summary>
@@ -369,10 +369,10 @@ public partial class Ribbon : global::Avalonia.Controls.Primitives.SelectingItem
 	///   update code occurs.
 	/// </remarks>
 	internal void RequestUpdateContextualTabGroups() {
-		if (Asm)
+		if (isLayoutUpdatePending)
 			return;
-		Asm = true;
-		global::Avalonia.Threading.Dispatcher.UIThread.InvokeAsync(i5g, global::Avalonia.Threading.DispatcherPriority.Render);
+		isLayoutUpdatePending = true;
+		global::Avalonia.Threading.Dispatcher.UIThread.InvokeAsync(CompletePendingUpdate, global::Avalonia.Threading.DispatcherPriority.Render);
 	}
 
 	/// <summary>
@@ -424,27 +424,27 @@ public partial class Ribbon : global::Avalonia.Controls.Primitives.SelectingItem
 
 	private QuaneniaSoftware.UI.Avalonia.Controls.Bars.Primitives.RibbonTabHeaderItemsControl? TabHeaderItemsControl {
 		get {
-			return Nsv;
+			return tabHeaderItemsControl;
 		}
 		set {
-			if (Nsv == value)
+			if (tabHeaderItemsControl == value)
 				return;
-			if (Nsv != null) {
-				global::QuaneniaSoftware.UI.Avalonia.Controls.Bars.BarsHelper.ClearCommonParentElementPropertyBindings(Nsv);
-				if (Nsv.ItemsSource == usf)
-					Nsv.ItemsSource = null;
+			if (tabHeaderItemsControl != null) {
+				global::QuaneniaSoftware.UI.Avalonia.Controls.Bars.BarsHelper.ClearCommonParentElementPropertyBindings(tabHeaderItemsControl);
+				if (tabHeaderItemsControl.ItemsSource == tabHeaderItems)
+					tabHeaderItemsControl.ItemsSource = null;
 			}
-			Nsv = value;
-			if (Nsv != null) {
-				global::QuaneniaSoftware.UI.Avalonia.Controls.Bars.BarsHelper.BindToCommonPropertiesFromParentElement(Nsv, this);
-				if (Nsv.ItemsSource == null)
-					Nsv.ItemsSource = usf;
+			tabHeaderItemsControl = value;
+			if (tabHeaderItemsControl != null) {
+				global::QuaneniaSoftware.UI.Avalonia.Controls.Bars.BarsHelper.BindToCommonPropertiesFromParentElement(tabHeaderItemsControl, this);
+				if (tabHeaderItemsControl.ItemsSource == null)
+					tabHeaderItemsControl.ItemsSource = tabHeaderItems;
 			}
 		}
 	}
 
 	private void UpdateContentContainerVisibility() {
-		var isOffsetVisible = fsF();
+		var isOffsetVisible = IsQuickAccessToolBarVisibleBelow;
 		IsContentContainerVisible = ((!IsMinimized) | isOffsetVisible || IsFooterVisible);
 		IsQuickAccessToolBarSeparatorVisible = (!IsMinimized & isOffsetVisible);
 		IsFooterSeparatorVisible = (IsFooterVisible ? ((!IsMinimized) | isOffsetVisible) : false);
@@ -468,7 +468,7 @@ public partial class Ribbon : global::Avalonia.Controls.Primitives.SelectingItem
 
 	private void UpdateFooterControl() {
 		var content = FooterContent;
-		NsA = false;
+		isFooterContainerGenerated = false;
 		if (content is RibbonFooterControl contentFooterControl) {
 			FooterControl = contentFooterControl;
 		}
@@ -479,7 +479,7 @@ public partial class Ribbon : global::Avalonia.Controls.Primitives.SelectingItem
 
 			if (container is RibbonFooterControl containerFooterControl) {
 				containerFooterControl.DataContext = content;
-				NsA = true;
+				isFooterContainerGenerated = true;
 				FooterControl = containerFooterControl;
 			}
 			else if (container != null)
@@ -498,11 +498,11 @@ public partial class Ribbon : global::Avalonia.Controls.Primitives.SelectingItem
 	}
 
 	/// <summary>
-	///   Synchronizes the <see cref="usf"/> list to contain the tab items
+	///   Synchronizes the <see cref="tabHeaderItems"/> list to contain the tab items
 	///   in the ribbon's <see cref="SelectingItemsControl.Items"/> collection.
 	/// </summary>
 	/// <remarks>
-	///   The <see cref="usf"/> list is used to populate the <see cref="Ribbon.Nsv"/>
+	///   The <see cref="tabHeaderItems"/> list is used to populate the <see cref="Ribbon.tabHeaderItemsControl"/>
 	///   control, which in turn causes headers to be generated for each item.
 	/// </remarks>
 	private void SyncTabHeaderItems() {
@@ -513,13 +513,13 @@ public partial class Ribbon : global::Avalonia.Controls.Primitives.SelectingItem
 			if (tabItem == null)
 				continue;
 			tabItemCount++;
-			if (index < usf.Count)
-				usf[index] = tabItem;
+			if (index < tabHeaderItems.Count)
+				tabHeaderItems[index] = tabItem;
 			else
-				usf.Add(tabItem);
+				tabHeaderItems.Add(tabItem);
 		}
-		for (int index = usf.Count - 1; index >= tabItemCount; index--) {
-			usf.RemoveAt(count);
+		for (int index = tabHeaderItems.Count - 1; index >= tabItemCount; index--) {
+			tabHeaderItems.RemoveAt(count);
 		}
 	}
 }

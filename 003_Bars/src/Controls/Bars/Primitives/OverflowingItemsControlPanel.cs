@@ -7,7 +7,6 @@ using Avalonia.Layout;
 using Avalonia.Metadata;
 using Avalonia.VisualTree;
 using QuaneniaSoftware.UI.Avalonia.Controls.Primitives;
-using QuaneniaSoftware.UI.Input;
 
 namespace QuaneniaSoftware.UI.Avalonia.Controls.Bars.Primitives;
 

@@ -1,16 +1,11 @@
-using QuaneniaSoftware.Diagnostics;
-using QuaneniaSoftware.Linq;
 using QuaneniaSoftware.Logging;
 using QuaneniaSoftware.Properties.Bars;
-using QuaneniaSoftware.UI.Avalonia.Accessibility;
 using QuaneniaSoftware.UI.Avalonia.Animation;
-using QuaneniaSoftware.UI.Avalonia.Automation.Peers;
 using QuaneniaSoftware.UI.Avalonia.Controls.Bars.Primitives;
 using QuaneniaSoftware.UI.Avalonia.Controls.Primitives;
 using QuaneniaSoftware.UI.Avalonia.Controls.Templates;
 using QuaneniaSoftware.UI.Avalonia.Input;
 using QuaneniaSoftware.UI.Avalonia.Themes;
-using QuaneniaSoftware.UI.Avalonia.Utility;
 using Avalonia;
 using Avalonia.Animation.Easings;
 using Avalonia.Automation.Peers;
@@ -51,7 +46,7 @@ public partial class Ribbon : SelectingItemsControl, ICustomKeyboardNavigation, 
   /// <summary>Identifies the <see cref="CanChangeLayoutMode"/> styled property.</summary>
   public static readonly StyledProperty<bool> CanChangeLayoutModeProperty = AvaloniaProperty.Register<Ribbon, bool>(nameof (CanChangeLayoutMode), true);
   /// <summary>Identifies the <see cref="ClearFooterCommand"/> styled property.</summary>
-  public static readonly StyledProperty<ICommand?> ClearFooterCommandProperty = AvaloniaProperty.Register<Ribbon, ICommand?>(nameof (ClearFooterCommand), coerce: CoerceClearFooterCommand);
+  public static readonly StyledProperty<ICommand?> ClearFooterCommandProperty = AvaloniaProperty.Register<Ribbon, ICommand?>(nameof (ClearFooterCommand), coerce: CoerceCommand);
   /// <summary>Identifies the <see cref="ContextualTabGroups"/> styled property.</summary>
   public static readonly StyledProperty<IList?> ContextualTabGroupsProperty = AvaloniaProperty.Register<Ribbon, IList?>(nameof (ContextualTabGroups));
   /// <summary>Identifies the <see cref="FooterContent"/> styled property.</summary>
@@ -87,7 +82,7 @@ public partial class Ribbon : SelectingItemsControl, ICustomKeyboardNavigation, 
   /// <summary>Identifies the <see cref="ApplicationButton"/> styled property.</summary>
   public static readonly StyledProperty<RibbonApplicationButton?> ApplicationButtonProperty = AvaloniaProperty.Register<Ribbon, RibbonApplicationButton?>(nameof (ApplicationButton));
   /// <summary>Identifies the <see cref="ApplicationButtonContent"/> styled property.</summary>
-  public static readonly StyledProperty<object?> ApplicationButtonContentProperty = AvaloniaProperty.Register<Ribbon, object?>(nameof (ApplicationButtonContent), coerce: CoerceApplicationButtonContent);
+  public static readonly StyledProperty<object?> ApplicationButtonContentProperty = AvaloniaProperty.Register<Ribbon, object?>(nameof (ApplicationButtonContent), coerce: CoerceApplicationButton);
   /// <summary>Identifies the <see cref="ApplicationButtonTheme"/> styled property.</summary>
   public static readonly StyledProperty<ControlTheme?> ApplicationButtonThemeProperty = AvaloniaProperty.Register<Ribbon, ControlTheme?>(nameof (ApplicationButtonTheme));
   /// <summary>Identifies the <see cref="Backstage"/> styled property.</summary>
@@ -115,7 +110,7 @@ public partial class Ribbon : SelectingItemsControl, ICustomKeyboardNavigation, 
   /// <summary>Identifies the <see cref="IsMinimizable"/> styled property.</summary>
   public static readonly StyledProperty<bool> IsMinimizableProperty = AvaloniaProperty.Register<Ribbon, bool>(nameof (IsMinimizable), true);
   /// <summary>Identifies the <see cref="IsMinimized"/> styled property.</summary>
-  public static readonly StyledProperty<bool> IsMinimizedProperty = AvaloniaProperty.Register<Ribbon, bool>(nameof (IsMinimized), coerce: CoerceIsMinimized);
+  public static readonly StyledProperty<bool> IsMinimizedProperty = AvaloniaProperty.Register<Ribbon, bool>(nameof (IsMinimized), coerce: ApplyIsMinimizable);
   /// <summary>Identifies the <see cref="IsMinimizedPopupOpen"/> styled property.</summary>
   public static readonly StyledProperty<bool> IsMinimizedPopupOpenProperty = AvaloniaProperty.Register<Ribbon, bool>(nameof (IsMinimizedPopupOpen));
   /// <summary>Identifies the <see cref="AllowExternalQuickAccessToolBarHost"/> styled property.</summary>
@@ -125,13 +120,13 @@ public partial class Ribbon : SelectingItemsControl, ICustomKeyboardNavigation, 
   /// <summary>Identifies the <see cref="IsQuickAccessToolBarSeparatorVisible"/> styled property.</summary>
   public static readonly StyledProperty<bool> IsQuickAccessToolBarSeparatorVisibleProperty = AvaloniaProperty.Register<Ribbon, bool>(nameof (IsQuickAccessToolBarSeparatorVisible), false);
   /// <summary>Identifies the <see cref="QuickAccessToolBarContent"/> styled property.</summary>
-  public static readonly StyledProperty<object?> QuickAccessToolBarContentProperty = AvaloniaProperty.Register<Ribbon, object?>(nameof (QuickAccessToolBarContent), coerce: CoerceQuickAccessToolBarContent);
+  public static readonly StyledProperty<object?> QuickAccessToolBarContentProperty = AvaloniaProperty.Register<Ribbon, object?>(nameof (QuickAccessToolBarContent), coerce: QuickAccessToolBarCoerceProc);
   /// <summary>Identifies the <see cref="QuickAccessToolBar"/> styled property.</summary>
   public static readonly StyledProperty<RibbonQuickAccessToolBar?> QuickAccessToolBarProperty = AvaloniaProperty.Register<Ribbon, RibbonQuickAccessToolBar?>(nameof (QuickAccessToolBar));
   /// <summary>Identifies the <see cref="QuickAccessToolBarLocation"/> styled property.</summary>
   public static readonly StyledProperty<RibbonQuickAccessToolBarLocation> QuickAccessToolBarLocationProperty = AvaloniaProperty.Register<Ribbon, RibbonQuickAccessToolBarLocation>(nameof (QuickAccessToolBarLocation), RibbonQuickAccessToolBarLocation.Above);
   /// <summary>Identifies the <see cref="QuickAccessToolBarMode"/> styled property.</summary>
-  public static readonly StyledProperty<RibbonQuickAccessToolBarMode> QuickAccessToolBarModeProperty = AvaloniaProperty.Register<Ribbon, RibbonQuickAccessToolBarMode>(nameof (QuickAccessToolBarMode), RibbonQuickAccessToolBarMode.Visible, coerce: CoerceQuickAccessToolBarMode);
+  public static readonly StyledProperty<RibbonQuickAccessToolBarMode> QuickAccessToolBarModeProperty = AvaloniaProperty.Register<Ribbon, RibbonQuickAccessToolBarMode>(nameof (QuickAccessToolBarMode), RibbonQuickAccessToolBarMode.Visible, coerce: QuickAccessToolBarModeCoerceProc);
   /// <summary>Identifies the <see cref="QuickAccessToolBarTheme"/> styled property.</summary>
   public static readonly StyledProperty<ControlTheme?> QuickAccessToolBarThemeProperty = AvaloniaProperty.Register<Ribbon, ControlTheme?>(nameof (QuickAccessToolBarTheme));
   /// <summary>Identifies the <see cref="TabRowToolBarContent"/> styled property.</summary>
@@ -144,24 +139,24 @@ public partial class Ribbon : SelectingItemsControl, ICustomKeyboardNavigation, 
 
   static Ribbon()
   {
-    InitializeStaticMembers();
-    InitializeStaticDefaults();
+    RegisterPropertyChangedHandlers();
+    InitializeControlOverrides();
     ((StyledProperty<bool>) KeyTipService.IsRootKeyTipScopeProperty).OverrideDefaultValue<Ribbon>(true);
-    AvaloniaObjectExtensions.AddClassHandler<Ribbon>((IObservable<AvaloniaPropertyChangedEventArgs>)((AvaloniaProperty<bool>) AllowExternalQuickAccessToolBarHostProperty).Changed, (Action<Ribbon, AvaloniaPropertyChangedEventArgs>) ((x, e) => x.OnAllowExternalQuickAccessToolBarHostChanged(e)));
+    AvaloniaObjectExtensions.AddClassHandler<Ribbon>((IObservable<AvaloniaPropertyChangedEventArgs>)((AvaloniaProperty<bool>) AllowExternalQuickAccessToolBarHostProperty).Changed, (Action<Ribbon, AvaloniaPropertyChangedEventArgs>) ((x, e) => x.UpdateExternalQuickAccessToolBarHost()));
     AvaloniaObjectExtensions.AddClassHandler<Ribbon>((IObservable<AvaloniaPropertyChangedEventArgs>)((AvaloniaProperty<IList>) ContextualTabGroupsProperty).Changed, (Action<Ribbon, AvaloniaPropertyChangedEventArgs>) ((x, e) => x.OnContextualTabGroupsChanged(e)));
-    AvaloniaObjectExtensions.AddClassHandler<Ribbon>((IObservable<AvaloniaPropertyChangedEventArgs>)((AvaloniaProperty<object>) FooterContentProperty).Changed, (Action<Ribbon, AvaloniaPropertyChangedEventArgs>) ((x, e) => x.OnFooterContentChanged(e)));
-    AvaloniaObjectExtensions.AddClassHandler<Ribbon>((IObservable<AvaloniaPropertyChangedEventArgs>)((AvaloniaProperty<RibbonFooterControl>) FooterControlProperty).Changed, (Action<Ribbon, AvaloniaPropertyChangedEventArgs>) ((x, e) => x.OnFooterControlChanged(e)));
+    AvaloniaObjectExtensions.AddClassHandler<Ribbon>((IObservable<AvaloniaPropertyChangedEventArgs>)((AvaloniaProperty<object>) FooterContentProperty).Changed, (Action<Ribbon, AvaloniaPropertyChangedEventArgs>) ((x, e) => x.UpdateFooterControl()));
+    AvaloniaObjectExtensions.AddClassHandler<Ribbon>((IObservable<AvaloniaPropertyChangedEventArgs>)((AvaloniaProperty<RibbonFooterControl>) FooterControlProperty).Changed, (Action<Ribbon, AvaloniaPropertyChangedEventArgs>) ((x, e) => x.OnFooterContentPropertyChanged(e)));
     AvaloniaObjectExtensions.AddClassHandler<Ribbon>((IObservable<AvaloniaPropertyChangedEventArgs>)((AvaloniaProperty<bool>) IsCollapsedProperty).Changed, (Action<Ribbon, AvaloniaPropertyChangedEventArgs>) ((x, e) => x.OnIsCollapsedChanged(e)));
-    AvaloniaObjectExtensions.AddClassHandler<Ribbon>((IObservable<AvaloniaPropertyChangedEventArgs>)((AvaloniaProperty<bool>) IsFooterVisibleProperty).Changed, (Action<Ribbon, AvaloniaPropertyChangedEventArgs>) ((x, e) => x.OnIsFooterVisibleChanged(e)));
+    AvaloniaObjectExtensions.AddClassHandler<Ribbon>((IObservable<AvaloniaPropertyChangedEventArgs>)((AvaloniaProperty<bool>) IsFooterVisibleProperty).Changed, (Action<Ribbon, AvaloniaPropertyChangedEventArgs>) ((x, e) => x.UpdateContentContainerVisibility()));
     AvaloniaObjectExtensions.AddClassHandler<Ribbon>((IObservable<AvaloniaPropertyChangedEventArgs>)((AvaloniaProperty<bool>) IsMinimizedProperty).Changed, (Action<Ribbon, AvaloniaPropertyChangedEventArgs>) ((x, e) => x.OnIsMinimizedChanged(e)));
-    AvaloniaObjectExtensions.AddClassHandler<Ribbon>((IObservable<AvaloniaPropertyChangedEventArgs>)((AvaloniaProperty<IItemContainerTemplateSelector>) ItemContainerTemplateSelectorProperty).Changed, (Action<Ribbon, AvaloniaPropertyChangedEventArgs>) ((x, e) => x.OnItemContainerTemplateSelectorChanged(e)));
+    AvaloniaObjectExtensions.AddClassHandler<Ribbon>((IObservable<AvaloniaPropertyChangedEventArgs>)((AvaloniaProperty<IItemContainerTemplateSelector>) ItemContainerTemplateSelectorProperty).Changed, (Action<Ribbon, AvaloniaPropertyChangedEventArgs>) ((x, e) => x.UpdateStates()));
     AvaloniaObjectExtensions.AddClassHandler<Ribbon>((IObservable<AvaloniaPropertyChangedEventArgs>)((AvaloniaProperty<RibbonLayoutMode>) LayoutModeProperty).Changed, (Action<Ribbon, AvaloniaPropertyChangedEventArgs>) ((x, e) => x.OnLayoutModeChanged(e)));
-    AvaloniaObjectExtensions.AddClassHandler<Ribbon>((IObservable<AvaloniaPropertyChangedEventArgs>)((AvaloniaProperty<object>) QuickAccessToolBarContentProperty).Changed, (Action<Ribbon, AvaloniaPropertyChangedEventArgs>) ((x, e) => x.OnQuickAccessToolBarContentChanged(e)));
+    AvaloniaObjectExtensions.AddClassHandler<Ribbon>((IObservable<AvaloniaPropertyChangedEventArgs>)((AvaloniaProperty<object>) QuickAccessToolBarContentProperty).Changed, (Action<Ribbon, AvaloniaPropertyChangedEventArgs>) ((x, e) => x.UpdateQuickAccessToolBar()));
     AvaloniaObjectExtensions.AddClassHandler<Ribbon>((IObservable<AvaloniaPropertyChangedEventArgs>)((AvaloniaProperty<RibbonQuickAccessToolBarLocation>) QuickAccessToolBarLocationProperty).Changed, (Action<Ribbon, AvaloniaPropertyChangedEventArgs>) ((x, e) => x.OnQuickAccessToolBarLocationChanged(e)));
     AvaloniaObjectExtensions.AddClassHandler<Ribbon>((IObservable<AvaloniaPropertyChangedEventArgs>)((AvaloniaProperty<RibbonQuickAccessToolBarMode>) QuickAccessToolBarModeProperty).Changed, (Action<Ribbon, AvaloniaPropertyChangedEventArgs>) ((x, e) => x.OnQuickAccessToolBarModeChanged(e)));
-    AvaloniaObjectExtensions.AddClassHandler<Ribbon>((IObservable<AvaloniaPropertyChangedEventArgs>)((AvaloniaProperty<RibbonQuickAccessToolBar>) QuickAccessToolBarProperty).Changed, (Action<Ribbon, AvaloniaPropertyChangedEventArgs>) ((x, e) => x.OnQuickAccessToolBarChanged(e)));
-    AvaloniaObjectExtensions.AddClassHandler<Ribbon>((IObservable<AvaloniaPropertyChangedEventArgs>)((AvaloniaProperty<RibbonTabRowToolBar>) TabRowToolBarProperty).Changed, (Action<Ribbon, AvaloniaPropertyChangedEventArgs>) ((x, e) => x.OnTabRowToolBarChanged(e)));
-    AvaloniaObjectExtensions.AddClassHandler<Ribbon>((IObservable<AvaloniaPropertyChangedEventArgs>)((AvaloniaProperty<object>) TabRowToolBarContentProperty).Changed, (Action<Ribbon, AvaloniaPropertyChangedEventArgs>) ((x, e) => x.OnTabRowToolBarContentChanged(e)));
+    AvaloniaObjectExtensions.AddClassHandler<Ribbon>((IObservable<AvaloniaPropertyChangedEventArgs>)((AvaloniaProperty<RibbonQuickAccessToolBar>) QuickAccessToolBarProperty).Changed, (Action<Ribbon, AvaloniaPropertyChangedEventArgs>) ((x, e) => x.OnQuickAccessToolBarPropertyChanged(e)));
+    AvaloniaObjectExtensions.AddClassHandler<Ribbon>((IObservable<AvaloniaPropertyChangedEventArgs>)((AvaloniaProperty<RibbonTabRowToolBar>) TabRowToolBarProperty).Changed, (Action<Ribbon, AvaloniaPropertyChangedEventArgs>) ((x, e) => x.OnTabRowToolBarPropertyChanged(e)));
+    AvaloniaObjectExtensions.AddClassHandler<Ribbon>((IObservable<AvaloniaPropertyChangedEventArgs>)((AvaloniaProperty<object>) TabRowToolBarContentProperty).Changed, (Action<Ribbon, AvaloniaPropertyChangedEventArgs>) ((x, e) => x.UpdateTabRowToolBar()));
   }
 
   /// <summary>
@@ -171,13 +166,14 @@ public partial class Ribbon : SelectingItemsControl, ICustomKeyboardNavigation, 
   {
     QuaneniaSoftware.Properties.Bars.AssemblyInfo.Instance.ValidateLicense((object) this);
     this.OptionsButtonClickCommand = (ICommand) new DelegateCommand<object?>(new Action<object>(this.OptionsButtonClickCommandExecute));
+    this.clearFooterCommand = (ICommand) new DelegateCommand<object>(new Action<object>(this.ExecuteClearFooterContent));
     this.SetCurrentValue<IList>(ContextualTabGroupsProperty, (IList) new ObservableCollection<object>());
     BarControlService.SetRootBarControl((Control) this, (IRootBarControl) this);
-    this.ContainerPrepared += new EventHandler<ContainerPreparedEventArgs>(this.OnContainerPrepared);
-    this.ContextRequested += new EventHandler<ContextRequestedEventArgs>(this.OnContextRequested);
-    ((ItemsSourceView) this.Items).CollectionChanged += new NotifyCollectionChangedEventHandler(this.OnItemsCollectionChanged);
-    this.SelectionChanged += new EventHandler<SelectionChangedEventArgs>(this.OnSelectionChanged);
-    this.AddHandler(RequestBringIntoViewEvent, new EventHandler<RequestBringIntoViewEventArgs>(this.bringIntoViewHandler), RoutingStrategies.Direct | RoutingStrategies.Bubble);
+    this.ContainerPrepared += new EventHandler<ContainerPreparedEventArgs>(this.HandleContainerPrepared);
+    this.ContextRequested += new EventHandler<ContextRequestedEventArgs>(this.OnNotifyContextRequested);
+    ((ItemsSourceView) this.Items).CollectionChanged += new NotifyCollectionChangedEventHandler(this.HandleItemsCollectionChanged);
+    this.SelectionChanged += new EventHandler<SelectionChangedEventArgs>(this.HandleSelectionChanged);
+    this.AddHandler(RequestBringIntoViewEvent, new EventHandler<RequestBringIntoViewEventArgs>(this.HandleRequestBringIntoView), RoutingStrategies.Direct | RoutingStrategies.Bubble);
   }
 
   (bool, IInputElement?) ICustomKeyboardNavigation.GetNext(
@@ -213,7 +209,7 @@ public partial class Ribbon : SelectingItemsControl, ICustomKeyboardNavigation, 
     {
       new Setter(global::Avalonia.Media.TranslateTransform.XProperty, (object) 0.0),
       new Setter(global::Avalonia.Visual.OpacityProperty, (object) 1.0)
-    }, new TimeSpan?(runAnimation ? AnimationSettings.Instance.StandardExitDuration : AnimationSettings.Instance.InstantDuration), runAnimation ? AnimationSettings.Instance.StandardExitEasing : (IEasing?) null);
+    }, new TimeSpan?(runAnimation ? AnimationSettings.Instance.StandardExitDuration : AnimationSettings.Instance.InstantDuration), runAnimation ? AnimationSettings.Instance.StandardExitEasing : (Easing?) null);
   }
 
   internal void AnimateTabSelectionIndicator()

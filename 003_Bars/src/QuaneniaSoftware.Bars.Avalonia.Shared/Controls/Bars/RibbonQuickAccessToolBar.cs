@@ -799,7 +799,7 @@ namespace QuaneniaSoftware.UI.Avalonia.Controls.Bars
 				ThemeProperties.IsActiveProperty);
 
 			// Transfer variant size to container
-			BarsHelper.TransferPropertyValueToControlChild(container, BarControlService.VariantSizeProperty, VariantSizeSelectorFunction(container));
+			BarsHelper.TransferPropertyValueToControlChild<Control>(container, BarControlService.VariantSizeProperty, VariantSizeSelectorFunction(container));
 
 			base.PrepareContainerForItemOverride(container, item, index);
 		}

@@ -1,6 +1,5 @@
 using System;
 using System.Windows.Input;
-using QuaneniaSoftware.ComponentModel;
 using QuaneniaSoftware.Extensions;
 using QuaneniaSoftware.Properties.Bars;
 using QuaneniaSoftware.UI.Avalonia.Controls.Bars.Automation.Peers;
@@ -136,7 +135,7 @@ namespace QuaneniaSoftware.UI.Avalonia.Controls.Bars {
 			AvaloniaObject? containerObject = container as AvaloniaObject;
 			// Handle the simplified layout's behaviors explicitly; otherwise support only the smaller variant sizes
 			if ((containerObject != null) && (Ribbon.GetLayoutMode(containerObject) == RibbonLayoutMode.Simplified)) return (BarControlService.IsToolBarVariantSizeSupportedByBehavior(this.ToolBarItemCollapseBehavior, ItemVariantBehavior.AlwaysSmall, variantSize));
-			else return (variantSize <= VariantSize.Compact);
+			else return (variantSize <= VariantSize.Small);
 		}
 
 		/// <summary>
@@ -249,7 +248,7 @@ namespace QuaneniaSoftware.UI.Avalonia.Controls.Bars {
 				case InvocationFocusBehavior.Self:
 					this.Focus();
 					break;
-				case InvocationFocusBehavior.MainCollection:
+				case InvocationFocusBehavior.Default:
 					BarsFocusManager.RestoreFocusToMainFocusScope(this);
 					break;
 			}

@@ -39,10 +39,10 @@ namespace QuaneniaSoftware.UI.Avalonia.Controls.Bars
             var invocationFocusBehavior = this.InvocationFocusBehavior;
             switch (invocationFocusBehavior)
             {
-                case BarFocusBehavior.Default:
+                case InvocationFocusBehavior.Default:
                     BarsFocusManager.RestoreFocusToMainFocusScope(this);
                     break;
-                case BarFocusBehavior.Self:
+                case InvocationFocusBehavior.Self:
                     this.Focus();
                     break;
                 default:

@@ -109,7 +109,7 @@ namespace QuaneniaSoftware.UI.Avalonia.Controls.Bars
         /// <param name="e">The event data.</param>
         protected override void OnKeyDown(KeyEventArgs e)
         {
-            if (e.Key == Key.Enter)
+            if (e.Key == global::Avalonia.Input.Key.Enter)
             {
                 e.Handled = true;
                 this.OnClick(e);

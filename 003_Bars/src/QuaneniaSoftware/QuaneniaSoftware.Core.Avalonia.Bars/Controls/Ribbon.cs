@@ -251,7 +251,7 @@ public partial class Ribbon : SelectingItemsControl, ICustomKeyboardNavigation, 
 		{
 			return base.MeasureOverride(availableSize);
 		}
-		Size size = MeasureMinimizeSize();
+		Size size = ScaledDefaultSize;
 		IsCollapsed = availableSize.Width < size.Width || availableSize.Height < size.Height;
 		return base.MeasureOverride(availableSize);
 	}
@@ -282,8 +282,8 @@ public partial class Ribbon : SelectingItemsControl, ICustomKeyboardNavigation, 
 		TabRowToolBarPresenter = e.NameScope.Get<ContentPresenter>("PART_TabRowToolBarPresenter");
 		OnApplicationButtonContentChange();
 		OnBackstageContentChange();
-		UpdateQuickAccessToolBarPresenters();
-		UpdateFooter();
+		UpdateQuickAccessToolBarParent();
+		UpdateFooterControl();
 		UpdateContextualTabGroups();
 		UpdateMinimizedState();
 	}
@@ -293,7 +293,7 @@ public partial class Ribbon : SelectingItemsControl, ICustomKeyboardNavigation, 
 		base.OnAttachedToVisualTree(e);
 		BarsFocusManager.NotifyRootBarControlVisualParentChanged(this);
 		KeyTipService.UpdateIsActiveRootKeyTipScope(this);
-		Dispatcher.UIThread.InvokeAsync(new Action(OnAttachedToVisualTreeDeferred));
+		Dispatcher.UIThread.InvokeAsync(new Action(UpdateAncestorTopLevel));
 	}
 
 	protected override AutomationPeer OnCreateAutomationPeer()
@@ -306,7 +306,7 @@ public partial class Ribbon : SelectingItemsControl, ICustomKeyboardNavigation, 
 		base.OnDetachedFromVisualTree(e);
 		BarsFocusManager.NotifyRootBarControlVisualParentChanged(this);
 		KeyTipService.UpdateIsActiveRootKeyTipScope(this);
-		Dispatcher.UIThread.InvokeAsync(new Action(OnDetachedFromVisualTreeDeferred));
+		Dispatcher.UIThread.InvokeAsync(new Action(ClearAncestorTopLevel));
 	}
 
 	protected override void OnKeyDown(KeyEventArgs e)
@@ -324,14 +324,14 @@ public partial class Ribbon : SelectingItemsControl, ICustomKeyboardNavigation, 
 		switch (e.Key)
 		{
 		case Key.Escape:
-			if (!CloseMinimizedPopup(restoreFocus: true))
+			if (!CloseMinimizedPopup(viaKeyboard: true))
 			{
 				BarsFocusManager.RestoreFocusToMainFocusScope();
 			}
 			break;
 		case Key.LeftAlt:
 		case Key.RightAlt:
-			CloseMinimizedPopup(restoreFocus: true);
+			CloseMinimizedPopup(viaKeyboard: true);
 			break;
 		}
 	}
@@ -404,7 +404,7 @@ public partial class Ribbon : SelectingItemsControl, ICustomKeyboardNavigation, 
 		base.PrepareContainerForItemOverride(container, item, index);
 	}
 
-	public ICommand SetLayoutModeCommand => _setLayoutModeCommand ?? (_setLayoutModeCommand = new DelegateCommand<RibbonLayoutMode>(ExecuteSetLayoutModeCommand));
+	public ICommand SetLayoutModeCommand => changeLayoutModeCommand ?? (changeLayoutModeCommand = new DelegateCommand<RibbonLayoutMode>(SetLayoutMode));
 
 	public override string ToString()
 	{

@@ -105,7 +105,7 @@ namespace QuaneniaSoftware.UI.Avalonia.Controls.Bars {
 		private void AttachExternalHeaderPresenter(AvaloniaObject source) {
 			if (this.externalHeaderHostPanel == null)
 				return;
-			if ((this.LayoutMode != RibbonLayoutMode.Default) || (this.ItemVariantSize != VariantSize.Medium))
+			if ((this.LayoutMode != RibbonLayoutMode.Classic) || (this.ItemVariantSize != VariantSize.Medium))
 				return;
 			if (source is not Control control)
 				return;
@@ -201,7 +201,7 @@ namespace QuaneniaSoftware.UI.Avalonia.Controls.Bars {
 		internal bool IsVariantSizeSupported(IVariantSizeItemContainer? container, VariantSize variantSize) {
 			var result = false;
 
-			if (this.LayoutMode == RibbonLayoutMode.Default) {
+			if (this.LayoutMode == RibbonLayoutMode.Classic) {
 				// Check the behavior
 				var itemVariantBehavior = this.ItemVariantBehavior;
 				switch (itemVariantBehavior) {
@@ -279,7 +279,7 @@ namespace QuaneniaSoftware.UI.Avalonia.Controls.Bars {
 		private void OnLayoutModeChanged() {
 			try {
 				this.isChangingLayoutMode = true;
-				if (this.LayoutMode == RibbonLayoutMode.Default)
+				if (this.LayoutMode == RibbonLayoutMode.Classic)
 					BarsHelper.ExecuteOnItemsControlChildren<Control>(this, e => e.BindToProperty(VariantSizeProperty, this, ItemVariantSizeProperty, BindingMode.OneWay));
 				else {
 					BarsHelper.ExecuteOnItemsControlChildren<Control>(this, containerElement => {
@@ -439,7 +439,7 @@ namespace QuaneniaSoftware.UI.Avalonia.Controls.Bars {
 			BarsHelper.ValidateContainerForDefaultContext(container);
 			BarsHelper.BindToCommonPropertiesFromParentElement(container, this, Ribbon.LayoutModeProperty);
 
-			if (this.LayoutMode == RibbonLayoutMode.Default) {
+			if (this.LayoutMode == RibbonLayoutMode.Classic) {
 				container.BindToProperty(BarControlService.VariantSizeProperty, this, ItemVariantSizeProperty, BindingMode.OneWay);
 				this.AttachExternalHeaderPresenter(container);
 			}

@@ -792,7 +792,7 @@ namespace QuaneniaSoftware.UI.Avalonia.Controls.Bars.Primitives {
 		}
 
 		private void OnCommandPropertyChanged(AvaloniaPropertyChangedEventArgs e) {
-			if (IsAttachedToLogicalTree) {
+			if (((ILogical)this).IsAttachedToLogicalTree) {
 				var (oldValue, newValue) = e.GetOldAndNewValue<ICommand?>();
 				if (oldValue is not null)
 					oldValue.CanExecuteChanged -= OnCommandCanExecuteChanged;
@@ -810,7 +810,7 @@ namespace QuaneniaSoftware.UI.Avalonia.Controls.Bars.Primitives {
 			=> (sender as BarPopupButtonBase)?.OnKeyTipOpening((KeyTipOpeningEventArgs)e);
 
 		private void OnPopupOpeningCommandPropertyChanged(AvaloniaPropertyChangedEventArgs e) {
-			if (IsAttachedToLogicalTree) {
+			if (((ILogical)this).IsAttachedToLogicalTree) {
 				var (oldValue, newValue) = e.GetOldAndNewValue<ICommand?>();
 				if (oldValue is not null)
 					oldValue.CanExecuteChanged -= OnCommandCanExecuteChanged;

@@ -23,7 +23,6 @@ using global::Avalonia.Styling;
 using global::Avalonia.VisualTree;
 using QuaneniaSoftware.UI.Avalonia.Controls.Converters;
 using QuaneniaSoftware.UI.Avalonia.Input;
-using Utilities;
 
 /// <summary>
 /// Represents a ribbon on a window.
@@ -69,7 +68,7 @@ public partial class Ribbon : SelectingItemsControl, ICustomKeyboardNavigation, 
 	/// </summary>
 	private void RefreshAfterChanges() {
 		UpdateQuickAccessToolBarParent(true);
-		UpdateIsQuickAccessToolBarSeparatorVisible();
+		UpdateContentContainerVisibility();
 		UpdatePseudoClasses();
 	}
 
@@ -78,7 +77,7 @@ public partial class Ribbon : SelectingItemsControl, ICustomKeyboardNavigation, 
 	/// </summary>
 	private void RefreshAfterQuickAccessToolBarChanges() {
 		UpdateQuickAccessToolBarParent(true);
-		UpdateIsQuickAccessToolBarSeparatorVisible();
+		UpdateContentContainerVisibility();
 		UpdateQuickAccessToolBarCommands();
 	}
 
@@ -111,7 +110,7 @@ public partial class Ribbon : SelectingItemsControl, ICustomKeyboardNavigation, 
 
 		ExternalQuickAccessToolBarHost = externalQATHost;
 
-		if (QuickAccessToolBarLocation == RibbonQuickAccessToolBarLocation.Default) {
+		if (QuickAccessToolBarLocation == RibbonQuickAccessToolBarLocation.Above) {
 			UpdateQuickAccessToolBarParent(true);
 		}
 	}
@@ -154,7 +153,7 @@ public partial class Ribbon : SelectingItemsControl, ICustomKeyboardNavigation, 
 		// Get the host
 		Control? host = null;
 		if (updateVisibility && (quickAccessToolBar is not null) && (QuickAccessToolBarMode == RibbonQuickAccessToolBarMode.Visible)) {
-			if (QuickAccessToolBarLocation == RibbonQuickAccessToolBarLocation.Default) {
+			if (QuickAccessToolBarLocation == RibbonQuickAccessToolBarLocation.Above) {
 				host = (Control?)ExternalQuickAccessToolBarHost ?? QatAbovePresenter;
 			}
 			else {
@@ -198,7 +197,7 @@ public partial class Ribbon : SelectingItemsControl, ICustomKeyboardNavigation, 
 
 		if (quickAccessToolBar is not null) {
 			quickAccessToolBar.IsInWindowTitleBar = (host == ExternalQuickAccessToolBarHost);
-			UpdateQuickAccessToolBarState();
+			UpdateQuickAccessToolBarIsActive();
 		}
 
 		// Update content
@@ -566,8 +565,8 @@ public partial class Ribbon : SelectingItemsControl, ICustomKeyboardNavigation, 
 
 			if (_externalQuickAccessToolBarHost is not null) {
 				_externalQuickAccessToolBarHost.ClearValue(StyledElement.DataContextProperty);
-				_externalQuickAccessToolBarHost.ContextRequested -= OnExternalQATHostContextRequested;
-				_externalQuickAccessToolBarHost.KeyDown -= OnExternalQATHostKeyDown;
+				_externalQuickAccessToolBarHost.ContextRequested -= OnRibbonContextRequested;
+				_externalQuickAccessToolBarHost.KeyDown -= OnRibbonKeyDown;
 			}
 
 			// Remove the toolbar from the old host
@@ -580,8 +579,8 @@ public partial class Ribbon : SelectingItemsControl, ICustomKeyboardNavigation, 
 
 			if (_externalQuickAccessToolBarHost is not null) {
 				_externalQuickAccessToolBarHost.BindToProperty(StyledElement.DataContextProperty, this, StyledElement.DataContextProperty, BindingMode.OneWay);
-				_externalQuickAccessToolBarHost.ContextRequested += OnExternalQATHostContextRequested;
-				_externalQuickAccessToolBarHost.KeyDown += OnExternalQATHostKeyDown;
+				_externalQuickAccessToolBarHost.ContextRequested += OnRibbonContextRequested;
+				_externalQuickAccessToolBarHost.KeyDown += OnRibbonKeyDown;
 			}
 		}
 	}
@@ -592,6 +591,6 @@ public partial class Ribbon : SelectingItemsControl, ICustomKeyboardNavigation, 
 	/// <param name="sender">The object that sent the event.</param>
 	/// <param name="e">The event data.</param>
 	private void OnAncestorTopLevelActivationChanged(object? sender, EventArgs e) {
-		UpdateQuickAccessToolBarState();
+		UpdateQuickAccessToolBarIsActive();
 	}
 }

@@ -78,14 +78,14 @@ namespace QuaneniaSoftware.UI.Avalonia.Controls.Bars.Primitives
 		{
 			switch (e.Key)
 			{
-				case Key.Up:
+				case global::Avalonia.Input.Key.Up:
 					if (e.KeyModifiers.HasFlag(KeyModifiers.Alt))
 					{
 						CloseFlyout();
 						e.Handled = true;
 					}
 					break;
-				case Key.Down:
+				case global::Avalonia.Input.Key.Down:
 					if (e.KeyModifiers.HasFlag(KeyModifiers.Alt))
 					{
 						OpenFlyout();

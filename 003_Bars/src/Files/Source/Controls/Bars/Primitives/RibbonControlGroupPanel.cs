@@ -1,3 +1,10 @@
+using System.ComponentModel;
+using Avalonia;
+using Avalonia.Controls;
+using Avalonia.Layout;
+using QuaneniaSoftware.Extensions;
+using QuaneniaSoftware.UI.Avalonia.Controls.Primitives;
+
 namespace QuaneniaSoftware.UI.Avalonia.Controls.Bars.Primitives;
 
 /// <summary>

@@ -1,3 +1,7 @@
+using System.ComponentModel;
+using Avalonia.Automation.Peers;
+using QuaneniaSoftware.UI.Avalonia.Controls.Bars.Automation.Peers;
+
 namespace QuaneniaSoftware.UI.Avalonia.Controls.Bars.Primitives;
 
 /// <summary>

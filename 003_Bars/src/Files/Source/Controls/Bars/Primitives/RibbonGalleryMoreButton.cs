@@ -1,3 +1,11 @@
+using System.ComponentModel;
+using Avalonia.Automation.Peers;
+using Avalonia.Controls;
+using Avalonia.Controls.Primitives;
+using QuaneniaSoftware.UI.Avalonia.Controls.Bars.Automation.Peers;
+using QuaneniaSoftware.UI.Avalonia.Controls.Primitives;
+using PopupPositioning = Avalonia.Controls.Primitives.PopupPositioning;
+
 namespace QuaneniaSoftware.UI.Avalonia.Controls.Bars.Primitives;
 
 /// <summary>

@@ -8,7 +8,6 @@ using System;
 using System.ComponentModel;
 using System.Linq;
 using QuaneniaSoftware.UI.Avalonia.Controls.Primitives;
-using QuaneniaSoftware.UI.Avalonia.Media.Animation;
 
 namespace QuaneniaSoftware.UI.Avalonia.Controls.Bars.Primitives {
 

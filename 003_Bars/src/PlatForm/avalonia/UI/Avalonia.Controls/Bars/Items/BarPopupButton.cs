@@ -101,7 +101,7 @@ namespace QuaneniaSoftware.UI.Avalonia.Controls.Bars {
 		static BarPopupButton() {
 			BarControlService.CanResolveIconsProperty.OverrideMetadata<BarPopupButton>(new StyledPropertyMetadata<bool>(true));
 			BarControlService.IsVerticalLayoutOrientationSupportedProperty.OverrideDefaultValue<BarPopupButton>(true);
-			IsVisibleProperty.OverrideMetadata<BarPopupButton>(new StyledPropertyMetadata<bool>(true, coerce: static (b, c) => ((BarPopupButton) b).VariantSize != VariantSize.Small && c));
+			IsVisibleProperty.OverrideMetadata<BarPopupButton>(new StyledPropertyMetadata<bool>(true, coerce: static (b, c) => ((BarPopupButton) b).VariantSize != VariantSize.Collapsed && c));
 
 			// Add class handlers
 			HasLabelProperty.Changed.AddClassHandler<BarPopupButton>(static (x, e) => x.UpdatePseudoClasses());

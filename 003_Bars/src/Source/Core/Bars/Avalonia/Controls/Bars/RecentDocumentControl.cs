@@ -299,8 +299,20 @@ namespace QuaneniaSoftware.UI.Avalonia.Controls.Bars
 
 		private void ScrollViewerScrollToHome() => this.FindDescendantOfType<ScrollViewer>()?.ScrollToHome();
 
+		// Moves the documents out of Items, which must be empty when ItemsSource is assigned
+		private List<object?> TakeItems()
+		{
+			var items = Items.ToList();
+			Items.Clear();
+			return items;
+		}
+
 		private void EnsureCollectionView()
 		{
+			// Wait for the documents (the Items children are added after construction)
+			if ((_collectionView == null) && (ItemsSource == null) && (Items.Count == 0))
+				return;
+
 			// Never override a custom ItemsSource
 			if ((_collectionView == null) || (ReferenceEquals(_collectionView, ItemsSource)) || (ReferenceEquals(_collectionView.Groups, ItemsSource)))
 			{
@@ -312,7 +324,7 @@ namespace QuaneniaSoftware.UI.Avalonia.Controls.Bars
 				else
 				{
 					// Create a new collection
-					_collectionView = CreateCollection(ItemsSource ?? Items);
+					_collectionView = CreateCollection(ItemsSource ?? TakeItems());
 				}
 
 				// Assign the source depending upon the grouping setting
@@ -335,7 +347,6 @@ namespace QuaneniaSoftware.UI.Avalonia.Controls.Bars
 			if (container is Primitives.GroupItem groupItem)
 			{
 				groupItem.ItemsSource = null;
-				groupItem.Name = null;
 			}
 
 			base.ClearContainerForItemOverride(container);

@@ -12,7 +12,6 @@ using Avalonia.Input;
 using Avalonia.Interactivity;
 using Avalonia.Media;
 using Avalonia.VisualTree;
-using QuaneniaSoftware.UI.Avalonia.Automation.Peers;
 using QuaneniaSoftware.UI.Avalonia.Controls.Bars.Automation.Peers;
 using QuaneniaSoftware.UI.Avalonia.Controls.Bars.Primitives;
 using QuaneniaSoftware.UI.Avalonia.Controls.Templates;
@@ -123,7 +122,7 @@ namespace QuaneniaSoftware.UI.Avalonia.Controls.Bars
 
 		#region ICustomKeyboardNavigation Members
 
-		(Boolean Handled, IInputElement? Next) ICustomKeyboardNavigation.GetNext(IInputElement element, NavigationDirection direction)
+		(Boolean handled, IInputElement? next) ICustomKeyboardNavigation.GetNext(IInputElement element, NavigationDirection direction)
 		{
 			var e2 = KeyboardNavigationHelper.GetNext(element, direction, this);
 			return (e2 != null, e2);

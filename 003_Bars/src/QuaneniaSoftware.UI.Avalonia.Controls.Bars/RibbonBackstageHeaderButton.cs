@@ -1,0 +1,51 @@
+using Avalonia;
+using Avalonia.Automation.Peers;
+using Avalonia.Controls;
+using QuaneniaSoftware.UI.Avalonia.Controls.Bars.Automation.Peers;
+
+namespace QuaneniaSoftware.UI.Avalonia.Controls.Bars;
+
+/// <summary>
+/// Represents a button in the header column of a <see cref="RibbonBackstage"/>, which runs a command instead of showing a page.
+/// </summary>
+public class RibbonBackstageHeaderButton : Button
+{
+	/// <summary>
+	/// Identifies the <see cref="KeyTipText"/> property.
+	/// </summary>
+	public static readonly StyledProperty<string?> KeyTipTextProperty =
+		KeyTipService.KeyTipTextProperty.AddOwner<RibbonBackstageHeaderButton>();
+
+	/// <summary>
+	/// Initializes static members of the <see cref="RibbonBackstageHeaderButton"/> class.
+	/// </summary>
+	static RibbonBackstageHeaderButton()
+	{
+		KeyTipService.KeyTipInvokedEvent.AddClassHandler<RibbonBackstageHeaderButton>(static (x, e) => x.OnKeyTipInvoked(e));
+	}
+
+	/// <summary>
+	/// Gets or sets the key tip text.
+	/// </summary>
+	public string? KeyTipText
+	{
+		get => this.GetValue(KeyTipTextProperty);
+		set => this.SetValue(KeyTipTextProperty, value);
+	}
+
+	/// <inheritdoc/>
+	protected override AutomationPeer OnCreateAutomationPeer() => new RibbonBackstageHeaderButtonAutomationPeer(this);
+
+	/// <summary>
+	/// Called when a key tip is invoked for the button, which clicks it.
+	/// </summary>
+	/// <param name="e">The event data.</param>
+	protected virtual void OnKeyTipInvoked(KeyTipInvokedEventArgs e)
+	{
+		if (e.Source == this)
+		{
+			this.OnClick();
+			e.Handled = true;
+		}
+	}
+}

@@ -324,8 +324,8 @@ public class UserPromptControl : HeaderedContentControl
   /// <summary>
   /// Identifies the <see cref="HeaderFontSize"/> avalonia property.
   /// </summary>
-  public static readonly StyledProperty<double> HeaderFontSizeProperty = TextElement.FontSizeProperty.AddOwner<UserPromptControl>(
-    new StyledPropertyMetadata<double>(18));
+  public static readonly StyledProperty<double> HeaderFontSizeProperty = AvaloniaProperty.Register<UserPromptControl, double>(
+    nameof(HeaderFontSize), 18);
 
   /// <summary>
   /// Identifies the <see cref="HeaderForeground"/> avalonia property.
@@ -1468,6 +1468,7 @@ public class UserPromptControl : HeaderedContentControl
         .Select((result, index) =>
         {
           var button = new Button();
+          button.SetValue(ContentProperty, result.ToUIButtonText(), BindingPriority.Style);
           SetButtonResult(button, result);
           button.Classes.Add($"buttonresult-{result.ToString().ToLowerInvariant()}");
 

@@ -42,6 +42,9 @@ public class UserPromptButtonItemsControl : ItemsControl {
 	/// <param name="item">The item that has been loaded.</param>
 	/// <param name="index">The index of the item.</param>
 	private void PrepareContainer(Control container, object? item, int index) {
+		if ((container is Button themedButton) && (this.TemplatedParent is UserPromptControl owner) && (owner.ButtonTheme is { } buttonTheme) && !themedButton.IsSet(ThemeProperty))
+			themedButton.Theme = buttonTheme;
+
 		if ((container is Button button) && (this.TemplatedParent is UserPromptControl control) && (button.Command == null)) {
 			// Store the user prompt result in the button
 			if (button.CommandParameter == null)

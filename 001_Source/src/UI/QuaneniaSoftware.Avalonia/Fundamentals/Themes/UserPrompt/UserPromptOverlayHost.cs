@@ -5,6 +5,7 @@ using QuaneniaSoftware.UI.Avalonia.Input;
 using Avalonia;
 using Avalonia.Automation;
 using Avalonia.Controls;
+using Avalonia.Controls.Primitives;
 using Avalonia.Input;
 using Avalonia.Input.Platform;
 using Avalonia.Interactivity;
@@ -75,6 +76,8 @@ public class UserPromptOverlayHost : WindowControlOverlayHost {
 	/// <inheritdoc/>
 	protected override void OnApplyTemplate(TemplateAppliedEventArgs e) {
 		base.OnApplyTemplate(e);
+		if (this.WindowControl is { } windowControl)
+			windowControl.CanClose = this.UserPromptControl.IsCloseAllowed;
 		this.UserPromptControl.CornerRadius = new CornerRadius(0);
 		this.UserPromptControl.BorderThickness = new Thickness(0);
 		this.UserPromptControl.IsShadowEnabled = false;

@@ -1,4 +1,8 @@
+using Avalonia;
 using Avalonia.Controls;
+using Avalonia.Interactivity;
+using QuaneniaSoftware.UI.Avalonia.Controls;
+using QuaneniaSoftware.UI.Avalonia.Controls.Primitives;
 
 namespace QuaneniaSoftware.Example {
 
@@ -12,6 +16,43 @@ namespace QuaneniaSoftware.Example {
 		/// </summary>
 		public MainWindow() {
 			this.InitializeComponent();
+		}
+
+		private async void OnMessageBox(object? sender, RoutedEventArgs e)
+			=> await MessageBox.Show(this, "Save the changes?", "Example",
+				MessageBoxButtons.Yes | MessageBoxButtons.No | MessageBoxButtons.Cancel, MessageBoxImage.Question, MessageBoxResult.Yes);
+
+		private void OnPromptDialog(object? sender, RoutedEventArgs e) => this.ShowPrompt(UserPromptDisplayMode.Dialog);
+
+		private void OnPromptOverlay(object? sender, RoutedEventArgs e) => this.ShowPrompt(UserPromptDisplayMode.Overlay);
+
+		private async void ShowPrompt(UserPromptDisplayMode mode)
+			=> await UserPromptBuilder.Configure()
+				.WithOwner(this)
+				.WithDisplayMode(mode)
+				.WithTitle("Example")
+				.WithHeaderContent("Delete 3 files?")
+				.WithContent("They go to the recycle bin.")
+				.WithStatusIcon(MessageBoxImage.Warning)
+				.WithCheckBox("Do not ask again")
+				.WithExpandedInformation("Show files", "Hide files", "a.txt\nb.txt\nc.txt")
+				.WithButton(b => b.WithResult(MessageBoxResult.Yes).WithContent("_Delete").UseAsDefaultResult())
+				.WithButton(b => b.WithResult(MessageBoxResult.Cancel).UseAsCloseResult())
+				.Show();
+
+		private async void OnException(object? sender, RoutedEventArgs e) {
+			try {
+				throw new InvalidOperationException("Something failed.");
+			}
+			catch (Exception ex) {
+				await UserPromptBuilder.Configure().WithOwner(this).ForException(ex).Show();
+			}
+		}
+
+		private void OnWindowControl(object? sender, RoutedEventArgs e) {
+			var host = new WindowControlOverlayHost { Content = new TextBlock { Text = "An in-app window: drag it by its title bar, resize it by its edges.", Margin = new Thickness(24) } };
+			host.AddHandler(WindowControl.ClosedEvent, (_, _) => WindowOverlayManager.Hide(this, host));
+			WindowOverlayManager.Show(this, host);
 		}
 
 	}

@@ -198,7 +198,7 @@ partial class AdvancedTabControl {
 			// Clamp the drag offset to the available range
 			var orientation = _tabControl.GetTabStripOrientation();
 			_dragOffset = orientation == Orientation.Horizontal ? position.X - _pressOffset.X : position.Y - _pressOffset.Y;
-			var range = _tabPanel.BWS(draggedTabItem.LayoutKind);
+			var range = _tabPanel.GetDragRange(draggedTabItem.LayoutKind);
 			var extent = orientation != Orientation.Horizontal ? draggedTabItem.Bounds.Height : draggedTabItem.Bounds.Width;
 			_dragOffset = Math.Max(range.Item1, Math.Min(range.Item2 - extent, _dragOffset));
 

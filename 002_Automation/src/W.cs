@@ -884,11 +884,10 @@ namespace QuaneniaSoftware.UI.Avalonia.Controls.Docking {
 			var handler = _tabDragStarting;
 			if (handler == null) return null;
 			
-			var args = new TabItemPressEventArgs();
+			var args = new TabItemPressEventArgs { TabItem = tabItem };
 			args.SetDragOffset(offset);
 			args.SetPressPoint(globalPoint);
 			args.SetPointerPressedArgs(pressedEventArgs);
-			args.TabItem = tabItem;
 			
 			handler.Invoke(this, args);
 			return args;
@@ -906,6 +905,9 @@ namespace QuaneniaSoftware.UI.Avalonia.Controls.Docking {
 		/// <summary>Gets the selected tab item.</summary>
 		internal AdvancedTabItem? SelectedTab => SelectedItem == null ? null : ContainerFromItem(SelectedItem) as AdvancedTabItem;
 
+		/// <summary>Gets the panel that lays out the tabs.</summary>
+		internal Panel? ItemsPresenterPanel => TabPanel;
+
 		/// <summary>Gets or sets the tab panel.</summary>
 		internal AdvancedTabPanel? TabPanel {
 			get => _tabPanel;
@@ -919,8 +921,8 @@ namespace QuaneniaSoftware.UI.Avalonia.Controls.Docking {
 
 					// Set styled properties on the new panel
 					if (_tabPanel != null) {
-						var converter = new CW();
-						converter.sAL(true);
+						var converter = new DockToOrientationConverter();
+						converter.IsAlongSide = true;
 						_tabPanel.BindToProperty(AdvancedTabPanel.OrientationProperty, this, TabStripPlacementProperty, BindingMode.OneWay, converter, null);
 					}
 				}
@@ -963,7 +965,7 @@ namespace QuaneniaSoftware.UI.Avalonia.Controls.Docking {
 			var newTabButton = NewTabButton;
 			if (newTabButton == null) return;
 
-			_opacityAnimationGate.m2t(newTabButton,
+			_opacityAnimationGate.RunAsync(newTabButton,
 				new SetterList<Setter>(new Setter(OpacityProperty, newTabButton.Opacity)),
 				new SetterList<Setter>(new Setter(OpacityProperty, opacity.ClampToRange(0d, 1d))),
 				AnimationSettings.Instance.StandardEnterDuration,
@@ -1147,14 +1149,14 @@ namespace QuaneniaSoftware.UI.Avalonia.Controls.Docking {
 
 		/// <summary>Updates the pseudo-classes.</summary>
 		internal void UpdatePseudoClasses() {
-			PseudoClassHelper.DU(PseudoClasses, ":active", IsActive);
-			PseudoClassHelper.DU(PseudoClasses, ":overflowed", IsOverflowed);
+			PseudoClasses.SetWorkaround(":active", IsActive);
+			PseudoClasses.SetWorkaround(":overflowed", IsOverflowed);
 			
 			var placement = TabStripPlacement;
-			PseudoClassHelper.DU(PseudoClasses, ":left", placement == Dock.Left);
-			PseudoClassHelper.DU(PseudoClasses, ":top", placement == Dock.Top);
-			PseudoClassHelper.DU(PseudoClasses, ":right", placement == Dock.Right);
-			PseudoClassHelper.DU(PseudoClasses, ":bottom", placement == Dock.Bottom);
+			PseudoClasses.SetWorkaround(":left", placement == Dock.Left);
+			PseudoClasses.SetWorkaround(":top", placement == Dock.Top);
+			PseudoClasses.SetWorkaround(":right", placement == Dock.Right);
+			PseudoClasses.SetWorkaround(":bottom", placement == Dock.Bottom);
 		}
 		
 		/// <summary>Updates every tab's close button.</summary>
@@ -1262,7 +1264,7 @@ namespace QuaneniaSoftware.UI.Avalonia.Controls.Docking {
 
 		/// <summary>Binds the rotated template settings to the tab control's properties for the current tab strip placement.</summary>
 		private void UpdateTemplateSettingsBindings() {
-			var converter = new i7 {
+			var converter = new PlacementThicknessConverter {
 				TabStripPlacement = TabStripPlacement
 			};
 			

@@ -169,7 +169,7 @@ public class TabbedMdiHost : MdiHostBase, IDockGuideHost, IDockTarget, DockHostL
     if (dockSite == null)
       return;
 
-    dockSite.CreateDockSiteAdapter().Cascade();
+    dockSite.CreateDockSiteAdapter().ConsolidateTabbedDocuments();
   }
 
   /// <inheritdoc cref="CanDocumentsAttachProperty"/>
@@ -328,7 +328,7 @@ public class TabbedMdiHost : MdiHostBase, IDockGuideHost, IDockTarget, DockHostL
     if (dockSite == null)
       return;
 
-    dockSite.CreateDockSiteAdapter().Tile(Orientation.Horizontal, maxColumnCount);
+    dockSite.CreateDockSiteAdapter().TileDocumentsInGrid(Orientation.Horizontal, maxColumnCount);
   }
 
   /// <inheritdoc/>
@@ -344,7 +344,7 @@ public class TabbedMdiHost : MdiHostBase, IDockGuideHost, IDockTarget, DockHostL
     if (dockSite == null)
       return;
 
-    dockSite.CreateDockSiteAdapter().Tile(Orientation.Vertical, maxRowCount);
+    dockSite.CreateDockSiteAdapter().TileDocumentsInGrid(Orientation.Vertical, maxRowCount);
   }
 
   /// <inheritdoc/>

@@ -810,7 +810,7 @@ namespace QuaneniaSoftware.UI.Avalonia.Controls.Docking {
 
 			var layoutRoot = this.layoutRoot;
 			if (layoutRoot != null) {
-				context.Windows = (request?.DockHost != null ? NodeSearch.FindAllNodes<DockingWindow>(request.DockHost, null).Select(d => d.Value) : null);
+				context.Windows = (request?.DockHost != null ? NodeSearch.FindAllNodes<DockingWindow>(request.DockHost, null).Select(d => d.Node()) : null);
 				this.layoutRoot = null;
 
 				var dropped = layoutRoot.TryDockWindow(isCancellable);

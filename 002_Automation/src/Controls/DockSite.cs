@@ -62,30 +62,30 @@ public partial class DockSite : TemplatedControl, IDockTarget, IDockSiteCore
 				var location = transform.HasValue ? transform.Value.Transform(default(Point)) : default;
 				var bounds = new Rect(location, targetOverlayControl.Bounds.Size);
 
-				dockHost.SetFloatingLocation(new Point(bounds.X + point.X, bounds.Y + point.Y));
+				dockHost.FloatingWindowLocation = new Point(bounds.X + point.X, bounds.Y + point.Y);
 				dockHost.SetDragOffset(point);
-				dockHost.SetFloatingSize(new Size(bounds.Width, bounds.Height));
+				dockHost.FloatingWindowSize = new Size(bounds.Width, bounds.Height);
 			}
 			else {
-				dockHost.SetFloatingLocation(new Point(point.X, point.Y));
+				dockHost.FloatingWindowLocation = new Point(point.X, point.Y);
 				dockHost.SetDragOffset(point);
-				dockHost.SetFloatingSize(targetOverlayControl.Bounds.Size);
+				dockHost.FloatingWindowSize = targetOverlayControl.Bounds.Size;
 			}
 		}
-		else if (dockHost.IsFloating() && (dockHost.DockSite is { } dockSite) && (hostPanel != null)) {
+		else if (dockHost.IsFloating() && (dockHost.Parent != null) && (dockHost.DockSite is { } dockSite) && (hostPanel != null)) {
 			var transform = dockSite.TransformToVisual(hostPanel);
 			var location = transform.HasValue ? transform.Value.Transform(new Point(point.X, point.Y)) : default;
 
-			dockHost.SetFloatingLocation(new Point(location.X - Math.Round(dockHost.GetFloatingSize().Width / 2d), location.Y - 10d));
+			dockHost.FloatingWindowLocation = new Point(location.X - Math.Round(dockHost.FloatingWindowSize.Width / 2d), location.Y - 10d);
 			dockHost.SetDragOffset(point);
 		}
-		else if ((hostPanel != null) && !dockHost.GetFloatingLocation().HasValue) {
+		else if ((hostPanel != null) && !dockHost.FloatingWindowLocation.HasValue) {
 			// Center within the host panel
-			var size = dockHost.GetFloatingSize();
+			var size = dockHost.FloatingWindowSize;
 			if ((size.Width > 0d) && (size.Height > 0d)) {
-				dockHost.SetFloatingLocation(new Point(
+				dockHost.FloatingWindowLocation = new Point(
 					Math.Max(0d, Math.Round((hostPanel.Bounds.Width - size.Width) / 2d)),
-					Math.Max(0d, Math.Round((hostPanel.Bounds.Height - size.Height) / 2d))));
+					Math.Max(0d, Math.Round((hostPanel.Bounds.Height - size.Height) / 2d)));
 			}
 		}
 
@@ -128,16 +128,16 @@ public partial class DockSite : TemplatedControl, IDockTarget, IDockSiteCore
 			else
 				dockHost.SetValue(ThemeProperties.ScaleProperty, unitSize.Width, BindingPriority.LocalValue);
 
-			dockHost.SetFloatingLocation(new Point(screenPoint.X, screenPoint.Y));
+			dockHost.FloatingWindowLocation = new Point(screenPoint.X, screenPoint.Y);
 			dockHost.SetDragOffset(point);
-			dockHost.SetFloatingSize(size);
+			dockHost.FloatingWindowSize = size;
 		}
-		else if (dockHost.IsFloating() && (dockHost.DockSite != null)) {
-			var screenSize = dockHost.DockSite.SizeToScreen(dockHost.GetFloatingSize());
+		else if (dockHost.IsFloating() && (dockHost.Parent != null) && (dockHost.DockSite != null)) {
+			var screenSize = dockHost.DockSite.SizeToScreen(dockHost.FloatingWindowSize);
 			var screenPoint = dockHost.DockSite.PointToScreen(new Point(point.X, point.Y));
 			var location = new PixelPoint(screenPoint.X + screenSize.Width / 2, screenPoint.Y - 10);
 
-			dockHost.SetFloatingLocation(new Point(location.X, location.Y));
+			dockHost.FloatingWindowLocation = new Point(location.X, location.Y);
 			dockHost.SetDragOffset(point);
 		}
 
@@ -171,7 +171,7 @@ public partial class DockSite : TemplatedControl, IDockTarget, IDockSiteCore
 
 	internal void RemoveDockHost(DockHost dockHost) {
 		if (dockHosts2.Contains(dockHost)) {
-			var layout = dockHost.GetLayout();
+			var layout = dockHost.MdiHost;
 			layout?.DetachFromPrimaryDockHost();
 
 			dockHosts2.Remove(dockHost);

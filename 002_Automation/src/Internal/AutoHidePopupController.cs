@@ -29,7 +29,7 @@ internal class AutoHidePopupController
             dockHost.CloseAutoHidePopup(false, false);
             return;
         }
-        if (dockHost.AutoHidePopupToolWindow != pendingToolWindow && !dockHost.slj())
+        if (dockHost.AutoHidePopupToolWindow != pendingToolWindow && !dockHost.IsAutoHidePopupActive())
         {
             dockHost.CloseAutoHidePopup(false, false);
         }
@@ -110,7 +110,7 @@ internal class AutoHidePopupController
         {
             return;
         }
-        if (!dockHost.slj())
+        if (!dockHost.IsAutoHidePopupActive())
         {
             StartCloseTimer();
         }
@@ -143,7 +143,7 @@ internal class AutoHidePopupController
         isPinned = false;
         pendingToolWindow = null;
         StopOpenTimer();
-        if (!dockHost.IsAutoHidePopupOpen || dockHost.DockSite == null || dockHost.slj())
+        if (!dockHost.IsAutoHidePopupOpen || dockHost.DockSite == null || dockHost.IsAutoHidePopupActive())
         {
             return;
         }

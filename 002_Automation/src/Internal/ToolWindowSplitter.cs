@@ -51,11 +51,11 @@ internal class ToolWindowSplitter : SplitterDragHandlerBase
 		Size hostSize = GetHostElement().Bounds.Size;
 		Rect splitterBounds = splitter.GetBounds();
 		DockingWindow selectedWindow = container.SelectedWindow;
-		Size minSize = selectedWindow?.ContainerMinSizeResolved ?? container.TAW();
+		Size minSize = selectedWindow?.ContainerMinSizeResolved ?? container.GetMinSize();
 		Size maxSize;
 		if (selectedWindow == null)
 		{
-			maxSize = container.CAx();
+			maxSize = container.GetMaxSize();
 		}
 		else
 		{
@@ -99,7 +99,7 @@ internal class ToolWindowSplitter : SplitterDragHandlerBase
 		Splitter splitter = GetSplitter();
 		double splitterExtent = splitter.GetSizeExtent(splitter.GetBounds());
 		double extent = Math.Max(0.0, GetOriginalExtent() + delta);
-		container.pvN(splitter.CreateSize(extent, splitter.GetSizeAscent(container.jvs())));
+		container.SetDockedSize(splitter.CreateSize(extent, splitter.GetSizeAscent(container.GetDockedSize())));
 		Layoutable layoutable = container.Parent as Layoutable;
 		if (layoutable == null)
 		{
@@ -134,7 +134,7 @@ internal class ToolWindowSplitter : SplitterDragHandlerBase
 
 	public override Control GetHostElement()
 	{
-		Control hostElement = dockHost.sl8();
+		Control hostElement = dockHost.GetLayoutRoot();
 		return hostElement ?? dockHost;
 	}
 }

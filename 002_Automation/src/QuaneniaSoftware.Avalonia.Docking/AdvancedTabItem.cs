@@ -22,6 +22,7 @@ namespace QuaneniaSoftware.UI.Avalonia.Controls.Docking
 	using QuaneniaSoftware.UI.Avalonia.Controls.Docking.Primitives;
 	using QuaneniaSoftware.UI.Avalonia.Input;
 	using QuaneniaSoftware.Logging;
+	using QuaneniaSoftware.UI.Avalonia.Animation;
 	using ICommand = System.Windows.Input.ICommand;
 
 	/// <summary>
@@ -299,6 +300,12 @@ namespace QuaneniaSoftware.UI.Avalonia.Controls.Docking
 			this.UpdateCloseButton();
 			this.UpdateToggleLayoutKindButton();
 		}
+
+		/// <summary>
+		/// Fades the tab item in after it was added.
+		/// </summary>
+		private void PlayLoadAnimation() =>
+			ControlAnimator.RunFadeAnimation(this, AnimationSettings.Instance.StandardEnterDuration, true, false, false, 0d, 1d);
 
 		private void UpdateLoadOpacity()
 		{

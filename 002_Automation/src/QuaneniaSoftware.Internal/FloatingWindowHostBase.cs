@@ -66,10 +66,10 @@ namespace QuaneniaSoftware.Internal {
 
 			this.SetSizeSynced(true);
 
-			form.Width = owner.GetPreferredWindowSize().Width.ClampToRange(form.MinWidth, form.MaxWidth);
-			form.Height = owner.GetPreferredWindowSize().Height.ClampToRange(form.MinHeight, form.MaxHeight);
+			form.Width = owner.FloatingWindowSize.Width.ClampToRange(form.MinWidth, form.MaxWidth);
+			form.Height = owner.FloatingWindowSize.Height.ClampToRange(form.MinHeight, form.MaxHeight);
 
-			var preferredLocation = owner.GetPreferredWindowLocation();
+			var preferredLocation = owner.FloatingWindowLocation;
 			if (preferredLocation != null) {
 				var pixelPoint = new PixelPoint((int)preferredLocation.Value.X.Round(), (int)preferredLocation.Value.Y.Round());
 				form.WindowStartupLocation = WindowStartupLocation.Manual;
@@ -116,7 +116,7 @@ namespace QuaneniaSoftware.Internal {
 				_isClosing = true;
 
 				// Raise cancel events
-				e.Cancel = !dockHost.Close(dockHost.GetIsDetachedWindowKind());
+				e.Cancel = !dockHost.Close(dockHost.HasDeferredContent());
 			}
 			finally { _isClosing = false; }
 		}
@@ -157,17 +157,17 @@ namespace QuaneniaSoftware.Internal {
 			var newSize = e.NewSize;
 			var dockedElement = dockHost.Child as DockedElement;
 			if (dockedElement != null) {
-				var actualSize = dockHost.GetPreferredWindowSize();
+				var actualSize = dockHost.FloatingWindowSize;
 				if (!actualSize.Width.IsCloseTo(newSize.Width))
 					dockedElement.DockedSize = new Size(newSize.Width, dockedElement.DockedSize.Height);
 
-				actualSize = dockHost.GetPreferredWindowSize();
+				actualSize = dockHost.FloatingWindowSize;
 				if (!actualSize.Height.IsCloseTo(newSize.Height))
 					dockedElement.DockedSize = new Size(dockedElement.DockedSize.Width, newSize.Height);
 			}
 
 			if (form.WindowState == WindowState.Normal)
-				dockHost.SetPreferredWindowSize(newSize);
+				dockHost.FloatingWindowSize = newSize;
 		}
 
 		private void Form_StateChanged(object? sender, EventArgs e) {
@@ -179,14 +179,14 @@ namespace QuaneniaSoftware.Internal {
 			if (dockHost == null)
 				return;
 
-			dockHost.OnWindowStateChanged(form.WindowState);
+			dockHost.FloatingWindowState = form.WindowState;
 			this.OnWindowStateChanged();
 		}
 
 		private void UpdatePreferredLocation() {
 			var dockHost = this.DockHost;
 			if (dockHost != null)
-				dockHost.SetPreferredWindowLocation(new Point(this.GetWindowPosition().X, this.GetWindowPosition().Y));
+				dockHost.FloatingWindowLocation = new Point(this.GetWindowPosition().X, this.GetWindowPosition().Y);
 		}
 
 		private void SetSite(FloatingWindowDragController? value) => _site = value;
@@ -211,7 +211,7 @@ namespace QuaneniaSoftware.Internal {
 			if (site == null)
 				return;
 
-			var size = dockHost.GetPreferredWindowSize();
+			var size = dockHost.FloatingWindowSize;
 			var args = new FloatingWindowOpeningEventArgs(dockHost) { Size = size };
 			site.RaiseFloatingWindowOpening(args);
 
@@ -286,11 +286,11 @@ namespace QuaneniaSoftware.Internal {
 
 			if (!isDirectDrag) {
 				var dockHost = this.DockHost;
-				var offset = dockHost != null ? dockHost.GetTranslationOffset() : (Vector?)null;
+				var offset = dockHost != null ? dockHost.GetDragOffset() : (Vector?)null;
 				if (offset.HasValue) {
 					var translation = offset.GetValueOrDefault();
 					if (translation != Vector.Zero) {
-						this.DockHost.SetTranslationOffset(Vector.Zero);
+						this.DockHost.SetDragOffset(Vector.Zero);
 						form.MoveBy(form.VectorToScreen(-translation));
 					}
 				}
@@ -484,11 +484,11 @@ namespace QuaneniaSoftware.Internal {
 			if (dockHost == null)
 				return;
 
-			if (!dockHost.GetIsDetachedWindowKind())
+			if (!dockHost.HasDeferredContent())
 				return;
 
-			dockHost.SetFloatingWindowHost(null);
-			dockHost.PreventFocus = null;
+			dockHost.SetDeferredContent(null);
+			dockHost.DeferredContentFactory = null;
 
 			// Close it!
 			dockHost.Close(true);

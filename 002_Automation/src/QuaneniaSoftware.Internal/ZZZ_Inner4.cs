@@ -76,24 +76,24 @@ namespace QuaneniaSoftware.Internal
 
 				if (dockHost != null)
 				{
-					dockHost.sPM(OnDockHostAttachedChanged);
-					dockHost.IPC(OnDockHostGuideDocked);
-					dockHost.oP2 -= new System.EventHandler<PointerSourceEventArgs>(OnDockHostDockSiteChanged);
-					dockHost.TP5(OnDockHostActivated);
-					dockHost.vP1(OnDockHostLocationChanged);
-					dockHost.JP9(OnDockHostClosed);
+					dockHost.CanCloseChanged -= OnDockHostAttachedChanged;
+					dockHost.Closed -= OnDockHostGuideDocked;
+					dockHost.DragStarting -= new System.EventHandler<PointerSourceEventArgs>(OnDockHostDockSiteChanged);
+					dockHost.ChromeChanged -= OnDockHostActivated;
+					dockHost.FloatingWindowStateChanged -= OnDockHostLocationChanged;
+					dockHost.SizeConstraintsChanged -= OnDockHostClosed;
 				}
 
 				dockHost = value;
 
 				if (dockHost != null)
 				{
-					dockHost.QPB(OnDockHostAttachedChanged);
-					dockHost.LPQ(OnDockHostGuideDocked);
-					dockHost.oP2 += new System.EventHandler<PointerSourceEventArgs>(OnDockHostDockSiteChanged);
-					dockHost.YP0(OnDockHostActivated);
-					dockHost.LPf(OnDockHostLocationChanged);
-					dockHost.wPw(OnDockHostClosed);
+					dockHost.CanCloseChanged += OnDockHostAttachedChanged;
+					dockHost.Closed += OnDockHostGuideDocked;
+					dockHost.DragStarting += new System.EventHandler<PointerSourceEventArgs>(OnDockHostDockSiteChanged);
+					dockHost.ChromeChanged += OnDockHostActivated;
+					dockHost.FloatingWindowStateChanged += OnDockHostLocationChanged;
+					dockHost.SizeConstraintsChanged += OnDockHostClosed;
 				}
 			}
 		}

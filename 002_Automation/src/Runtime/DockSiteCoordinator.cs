@@ -50,8 +50,8 @@ internal class DockSiteCoordinator {
 		};
 
 		// Insert next to an open document
-		if (targetWindow != null && targetWindow.IsCurrentlyOpen && targetWindow.IOj is TabbedMdiContainer mdiContainer) {
-			window.ContainerDockedSize = mdiContainer.cAv();
+		if (targetWindow != null && targetWindow.IsCurrentlyOpen && targetWindow.Container is TabbedMdiContainer mdiContainer) {
+			window.ContainerDockedSize = mdiContainer.GetCurrentDockedSize();
 
 			// Determine the index to insert at
 			if (index == 0 && !this.dockSite.AreNewTabsInsertedBeforeExistingTabs)
@@ -61,7 +61,7 @@ internal class DockSiteCoordinator {
 			mdiContainer.Windows.Insert(index, window);
 
 			DockHost? mdiDockHost = mdiContainer.DockHost;
-			this.RemoveBreadcrumbs(window.UniqueId, window.VOU(), mdiDockHost);
+			this.RemoveBreadcrumbs(window.UniqueId, window.State, mdiDockHost);
 			this.InvalidateDockHost(mdiDockHost);
 			return true;
 		}
@@ -79,11 +79,11 @@ internal class DockSiteCoordinator {
 			return false;
 
 		// Get the container
-		ToolWindowContainer? toolWindowContainer = targetToolWindow.Ja0;
+		ToolWindowContainer? toolWindowContainer = targetToolWindow.ParentContainer as ToolWindowContainer;
 		if (toolWindowContainer == null)
 			return false;
 
-		window.ContainerDockedSize = toolWindowContainer.cAv();
+		window.ContainerDockedSize = toolWindowContainer.GetCurrentDockedSize();
 
 		// Determine the index to insert at
 		if (index == 0 && !this.dockSite.AreNewTabsInsertedBeforeExistingTabs)
@@ -93,7 +93,7 @@ internal class DockSiteCoordinator {
 		toolWindowContainer.Windows.Insert(index, toolWindow);
 
 		DockHost? toolDockHost = toolWindowContainer.DockHost;
-		this.RemoveBreadcrumbs(window.UniqueId, window.VOU(), toolDockHost);
+		this.RemoveBreadcrumbs(window.UniqueId, window.State, toolDockHost);
 		this.InvalidateDockHost(toolDockHost);
 		return true;
 	}
@@ -105,12 +105,12 @@ internal class DockSiteCoordinator {
 		if (window == null)
 			return;
 
-		if (window.IOj is ContentNode contentNode) {
+		if (window.Container is ContentNode contentNode) {
 			// Bring a document to the front of its MDI host
 			contentNode.MdiHost?.BringToFront(window);
 		}
 		else if (window is ToolWindow toolWindow) {
-			ToolWindowContainer? container = toolWindow.Ja0;
+			ToolWindowContainer? container = toolWindow.ParentContainer as ToolWindowContainer;
 			if (container != null) {
 				DockHost? dockHost = container.DockHost;
 
@@ -120,7 +120,7 @@ internal class DockSiteCoordinator {
 
 				// Show the auto-hide popup for the tool window
 				if (container.State == DockingWindowState.AutoHide && dockHost != null && (!dockHost.IsAutoHidePopupOpen || dockHost.AutoHidePopupToolWindow != toolWindow))
-					dockHost.OnB(toolWindow);
+					dockHost.OpenAutoHidePopup(toolWindow);
 			}
 		}
 
@@ -163,7 +163,7 @@ internal class DockSiteCoordinator {
 					allowDocumentDestroy &= this.dockSite.AreDocumentWindowsDestroyedOnClose;
 
 					foreach (DockingWindow window in windowsToClose) {
-						window.SetCurrentValue(DockingWindow.NO7, closeReason);
+						window.SetCurrentValue(DockingWindow.CloseReasonProperty, closeReason);
 
 						// Activate another window and remove the window from its host
 						this.ActivateNextWindow(window, windowsToClose);
@@ -197,7 +197,7 @@ internal class DockSiteCoordinator {
 					// Windows were not closed...make them re-open
 					foreach (DockingWindow window in windowsToClose) {
 						if (!window.IsOpen)
-							window.uUT(true);
+							window.SetIsOpen(true);
 					}
 					return false;
 				}
@@ -218,14 +218,14 @@ internal class DockSiteCoordinator {
 				DockingWindow[] ignoredWindows = windowsToIgnore != null ? windowsToIgnore.ToArray() : Array.Empty<DockingWindow>();
 
 				// Find the most-recently activated window in the same dock host
-				IOrderedEnumerable<DockingWindow> candidates = NodeSearch.FindAllNodes<DockingWindow>(dockHost, w => w != window && !ignoredWindows.Contains(w) && w.VOU() != DockingWindowState.AutoHide)
+				IOrderedEnumerable<DockingWindow> candidates = NodeSearch.FindAllNodes<DockingWindow>(dockHost, w => w != window && !ignoredWindows.Contains(w) && w.State != DockingWindowState.AutoHide)
 					.Select(entry => entry.Node())
 					.OrderByDescending(w => w.LastActiveDateTime);
 				DockingWindow? windowToFocus = candidates.FirstOrDefault();
 
 				// Find the most-recently activated window anywhere in the dock site
 				if (windowToFocus == null) {
-					candidates = NodeSearch.FindAllNodes<DockingWindow>(this.dockSite, w => w != window && !ignoredWindows.Contains(w) && w.VOU() != DockingWindowState.AutoHide)
+					candidates = NodeSearch.FindAllNodes<DockingWindow>(this.dockSite, w => w != window && !ignoredWindows.Contains(w) && w.State != DockingWindowState.AutoHide)
 						.Select(entry => entry.Node())
 						.OrderByDescending(w => w.LastActiveDateTime);
 					windowToFocus = candidates.FirstOrDefault();
@@ -234,12 +234,12 @@ internal class DockSiteCoordinator {
 				if (windowToFocus != null) {
 					// When several windows share the same activation time, prefer one in the same container or the primary window
 					if (candidates.TakeWhile(w => w.LastActiveDateTime == windowToFocus.LastActiveDateTime).ToArray().Length > 1) {
-						IEnumerable<DockingWindow> sameContainerWindows = candidates.Where(w => w.IOj == window.IOj);
+						IEnumerable<DockingWindow> sameContainerWindows = candidates.Where(w => w.Container == window.Container);
 						if (sameContainerWindows.Any()) {
 							windowToFocus = sameContainerWindows.FirstOrDefault();
 						}
 						else {
-							DockHostLayout? layout = dockHost.Mlr() ?? this.dockSite.PrimaryDockHost?.Mlr();
+							DockHostLayout? layout = dockHost.MdiHost ?? this.dockSite.PrimaryDockHost?.MdiHost;
 							if (layout != null) {
 								DockingWindow? primaryWindow = layout.PrimaryWindow;
 								if (primaryWindow != null && candidates.Contains(primaryWindow))
@@ -253,7 +253,7 @@ internal class DockSiteCoordinator {
 				}
 
 				// No other window is available, so focus a dock host
-				if (dockHost.wPX() && !candidates.Any() && this.dockSite.PrimaryDockHost != null)
+				if (dockHost.IsFloating() && !candidates.Any() && this.dockSite.PrimaryDockHost != null)
 					dockHost = this.dockSite.PrimaryDockHost;
 				dockHost.Focus();
 			}
@@ -312,7 +312,7 @@ internal class DockSiteCoordinator {
 		DockHost? dockHost = target as DockHost;
 		if (dockHost == null) {
 			// Get the element that is the target, or that contains the target window
-			DockedElement? targetElement = target as DockedElement ?? (target as DockingWindow)?.IOj as DockedElement;
+			DockedElement? targetElement = target as DockedElement ?? (target as DockingWindow)?.Container as DockedElement;
 			if (targetElement != null) {
 				dockHost = targetElement.DockHost;
 				if (dockHost != null) {
@@ -320,10 +320,10 @@ internal class DockSiteCoordinator {
 					if (isMdiTarget) {
 						// Move all windows of the node into a new tabbed MDI container
 						TabbedMdiContainer newMdiContainer = this.dockSite.CreateTabbedContainerFor(dockHost);
-						Size dockedSize = node is DockedElement element ? element.DockedSize : newMdiContainer.cAv();
+						Size dockedSize = node is DockedElement element ? element.DockedSize : newMdiContainer.GetCurrentDockedSize();
 						foreach (DockingWindow window in NodeSearch.FindAllNodes<DockingWindow>(node, null).Select(entry => entry.Node()).ToArray()) {
 							if (window != null) {
-								if (window.IOj?.RemoveWindow(window) ?? false) {
+								if (window.Container?.RemoveWindow(window) ?? false) {
 									window.ContainerDockedSize = dockedSize;
 									newMdiContainer.Windows.Add(window);
 								}
@@ -333,7 +333,7 @@ internal class DockSiteCoordinator {
 					}
 
 					// Check for the target being within a split container
-					Tuple<SplitContainer, Control>? location = SplitContainer.pka(targetElement as Control);
+					Tuple<SplitContainer, Control>? location = SplitContainer.GetSplitContainerAndHostControl(targetElement as Control);
 					if (location != null) {
 						SplitContainer? splitContainer = location.Item1;
 						if (splitContainer != null) {
@@ -349,7 +349,7 @@ internal class DockSiteCoordinator {
 										(splitContainer.Orientation == Orientation.Vertical && (side == Dock.Left || side == Dock.Right))) {
 									// Create a new split container and nest the existing sibling within it
 									SplitContainer newSplitContainer = DockSite.CreateSplitContainer(dockHost, side == Dock.Left || side == Dock.Right ? Orientation.Horizontal : Orientation.Vertical);
-									splitContainer.nkF(childIndex, newSplitContainer);
+									splitContainer.ReplaceChild(childIndex, newSplitContainer);
 									newSplitContainer.Children.Add(oldSiblingChild);
 									newSplitContainer.ApplyTemplate();
 									splitContainer = newSplitContainer;
@@ -360,7 +360,7 @@ internal class DockSiteCoordinator {
 								if (side == Dock.Right || side == Dock.Bottom)
 									childIndex++;
 
-								splitContainer.ekv(childIndex, control);
+								splitContainer.InsertChild(childIndex, control);
 								inserted = true;
 							}
 						}
@@ -388,7 +388,7 @@ internal class DockSiteCoordinator {
 									int childIndex = 0;
 									if (side == Dock.Right || side == Dock.Bottom)
 										childIndex++;
-									newSplitContainer.ekv(childIndex, control);
+									newSplitContainer.InsertChild(childIndex, control);
 
 									newSplitContainer.ApplyTemplate();
 								}
@@ -419,11 +419,11 @@ internal class DockSiteCoordinator {
 				// Create a new split container and nest the host's existing child within it
 				SplitContainer newSplitContainer = DockSite.CreateSplitContainer(dockHost, side == Dock.Left || side == Dock.Right ? Orientation.Horizontal : Orientation.Vertical);
 				try {
-					dockHost.blg(true);
+					dockHost.SetSuppressDockHostReset(true);
 					dockHost.Child = newSplitContainer;
 				}
 				finally {
-					dockHost.blg(false);
+					dockHost.SetSuppressDockHostReset(false);
 				}
 
 				if (hostChild != null)
@@ -438,7 +438,7 @@ internal class DockSiteCoordinator {
 					Dock.Left or Dock.Top => 0,
 					_ => rootSplitContainer.Children.Count
 				};
-				rootSplitContainer.ekv(childIndex, control);
+				rootSplitContainer.InsertChild(childIndex, control);
 			}
 		}
 	}
@@ -482,7 +482,7 @@ internal class DockSiteCoordinator {
 	/// <param name="dockHost">The dock host.</param>
 	private static void PrepareDockHost(DockHost? dockHost) {
 		if (dockHost != null)
-			dockHost.ln2(true);
+			dockHost.EnsureFloatingWindowRestored(true);
 	}
 
 	/// <summary>Floats the specified windows in a new floating dock host.</summary>
@@ -537,7 +537,7 @@ internal class DockSiteCoordinator {
 
 					// Use the size based on the docked size of the primary window
 					if (!floatingSize.HasValue)
-						floatingSize = primaryWindow.QOP();
+						floatingSize = primaryWindow.GetDefaultFloatingSize();
 
 					if (asToolWindows) {
 						const double borderThickness = 1;
@@ -547,11 +547,11 @@ internal class DockSiteCoordinator {
 
 				// Create the new floating dock host
 				DockHost newFloatingDockHost = this.dockSite.AddDockHost();
-				newFloatingDockHost.alW(floatingSize.Value);
+				newFloatingDockHost.FloatingWindowSize = floatingSize.Value;
 
 				// Check for an explicit placement position
 				if (location.HasValue)
-					newFloatingDockHost.jla(location.Value);
+					newFloatingDockHost.FloatingWindowLocation = location.Value;
 				this.InvalidateDockHost(newFloatingDockHost);
 
 				DockRequest floatingWindow = this.dockSite.ResolveDropTarget(newFloatingDockHost, null, default, false);
@@ -563,7 +563,7 @@ internal class DockSiteCoordinator {
 					foreach (DockingWindow window in windowsToFloat) {
 						this.DetachWindow(window);
 						toolWindowContainer.Windows.Add(window);
-						this.RemoveBreadcrumbs(window.UniqueId, window.VOU(), newFloatingDockHost);
+						this.RemoveBreadcrumbs(window.UniqueId, window.State, newFloatingDockHost);
 					}
 				}
 				else {
@@ -588,13 +588,13 @@ internal class DockSiteCoordinator {
 					foreach (DockingWindow window in windowsToFloat) {
 						this.DetachWindow(window);
 						mdiContainer.Windows.Add(window);
-						this.RemoveBreadcrumbs(window.UniqueId, window.VOU(), newFloatingDockHost);
+						this.RemoveBreadcrumbs(window.UniqueId, window.State, newFloatingDockHost);
 					}
 				}
 
 				// Update the size mode so the window actually appears
 				bool sizeToContent = !size.HasValue && primaryWindow.SizeToContentModes.HasFlag(SizeToContentModes.Floating);
-				floatingWindow.hRR(true, true, sizeToContent);
+				floatingWindow.ApplyState(true, true, sizeToContent);
 
 				// Successfully created floating window
 				return true;
@@ -623,10 +623,10 @@ internal class DockSiteCoordinator {
 
 		// Locate the split container of the proper orientation
 		SplitContainer? splitContainer = dockHost.Child as SplitContainer;
-		if (splitContainer != null && splitContainer.tkm()) {
+		if (splitContainer != null && ((DockedElement)splitContainer).ContainsWorkspace) {
 			Orientation orientation = side == Dock.Left || side == Dock.Right ? Orientation.Horizontal : Orientation.Vertical;
 			if (splitContainer.Orientation != orientation)
-				splitContainer = splitContainer.Children.OfType<SplitContainer>().FirstOrDefault(x => x.Orientation == orientation && x.tkm());
+				splitContainer = splitContainer.Children.OfType<SplitContainer>().FirstOrDefault(x => x.Orientation == orientation && ((DockedElement)x).ContainsWorkspace);
 		}
 		if (splitContainer == null)
 			return result;
@@ -662,7 +662,7 @@ internal class DockSiteCoordinator {
 		if (dockHost == null)
 			yield break;
 
-		IDockSiteCore root = dockHost.bPc() ? dockHost.ePu() ?? dockHost : dockHost;
+		IDockSiteCore root = dockHost.HasDeferredContent() ? dockHost.GetDeferredContent() ?? dockHost : dockHost;
 		if (root is DockingWindow rootWindow) {
 			yield return rootWindow.UniqueId;
 			yield break;
@@ -693,7 +693,7 @@ internal class DockSiteCoordinator {
 			return;
 
 		this.dirtyTitleDockHosts.Add(dockHost);
-		dockHost.wPY(true);
+		dockHost.SetIsInvalidated(true);
 	}
 
 	/// <summary>Records the state of the specified window before it is changed.</summary>
@@ -722,15 +722,15 @@ internal class DockSiteCoordinator {
 		if (window == null)
 			return;
 
-		DockingWindowState targetState = state ?? window.VOU();
+		DockingWindowState targetState = state ?? window.State;
 		DockHost? targetDockHost = target as DockHost;
 
 		if (window.IsCurrentlyOpen) {
 			// Stay in the current dock host when only the state changes
-			if (targetDockHost == null && window.VOU() != targetState) {
+			if (targetDockHost == null && window.State != targetState) {
 				DockHost? currentDockHost = window.DockHost;
 				if (currentDockHost != null) {
-					if (targetState == DockingWindowState.Document && currentDockHost.Mlr() == null)
+					if (targetState == DockingWindowState.Document && currentDockHost.MdiHost == null)
 						targetDockHost = this.dockSite.PrimaryDockHost;
 					else
 						targetDockHost = currentDockHost;
@@ -759,7 +759,7 @@ internal class DockSiteCoordinator {
 	/// <param name="containers">The containers.</param>
 	private static void RemoveEmptyAutoHideContainers(Collection<ToolWindowContainer> containers) {
 		for (int index = containers.Count - 1; index >= 0; index--) {
-			if (!containers[index].EAl())
+			if (!containers[index].HasWindowsOrBreadcrumbs())
 				containers.RemoveAt(index);
 		}
 	}
@@ -798,11 +798,11 @@ internal class DockSiteCoordinator {
 						}
 
 						try {
-							splitContainer.Qku(true);
+							splitContainer.SetSuppressDockHostReset(true);
 							splitContainer.Children.RemoveAt(0);
 						}
 						finally {
-							splitContainer.Qku(false);
+							splitContainer.SetSuppressDockHostReset(false);
 						}
 						dockHost.Child = child;
 					}
@@ -811,7 +811,7 @@ internal class DockSiteCoordinator {
 
 			case ToolWindowContainer toolWindowContainer:
 				// Remove an empty tool window container
-				if (!toolWindowContainer.EAl())
+				if (!toolWindowContainer.HasWindowsOrBreadcrumbs())
 					dockHost.Child = null;
 				break;
 
@@ -850,18 +850,18 @@ internal class DockSiteCoordinator {
 					}
 
 					try {
-						splitContainer.Qku(true);
+						splitContainer.SetSuppressDockHostReset(true);
 						splitContainer.Children.RemoveAt(index);
 					}
 					finally {
-						splitContainer.Qku(false);
+						splitContainer.SetSuppressDockHostReset(false);
 					}
 					try {
-						childSplitContainer.Qku(true);
+						childSplitContainer.SetSuppressDockHostReset(true);
 						childSplitContainer.Children.RemoveAt(0);
 					}
 					finally {
-						childSplitContainer.Qku(false);
+						childSplitContainer.SetSuppressDockHostReset(false);
 					}
 					splitContainer.Children.Insert(index, onlyChild);
 				}
@@ -869,20 +869,20 @@ internal class DockSiteCoordinator {
 					// Move the children of a nested split container with the same orientation up a level
 					Control[] children = childSplitContainer.Children.ToArray();
 					try {
-						splitContainer.Qku(true);
+						splitContainer.SetSuppressDockHostReset(true);
 						splitContainer.Children.RemoveAt(index);
 					}
 					finally {
-						splitContainer.Qku(false);
+						splitContainer.SetSuppressDockHostReset(false);
 					}
 
 					foreach (Control nestedChild in children) {
 						try {
-							childSplitContainer.Qku(true);
+							childSplitContainer.SetSuppressDockHostReset(true);
 							childSplitContainer.Children.Remove(nestedChild);
 						}
 						finally {
-							childSplitContainer.Qku(false);
+							childSplitContainer.SetSuppressDockHostReset(false);
 						}
 						splitContainer.Children.Insert(index++, nestedChild);
 					}
@@ -890,12 +890,12 @@ internal class DockSiteCoordinator {
 			}
 			else if (child is ToolWindowContainer toolWindowContainer) {
 				// Remove an empty tool window container
-				if (!toolWindowContainer.EAl())
+				if (!toolWindowContainer.HasWindowsOrBreadcrumbs())
 					splitContainer.Children.RemoveAt(index);
 			}
 			else if (child is TabbedMdiContainer tabbedMdiContainer) {
 				// Remove an empty tabbed MDI container
-				if (!tabbedMdiContainer.EAl())
+				if (!tabbedMdiContainer.HasWindowsOrBreadcrumbs())
 					splitContainer.Children.RemoveAt(index);
 			}
 			else if (child is Workspace workspace) {
@@ -913,7 +913,7 @@ internal class DockSiteCoordinator {
 		SplitContainer? splitContainer = mdiHost.Child as SplitContainer;
 		if (splitContainer == null) {
 			// Remove an empty tabbed MDI container
-			if (mdiHost.Child is TabbedMdiContainer tabbedMdiContainer && !tabbedMdiContainer.EAl())
+			if (mdiHost.Child is TabbedMdiContainer tabbedMdiContainer && !tabbedMdiContainer.HasWindowsOrBreadcrumbs())
 				mdiHost.Child = null;
 			return;
 		}
@@ -934,9 +934,9 @@ internal class DockSiteCoordinator {
 					element.DockedSize = new Size(element.DockedSize.Width, splitContainer.Bounds.Height);
 			}
 
-			splitContainer.Qku(true);
+			splitContainer.SetSuppressDockHostReset(true);
 			splitContainer.Children.RemoveAt(0);
-			splitContainer.Qku(false);
+			splitContainer.SetSuppressDockHostReset(false);
 			mdiHost.Child = child;
 		}
 	}
@@ -976,7 +976,7 @@ internal class DockSiteCoordinator {
 	/// <summary>Raises the state changed event for the windows whose state changed.</summary>
 	private void RaiseStateChanges() {
 		DockingWindow[] windows = this.windowSnapshots
-			.Where(pair => pair.Key.VOU() != pair.Value.GetState())
+			.Where(pair => pair.Key.State != pair.Value.GetState())
 			.Select(pair => pair.Key)
 			.ToArray();
 		if (windows.Length != 0)
@@ -1007,7 +1007,7 @@ internal class DockSiteCoordinator {
 	private void RemoveBreadcrumbs(Guid uniqueId, DockingWindowState? state, DockHost? dockHost) {
 		IList<NodeEntry<WindowBreadcrumb>> entries;
 		if (dockHost != null) {
-			if (dockHost.KPO())
+			if (dockHost.IsPrimary)
 				entries = NodeSearch.FindAllNodes<WindowBreadcrumb>(dockHost, b => b.UniqueId == uniqueId);
 			else
 				entries = NodeSearch.FindAllNodesInRoots<WindowBreadcrumb>(this.dockSite.FloatingDockHosts, b => b.UniqueId == uniqueId);
@@ -1035,11 +1035,11 @@ internal class DockSiteCoordinator {
 		DockHost? dockHost = window.DockHost;
 		this.InvalidateDockHost(dockHost);
 
-		switch (window.VOU()) {
+		switch (window.State) {
 			case DockingWindowState.Document: {
-					DockHostLayout? layout = (window.IOj as ContentNode)?.MdiHost;
+					DockHostLayout? layout = (window.Container as ContentNode)?.MdiHost;
 					if (layout != null) {
-						this.RemoveBreadcrumbs(window.UniqueId, window.VOU(), dockHost);
+						this.RemoveBreadcrumbs(window.UniqueId, window.State, dockHost);
 						layout.Remove(window, true);
 						if (layout is Layoutable layoutable)
 							layoutable.UpdateLayout();
@@ -1050,15 +1050,15 @@ internal class DockSiteCoordinator {
 			case DockingWindowState.Docked:
 			case DockingWindowState.AutoHide: {
 					if (window is ToolWindow toolWindow) {
-						this.RemoveBreadcrumbs(window.UniqueId, window.VOU(), dockHost);
+						this.RemoveBreadcrumbs(window.UniqueId, window.State, dockHost);
 
 						// Close the auto-hide popup of the window
-						if (window.VOU() == DockingWindowState.AutoHide && this.dockSite.AutoHidePopupToolWindow == window)
+						if (window.State == DockingWindowState.AutoHide && this.dockSite.AutoHidePopupToolWindow == window)
 							this.dockSite.CloseAutoHidePopups(true);
 
-						ToolWindowContainer? toolWindowContainer = toolWindow.Ja0;
+						ToolWindowContainer? toolWindowContainer = toolWindow.ParentContainer as ToolWindowContainer;
 						if (toolWindowContainer != null) {
-							toolWindowContainer.Vgs(toolWindow);
+							toolWindowContainer.LeaveDockingBreadcrumb(toolWindow);
 							toolWindowContainer.UpdateLayout();
 						}
 					}
@@ -1066,7 +1066,7 @@ internal class DockSiteCoordinator {
 				}
 		}
 
-		window.SetCurrentValue(DockingWindow.bOH, false);
+		window.SetCurrentValue(DockingWindow.IsOpenProperty, false);
 	}
 
 	/// <summary>Places the specified window at its default location.</summary>
@@ -1094,14 +1094,14 @@ internal class DockSiteCoordinator {
 		// Target the most-recently activated open window of the same group
 		string? windowGroupName = window.WindowGroupName;
 		if (!string.IsNullOrEmpty(windowGroupName)) {
-			eventArgs.Target = NodeSearch.FindAllNodes<DockingWindow>(this.dockSite, w => w != window && w.IsCurrentlyOpen && w.VOU() == state && w.WindowGroupName == windowGroupName)
+			eventArgs.Target = NodeSearch.FindAllNodes<DockingWindow>(this.dockSite, w => w != window && w.IsCurrentlyOpen && w.State == state && w.WindowGroupName == windowGroupName)
 				.OrderByDescending(entry => entry.Node().LastActiveDateTime)
 				.Select(entry => entry.Node())
 				.FirstOrDefault();
 		}
 
 		eventArgs.ShouldFloat = !hasTargetDockHost && window.IsFloating;
-		window.CUM(eventArgs);
+		window.OnDefaultLocationRequested(eventArgs);
 
 		// Clone the event args and raise the site's event
 		eventArgs = new DockingWindowDefaultLocationEventArgs(eventArgs.Window ?? window, eventArgs.State) {
@@ -1136,7 +1136,7 @@ internal class DockSiteCoordinator {
 		}
 
 		if (state == DockingWindowState.Document) {
-			DockHostLayout? layout = targetDockHost.Mlr() ?? this.dockSite.PrimaryDockHost?.Mlr();
+			DockHostLayout? layout = targetDockHost.MdiHost ?? this.dockSite.PrimaryDockHost?.MdiHost;
 			if (layout != null) {
 				PrepareDockHost(layout.DockHost);
 				if (layout.RestoreToDefaultLocation(window)) {
@@ -1153,7 +1153,7 @@ internal class DockSiteCoordinator {
 
 			if (state == DockingWindowState.AutoHide) {
 				// Add to a new auto-hide container
-				ToolWindowContainerCollection? autoHideContainers = targetDockHost.cnF(dockSide);
+				ToolWindowContainerCollection? autoHideContainers = targetDockHost.GetAutoHideContainers(dockSide);
 				if (autoHideContainers != null) {
 					ToolWindowContainer autoHideContainer = this.dockSite.CreateToolContainerFor(targetDockHost);
 					autoHideContainer.State = DockingWindowState.AutoHide;
@@ -1203,26 +1203,26 @@ internal class DockSiteCoordinator {
 						DockHost? containerDockHost = toolWindowContainer.DockHost;
 						this.InvalidateDockHost(containerDockHost);
 
-						if (!restored && window is ToolWindow toolWindow && (!side.HasValue || state != DockingWindowState.AutoHide || toolWindowContainer.evt() == side)) {
-							restored = toolWindowContainer.pg9(entry.Node(), toolWindow);
+						if (!restored && window is ToolWindow toolWindow && (!side.HasValue || state != DockingWindowState.AutoHide || toolWindowContainer.GetAutoHideSide() == side)) {
+							restored = toolWindowContainer.ReplaceBreadcrumb(entry.Node(), toolWindow);
 							PrepareDockHost(containerDockHost);
 							continue;
 						}
 
 						// Remove other breadcrumbs
-						if (state != DockingWindowState.Docked || containerDockHost == null || containerDockHost.wPX())
-							toolWindowContainer.mgw(entry.Node());
+						if (state != DockingWindowState.Docked || containerDockHost == null || containerDockHost.IsFloating())
+							toolWindowContainer.RemoveBreadcrumb(entry.Node());
 					}
 				}
 				else if (state == DockingWindowState.Document && entry.ParentNode() is TabbedMdiContainer mdiContainer) {
 					DockHost? mdiDockHost = mdiContainer.DockHost;
 					if (!restored && mdiDockHost != null) {
 						this.InvalidateDockHost(mdiDockHost);
-						restored = mdiContainer.pg9(entry.Node(), window);
+						restored = mdiContainer.ReplaceBreadcrumb(entry.Node(), window);
 						PrepareDockHost(mdiDockHost);
 					}
 					else
-						mdiContainer.mgw(entry.Node());
+						mdiContainer.RemoveBreadcrumb(entry.Node());
 				}
 			}
 		}
@@ -1233,20 +1233,20 @@ internal class DockSiteCoordinator {
 	/// <summary>Updates the dock hosts that were invalidated during the operation.</summary>
 	private void UpdateInvalidatedDockHosts() {
 		foreach (DockHost dockHost in this.dirtyTitleDockHosts) {
-			dockHost.wPY(false);
-			if (!dockHost.jnN())
-				dockHost.Rns();
+			dockHost.SetIsInvalidated(false);
+			if (!dockHost.GetIsLayoutSuspended())
+				dockHost.RefreshLayout();
 
-			DockHostLayout? layout = dockHost.Mlr();
+			DockHostLayout? layout = dockHost.MdiHost;
 			if (layout != null)
 				layout.NotifyDockHostInvalidated();
 
-			if (!dockHost.bPc())
-				dockHost.AnZ();
+			if (!dockHost.HasDeferredContent())
+				dockHost.CloseIfEmpty();
 
-			dockHost.Dn9();
-			if (dockHost.bPK())
-				dockHost.YnR(true);
+			dockHost.UpdateTitle();
+			if (dockHost.IsHidden)
+				dockHost.ShowWindow(true);
 		}
 
 		this.dirtyTitleDockHosts.Clear();
@@ -1259,7 +1259,7 @@ internal class DockSiteCoordinator {
 			window.UpdateCanAttachResolved();
 			window.UpdateCanDockResolved();
 			window.UpdateCanDragTabResolved();
-			window.eUj();
+			window.EnsureDepSynced();
 
 			// A closed window cannot be active
 			if (!window.IsCurrentlyOpen && window.IsActive)
@@ -1273,7 +1273,7 @@ internal class DockSiteCoordinator {
 		if (activeWindow == null || this.dockSite.PrimaryDocument == activeWindow)
 			return;
 
-		if (!activeWindow.IsCurrentlyOpen || activeWindow.VOU() != DockingWindowState.Document)
+		if (!activeWindow.IsCurrentlyOpen || activeWindow.State != DockingWindowState.Document)
 			return;
 
 		this.dockSite.PrimaryDocument = activeWindow;
@@ -1290,7 +1290,7 @@ internal class DockSiteCoordinator {
 
 		bool wasOpen = window.IsCurrentlyOpen;
 		if (wasOpen) {
-			if (window.DockHost?.bPK() ?? false)
+			if (window.DockHost?.IsHidden ?? false)
 				PrepareDockHost(window.DockHost);
 		}
 		else {
@@ -1337,8 +1337,8 @@ internal class DockSiteCoordinator {
 		int index = 0;
 		foreach (ToolWindow toolWindow in toolWindows) {
 			// Skip windows already auto-hidden at the side
-			ToolWindowContainer? container = toolWindow.Ja0;
-			if (container != null && container.evt() == autoHideSide)
+			ToolWindowContainer? container = toolWindow.ParentContainer as ToolWindowContainer;
+			if (container != null && container.GetAutoHideSide() == autoHideSide)
 				continue;
 
 			if (toolWindow.IsActive)
@@ -1375,8 +1375,8 @@ internal class DockSiteCoordinator {
 			return;
 
 		// Skip a window already auto-hidden at the side
-		ToolWindowContainer? container = window.Ja0;
-		if (container != null && container.evt() == autoHideSide)
+		ToolWindowContainer? container = window.ParentContainer as ToolWindowContainer;
+		if (container != null && container.GetAutoHideSide() == autoHideSide)
 			return;
 
 		this.TakeSnapshot(window);
@@ -1399,7 +1399,7 @@ internal class DockSiteCoordinator {
 	/// <summary>Moves all documents of each tabbed MDI host into a single tabbed MDI container.</summary>
 	public void ConsolidateTabbedDocuments() {
 		foreach (DockHost dockHost in this.dockSite.GetAllDockHosts()) {
-			if (dockHost?.Mlr() is not TabbedMdiHost mdiHost)
+			if (dockHost?.MdiHost is not TabbedMdiHost mdiHost)
 				continue;
 
 			DockingWindow[] documents = mdiHost.GetDocuments().OrderByDescending(w => w.LastActiveDateTime).ToArray();
@@ -1501,7 +1501,7 @@ internal class DockSiteCoordinator {
 
 			if (closedSuccessfully) {
 				// Move the focus out of an empty floating dock host
-				if (FocusHelper.GetFocusedElement(this.dockSite) is DockHost focusedDockHost && focusedDockHost.wPX() && focusedDockHost.IsEmpty) {
+				if (FocusHelper.GetFocusedElement(this.dockSite) is DockHost focusedDockHost && focusedDockHost.IsFloating() && focusedDockHost.IsEmpty) {
 					DockHost? primaryDockHost = this.dockSite.PrimaryDockHost;
 					if (primaryDockHost != null)
 						FocusHelper.IsElementFocused(primaryDockHost);
@@ -1559,7 +1559,7 @@ internal class DockSiteCoordinator {
 	[SuppressMessage("Microsoft.Maintainability", "CA1502:AvoidExcessiveComplexity")]
 	public bool TryDockHostContents(DockHost? dockHost, IDockTarget? target, Dock? side) {
 		if (dockHost != null && target != null) {
-			IDockSiteCore? content = dockHost.ePu();
+			IDockSiteCore? content = dockHost.GetDeferredContent();
 			if (content == null)
 				content = dockHost.Child as DockedElement;
 
@@ -1571,9 +1571,9 @@ internal class DockSiteCoordinator {
 						IEnumerable<DockingWindow> windows = entries.Select(entry => entry.Node());
 						this.TakeSnapshots(windows);
 
-						if (dockHost.bPc()) {
-							dockHost.OPT(null);
-							dockHost.xPj = null;
+						if (dockHost.HasDeferredContent()) {
+							dockHost.SetDeferredContent(null);
+							dockHost.DeferredContentFactory = null;
 						}
 
 						this.InvalidateDockHost(dockHost);
@@ -1600,7 +1600,7 @@ internal class DockSiteCoordinator {
 						DockingWindowState state = target.GetState(side);
 						Guid[] nodeIds = GetNodeIds(dockHost).ToArray();
 
-						if (content is ToolWindowContainer toolWindowContainer && !dockHost.bPc()) {
+						if (content is ToolWindowContainer toolWindowContainer && !dockHost.HasDeferredContent()) {
 							// Move the windows and breadcrumbs into a new tool window container
 							ToolWindowContainer newToolWindowContainer = this.dockSite.CreateToolContainerFor(targetDockHost);
 							foreach (IDockSiteCore child in ((IDockSiteCore)toolWindowContainer).ChildNodes.ToArray()) {
@@ -1608,25 +1608,25 @@ internal class DockSiteCoordinator {
 									this.TakeSnapshot(childWindow);
 									this.DetachWindow(childWindow);
 									newToolWindowContainer.Windows.Add(childWindow);
-									childWindow.eUj();
+									childWindow.EnsureDepSynced();
 								}
 								else if (child is WindowBreadcrumb breadcrumb) {
-									toolWindowContainer.mgw(breadcrumb);
-									newToolWindowContainer.Bgi(new WindowBreadcrumb(breadcrumb));
+									toolWindowContainer.RemoveBreadcrumb(breadcrumb);
+									newToolWindowContainer.AddBreadcrumb(new WindowBreadcrumb(breadcrumb));
 								}
 							}
 							content = newToolWindowContainer;
 						}
 						else {
-							dockHost.blg(true);
+							dockHost.SetSuppressDockHostReset(true);
 							dockHost.Child = null;
-							dockHost.blg(false);
+							dockHost.SetSuppressDockHostReset(false);
 
-							if (dockHost.bPc()) {
-								dockHost.OPT(null);
-								if (dockHost.xPj != null) {
-									content = dockHost.xPj.Invoke(this, targetDockHost, true);
-									dockHost.xPj = null;
+							if (dockHost.HasDeferredContent()) {
+								dockHost.SetDeferredContent(null);
+								if (dockHost.DeferredContentFactory != null) {
+									content = dockHost.DeferredContentFactory.Invoke(this, targetDockHost, true);
+									dockHost.DeferredContentFactory = null;
 								}
 							}
 						}
@@ -1695,10 +1695,10 @@ internal class DockSiteCoordinator {
 		DockingWindow? anchorWindow = null;
 		int index = 0;
 		foreach (DockingWindow window in windowsToPlace) {
-			if (window.IsCurrentlyOpen && window.VOU() == state) {
+			if (window.IsCurrentlyOpen && window.State == state) {
 				// Skip windows already in place
 				DockHost? currentDockHost = window.DockHost;
-				if ((currentDockHost == null || currentDockHost.KPO()) && (target == null || ReferenceEquals(window.IOj, target)))
+				if ((currentDockHost == null || currentDockHost.IsPrimary) && (target == null || ReferenceEquals(window.Container, target)))
 					continue;
 
 				if (target == null)
@@ -1706,7 +1706,7 @@ internal class DockSiteCoordinator {
 			}
 
 			if (anchorWindow == null) {
-				Dock? windowSide = (window as ToolWindow)?.Lab();
+				Dock? windowSide = (window as ToolWindow)?.GetPreferredSide();
 				this.PlaceWindow(window, target, state, windowSide, 0);
 				index = window.GetIndexInContainer() + 1;
 				anchorWindow = window;
@@ -1776,10 +1776,10 @@ internal class DockSiteCoordinator {
 			return;
 
 		bool wasOpen = window.IsCurrentlyOpen;
-		if (wasOpen && window.VOU() == state && target == null) {
+		if (wasOpen && window.State == state && target == null) {
 			// A window already in the state only moves out of a single-content floating dock host
 			DockHost? dockHost = window.DockHost;
-			if (dockHost == null || dockHost.KPO())
+			if (dockHost == null || dockHost.IsPrimary)
 				return;
 
 			DockLayoutKind layoutKind = dockHost.LayoutKind;
@@ -1799,7 +1799,7 @@ internal class DockSiteCoordinator {
 		if (wasActive)
 			this.BringToFront(window);
 
-		this.PlaceWindow(window, target, state, window.Lab(), 0);
+		this.PlaceWindow(window, target, state, window.GetPreferredSide(), 0);
 
 		if (!wasOpen)
 			this.dockSite.RaiseWindowsOpened(new SetterList<DockingWindow>(window));
@@ -1819,7 +1819,7 @@ internal class DockSiteCoordinator {
 			return;
 
 		foreach (NodeEntry<DockingWindowContainerBase> entry in entries)
-			entry.Node().og3();
+			entry.Node().ResetLayout();
 	}
 
 	/// <summary>Floats the specified document window.</summary>
@@ -1859,11 +1859,11 @@ internal class DockSiteCoordinator {
 			return;
 
 		// Show a single closed window in the floating dock host it was last in
-		if (!location.HasValue && !size.HasValue && !primaryWindow.IsCurrentlyOpen && primaryWindow.VOU() == DockingWindowState.Docked && windows.Count() == 1) {
+		if (!location.HasValue && !size.HasValue && !primaryWindow.IsCurrentlyOpen && primaryWindow.State == DockingWindowState.Docked && windows.Count() == 1) {
 			Guid uniqueId = primaryWindow.UniqueId;
 			foreach (NodeEntry<WindowBreadcrumb> entry in NodeSearch.FindAllNodes<WindowBreadcrumb>(this.dockSite, b => b.UniqueId == uniqueId)) {
 				if (entry.ParentNode() is BreadcrumbContainer container && container.State == DockingWindowState.Docked) {
-					if (container.DockHost?.wPX() ?? false) {
+					if (container.DockHost?.IsFloating() ?? false) {
 						this.MakeWindowVisible(primaryWindow);
 						return;
 					}
@@ -1906,8 +1906,8 @@ internal class DockSiteCoordinator {
 
 		// Create the floating dock host for the drag
 		DockHost floatingHost = this.dockSite.AddDockHost();
-		floatingHost.hlw(sourceDockHost);
-		floatingHost.YlN(toolWindowContainer.State);
+		floatingHost.DragSourceDockHost = sourceDockHost;
+		floatingHost.DragSourceState = toolWindowContainer.State;
 		this.InvalidateDockHost(floatingHost);
 		this.dockSite.ResolveDropTarget(floatingHost, toolWindowContainer, offset, isFloating);
 
@@ -1925,15 +1925,15 @@ internal class DockSiteCoordinator {
 					this.TakeSnapshot(window);
 					coordinator.DetachWindow(window);
 					if (onlyRemove && isFloating)
-						window.ContainerDockedSize = floatingHost.nl6();
+						window.ContainerDockedSize = floatingHost.FloatingWindowSize;
 					newToolWindowContainer.Windows.Add(window);
 					if (!onlyRemove)
-						this.RemoveBreadcrumbs(window.UniqueId, window.VOU(), targetDockHost);
-					window.eUj();
+						this.RemoveBreadcrumbs(window.UniqueId, window.State, targetDockHost);
+					window.EnsureDepSynced();
 				}
 				else if (child is WindowBreadcrumb breadcrumb) {
-					toolWindowContainer.mgw(breadcrumb);
-					newToolWindowContainer.Bgi(new WindowBreadcrumb(breadcrumb));
+					toolWindowContainer.RemoveBreadcrumb(breadcrumb);
+					newToolWindowContainer.AddBreadcrumb(new WindowBreadcrumb(breadcrumb));
 				}
 			}
 
@@ -1944,14 +1944,14 @@ internal class DockSiteCoordinator {
 		};
 
 		if (isFloating) {
-			floatingHost.OPT(toolWindowContainer);
-			floatingHost.xPj = createContainerTarget;
+			floatingHost.SetDeferredContent(toolWindowContainer);
+			floatingHost.DeferredContentFactory = createContainerTarget;
 		}
 		else
 			createContainerTarget.Invoke(this, floatingHost, false);
 
 		this.CompleteOperation();
-		floatingHost.rnJ(Vector.Zero, e, screenPosition);
+		floatingHost.BeginDrag(Vector.Zero, e, screenPosition);
 	}
 
 	/// <summary>Begins dragging the specified window.</summary>
@@ -1969,7 +1969,7 @@ internal class DockSiteCoordinator {
 		// Locate the container of the window
 		DockHost? sourceDockHost = null;
 		Control? sourceContainer = null;
-		ActivatableWindow? container = dockingWindow.IOj;
+		ActivatableWindow? container = dockingWindow.Container;
 		if (container is ToolWindowContainer toolWindowContainer) {
 			sourceContainer = toolWindowContainer;
 			sourceDockHost = toolWindowContainer.DockHost;
@@ -1987,8 +1987,8 @@ internal class DockSiteCoordinator {
 
 		// Create the floating dock host for the drag
 		DockHost floatingHost = this.dockSite.AddDockHost();
-		floatingHost.hlw(sourceDockHost);
-		floatingHost.YlN(dockingWindow.VOU());
+		floatingHost.DragSourceDockHost = sourceDockHost;
+		floatingHost.DragSourceState = dockingWindow.State;
 		this.InvalidateDockHost(floatingHost);
 		this.dockSite.ResolveDropTarget(floatingHost, sourceContainer, offset, shouldFloat);
 
@@ -2000,7 +2000,7 @@ internal class DockSiteCoordinator {
 
 				if (onlyRemove) {
 					if (shouldFloat)
-						dockingWindow.ContainerDockedSize = floatingHost.nl6();
+						dockingWindow.ContainerDockedSize = floatingHost.FloatingWindowSize;
 					return dockingWindow;
 				}
 
@@ -2011,8 +2011,8 @@ internal class DockSiteCoordinator {
 				ToolWindowContainer newToolWindowContainer = this.dockSite.CreateToolContainerFor(targetDockHost);
 				targetDockHost.Child = newToolWindowContainer;
 				newToolWindowContainer.Windows.Add(toolWindow);
-				this.RemoveBreadcrumbs(toolWindow.UniqueId, toolWindow.VOU(), targetDockHost);
-				dockingWindow.eUj();
+				this.RemoveBreadcrumbs(toolWindow.UniqueId, toolWindow.State, targetDockHost);
+				dockingWindow.EnsureDepSynced();
 
 				if (!wasOpen)
 					this.dockSite.RaiseWindowsOpened(new SetterList<DockingWindow>(dockingWindow));
@@ -2042,8 +2042,8 @@ internal class DockSiteCoordinator {
 					TabbedMdiContainer mdiContainer = this.dockSite.CreateTabbedContainerFor(targetDockHost);
 					floatingMdiHost.Child = mdiContainer;
 					mdiContainer.Windows.Add(dockingWindow);
-					this.RemoveBreadcrumbs(dockingWindow.UniqueId, dockingWindow.VOU(), targetDockHost);
-					dockingWindow.eUj();
+					this.RemoveBreadcrumbs(dockingWindow.UniqueId, dockingWindow.State, targetDockHost);
+					dockingWindow.EnsureDepSynced();
 
 					if (!wasOpen)
 						this.dockSite.RaiseWindowsOpened(new SetterList<DockingWindow>(dockingWindow));
@@ -2051,14 +2051,14 @@ internal class DockSiteCoordinator {
 				}
 
 				if (shouldFloat)
-					dockingWindow.ContainerDockedSize = floatingHost.nl6();
+					dockingWindow.ContainerDockedSize = floatingHost.FloatingWindowSize;
 				return dockingWindow;
 			};
 		}
 
 		if (shouldFloat) {
-			floatingHost.OPT(dockingWindow);
-			floatingHost.xPj = createTarget;
+			floatingHost.SetDeferredContent(dockingWindow);
+			floatingHost.DeferredContentFactory = createTarget;
 		}
 		else {
 			createTarget.Invoke(this, floatingHost, false);
@@ -2066,7 +2066,7 @@ internal class DockSiteCoordinator {
 		}
 
 		this.CompleteOperation();
-		floatingHost.rnJ(Vector.Zero, e, screenPosition);
+		floatingHost.BeginDrag(Vector.Zero, e, screenPosition);
 	}
 
 	/// <summary>Floats the contents of the specified dock host in a new floating dock host.</summary>
@@ -2084,20 +2084,20 @@ internal class DockSiteCoordinator {
 
 		// Create the new floating dock host at the location and size of the dock host
 		DockHost floatingDockHost = this.dockSite.AddDockHost();
-		floatingDockHost.jla(dockHost.KlD());
-		floatingDockHost.alW(dockHost.nl6());
+		floatingDockHost.FloatingWindowLocation = dockHost.FloatingWindowLocation;
+		floatingDockHost.FloatingWindowSize = dockHost.FloatingWindowSize;
 		this.InvalidateDockHost(floatingDockHost);
 
 		DockRequest floatingWindow = this.dockSite.ResolveDropTarget(floatingDockHost, null, default, false);
 
-		dockHost.OPT(null);
-		Func<DockSiteCoordinator, DockHost, bool, IDockSiteCore>? createTarget = dockHost.xPj;
+		dockHost.SetDeferredContent(null);
+		Func<DockSiteCoordinator, DockHost, bool, IDockSiteCore>? createTarget = dockHost.DeferredContentFactory;
 		if (createTarget != null) {
 			createTarget.Invoke(this, floatingDockHost, false);
-			dockHost.xPj = null;
+			dockHost.DeferredContentFactory = null;
 		}
 
-		floatingWindow.hRR(false, true, false);
+		floatingWindow.ApplyState(false, true, false);
 
 		FocusHelper.IsElementFocused(floatingDockHost);
 		this.CompleteOperation();
@@ -2147,7 +2147,7 @@ internal class DockSiteCoordinator {
 
 		DockHost? targetDockHost = target as DockHost ?? target?.DockHost;
 		bool wasOpen = window.IsCurrentlyOpen;
-		if (wasOpen && window.VOU() == DockingWindowState.Document) {
+		if (wasOpen && window.State == DockingWindowState.Document) {
 			// Nothing to do when the document is already in the target dock host
 			if (target == null || (ReferenceEquals(target, targetDockHost) && window.DockHost == targetDockHost))
 				return false;
@@ -2248,7 +2248,7 @@ internal class DockSiteCoordinator {
 	/// <param name="maxGroups">The maximum number of groups.</param>
 	public void TileDocumentsInGrid(Orientation orientation, int maxGroups) {
 		foreach (DockHost dockHost in this.dockSite.GetAllDockHosts()) {
-			if (dockHost?.Mlr() is not TabbedMdiHost mdiHost)
+			if (dockHost?.MdiHost is not TabbedMdiHost mdiHost)
 				continue;
 
 			IList<DockingWindow> documents = mdiHost.GetDocuments();
@@ -2333,7 +2333,7 @@ internal class DockSiteCoordinator {
 		public DockingWindowSnapshot(DockingWindow window) {
 			ArgumentNullException.ThrowIfNull(window);
 			dockHost = window.DockHost;
-			state = window.VOU();
+			state = window.State;
 		}
 
 		public DockHost? GetDockHost() {

@@ -12,10 +12,8 @@ using global::Avalonia.Interactivity;
 using global::Avalonia.LogicalTree;
 using global::Avalonia.Styling;
 using global::Avalonia.VisualTree;
-using QuaneniaSoftware.Collections;
 using QuaneniaSoftware.Internal;
 using QuaneniaSoftware.Logging;
-using QuaneniaSoftware.Properties.Shared.Controls.Docking;
 using QuaneniaSoftware.UI.Avalonia;
 using QuaneniaSoftware.UI.Avalonia.Controls.Docking.Primitives;
 using QuaneniaSoftware.UI.Avalonia.Controls.Docking.Serialization;
@@ -55,13 +53,13 @@ namespace QuaneniaSoftware.UI.Avalonia.Controls.Docking
         /// <summary>Identifies the <see cref="ActivateNextDocumentKeyGesture"/> property.</summary>
         public static readonly StyledProperty<KeyGesture> ActivateNextDocumentKeyGestureProperty = global::Avalonia.AvaloniaProperty.Register<DockSite, KeyGesture>("ActivateNextDocumentKeyGesture", new KeyGesture(Key.F6, KeyModifiers.Control));
         /// <summary>Identifies the <see cref="ActivateNextTabKeyGesture"/> property.</summary>
-        public static readonly StyledProperty<KeyGesture> ActivateNextTabKeyGestureProperty = global::Avalonia.AvaloniaProperty.Register<DockSite, KeyGesture>("ActivateNextTabKeyGesture", new KeyGesture(Key.F6, KeyModifiers.Control));
+        public static readonly StyledProperty<KeyGesture> ActivateNextTabKeyGestureProperty = global::Avalonia.AvaloniaProperty.Register<DockSite, KeyGesture>("ActivateNextTabKeyGesture", CreateNextGesture());
 
         /// <summary>Identifies the <see cref="ActivatePreviousDocumentKeyGesture"/> property.</summary>
         public static readonly StyledProperty<KeyGesture> ActivatePreviousDocumentKeyGestureProperty = global::Avalonia.AvaloniaProperty.Register<DockSite, KeyGesture>("ActivatePreviousDocumentKeyGesture", new KeyGesture(Key.F6, KeyModifiers.Control | KeyModifiers.Shift));
 
         /// <summary>Identifies the <see cref="ActivatePreviousTabKeyGesture"/> property.</summary>
-        public static readonly StyledProperty<KeyGesture> ActivatePreviousTabKeyGestureProperty = global::Avalonia.AvaloniaProperty.Register<DockSite, KeyGesture>("ActivatePreviousTabKeyGesture", new KeyGesture(Key.F6, KeyModifiers.Control | KeyModifiers.Shift));
+        public static readonly StyledProperty<KeyGesture> ActivatePreviousTabKeyGestureProperty = global::Avalonia.AvaloniaProperty.Register<DockSite, KeyGesture>("ActivatePreviousTabKeyGesture", CreatePreviousGesture());
         /// <summary>Identifies the <see cref="ActiveWindow"/> property.</summary>
         public static readonly StyledProperty<DockingWindow> ActiveWindowProperty = global::Avalonia.AvaloniaProperty.Register<DockSite, DockingWindow>("ActiveWindow");
 
@@ -228,7 +226,7 @@ namespace QuaneniaSoftware.UI.Avalonia.Controls.Docking
         /// <summary>
         /// Identifies the <see cref="ToolWindowsTabOverflowBehavior"/> dependency property.
         /// </summary>
-        public static readonly StyledProperty<TabOverflowBehavior> ToolWindowsTabOverflowBehaviorProperty = global::Avalonia.AvaloniaProperty.Register<DockSite, TabOverflowBehavior>("ToolWindowsTabOverflowBehavior", TabOverflowBehavior.WhenNecessary);
+        public static readonly StyledProperty<TabOverflowBehavior> ToolWindowsTabOverflowBehaviorProperty = global::Avalonia.AvaloniaProperty.Register<DockSite, TabOverflowBehavior>("ToolWindowsTabOverflowBehavior", TabOverflowBehavior.Shrink);
 
         /// <summary>Identifies the <see cref="ToolWindowsTabStripPlacement"/> property.</summary>
         public static readonly StyledProperty<Dock> ToolWindowsTabStripPlacementProperty = global::Avalonia.AvaloniaProperty.Register<DockSite, Dock>("ToolWindowsTabStripPlacement", Dock.Top);
@@ -274,12 +272,12 @@ namespace QuaneniaSoftware.UI.Avalonia.Controls.Docking
         public static readonly StyledProperty<double> AutoHidePopupCloseAnimationDurationProperty = global::Avalonia.AvaloniaProperty.Register<DockSite, double>("AutoHidePopupCloseAnimationDuration", 0.5);
 
         /// <summary>Identifies the <see cref="AutoHidePopupCloseDelay"/> property.</summary>
-        public static readonly StyledProperty<double> AutoHidePopupCloseDelayProperty = global::Avalonia.AvaloniaProperty.Register<DockSite, double>("AutoHidePopupCloseDelay", 1.0);
+        public static readonly StyledProperty<double> AutoHidePopupCloseDelayProperty = global::Avalonia.AvaloniaProperty.Register<DockSite, double>("AutoHidePopupCloseDelay", 500.0);
 
         public static readonly StyledProperty<double> AutoHidePopupOpenAnimationDurationProperty = global::Avalonia.AvaloniaProperty.Register<DockSite, double>("AutoHidePopupOpenAnimationDuration", 0.25);
 
         /// <summary>Identifies the <see cref="AutoHidePopupOpenDelay"/> property.</summary>
-        public static readonly StyledProperty<double> AutoHidePopupOpenDelayProperty = global::Avalonia.AvaloniaProperty.Register<DockSite, double>("AutoHidePopupOpenDelay", 0.2);
+        public static readonly StyledProperty<double> AutoHidePopupOpenDelayProperty = global::Avalonia.AvaloniaProperty.Register<DockSite, double>("AutoHidePopupOpenDelay", 200.0);
 
         /// <summary>
         /// Identifies the <see cref="AutoHidePopupOpensOnMouseHover"/> property.

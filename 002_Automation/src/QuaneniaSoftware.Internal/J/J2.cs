@@ -31,7 +31,7 @@ namespace QuaneniaSoftware.Internal
 			{
 				if (FloatingWindow() is FloatingWindowControl primitivesControl)
 				{
-					primitivesControl.HasTitleBar = dockHost.HasNonFixedTabGroup();
+					primitivesControl.HasTitleBar = dockHost.IsWindowTitleBarVisible();
 					primitivesControl.IsMinimizeButtonAllowed = false;
 					primitivesControl.IsRestoreButtonAllowed = true;
 					primitivesControl.IsMaximizeButtonAllowed = false;

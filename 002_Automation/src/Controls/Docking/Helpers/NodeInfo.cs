@@ -38,17 +38,17 @@ namespace QuaneniaSoftware.Internal
 		/// <summary>
 		/// Gets the node.
 		/// </summary>
-		public T Node
+		public T Node()
 		{
-			get => this.node;
+			return this.node;
 		}
 
 		/// <summary>
 		/// Gets the parent node.
 		/// </summary>
-		public IDockSiteCore ParentNode
+		public IDockSiteCore ParentNode()
 		{
-			get => this.parentNode;
+			return this.parentNode;
 		}
 	}
 }

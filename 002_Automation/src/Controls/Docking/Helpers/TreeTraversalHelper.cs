@@ -103,10 +103,10 @@ namespace QuaneniaSoftware.Internal
                     // Sort by the FlashIndex value in descending order
                     results.Sort((x, y) =>
                     {
-                        var xAsBreadcrumb = x.Node as WindowBreadcrumb;
+                        var xAsBreadcrumb = x.Node() as WindowBreadcrumb;
                         if (xAsBreadcrumb != null)
                         {
-                            var yAsBreadcrumb = y.Node as WindowBreadcrumb;
+                            var yAsBreadcrumb = y.Node() as WindowBreadcrumb;
                             if (yAsBreadcrumb != null)
                             {
                                 return yAsBreadcrumb.FlashIndex.CompareTo(xAsBreadcrumb.FlashIndex);
@@ -190,7 +190,7 @@ namespace QuaneniaSoftware.Internal
             sb.AppendLine("DockSite");
             foreach (var nodeInfo in nodes)
             {
-                var node = nodeInfo.Node;
+                var node = nodeInfo.Node();
                 if (node != null)
                 {
                     var nodeIndent = new string('\t', nodeInfo.Depth);

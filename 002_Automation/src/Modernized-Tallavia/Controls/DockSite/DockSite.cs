@@ -124,7 +124,7 @@ public partial class DockSite : TemplatedControl, IDockTarget, IDockSiteCore
 			return;
 
 		var dockHost = ActiveWindow?.DockHost;
-		if (dockHost != null && dockHost.wPX())
+		if (dockHost != null && dockHost.IsFloating())
 		{
 			var ancestorOfType = dockHost.FindAncestorOfType<FloatingWindowControl>();
 			if (ancestorOfType != null)
@@ -277,7 +277,7 @@ public partial class DockSite : TemplatedControl, IDockTarget, IDockSiteCore
 			return;
 
 		foreach (var window in GetFloatingWindows())
-			window?.iAH();
+			window?.Refresh();
 	}
 
 	internal void RemoveFloatingWindow(FloatingWindowControl window)
@@ -437,7 +437,7 @@ public partial class DockSite : TemplatedControl, IDockTarget, IDockSiteCore
 	private void UpdateToolWindows()
 	{
 		foreach (var toolWindow in ToolWindows)
-			toolWindow.tam();
+			toolWindow.RefreshState();
 	}
 
 	#endregion
@@ -599,7 +599,7 @@ public partial class DockSite : TemplatedControl, IDockTarget, IDockSiteCore
 
 		var foundDockHost = request?.DockHost;
 		if (foundDockHost != null)
-			RaiseWindowsDragging(NodeSearch.FindAllNodes<DockingWindow>(foundDockHost, null).Select(entry => entry.Item));
+			RaiseWindowsDragging(NodeSearch.FindAllNodes<DockingWindow>(foundDockHost, null).Select(entry => entry.Node()));
 
 		return controller;
 	}

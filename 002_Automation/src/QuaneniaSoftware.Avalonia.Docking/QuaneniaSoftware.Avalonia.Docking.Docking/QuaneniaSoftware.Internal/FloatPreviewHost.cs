@@ -43,7 +43,7 @@ namespace QuaneniaSoftware.Internal
 			if (dragEnded)
 			{
 				DockSite? dockSite = DockSite;
-				if ((object)dockSite != null && dockSite.CreateDockSiteAdapter().QrW(base.DockHost))
+				if ((object)dockSite != null && dockSite.CreateDockSiteAdapter().TryFloatDockHost(base.DockHost))
 				{
 					return;
 				}
@@ -51,8 +51,8 @@ namespace QuaneniaSoftware.Internal
 			DockHost? dockHost = base.DockHost;
 			if ((object)dockHost != null)
 			{
-				dockHost.OPT(null);
-				dockHost.xPj = null;
+				dockHost.SetDeferredContent(null);
+				dockHost.DeferredContentFactory = null;
 				dockHost.Close(true);
 			}
 		}

@@ -7,7 +7,6 @@ using QuaneniaSoftware.Extensions;
 using QuaneniaSoftware.UI.Avalonia;
 using QuaneniaSoftware.UI.Avalonia.Controls;
 using QuaneniaSoftware.UI.Avalonia.Controls.Docking;
-using QuaneniaSoftware.UI.Avalonia.Controls.Docking.Dragging;
 using QuaneniaSoftware.UI.Avalonia.Controls.Docking.Primitives;
 using Avalonia;
 using Avalonia.Controls;
@@ -71,9 +70,9 @@ namespace QuaneniaSoftware.Internal
 			: base(dockHost)
 		{
 			SetFloatingWindow(new FloatingWindowControl(this));
-			FloatingWindow()!.Width = dockHost.nl6().Width.ClampToRange(FloatingWindow()!.MinWidth, FloatingWindow()!.MaxWidth);
-			FloatingWindow()!.Height = dockHost.nl6().Height.ClampToRange(FloatingWindow()!.MinHeight, FloatingWindow()!.MaxHeight);
-			Point? point = dockHost.KlD();
+			FloatingWindow()!.Width = dockHost.FloatingWindowSize.Width.ClampToRange(FloatingWindow()!.MinWidth, FloatingWindow()!.MaxWidth);
+			FloatingWindow()!.Height = dockHost.FloatingWindowSize.Height.ClampToRange(FloatingWindow()!.MinHeight, FloatingWindow()!.MaxHeight);
+			Point? point = dockHost.FloatingWindowLocation;
 			if (point.HasValue)
 			{
 				Point valueOrDefault = point.GetValueOrDefault();
@@ -179,7 +178,7 @@ namespace QuaneniaSoftware.Internal
 				FloatingWindowControl floatingWindowControl = FloatingWindow();
 				if ((object)floatingWindowControl != null && (floatingWindowControl.WindowState == WindowState.Normal))
 				{
-					dockHost.alW(floatingWindowControl.Bounds.Size);
+					dockHost.FloatingWindowSize = floatingWindowControl.Bounds.Size;
 				}
 			}
 		}
@@ -192,7 +191,7 @@ namespace QuaneniaSoftware.Internal
 				FloatingWindowControl floatingWindowControl = FloatingWindow();
 				if ((object)floatingWindowControl != null)
 				{
-					dockHost.Ol3(floatingWindowControl.WindowState);
+					dockHost.FloatingWindowState = floatingWindowControl.WindowState;
 				}
 			}
 		}
@@ -202,7 +201,7 @@ namespace QuaneniaSoftware.Internal
 			DockHost? dockHost = DockHost;
 			if ((object)dockHost != null)
 			{
-				dockHost.jla(GetFloatingPosition());
+				dockHost.FloatingWindowLocation = GetFloatingPosition();
 			}
 		}
 
@@ -231,7 +230,7 @@ namespace QuaneniaSoftware.Internal
 			FloatingWindowControl floatingWindowControl = FloatingWindow();
 			if ((object)floatingWindowControl != null && floatingWindowControl.WindowState == WindowState.Normal)
 			{
-				Size originalSize = dockHost.nl6();
+				Size originalSize = dockHost.FloatingWindowSize;
 				FloatingWindowOpeningEventArgs floatingWindowOpeningEventArgs = new FloatingWindowOpeningEventArgs(dockHost)
 				{
 					Size = originalSize
@@ -322,13 +321,13 @@ namespace QuaneniaSoftware.Internal
 				return;
 			}
 			DockHost? dockHost = DockHost;
-			Vector? vector = ((dockHost != null) ? new Vector?(dockHost.tlG()) : default(Vector?));
+			Vector? vector = ((dockHost != null) ? new Vector?(dockHost.GetDragOffset()) : default(Vector?));
 			if (vector.HasValue)
 			{
 				Vector valueOrDefault = vector.GetValueOrDefault();
 				if (valueOrDefault != Vector.Zero)
 				{
-					base.DockHost.VlF(Vector.Zero);
+					base.DockHost.SetDragOffset(Vector.Zero);
 					if (valueOrDefault.X != 0.0)
 					{
 						floatingWindowControl.Left -= valueOrDefault.X;
@@ -349,9 +348,9 @@ namespace QuaneniaSoftware.Internal
 			if ((object)dockHost != null)
 			{
 				FloatingWindowControl floatingWindowControl = FloatingWindow();
-				if ((object)floatingWindowControl != null && floatingWindowControl.WindowState != dockHost.olR())
+				if ((object)floatingWindowControl != null && floatingWindowControl.WindowState != dockHost.FloatingWindowState)
 				{
-					floatingWindowControl.WindowState = dockHost.olR();
+					floatingWindowControl.WindowState = dockHost.FloatingWindowState;
 				}
 			}
 		}
@@ -377,8 +376,8 @@ namespace QuaneniaSoftware.Internal
 			}
 			Thickness borderThickness = floatingWindowControl.BorderThickness;
 			double num = ((dockHost.LayoutKind != DockLayoutKind.Themed) ? 28.0 : 0.0);
-			Size minSize = dockHost.GPv();
-			Size maxSize = dockHost.FPq();
+			Size minSize = dockHost.GetMinimumContentSize();
+			Size maxSize = dockHost.GetMaximumContentSize();
 			Thickness thickness = dockHost.Padding;
 			floatingWindowControl.MinWidth = Math.Max(136.0, borderThickness.Left + thickness.Left + minSize.Width + thickness.Right + borderThickness.Right);
 			floatingWindowControl.MinHeight = Math.Max(50.0, borderThickness.Top + num + thickness.Top + minSize.Height + thickness.Bottom + borderThickness.Bottom);

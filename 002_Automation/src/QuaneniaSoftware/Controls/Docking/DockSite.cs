@@ -229,7 +229,7 @@ namespace QuaneniaSoftware.UI.Avalonia.Controls.Docking
 		{
 			foreach (DockHost dockHost in this.GetAllDockHosts())
 			{
-				DockHostLayout? mdiContainer = dockHost?.GetMdiContainer();
+				DockHostLayout? mdiContainer = dockHost?.MdiHost;
 				if ((mdiContainer != null) && mdiContainer.CanCascade)
 					mdiContainer.Cascade();
 			}
@@ -701,7 +701,7 @@ namespace QuaneniaSoftware.UI.Avalonia.Controls.Docking
 		{
 			foreach (DockHost dockHost in this.GetAllDockHosts())
 			{
-				DockHostLayout? mdiContainer = dockHost?.GetMdiContainer();
+				DockHostLayout? mdiContainer = dockHost?.MdiHost;
 				if ((mdiContainer != null) && mdiContainer.CanTile)
 					mdiContainer.TileHorizontally();
 			}
@@ -725,7 +725,7 @@ namespace QuaneniaSoftware.UI.Avalonia.Controls.Docking
 		{
 			foreach (DockHost dockHost in this.GetAllDockHosts())
 			{
-				DockHostLayout? mdiContainer = dockHost?.GetMdiContainer();
+				DockHostLayout? mdiContainer = dockHost?.MdiHost;
 				if ((mdiContainer != null) && mdiContainer.CanTile)
 					mdiContainer.TileVertically();
 			}

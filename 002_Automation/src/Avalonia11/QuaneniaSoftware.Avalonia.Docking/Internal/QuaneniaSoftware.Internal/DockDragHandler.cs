@@ -65,7 +65,7 @@ namespace QuaneniaSoftware.Internal
         public DockDragHandler(DockSite dockSite, DockTargetBase target)
             : base(dockSite, target)
         {
-            floatingWindow = target?.ERC();
+            floatingWindow = target?.GetFloatingWindowControl();
             if (floatingWindow != null)
             {
                 initialLocation = new Point(floatingWindow.Left, floatingWindow.Top);

@@ -227,7 +227,7 @@ public partial class DockSite : TemplatedControl, IDockTarget, IDockSiteCore {
 	/// </summary>
 	private void NotifyDockHostsLayoutChanged() {
 		foreach (var host in this.GetAllDockHosts())
-			host?.NotifyLayoutChanged();
+			host?.RefreshLayout();
 	}
 
 	/// <summary>
@@ -247,7 +247,7 @@ public partial class DockSite : TemplatedControl, IDockTarget, IDockSiteCore {
 			this.SyncWindowState(win);
 
 		var winsToClose = NodeSearch.FindAllNodes<DockingWindow>(this, w => !w.IsOpen)
-			.Select(entry => entry.Value)
+			.Select(entry => entry.Node())
 			.ToArray();
 
 		if (winsToClose.Length == 0) return;
@@ -334,7 +334,7 @@ public partial class DockSite : TemplatedControl, IDockTarget, IDockSiteCore {
 	/// </summary>
 	private void CloseEmptyFloatingDockHosts() {
 		foreach (var host in this.FloatingDockHosts.ToArray()) {
-			if (host != null && host.IsOpen() && host.IsEmpty())
+			if (host != null && host.IsOpen() && host.IsEmpty)
 				host.Close(false);
 		}
 	}
@@ -398,7 +398,7 @@ public partial class DockSite : TemplatedControl, IDockTarget, IDockSiteCore {
 	private void DetachFloatingDockHosts(bool restore) {
 		if (restore) {
 			foreach (var host in this.dockHosts2) {
-				if (host == null || host.IsEmpty()) continue;
+				if (host == null || host.IsEmpty) continue;
 				if (host.Child is DockedElement element && element.ContainsDockingWindows)
 					host.ShowWindow(false);
 			}

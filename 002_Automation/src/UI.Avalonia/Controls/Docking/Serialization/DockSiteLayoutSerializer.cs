@@ -131,7 +131,7 @@ namespace QuaneniaSoftware.UI.Avalonia.Controls.Docking.Serialization
 
       if (obj.Content != null) {
         var workspace = this.SerializationBehavior == DockSiteSerializationBehavior.WindowsOnly ? dockHost.Workspace : null;
-        var mdiHost = this.SerializationBehavior == DockSiteSerializationBehavior.WindowsOnly ? dockHost.GetMdiHost() : null;
+        var mdiHost = this.SerializationBehavior == DockSiteSerializationBehavior.WindowsOnly ? dockHost.MdiHost : null;
         
         dockHost.Child = this.deserializeXmlObjectBase_(dockSite, layout, dockHost, workspace, mdiHost, obj.Content) as global::Avalonia.Controls.Control;
       }
@@ -296,16 +296,16 @@ namespace QuaneniaSoftware.UI.Avalonia.Controls.Docking.Serialization
 
           // Make content
           if (layout.Content != null) {
-            primaryDockHost.Child = this.deserializeXmlObjectBase_(dockSite, layout, primaryDockHost, primaryDockHost.Workspace, primaryDockHost.GetMdiHost(), layout.Content) as global::Avalonia.Controls.Control;
+            primaryDockHost.Child = this.deserializeXmlObjectBase_(dockSite, layout, primaryDockHost, primaryDockHost.Workspace, primaryDockHost.MdiHost, layout.Content) as global::Avalonia.Controls.Control;
           }
 
           // Restore tool windows that were open in the document state
-          if (layout.SerializationFormat == DockSiteSerializationBehavior.WindowsOnly && primaryDockHost.GetMdiHost() != null) {
+          if (layout.SerializationFormat == DockSiteSerializationBehavior.WindowsOnly && primaryDockHost.MdiHost != null) {
             foreach (var windowNode in layout.ToolWindows) {
               if (windowNode.IsOpen && windowNode.State == DockingWindowState.Document) {
                 var restoreWindow = findDockingWindowToDeserializeXmlObjectInto(dockSite.ToolWindows, windowNode);
                 if (restoreWindow != null && !restoreWindow.IsOpen) {
-                  windowManager.Restore(new(restoreWindow), primaryDockHost, DockingWindowState.Document);
+                  windowManager.Restore(new SetterList<DockingWindow>(restoreWindow), primaryDockHost, DockingWindowState.Document);
                 }
               }
             }
@@ -327,7 +327,7 @@ namespace QuaneniaSoftware.UI.Avalonia.Controls.Docking.Serialization
           foreach (var documentWindow in reorderedDocumentWindows) {
             if (!documentWindow.IsCurrentlyOpen) {
               if (this.CanKeepExistingDocumentWindowsOpen) {
-                windowManager.Restore(new(documentWindow), dockSite.PrimaryDockHost, DockingWindowState.Document);
+                windowManager.Restore(new SetterList<DockingWindow>(documentWindow), dockSite.PrimaryDockHost, DockingWindowState.Document);
               }
               else if (shouldDestroyUnspecifiedDocumentWindows) {
                 windowManager.RemoveWindow2(documentWindow);
@@ -838,7 +838,7 @@ namespace QuaneniaSoftware.UI.Avalonia.Controls.Docking.Serialization
       dockSite.RaiseWindowsOpening(reorderedDictionary.Keys);
         
       try {
-        element.SuspendWindowIndexing(null);
+        element.SuspendWindowIndexing(true);
 
         // Reinsert tool windows where they belong
         foreach (var kvp in reorderedDictionary) {

@@ -242,7 +242,7 @@ namespace QuaneniaSoftware.UI.Avalonia.Controls.Docking {
 		internal MenuFlyout CreateWindowListMenu(DockHost dockHost, Dock side) {
 			var menuItems = new List<Control>();
 
-			var collection = dockHost.GetToolWindows(side);
+			var collection = dockHost.GetAutoHideContainers(side);
 			if (collection != null) {
 				foreach (var tool in collection) {
 					if (tool?.Windows != null) {
@@ -493,7 +493,7 @@ namespace QuaneniaSoftware.UI.Avalonia.Controls.Docking {
 		/// </summary>
 		/// <returns>An <see cref="IEnumerable{T}"/> containing <see cref="DockHost"/> instances.</returns>
 		internal IEnumerable<DockHost> EnumerateDockHosts() {
-			foreach (var dockHost in this.DockHosts) {
+			foreach (var dockHost in this.FloatingDockHosts) {
 				if (dockHost != null)
 					yield return dockHost;
 			}
@@ -533,7 +533,7 @@ namespace QuaneniaSoftware.UI.Avalonia.Controls.Docking {
 			var layout = hostLayout;
 			foreach (var host in dockHosts2) {
 				if (host != null)
-					host.UpdateHostLayout(layout?.CloneForFloatingDockHost());
+					host.MdiHost = layout?.CloneForFloatingDockHost();
 			}
 		}
 

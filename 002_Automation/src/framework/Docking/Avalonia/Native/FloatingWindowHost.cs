@@ -37,7 +37,7 @@ namespace QuaneniaSoftware.Internal
 			var window = GetChromedWindow();
 			if (window != null)
 			{
-				window.WindowState = dockHost.GetCurrentWindowState();
+				window.WindowState = dockHost.FloatingWindowState;
 				window.Content = dockHost;
 
 				OnHostAttached();
@@ -48,18 +48,18 @@ namespace QuaneniaSoftware.Internal
 
 		#region Event Handlers
 
-		private void OnToolWindowDragMove(object? sender, DockDragEventArgs e)
+		private void OnToolWindowDragMove(object? sender, MouseDragEventArgs e)
 		{
 			if (dragController != null)
 			{
-				dragController.SetDragSessionActive(e.IsDragSessionActive());
-				dragController.SetIsSuppressed(e.IsSuppressed());
+				dragController.SetDragSessionActive(e.IsControlKeyDown);
+				dragController.SetIsSuppressed(e.IsShiftKeyDown);
 			}
 
-			dragStart = e.GetPointerPosition();
+			dragStart = e.ScreenPoint;
 		}
 
-		private void OnToolWindowDragBegun(object? sender, DockDragEventArgs e)
+		private void OnToolWindowDragBegun(object? sender, MouseDragEventArgs e)
 		{
 			var dockSite = DockSite;
 			if (dockSite == null)
@@ -68,15 +68,15 @@ namespace QuaneniaSoftware.Internal
 			if (DockHost == null)
 				return;
 
-			dragStart = e.GetPointerPosition();
+			dragStart = e.ScreenPoint;
 			dragController = dockSite.ResolveDockView(this);
 		}
 
-		private void OnToolWindowDragCompleted(object? sender, DockDragStopEventArgs e)
+		private void OnToolWindowDragCompleted(object? sender, MouseDragStopEventArgs e)
 		{
 			dragStart = null;
 
-			if (e.IsCommitted() && (dragController != null))
+			if (!e.Canceled && (dragController != null))
 			{
 				dragController.CompleteDrop(null);
 				dragController = null;
@@ -87,7 +87,7 @@ namespace QuaneniaSoftware.Internal
 			if (dockSite == null)
 				return;
 
-			dockSite.HandleDrop(this, !e.IsCommitted(), null);
+			dockSite.HandleDrop(this, !e.Canceled, null);
 		}
 
 		private void OnWindowPointerReleased(object? sender, PointerReleasedEventArgs e)
@@ -188,12 +188,12 @@ namespace QuaneniaSoftware.Internal
 			if (window == null)
 				return;
 
-			if (window.WindowState != dockHost.GetCurrentWindowState())
+			if (window.WindowState != dockHost.FloatingWindowState)
 			{
-				if (dockHost.GetCurrentWindowState() == WindowState.Minimized)
+				if (dockHost.FloatingWindowState == WindowState.Minimized)
 					window.ShowInTaskbar = true;
 
-				window.WindowState = dockHost.GetCurrentWindowState();
+				window.WindowState = dockHost.FloatingWindowState;
 			}
 		}
 
@@ -438,14 +438,14 @@ namespace QuaneniaSoftware.Internal
 			{
 				return wParam.ToInt32() switch
 				{
-					WMSZ_LEFT => ResizeOperation.ResizeLeft,
-					WMSZ_RIGHT => ResizeOperation.ResizeRight,
-					WMSZ_TOP => ResizeOperation.ResizeTop,
-					WMSZ_BOTTOM => ResizeOperation.ResizeBottom,
-					WMSZ_TOPLEFT => ResizeOperation.ResizeTopLeft,
-					WMSZ_TOPRIGHT => ResizeOperation.ResizeTopRight,
-					WMSZ_BOTTOMLEFT => ResizeOperation.ResizeBottomLeft,
-					WMSZ_BOTTOMRIGHT => ResizeOperation.ResizeBottomRight,
+					WMSZ_LEFT => ResizeOperation.Left,
+					WMSZ_RIGHT => ResizeOperation.Right,
+					WMSZ_TOP => ResizeOperation.Top,
+					WMSZ_BOTTOM => ResizeOperation.Bottom,
+					WMSZ_TOPLEFT => ResizeOperation.TopLeft,
+					WMSZ_TOPRIGHT => ResizeOperation.TopRight,
+					WMSZ_BOTTOMLEFT => ResizeOperation.BottomLeft,
+					WMSZ_BOTTOMRIGHT => ResizeOperation.BottomRight,
 					_ => null,
 				};
 			}
@@ -543,28 +543,28 @@ namespace QuaneniaSoftware.Internal
 
 				switch (adjustMask)
 				{
-					case ResizeOperation.ResizeRight:
-					case ResizeOperation.ResizeTopRight:
-					case ResizeOperation.ResizeBottomRight:
+					case ResizeOperation.Right:
+					case ResizeOperation.TopRight:
+					case ResizeOperation.BottomRight:
 						right = GetResizeValue(Dock.Right, ref context);
 						break;
-					case ResizeOperation.ResizeLeft:
-					case ResizeOperation.ResizeTopLeft:
-					case ResizeOperation.ResizeBottomLeft:
+					case ResizeOperation.Left:
+					case ResizeOperation.TopLeft:
+					case ResizeOperation.BottomLeft:
 						left = GetResizeValue(Dock.Left, ref context);
 						break;
 				}
 
 				switch (adjustMask)
 				{
-					case ResizeOperation.ResizeTop:
-					case ResizeOperation.ResizeTopLeft:
-					case ResizeOperation.ResizeTopRight:
+					case ResizeOperation.Top:
+					case ResizeOperation.TopLeft:
+					case ResizeOperation.TopRight:
 						top = GetResizeValue(Dock.Top, ref context);
 						break;
-					case ResizeOperation.ResizeBottom:
-					case ResizeOperation.ResizeBottomLeft:
-					case ResizeOperation.ResizeBottomRight:
+					case ResizeOperation.Bottom:
+					case ResizeOperation.BottomLeft:
+					case ResizeOperation.BottomRight:
 						bottom = GetResizeValue(Dock.Bottom, ref context);
 						break;
 				}
@@ -573,32 +573,32 @@ namespace QuaneniaSoftware.Internal
 				return r;
 			}
 
-			internal override void OnDragMove(DockDragEventArgs e)
+			internal override void OnDragMove(MouseDragEventArgs e)
 			{
-				var cursorPoint = e.GetPointerPosition();
+				var cursorPoint = e.ScreenPoint;
 				if (cursorPoint != null)
 				{
-					var dragPoint = e.GetWindowPosition();
+					var dragPoint = e.ScreenWindowPosition;
 					if (dragPoint != null)
 					{
 						var clientRect = new Rect(new Avalonia.Point(dragPoint.Value.X, dragPoint.Value.Y), Bounds.Size);
 						var correctedRect = CheckSnapping(cursorPoint.Value, clientRect);
 						if (clientRect != correctedRect)
-							e.SetWindowPosition(PixelPoint.FromPoint(correctedRect.Position, 1d));
+							e.ScreenWindowPosition = PixelPoint.FromPoint(correctedRect.Position, 1d);
 					}
 				}
 
 				base.OnDragMove(e);
 			}
 
-			internal override void OnDragStarted(DockDragEventArgs e)
+			internal override void OnDragStarted(MouseDragEventArgs e)
 			{
 				// This will allow sticky docking during sub-window drags
 				GetToolWindowDragContexts();
 				base.OnDragStarted(e);
 			}
 
-			internal override void OnDragStopped(DockDragStopEventArgs e)
+			internal override void OnDragStopped(MouseDragStopEventArgs e)
 			{
 				ResetToolWindowDragContexts();
 				base.OnDragStopped(e);

@@ -87,7 +87,7 @@ namespace QuaneniaSoftware.Internal
 			this.allowSideDock = allowSideDock;
 			this.allowAttach = allowAttach;
 			this.allowContainerInnerDock = allowContainerInnerDock;
-			this.draggedContainer = draggedDockHost.ePu() as IDockGuideHost;
+			this.draggedContainer = draggedDockHost.GetDeferredContent() as IDockGuideHost;
 
 			// Create the container for the dock previews and guides
 			dockPreviewCanvas = new Canvas();
@@ -200,7 +200,7 @@ namespace QuaneniaSoftware.Internal
         /// Animates the opacity of the overlay to the specified visibility state.
         /// </summary>
         internal void AnimateOpacity(bool isVisible) {
-            this.animationHelper.m2t(
+            this.animationHelper.RunAsync(
                 this,
                 new SetterList<Setter>(new Setter(OpacityProperty, Opacity)),
                 new SetterList<Setter>(new Setter(OpacityProperty, isVisible ? 1d : 0d)),
@@ -449,7 +449,7 @@ namespace QuaneniaSoftware.Internal
 		/// <param name="dock">The <see cref="Dock" /> position to use.</param>
 		/// <returns><see langword="true" /> if a dock preview was shown; otherwise, <see langword="false" />.</returns>
 		private bool HandleOverOuterEdgePosition(Dock dock) {
-			if (this.TargetDockHost()?.sl8() == null)
+			if (this.TargetDockHost()?.GetLayoutRoot() == null)
 				return false;
 
 			var resultRect = GetDockRect(this.TargetDockHost(), dock, dockPreviewSize);
@@ -494,7 +494,7 @@ namespace QuaneniaSoftware.Internal
 			if (control is TabbedContainer tabbedContainer) {
 				// Show a preview of where the tab will go
 				var stripSize = tabbedContainer.GetSizeAscent(tabbedContainer.TabPanelSize);
-				if (stripSize.Round(2) == 0) stripSize = 20;
+				if (Math.Round(stripSize, 2) == 0) stripSize = 20;
 				geometry = CreatePreviewShapeGeometry(rect, tabbedContainer.TabStripPlacement, stripSize);
 			}
 			if (geometry == null)
@@ -544,7 +544,7 @@ namespace QuaneniaSoftware.Internal
 			DockGuideKey? result = null;
 			if (dockGuideUnderMouse != null) {
 				var guidePoint = this.TranslatePoint(point, dockGuideUnderMouse) ?? point;
-				result = dockGuideUnderMouse.EtW(guidePoint);
+				result = dockGuideUnderMouse.HitTest(guidePoint);
 			} else {
 				var target = NodeSearch.HitTestDockHost(this.TargetDockHost(), point);
 				if (target != null && this.draggedContainer != null) {
@@ -611,7 +611,7 @@ namespace QuaneniaSoftware.Internal
 			if (outerTarget is ContentNode contentNode) {
 				outerTarget = contentNode.MdiHost as IDockGuideHost;
 			}
-			this.dockGuideCross.ttt(outerTarget, innerTarget, centerTarget, dockGuideKinds);
+			this.dockGuideCross.Configure(outerTarget, innerTarget, centerTarget, dockGuideKinds);
 
 			return hasOuter | hasInner | hasCenter;
 		}
@@ -628,9 +628,9 @@ namespace QuaneniaSoftware.Internal
 			double width = 200;
 			double height = 200;
 
-			if (dockHost?.sl8() != null) {
-				var position = dockHost.sl8().TranslatePoint(new Point(), dockHost) ?? new Point();
-				var rect = new Rect(position, dockHost.sl8().Bounds.Size);
+			if (dockHost?.GetLayoutRoot() != null) {
+				var position = dockHost.GetLayoutRoot().TranslatePoint(new Point(), dockHost) ?? new Point();
+				var rect = new Rect(position, dockHost.GetLayoutRoot().Bounds.Size);
 				switch (dock) {
 					case Dock.Left: {
 						x = rect.X;
@@ -684,12 +684,12 @@ namespace QuaneniaSoftware.Internal
 				var orientation = (dock == Dock.Left || dock == Dock.Right)
 					? Orientation.Horizontal
 					: Orientation.Vertical;
-				var splitContainer = SplitContainer.pka(control)?.Item1;
+				var splitContainer = SplitContainer.GetSplitContainerAndHostControl(control)?.Item1;
 
 				var splitContainerSame = splitContainer != null && splitContainer.Orientation == orientation;
 
 				var paneIndex = splitContainerSame
-					? splitContainer!.OkD(control)
+					? splitContainer!.GetSlotInfo(control)
 					: Tuple.Create<int, int, DockedElement, DockedElement>(-1, 0, null, null);
 
 				var outsideParentIndex = paneIndex.Item1;

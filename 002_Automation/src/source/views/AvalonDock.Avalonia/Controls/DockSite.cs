@@ -9,12 +9,10 @@ using Avalonia.Media;
 using Avalonia.Markup.Xaml;
 using Avalonia.Markup.Xaml.Templates;
 using Avalonia.VisualTree;
-using QuaneniaSoftware.UI.Avalonia.Controls.Docking.Input;
 using QuaneniaSoftware.UI.Avalonia.Controls.Docking.Primitives;
 using QuaneniaSoftware.UI.Avalonia.Controls.Docking.Serialization;
 using QuaneniaSoftware.Internal;
 using QuaneniaSoftware.UI.Avalonia.Serialization;
-using QuaneniaSoftware.Validation;
 
 namespace QuaneniaSoftware.UI.Avalonia.Controls.Docking {
 	/// <summary>

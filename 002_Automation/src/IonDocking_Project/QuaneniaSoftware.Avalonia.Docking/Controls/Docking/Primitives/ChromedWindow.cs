@@ -41,7 +41,7 @@ public partial class ChromedWindow : Window
 	private Border? partPART_DragBorderTopLeftCorner;
 	private Border? partPART_DragBorderTopRightCorner;
 	private Border? partPART_DragBorderTopSide;
-	private UserInputDragMouseDMI? userInputDrag;
+	private DragListener? userInputDrag;
 	private WindowTitleBar? partPART_TitleBar;
 	
 	/// <summary>

@@ -240,7 +240,7 @@ public partial class DockSite : TemplatedControl, IDockTarget, IDockSiteCore
     internal void DestroyWindows()
         {
         foreach (var dockingWindow in GetAllWindows())
-            dockingWindow?.OnLoaded();
+            dockingWindow?.UpdateResolvedValues();
         }
 
     private void OnToolWindowsChanged(object? sender, NotifyCollectionChangedEventArgs e)
@@ -258,12 +258,12 @@ public partial class DockSite : TemplatedControl, IDockTarget, IDockSiteCore
     /// </summary>
     internal DockHostLayout? hostLayout
         {
-        get => dockHost?.DockingWindowsSet;
+        get => dockHost?.MdiHost;
         private set
             {
             if (dockHost != null)
                 {
-                dockHost.DockingWindowsSet = value;
+                dockHost.MdiHost = value;
                 }
             }
         }
@@ -326,7 +326,7 @@ public partial class DockSite : TemplatedControl, IDockTarget, IDockSiteCore
 
             foreach (var host in GetAllDockHosts())
                 {
-                var documents = host?.DockingWindowsSet?.GetDocuments();
+                var documents = host?.MdiHost?.GetDocuments();
                 if (documents != null)
                     allWindows.AddRange(documents);
                 }

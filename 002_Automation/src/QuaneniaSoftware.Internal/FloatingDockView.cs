@@ -1,0 +1,78 @@
+namespace QuaneniaSoftware.Internal;
+
+using System.Linq;
+using global::Avalonia;
+using global::Avalonia.Controls;
+using global::Avalonia.VisualTree;
+using QuaneniaSoftware.UI.Avalonia.Controls.Docking;
+
+/// <summary>
+/// Follows the drag of a native floating window: the pointer locations are screen pixels, and the dock guides show over
+/// the dock hosts of the windows that hold the dock site and its linked dock sites.
+/// </summary>
+internal class FloatingDockView : FloatingWindowDragController
+{
+	private DockSite? previewDockSite;
+
+	/// <summary>
+	/// Initializes a new instance of the <see cref="FloatingDockView"/> class.
+	/// </summary>
+	/// <param name="dockSite">The dock site that owns the dragged dock host.</param>
+	/// <param name="request">The native floating window host of the dragged dock host.</param>
+	public FloatingDockView(DockSite dockSite, FloatingRequest request)
+		: base(dockSite, request)
+	{
+	}
+
+	/// <inheritdoc/>
+	protected override void ClearDragPreview()
+	{
+		if (this.previewDockSite != null)
+		{
+			this.previewDockSite.DragPreview = null;
+			this.previewDockSite = null;
+		}
+
+		base.ClearDragPreview();
+	}
+
+	/// <inheritdoc/>
+	protected override Point ComputeDropPoint(DockSite targetDockSite, Point point)
+		=> targetDockSite.PointToClient(new PixelPoint((int)point.X, (int)point.Y));
+
+	/// <inheritdoc/>
+	protected override DockHost? FindDockHostAt(Point point)
+	{
+		var dockSites = new[] { this.DockSite }.Concat(this.DockSite.LinkedDockSites);
+		foreach (var dockSite in dockSites)
+		{
+			var dockHost = dockSite.PrimaryDockHost;
+			if ((dockHost == null) || !dockHost.IsEffectivelyVisible || (TopLevel.GetTopLevel(dockHost) == null))
+				continue;
+
+			var hostPoint = dockHost.PointToClient(new PixelPoint((int)point.X, (int)point.Y));
+			if (new Rect(dockHost.Bounds.Size).Contains(hostPoint))
+				return dockHost;
+		}
+
+		return null;
+	}
+
+	/// <inheritdoc/>
+	protected override void ShowPreview(DockGuideOverlay dockGuidePanel)
+	{
+		if (this.previewDockSite != null)
+			this.previewDockSite.DragPreview = null;
+
+		this.previewDockSite = this.GetCurrentDockHost()?.DockSite;
+		if (this.previewDockSite != null)
+			this.previewDockSite.DragPreview = dockGuidePanel;
+	}
+
+	/// <inheritdoc/>
+	protected override Point ToHostPoint(Control control, Point point)
+	{
+		var transform = this.previewDockSite?.TransformToVisual(control);
+		return transform.HasValue ? transform.Value.Transform(point) : point;
+	}
+}

@@ -1,0 +1,24 @@
+using Avalonia.Automation.Peers;
+
+namespace QuaneniaSoftware.UI.Avalonia.Controls.Docking.Automation.Peers;
+
+/// <summary>
+/// Exposes an <see cref="AdvancedTabControl"/> to UI automation.
+/// </summary>
+public class AdvancedTabControlAutomationPeer : SelectingItemsControlAutomationPeer
+{
+	/// <summary>
+	/// Initializes a new instance of the <see cref="AdvancedTabControlAutomationPeer"/> class.
+	/// </summary>
+	/// <param name="owner">The tab control.</param>
+	public AdvancedTabControlAutomationPeer(AdvancedTabControl owner)
+		: base(owner)
+	{
+	}
+
+	/// <inheritdoc/>
+	protected override AutomationControlType GetAutomationControlTypeCore() => AutomationControlType.Tab;
+
+	/// <inheritdoc/>
+	protected override string GetClassNameCore() => this.Owner.GetType().Name;
+}

@@ -1,0 +1,425 @@
+using System.Collections.ObjectModel;
+using Avalonia;
+using Avalonia.Controls;
+using Avalonia.Headless;
+using Avalonia.Headless.XUnit;
+using Avalonia.Input;
+using Avalonia.Layout;
+using Avalonia.Threading;
+using Avalonia.VisualTree;
+using QuaneniaSoftware.UI.Avalonia.Controls.Docking;
+using QuaneniaSoftware.UI.Avalonia.Controls.Docking.Primitives;
+using Xunit;
+
+namespace QuaneniaSoftware.Tests.Docking;
+
+public class DockSiteTests
+{
+	/// <summary>The layout of the example: tool windows left, right and bottom around a tabbed MDI workspace of two documents.</summary>
+	internal sealed class Site
+	{
+		public Site()
+		{
+			this.Left = new ToolWindow { Name = "left", Title = "Left", Content = new TextBox() };
+			this.Right = new ToolWindow { Name = "right", Title = "Right", Content = new TextBox() };
+			this.Bottom = new ToolWindow { Name = "bottom", Title = "Bottom", Content = new TextBox() };
+			this.Doc1 = new DocumentWindow { Name = "doc1", Title = "Doc 1", Content = new TextBox() };
+			this.Doc2 = new DocumentWindow { Name = "doc2", Title = "Doc 2", Content = new TextBox() };
+
+			this.LeftContainer = new ToolWindowContainer { Windows = { this.Left } };
+			var rightContainer = new ToolWindowContainer { Windows = { this.Right } };
+			var bottomContainer = new ToolWindowContainer { Windows = { this.Bottom } };
+			var documents = new TabbedMdiContainer { Windows = { this.Doc1, this.Doc2 } };
+			this.MdiHost = new TabbedMdiHost { Child = documents };
+			this.Workspace = new Workspace { Content = this.MdiHost };
+
+			var center = new SplitContainer { Orientation = Orientation.Vertical, Children = { this.Workspace, bottomContainer } };
+			var root = new SplitContainer { Orientation = Orientation.Horizontal, Children = { this.LeftContainer, center, rightContainer } };
+			this.DockSite = new DockSite { Child = root };
+			this.Window = new Window { Width = 1000, Height = 700, Content = this.DockSite };
+			this.Window.Show();
+			DockSiteTests.Layout(this.Window);
+		}
+
+		public ToolWindow Left { get; }
+		public ToolWindow Right { get; }
+		public ToolWindow Bottom { get; }
+		public DocumentWindow Doc1 { get; }
+		public DocumentWindow Doc2 { get; }
+		public ToolWindowContainer LeftContainer { get; }
+		public TabbedMdiHost MdiHost { get; }
+		public Workspace Workspace { get; }
+		public DockSite DockSite { get; }
+		public Window Window { get; }
+
+		public void Layout() => DockSiteTests.Layout(this.Window);
+
+		public Rect BoundsOf(Control control) => new(control.TranslatePoint(default, this.Window)!.Value, control.Bounds.Size);
+	}
+
+	private static void Layout(Window window)
+	{
+		Dispatcher.UIThread.RunJobs();
+		window.UpdateLayout();
+		Dispatcher.UIThread.RunJobs();
+		window.UpdateLayout();
+	}
+
+	private static T Part<T>(Control control, string name) where T : Control
+		=> control.GetVisualDescendants().OfType<T>().First(c => c.Name == name);
+
+	private static DockingWindowContainerTabItem TabOf(DockingWindow window)
+		=> window.ParentContainer!.GetVisualDescendants().OfType<DockingWindowContainerTabItem>().First(t => t.Content == window);
+
+	private static Point Center(Window window, Control control)
+		=> control.TranslatePoint(new Point(control.Bounds.Width / 2, control.Bounds.Height / 2), window)!.Value;
+
+	private static void Click(Window window, Control control, MouseButton button = MouseButton.Left)
+	{
+		var point = Center(window, control);
+		window.MouseDown(point, button);
+		window.MouseUp(point, button);
+		Layout(window);
+	}
+
+	#region Jobs
+
+	[AvaloniaFact]
+	public void Layout_ToolWindowsAreDockedLeftRightAndBottomAroundTheDocuments()
+	{
+		var site = new Site();
+
+		var workspace = site.BoundsOf(site.Workspace);
+		var left = site.BoundsOf(site.Left);
+		var right = site.BoundsOf(site.Right);
+		var bottom = site.BoundsOf(site.Bottom);
+		Assert.True(left.Right <= workspace.Left && left.Width > 50, $"left {left} workspace {workspace}");
+		Assert.True(right.Left >= workspace.Right && right.Width > 50, $"right {right} workspace {workspace}");
+		Assert.True(bottom.Top >= workspace.Bottom && bottom.Height > 50, $"bottom {bottom} workspace {workspace}");
+		Assert.True(workspace.Width > 300 && workspace.Height > 200);
+
+		// Registered, open, titled tabs; the selected document shows
+		Assert.Equal(new[] { "Bottom", "Left", "Right" }, site.DockSite.ToolWindows.Select(w => w.Title).Order());
+		Assert.Equal(new[] { "Doc 1", "Doc 2" }, site.DockSite.DocumentWindows.Select(w => w.Title).Order());
+		Assert.All(site.DockSite.ToolWindows.Concat<DockingWindow>(site.DockSite.DocumentWindows), w => Assert.True(w.IsOpen));
+		Assert.Equal("Doc 2", TabOf(site.Doc2).Header);
+		Assert.True(site.Doc1.IsEffectivelyVisible);
+		Assert.Equal(DockingWindowState.Docked, site.Left.State);
+		Assert.Equal(DockingWindowState.Document, site.Doc1.State);
+		Assert.Equal(MdiKind.Tabbed, site.DockSite.MdiKind);
+	}
+
+	[AvaloniaFact]
+	public void ItemsSources_CreateAndPlaceTheWindowsOfTheItems()
+	{
+		var site = new Site();
+		var tools = new ObservableCollection<string> { "Output" };
+		var documents = new ObservableCollection<string> { "Readme.txt" };
+		site.DockSite.ToolItemsSource = tools;
+		site.DockSite.DocumentItemsSource = documents;
+		site.Layout();
+
+		var tool = site.DockSite.ToolWindows.Single(w => Equals(w.DataContext, "Output"));
+		var document = site.DockSite.DocumentWindows.Single(w => Equals(w.DataContext, "Readme.txt"));
+		tool.Title = "Output";
+		tool.Open();
+		document.Open();
+		site.Layout();
+		Assert.True(tool.IsOpen && document.IsOpen);
+		Assert.Equal(DockingWindowState.Document, document.State);
+		Assert.Contains(document, site.MdiHost.GetDocuments());
+
+		documents.Remove("Readme.txt");
+		site.Layout();
+		Assert.DoesNotContain(document, site.DockSite.DocumentWindows);
+		Assert.False(document.IsCurrentlyOpen);
+	}
+
+	[AvaloniaFact]
+	public void CloseAndOpen_RaiseTheEvents_AndTheWindowComesBackToItsPlace()
+	{
+		var site = new Site();
+		var events = new List<string>();
+		site.DockSite.WindowsClosing += (_, e) => events.Add("closing " + string.Join(",", e.Windows.Select(w => w.Title)));
+		site.DockSite.WindowsClosed += (_, e) => events.Add("closed " + string.Join(",", e.Windows.Select(w => w.Title)));
+		site.DockSite.WindowsOpening += (_, e) => events.Add("opening " + string.Join(",", e.Windows.Select(w => w.Title)));
+		site.DockSite.WindowsOpened += (_, e) => events.Add("opened " + string.Join(",", e.Windows.Select(w => w.Title)));
+		var leftBounds = site.BoundsOf(site.Left);
+
+		site.Left.Close();
+		site.Layout();
+		Assert.False(site.Left.IsOpen);
+		Assert.Null(site.Left.GetVisualRoot());
+		Assert.True(site.Workspace.Bounds.Width > leftBounds.Width + 300);
+
+		site.Left.Open();
+		site.Layout();
+		Assert.True(site.Left.IsOpen);
+		Assert.Same(site.LeftContainer, site.Left.ParentContainer);
+		Assert.Equal(leftBounds.Width, site.BoundsOf(site.Left).Width, 0);
+		Assert.Equal(new[] { "closing Left", "closed Left", "opening Left", "opened Left" }, events);
+	}
+
+	[AvaloniaFact]
+	public void TitleBarCloseButton_AndTabCloseButton_CloseThroughTheDockSite_WhichCanCancel()
+	{
+		var site = new Site();
+		var cancel = true;
+		site.DockSite.WindowsClosing += (_, e) => e.Cancel = cancel;
+
+		Click(site.Window, Part<Button>(site.LeftContainer, "PART_CloseButton"));
+		Assert.True(site.Left.IsOpen);
+		Assert.True(site.Left.IsCurrentlyOpen);
+
+		cancel = false;
+		Click(site.Window, Part<Button>(site.LeftContainer, "PART_CloseButton"));
+		Assert.False(site.Left.IsOpen);
+
+		// The close command of a document tab closes the document, which is destroyed
+		TabOf(site.Doc1).CloseCommand.Execute(null);
+		site.Layout();
+		Assert.False(site.Doc1.IsCurrentlyOpen);
+		Assert.DoesNotContain(site.Doc1, site.DockSite.DocumentWindows);
+		Assert.Equal(new[] { site.Doc2 }, site.MdiHost.GetDocuments());
+	}
+
+	[AvaloniaFact]
+	public void Activate_MakesTheWindowActive_SelectsItsTab_AndRaisesTheEvents()
+	{
+		var site = new Site();
+		var activated = new List<string?>();
+		site.DockSite.WindowActivated += (_, e) => activated.Add(e.Window?.Title);
+
+		site.Doc1.Activate();
+		site.Layout();
+		Assert.Same(site.Doc1, site.DockSite.ActiveWindow);
+		Assert.Same(site.Doc1, site.DockSite.PrimaryDocument);
+		Assert.True(site.Doc1.IsSelected && !site.Doc2.IsSelected);
+		Assert.True(site.Doc1.IsEffectivelyVisible && (site.Doc2.GetVisualRoot() == null));
+
+		site.Left.ActivateCommand.Execute(null);
+		site.Layout();
+		Assert.Same(site.Left, site.DockSite.ActiveWindow);
+		Assert.True(site.LeftContainer.IsActive);
+		Assert.Equal(new[] { "Doc 1", "Left" }, activated);
+	}
+
+	[AvaloniaFact]
+	public void OpenNewToolWindow_GoesToItsDefaultSide_ToTheRequestedSide_OrToItsGroup()
+	{
+		var site = new Site();
+		var top = new ToolWindow { Title = "Top", DefaultDockSide = Dock.Top, Content = new TextBox(), DockSite = site.DockSite };
+		top.Open();
+		site.Layout();
+		Assert.True(site.BoundsOf(top).Bottom <= site.BoundsOf(site.Workspace).Top + 1, $"{site.BoundsOf(top)}");
+
+		site.DockSite.WindowDefaultLocationRequested += (_, e) =>
+		{
+			if (e.Window.Title == "Moved")
+				e.Side = Dock.Bottom;
+		};
+		var moved = new ToolWindow { Title = "Moved", DefaultDockSide = Dock.Left, Content = new TextBox(), DockSite = site.DockSite };
+		moved.Open();
+		site.Layout();
+		Assert.True(site.BoundsOf(moved).Top >= site.BoundsOf(site.Workspace).Bottom, $"{site.BoundsOf(moved)}");
+
+		site.Right.WindowGroupName = "group";
+		var grouped = new ToolWindow { Title = "Grouped", WindowGroupName = "group", Content = new TextBox(), DockSite = site.DockSite };
+		grouped.Open();
+		site.Layout();
+		Assert.Same(site.Right.ParentContainer, grouped.ParentContainer);
+	}
+
+	[AvaloniaFact]
+	public void DockAndMoveToMdi_MoveAToolWindowIntoTheDocumentsAndBack()
+	{
+		var site = new Site();
+
+		site.Left.Dock(site.Right, Dock.Bottom);
+		site.Layout();
+		Assert.True(site.BoundsOf(site.Left).Left >= site.BoundsOf(site.Workspace).Right);
+		Assert.True(site.BoundsOf(site.Left).Top >= site.BoundsOf(site.Right).Bottom);
+
+		site.Left.MoveToMdiCommand.Execute(null);
+		site.Layout();
+		Assert.Equal(DockingWindowState.Document, site.Left.State);
+		Assert.Contains(site.Left, site.MdiHost.GetDocuments());
+		Assert.DoesNotContain("ToolWindowContainer - 0x0", site.DockSite.ToHierarchyString());
+
+		site.Left.DockCommand.Execute(null);
+		site.Layout();
+		Assert.Equal(DockingWindowState.Docked, site.Left.State);
+		Assert.True(site.BoundsOf(site.Left).Left >= site.BoundsOf(site.Workspace).Right);
+		Assert.DoesNotContain(site.Left, site.MdiHost.GetDocuments());
+	}
+
+	[AvaloniaFact]
+	public void MoveToNewContainers_SplitTheDocumentsIntoTabGroups_AndBack()
+	{
+		var site = new Site();
+
+		Assert.True(site.Doc2.CanMoveToNewVerticalContainer);
+		site.Doc2.MoveToNewVerticalContainerCommand.Execute(null);
+		site.Layout();
+		Assert.NotSame(site.Doc1.ParentContainer, site.Doc2.ParentContainer);
+		Assert.True(site.BoundsOf(site.Doc2).Left >= site.BoundsOf(site.Doc1).Right);
+		Assert.True(site.Doc2.CanMoveToPreviousContainer);
+
+		site.Doc2.MoveToPreviousContainerCommand.Execute(null);
+		site.Layout();
+		Assert.Same(site.Doc1.ParentContainer, site.Doc2.ParentContainer);
+		Assert.IsType<TabbedMdiContainer>(site.MdiHost.Child);
+	}
+
+	[AvaloniaFact]
+	public void DraggingASplitter_ResizesTheNeighbouringPanes()
+	{
+		var site = new Site();
+		var before = site.BoundsOf(site.LeftContainer);
+		var splitter = site.LeftContainer.GetVisualParent()!.GetVisualChildren().OfType<SplitContainerSplitter>()
+			.First(s => s.ElementBefore == site.LeftContainer);
+
+		var from = Center(site.Window, splitter);
+		site.Window.MouseDown(from, MouseButton.Left);
+		site.Window.MouseMove(from + new Vector(60, 0), RawInputModifiers.LeftMouseButton);
+		site.Window.MouseUp(from + new Vector(60, 0), MouseButton.Left);
+		site.Layout();
+
+		Assert.Equal(before.Width + 60, site.BoundsOf(site.LeftContainer).Width, 0);
+		Assert.Equal(before.Width + 60, site.Left.ContainerDockedSize.Width, 0);
+	}
+
+	[AvaloniaFact]
+	public void TileAndCascade_ArrangeTheDocumentsInTabGroups()
+	{
+		var site = new Site();
+		var doc3 = new DocumentWindow { Title = "Doc 3", Content = new TextBox(), DockSite = site.DockSite };
+		doc3.Open();
+		var doc4 = new DocumentWindow { Title = "Doc 4", Content = new TextBox(), DockSite = site.DockSite };
+		doc4.Open();
+		site.Layout();
+
+		site.DockSite.TileDocumentsHorizontallyCommand.Execute(null);
+		site.Layout();
+		var containers = site.MdiHost.GetDocuments().Select(d => d.ParentContainer).Distinct().ToList();
+		Assert.Equal(4, containers.Count);
+		Assert.IsType<SplitContainer>(site.MdiHost.Child);
+
+		site.DockSite.CascadeDocumentsCommand.Execute(null);
+		site.Layout();
+		Assert.Single(site.MdiHost.GetDocuments().Select(d => d.ParentContainer).Distinct());
+		Assert.Equal(4, site.MdiHost.GetDocuments().Count);
+	}
+
+	[AvaloniaFact]
+	public void Keyboard_NextDocument_AndCloseDocument()
+	{
+		var site = new Site();
+		site.Doc1.Activate();
+		site.Layout();
+
+		site.Window.KeyPress(Key.F6, RawInputModifiers.Control, PhysicalKey.F6, null);
+		site.Layout();
+		Assert.Same(site.Doc2, site.DockSite.ActiveWindow);
+
+		site.Window.KeyPress(Key.F4, RawInputModifiers.Control, PhysicalKey.F4, null);
+		site.Layout();
+		Assert.False(site.Doc2.IsCurrentlyOpen);
+		Assert.Same(site.Doc1, site.DockSite.PrimaryDocument);
+	}
+
+	[AvaloniaFact]
+	public void TabContextMenu_RaisesMenuOpening_AndItsCommandsWork()
+	{
+		var site = new Site();
+		DockingMenuEventArgs? args = null;
+		site.DockSite.MenuOpening += (_, e) => args = e;
+
+		Click(site.Window, TabOf(site.Doc1), MouseButton.Right);
+		Assert.NotNull(args);
+		Assert.Equal(DockingMenuKind.TabContext, args!.Kind);
+		Assert.Same(site.Doc1, args.Window);
+		var closeOthers = args.Menu.Items.OfType<MenuItem>().First(i => i.Name == "CloseOthersDockingMenuItem");
+		closeOthers.Command!.Execute(closeOthers.CommandParameter);
+		args.Menu.Hide();
+		site.Layout();
+		Assert.Equal(new[] { site.Doc1 }, site.MdiHost.GetDocuments());
+
+		args = null;
+		site.DockSite.ToolWindowsHaveOptionsButtons = true;
+		site.Layout();
+		Click(site.Window, Part<Button>(site.LeftContainer, "PART_OptionsButton"));
+		Assert.Equal(DockingMenuKind.Options, args!.Kind);
+		var float_ = args.Menu.Items.OfType<MenuItem>().First(i => i.Name == "MakeDocumentWindowDockingMenuItem");
+		float_.Command!.Execute(float_.CommandParameter);
+		site.Layout();
+		Assert.Equal(DockingWindowState.Document, site.Left.State);
+	}
+
+	[AvaloniaFact]
+	public void ToHierarchyString_DescribesTheTree()
+	{
+		var site = new Site();
+		var text = site.DockSite.ToHierarchyString().Replace("\r", "");
+		var lines = text.Split('\n', StringSplitOptions.RemoveEmptyEntries).Select(l => System.Text.RegularExpressions.Regex.Replace(l, @" - [\d.]+x[\d.]+", "")).ToArray();
+		Assert.Equal(new[]
+		{
+			"DockSite",
+			"\tDockHost (primary)",
+			"\t\tSplitContainer (horizontal)",
+			"\t\t\tToolWindowContainer",
+			"\t\t\t\tToolWindow (Left)",
+			"\t\t\tSplitContainer (vertical)",
+			"\t\t\t\tWorkspace",
+			"\t\t\t\t\tTabbedMdiHost",
+			"\t\t\t\t\t\tTabbedMdiContainer",
+			"\t\t\t\t\t\t\tDocumentWindow (Doc 1)",
+			"\t\t\t\t\t\t\tDocumentWindow (Doc 2)",
+			"\t\t\t\tToolWindowContainer",
+			"\t\t\t\t\tToolWindow (Bottom)",
+			"\t\t\tToolWindowContainer",
+			"\t\t\t\tToolWindow (Right)",
+		}, lines);
+	}
+
+	#endregion
+
+	#region Rules
+
+	[AvaloniaFact]
+	public void ResolvedPermissions_FollowTheDockSiteAndTheMdiHost()
+	{
+		var site = new Site();
+		site.DockSite.CanToolWindowsClose = false;
+		Assert.False(site.Left.CanCloseResolved);
+		Assert.False(site.Left.CloseCommand.CanExecute(null));
+		Assert.True(site.Doc1.CanCloseResolved);
+
+		site.DockSite.CanDocumentWindowsFloat = false;
+		Assert.False(site.Doc1.CanFloatResolved);
+		Assert.True(site.Left.CanFloatResolved);
+
+		site.MdiHost.CanDocumentsAttach = false;
+		Assert.False(site.Doc1.CanAttachResolved);
+		Assert.True(site.Left.CanAttachResolved);
+
+		site.DockSite.MdiKind = MdiKind.None;
+		Assert.False(site.Left.CanBecomeDocumentResolved);
+	}
+
+	[AvaloniaFact]
+	public void ClosingTheLastWindowOfAPane_RemovesThePane_UntilTheWindowReopens()
+	{
+		var site = new Site();
+		site.Bottom.Close();
+		site.Layout();
+		Assert.False(site.Bottom.ParentContainer?.IsVisible ?? false);
+		Assert.True(site.BoundsOf(site.Workspace).Bottom >= site.Window.Bounds.Height - 2);
+
+		site.Bottom.Open();
+		site.Layout();
+		Assert.True(site.BoundsOf(site.Bottom).Top >= site.BoundsOf(site.Workspace).Bottom);
+	}
+
+	#endregion
+}

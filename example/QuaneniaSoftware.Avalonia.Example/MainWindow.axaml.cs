@@ -2,6 +2,7 @@ using Avalonia;
 using Avalonia.Controls;
 using Avalonia.Interactivity;
 using QuaneniaSoftware.UI.Avalonia.Controls;
+using QuaneniaSoftware.UI.Avalonia.Controls.Docking;
 using QuaneniaSoftware.UI.Avalonia.Controls.Primitives;
 
 namespace QuaneniaSoftware.Example {
@@ -53,6 +54,13 @@ namespace QuaneniaSoftware.Example {
 			var host = new WindowControlOverlayHost { Content = new TextBlock { Text = "An in-app window: drag it by its title bar, resize it by its edges.", Margin = new Thickness(24) } };
 			host.AddHandler(WindowControl.ClosedEvent, (_, _) => WindowOverlayManager.Hide(this, host));
 			WindowOverlayManager.Show(this, host);
+		}
+
+		private void OnNewTabRequested(object? sender, EventArgs e) {
+			var tabControl = (AdvancedTabControl)sender!;
+			var tab = new AdvancedTabItem { Header = $"Page {tabControl.Items.Count}", CanClose = true, Content = new TextBox { Margin = new Thickness(12), AcceptsReturn = true } };
+			tabControl.Items.Add(tab);
+			tabControl.SelectedItem = tab;
 		}
 
 	}

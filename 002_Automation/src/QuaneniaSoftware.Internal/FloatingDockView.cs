@@ -3,7 +3,6 @@ namespace QuaneniaSoftware.Internal;
 using System.Linq;
 using global::Avalonia;
 using global::Avalonia.Controls;
-using global::Avalonia.VisualTree;
 using QuaneniaSoftware.UI.Avalonia.Controls.Docking;
 
 /// <summary>

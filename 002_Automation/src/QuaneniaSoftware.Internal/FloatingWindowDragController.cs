@@ -162,7 +162,20 @@ internal abstract class FloatingWindowDragController
 		if (!canDock || (guideKey == null) || (dockHost == null))
 			return false;
 
-		return this.DockSite.CreateDockSiteAdapter().TryDockHostContents(dockHost, guideKey.GetTarget(), guideKey.GetDock());
+		// Windows dropped on a linked dock site move to it, and their floating host here goes
+		var target = guideKey.GetTarget();
+		var targetDockSite = target.DockSite ?? this.DockSite;
+		if (targetDockSite == this.DockSite)
+			return this.DockSite.CreateDockSiteAdapter().TryDockHostContents(dockHost, target, guideKey.GetDock());
+
+		foreach (var entry in NodeSearch.FindAllNodes<DockingWindow>(dockHost, null).ToArray())
+			entry.Node().DockSite = targetDockSite;
+
+		var isDocked = targetDockSite.CreateDockSiteAdapter().TryDockHostContents(dockHost, target, guideKey.GetDock());
+		if (dockHost.IsEmpty)
+			dockHost.Close(true);
+
+		return isDocked;
 	}
 
 	/// <summary>

@@ -159,4 +159,30 @@ public class FloatingTests
 		Assert.Contains(guides, g => g is DockGuideCenter);
 		Assert.DoesNotContain(guides, g => g is DockGuideOuterRight || g is DockGuideOuterTop || g is DockGuideOuterBottom || g is DockGuideInnerLeft);
 	}
+
+	[AvaloniaFact]
+	public void DroppingOnALinkedDockSite_MovesTheWindowToIt()
+	{
+		var site = new DockingTestSite();
+		var other = new DockSite { UseHostedFloatingWindows = true, IsDockGuideAnimationEnabled = false, Child = new Workspace { Content = new TabbedMdiHost() } };
+		var grid = new Grid { ColumnDefinitions = new ColumnDefinitions("*,*") };
+		site.Window.Content = grid;
+		grid.Children.Add(site.DockSite);
+		Grid.SetColumn(other, 1);
+		grid.Children.Add(other);
+		site.DockSite.LinkDockSite(other);
+		site.Left.Float();
+		site.Layout();
+
+		var start = site.Center(TitleBar(site, site.Left));
+		site.Press(start, start + new Point(-10, 10), site.Center(other));
+		var rightGuide = other.GetVisualDescendants().OfType<DockGuideOuterRight>().First(g => g.IsEffectivelyVisible);
+		site.MoveTo(site.Center(rightGuide));
+		site.Release(site.Center(rightGuide));
+
+		Assert.Contains(site.Left, other.ToolWindows);
+		Assert.DoesNotContain(site.Left, site.DockSite.ToolWindows);
+		Assert.Same(other.PrimaryDockHost, site.Left.DockHost);
+		Assert.Empty(site.DockSite.FloatingDockHosts);
+	}
 }

@@ -1,8 +1,5 @@
-using Avalonia;
 using Avalonia.Controls;
 using Avalonia.Headless.XUnit;
-using Avalonia.Layout;
-using Avalonia.Threading;
 using QuaneniaSoftware.UI.Avalonia.Controls.Docking;
 using QuaneniaSoftware.UI.Avalonia.Controls.Docking.Serialization;
 using Xunit;
@@ -14,55 +11,21 @@ namespace QuaneniaSoftware.Tests.Docking;
 /// </summary>
 public class LayoutSerializerTests
 {
-	/// <summary>Tool windows left and bottom around two documents in tabbed MDI.</summary>
-	private sealed class Site
+	private static string Save(DockingTestSite site, DockSiteLayoutSerializer? serializer = null)
+		=> (serializer ?? new DockSiteLayoutSerializer()).SaveToString(site.DockSite);
+
+	private static void Restore(DockingTestSite site, string xml, DockSiteLayoutSerializer? serializer = null)
 	{
-		public Site()
-		{
-			this.Left = new ToolWindow { Name = "left", Title = "Left", Content = new TextBox() };
-			this.Bottom = new ToolWindow { Name = "bottom", Title = "Bottom", Content = new TextBox() };
-			this.Doc1 = new DocumentWindow { Name = "doc1", Title = "Doc 1", Content = new TextBox() };
-			this.Doc2 = new DocumentWindow { Name = "doc2", Title = "Doc 2", Content = new TextBox() };
-
-			var workspace = new Workspace { Content = new TabbedMdiHost { Child = new TabbedMdiContainer { Windows = { this.Doc1, this.Doc2 } } } };
-			var center = new SplitContainer { Orientation = Orientation.Vertical, Children = { workspace, new ToolWindowContainer { Windows = { this.Bottom } } } };
-			this.DockSite = new DockSite { UseHostedFloatingWindows = true, UseHostedPopups = true, Child = new SplitContainer { Children = { new ToolWindowContainer { Windows = { this.Left } }, center } } };
-			this.Window = new Window { Width = 1000, Height = 700, Content = this.DockSite };
-			this.Window.Show();
-			this.Layout();
-		}
-
-		public ToolWindow Left { get; }
-		public ToolWindow Bottom { get; }
-		public DocumentWindow Doc1 { get; }
-		public DocumentWindow Doc2 { get; }
-		public DockSite DockSite { get; }
-		public Window Window { get; }
-
-		public void Layout()
-		{
-			for (var i = 0; i < 3; i++)
-			{
-				Dispatcher.UIThread.RunJobs();
-				this.Window.UpdateLayout();
-			}
-		}
-
-		public string Save(DockSiteLayoutSerializer? serializer = null) => (serializer ?? new DockSiteLayoutSerializer()).SaveToString(this.DockSite);
-
-		public void Restore(string xml, DockSiteLayoutSerializer? serializer = null)
-		{
-			(serializer ?? new DockSiteLayoutSerializer()).LoadFromString(xml, this.DockSite);
-			this.Layout();
-		}
+		(serializer ?? new DockSiteLayoutSerializer()).LoadFromString(xml, site.DockSite);
+		site.Layout();
 	}
 
 	[AvaloniaFact]
 	public void RestoreLayout_BringsBackEveryWindowWhereItWas_AfterTheUserChangedTheLayout()
 	{
-		var site = new Site();
+		var site = new DockingTestSite();
 		var layout = site.DockSite.ToHierarchyString();
-		var xml = site.Save();
+		var xml = Save(site);
 
 		site.Bottom.AutoHide();
 		site.Left.Close();
@@ -70,7 +33,7 @@ public class LayoutSerializerTests
 		site.Layout();
 		Assert.NotEqual(layout, site.DockSite.ToHierarchyString());
 
-		site.Restore(xml);
+		Restore(site, xml);
 		Assert.Equal(layout, site.DockSite.ToHierarchyString());
 		Assert.All(new DockingWindow[] { site.Left, site.Bottom, site.Doc1, site.Doc2 }, w => Assert.True(w.IsOpen, w.Title));
 		Assert.False(site.Left.IsFloating);
@@ -79,11 +42,11 @@ public class LayoutSerializerTests
 	/// <summary>Saves the layout of a site that also has an "Output" tool window beside Bottom.</summary>
 	private static string SaveWithOutputWindow()
 	{
-		var site = new Site();
+		var site = new DockingTestSite();
 		var output = new ToolWindow { Name = "output", Title = "Output" };
 		site.Bottom.ParentContainer!.Windows.Add(output);
 		site.Layout();
-		return site.Save();
+		return Save(site);
 	}
 
 	[AvaloniaTheory]
@@ -93,9 +56,9 @@ public class LayoutSerializerTests
 	public void ToolWindowDeserializationBehavior_DecidesWhatBecomesOfAWindowTheSiteDoesNotHave(DockingWindowDeserializationBehavior behavior)
 	{
 		var xml = SaveWithOutputWindow();
-		var site = new Site();
+		var site = new DockingTestSite();
 
-		site.Restore(xml, new DockSiteLayoutSerializer { ToolWindowDeserializationBehavior = behavior });
+		Restore(site, xml, new DockSiteLayoutSerializer { ToolWindowDeserializationBehavior = behavior });
 		var output = site.DockSite.ToolWindows.FirstOrDefault(w => w.Name == "output");
 		if (behavior == DockingWindowDeserializationBehavior.AutoCreate)
 		{
@@ -119,11 +82,11 @@ public class LayoutSerializerTests
 	public void DockingWindowDeserializing_LetsTheAppSupplyAWindow()
 	{
 		var xml = SaveWithOutputWindow();
-		var site = new Site();
+		var site = new DockingTestSite();
 		var serializer = new DockSiteLayoutSerializer();
 		serializer.DockingWindowDeserializing += (_, e) => e.Window ??= (e.Node.Name == "output") ? new ToolWindow { Title = "Supplied" } : null;
 
-		site.Restore(xml, serializer);
+		Restore(site, xml, serializer);
 
 		var supplied = site.DockSite.ToolWindows.Single(w => w.Title == "Supplied");
 		Assert.True(supplied.IsOpen);
@@ -133,13 +96,13 @@ public class LayoutSerializerTests
 	[AvaloniaFact]
 	public void WindowsOnly_RestoresTheToolWindows_AndKeepsTheCurrentDocuments()
 	{
-		var site = new Site();
-		var xml = site.Save(new DockSiteLayoutSerializer { SerializationBehavior = DockSiteSerializationBehavior.WindowsOnly });
+		var site = new DockingTestSite();
+		var xml = Save(site, new DockSiteLayoutSerializer { SerializationBehavior = DockSiteSerializationBehavior.WindowsOnly });
 		site.Left.Close();
 		site.Doc2.MoveToNewVerticalContainerCommand.Execute(null);
 		site.Layout();
 
-		site.Restore(xml, new DockSiteLayoutSerializer { SerializationBehavior = DockSiteSerializationBehavior.WindowsOnly });
+		Restore(site, xml, new DockSiteLayoutSerializer { SerializationBehavior = DockSiteSerializationBehavior.WindowsOnly });
 
 		Assert.True(site.Left.IsOpen);
 		Assert.NotSame(site.Doc1.ParentContainer, site.Doc2.ParentContainer);
@@ -149,17 +112,17 @@ public class LayoutSerializerTests
 	[AvaloniaFact]
 	public void CanKeepExistingDocumentWindowsOpen_KeepsDocumentsTheLayoutDoesNotName()
 	{
-		var site = new Site();
-		var xml = site.Save();
+		var site = new DockingTestSite();
+		var xml = Save(site);
 		var doc3 = new DocumentWindow { Name = "doc3", Title = "Doc 3" };
 		site.DockSite.DocumentWindows.Add(doc3);
 		doc3.Open();
 		site.Layout();
 
-		site.Restore(xml, new DockSiteLayoutSerializer { CanKeepExistingDocumentWindowsOpen = true });
+		Restore(site, xml, new DockSiteLayoutSerializer { CanKeepExistingDocumentWindowsOpen = true });
 		Assert.True(doc3.IsOpen);
 
-		site.Restore(xml);
+		Restore(site, xml);
 		Assert.False(doc3.IsOpen);
 	}
 }

@@ -499,6 +499,9 @@ namespace QuaneniaSoftware.UI.Avalonia.Controls.Docking {
 			}
 
 			yield return this.PrimaryDockHost;
+
+			foreach (var linkedDockSite in this.LinkedDockSites)
+				yield return linkedDockSite.PrimaryDockHost;
 		}
 
 		/// <summary>

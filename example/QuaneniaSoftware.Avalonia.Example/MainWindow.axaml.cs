@@ -3,6 +3,7 @@ using Avalonia.Controls;
 using Avalonia.Interactivity;
 using QuaneniaSoftware.UI.Avalonia.Controls;
 using QuaneniaSoftware.UI.Avalonia.Controls.Docking;
+using QuaneniaSoftware.UI.Avalonia.Controls.Docking.Serialization;
 using QuaneniaSoftware.UI.Avalonia.Controls.Primitives;
 
 namespace QuaneniaSoftware.Example {
@@ -11,6 +12,9 @@ namespace QuaneniaSoftware.Example {
 	/// The example's one window.
 	/// </summary>
 	public partial class MainWindow : Window {
+
+		private string? savedLayout;
+		private int documentCount;
 
 		/// <summary>
 		/// Initializes the window.
@@ -55,6 +59,28 @@ namespace QuaneniaSoftware.Example {
 			host.AddHandler(WindowControl.ClosedEvent, (_, _) => WindowOverlayManager.Hide(this, host));
 			WindowOverlayManager.Show(this, host);
 		}
+
+		private void OnSaveLayout(object? sender, RoutedEventArgs e)
+			=> this.savedLayout = new DockSiteLayoutSerializer().SaveToString(this.dockSite);
+
+		private void OnRestoreLayout(object? sender, RoutedEventArgs e) {
+			if (this.savedLayout != null)
+				new DockSiteLayoutSerializer().LoadFromString(this.savedLayout, this.dockSite);
+		}
+
+		private void OnFloat(object? sender, RoutedEventArgs e) => this.dockSite.ActiveWindow?.Float();
+
+		private void OnAutoHide(object? sender, RoutedEventArgs e) => (this.dockSite.ActiveWindow as ToolWindow)?.AutoHide();
+
+		private void OnDock(object? sender, RoutedEventArgs e) => (this.dockSite.ActiveWindow as ToolWindow)?.Dock();
+
+		private void OnNewDocument(object? sender, RoutedEventArgs e) {
+			var document = new DocumentWindow { Title = $"Document {++this.documentCount}", Content = new TextBox { AcceptsReturn = true }, DockSite = this.dockSite };
+			document.Activate();
+		}
+
+		private void OnToggleMdiKind(object? sender, RoutedEventArgs e)
+			=> this.dockSite.MdiKind = this.dockSite.MdiKind == MdiKind.Standard ? MdiKind.Tabbed : MdiKind.Standard;
 
 		private void OnNewTabRequested(object? sender, EventArgs e) {
 			var tabControl = (AdvancedTabControl)sender!;

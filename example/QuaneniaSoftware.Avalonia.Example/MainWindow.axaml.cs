@@ -2,6 +2,7 @@ using Avalonia;
 using Avalonia.Controls;
 using Avalonia.Interactivity;
 using QuaneniaSoftware.UI.Avalonia.Controls;
+using QuaneniaSoftware.UI.Avalonia.Controls.Bars;
 using QuaneniaSoftware.UI.Avalonia.Controls.Docking;
 using QuaneniaSoftware.UI.Avalonia.Controls.Docking.Serialization;
 using QuaneniaSoftware.UI.Avalonia.Controls.Primitives;
@@ -11,7 +12,7 @@ namespace QuaneniaSoftware.Example {
 	/// <summary>
 	/// The example's one window.
 	/// </summary>
-	public partial class MainWindow : Window {
+	public partial class MainWindow : RibbonWindow {
 
 		private string? savedLayout;
 		private int documentCount;

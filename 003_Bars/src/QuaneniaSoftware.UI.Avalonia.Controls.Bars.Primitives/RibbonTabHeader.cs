@@ -16,7 +16,7 @@ namespace QuaneniaSoftware.UI.Avalonia.Controls.Bars.Primitives;
 [ToolboxItem(false)]
 [TemplatePart("PART_SelectionElement", typeof(Control))]
 [PseudoClasses(":selected", ":contextual", ":first-in-group", ":last-in-group", ":truncated")]
-public class RibbonTabHeader : ContentControl
+public class RibbonTabHeader : ContentControl, ISupportsCoerceKeyTipText
 {
 	#region Static Fields
 
@@ -260,9 +260,16 @@ public class RibbonTabHeader : ContentControl
 		if (e.Source != this)
 			return;
 
-		this.Ribbon?.NotifyTabHeaderSelected(this, 0);
+		// A minimized ribbon shows the tab in its popup, which closes again when the key tips go back
+		var ribbon = this.Ribbon;
+		if ((ribbon is null) || !ribbon.IsMinimizedPopupOpen || !this.IsSelected)
+			ribbon?.NotifyTabHeaderSelected(this, 0);
 		if (this.DataContext is RibbonTabItem tabItem)
+		{
 			e.TargetScope = tabItem;
+			if (ribbon?.IsMinimizedPopupOpen == true)
+				e.PopScopeAction = () => ribbon.CloseMinimizedPopup(true);
+		}
 		e.Handled = true;
 	}
 

@@ -5,7 +5,6 @@ using Avalonia.Controls;
 using Avalonia.Controls.Metadata;
 using Avalonia.Controls.Primitives;
 using Avalonia.Input;
-using Avalonia.Interactivity;
 using Avalonia.Layout;
 using QuaneniaSoftware.Properties.Bars;
 using QuaneniaSoftware.UI.Avalonia.Controls.Bars.Automation.Peers;
@@ -409,7 +408,7 @@ public class BarButton : Button, IVariantSizeItem, ISupportsCoerceKeyTipText, IS
 	}
 
 	/// <summary>
-	/// Called when a key tip is invoked for the button, which clicks it.
+	/// Called when a key tip is invoked for the button, which clicks it; a flyout it opens gets the next key tips.
 	/// </summary>
 	/// <param name="e">The event data.</param>
 	protected virtual void OnKeyTipInvoked(KeyTipInvokedEventArgs e)
@@ -417,6 +416,15 @@ public class BarButton : Button, IVariantSizeItem, ISupportsCoerceKeyTipText, IS
 		if (e.Source == this)
 		{
 			this.OnClick();
+			if ((this.Flyout is Flyout { IsOpen: true } flyout) && (flyout.Content is InputElement scope))
+			{
+				e.TargetScope = scope;
+				e.PopScopeAction = () =>
+				{
+					flyout.Hide();
+					this.Focus();
+				};
+			}
 			e.Handled = true;
 		}
 	}

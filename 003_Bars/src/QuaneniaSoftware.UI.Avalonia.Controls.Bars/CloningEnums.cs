@@ -12,9 +12,6 @@ public enum CloneToRibbonQuickAccessToolBarStrategy
 
 	/// <summary>The control's parent (for example its gallery or popup button) is cloned.</summary>
 	Parent,
-
-	/// <summary>The control is not cloned.</summary>
-	None,
 }
 
 /// <summary>

@@ -87,7 +87,8 @@ internal static class MenuHelper
 			if (!BarControlService.GetAllowContextMenu(control))
 				return null;
 
-			if ((target is null) && ((control is IRootBarControl) || (BarControlService.GetRootBarControl(control) is not null)))
+			// A part of a bar control's template (e.g. a combo box's drop-down button) stands for that control
+			if ((target is null) && (control.TemplatedParent is null) && ((control is IRootBarControl) || (BarControlService.GetRootBarControl(control) is not null)))
 				target = control;
 
 			if (control is IRootBarControl)

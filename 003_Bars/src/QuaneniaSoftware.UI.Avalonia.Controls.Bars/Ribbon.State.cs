@@ -125,6 +125,10 @@ public partial class Ribbon
 		});
 		this.UpdateLastTabInContextualTabGroupFlags();
 
+		// A tab hidden with its group gives the selection to the first visible tab
+		if (this.SelectedTabItem is { IsVisible: false })
+			this.SelectFirstTab();
+
 		// Place the captions over the headers of their tabs
 		for (var index = 0; index < itemsControl.Items.Count; index++)
 		{

@@ -38,6 +38,20 @@ public class RibbonBackstageTabItem : TabItem
 	protected override AutomationPeer OnCreateAutomationPeer() => new RibbonBackstageTabItemAutomationPeer(this);
 
 	/// <summary>
+	/// Selects the tab when it is pressed with the left button, since the <see cref="RibbonBackstage"/> leaves that to its tabs.
+	/// </summary>
+	/// <param name="e">The event data.</param>
+	protected override void OnPointerPressed(PointerPressedEventArgs e)
+	{
+		base.OnPointerPressed(e);
+		if (!e.Handled && e.GetCurrentPoint(this).Properties.IsLeftButtonPressed)
+		{
+			this.SetCurrentValue(IsSelectedProperty, true);
+			e.Handled = true;
+		}
+	}
+
+	/// <summary>
 	/// Called when a key tip is invoked for the tab, which selects it and moves the key tips into its page.
 	/// </summary>
 	/// <param name="e">The event data.</param>

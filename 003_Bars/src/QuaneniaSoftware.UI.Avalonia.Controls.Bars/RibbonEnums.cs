@@ -59,9 +59,6 @@ public enum RibbonGroupLabelMode
 	/// <summary>Group labels are shown in the classic layout and hidden in the simplified layout.</summary>
 	Default,
 
-	/// <summary>Group labels are always shown.</summary>
-	Visible,
-
 	/// <summary>Group labels are never shown.</summary>
 	Hidden,
 }

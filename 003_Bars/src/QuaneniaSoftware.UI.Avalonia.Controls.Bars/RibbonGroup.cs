@@ -21,7 +21,7 @@ namespace QuaneniaSoftware.UI.Avalonia.Controls.Bars;
 [TemplatePart("PART_ItemsHost", typeof(Decorator))]
 [TemplatePart("PART_PopupItemsHost", typeof(Decorator))]
 [PseudoClasses(":collapsed", ":simplified", ":label-hidden", ":has-overflowed-items")]
-public class RibbonGroup : ItemsControl, ISubContainerVariantSizeItem, ISupportsCoerceKeyTipText
+public class RibbonGroup : ItemsControl, ISubContainerVariantSizeItem
 {
 	#region Static Fields
 
@@ -35,7 +35,7 @@ public class RibbonGroup : ItemsControl, ISubContainerVariantSizeItem, ISupports
 	/// Identifies the <see cref="KeyTipText"/> property.
 	/// </summary>
 	public static readonly StyledProperty<string?> KeyTipTextProperty =
-		KeyTipService.KeyTipTextProperty.AddOwner<RibbonGroup>();
+		AvaloniaProperty.Register<RibbonGroup, string?>(nameof(KeyTipText), validate: KeyTipService.ValidateKeyTipTextPropertyValue);
 
 	/// <summary>
 	/// Identifies the <see cref="Label"/> property.
@@ -54,6 +54,12 @@ public class RibbonGroup : ItemsControl, ISubContainerVariantSizeItem, ISupports
 	/// </summary>
 	public static readonly StyledProperty<RibbonLayoutMode> LayoutModeProperty =
 		Ribbon.LayoutModeProperty.AddOwner<RibbonGroup>();
+
+	/// <summary>
+	/// Identifies the <see cref="OverflowsToSelf"/> property.
+	/// </summary>
+	public static readonly StyledProperty<bool> OverflowsToSelfProperty =
+		AvaloniaProperty.Register<RibbonGroup, bool>(nameof(OverflowsToSelf));
 
 	/// <summary>
 	/// Identifies the <see cref="SeparatorBrush"/> property.
@@ -88,11 +94,13 @@ public class RibbonGroup : ItemsControl, ISubContainerVariantSizeItem, ISupports
 	static RibbonGroup()
 	{
 		VariantSizeProperty.OverrideDefaultValue<RibbonGroup>(VariantSize.Large);
+		BarControlService.CanCloneToRibbonQuickAccessToolBarProperty.OverrideDefaultValue<RibbonGroup>(true);
 
 		VariantSizeProperty.Changed.AddClassHandler<RibbonGroup>(static (x, _) => x.UpdateCollapsedState());
 		LayoutModeProperty.Changed.AddClassHandler<RibbonGroup>(static (x, _) => x.UpdatePseudoClasses());
 		Ribbon.GroupLabelModeProperty.Changed.AddClassHandler<RibbonGroup>(static (x, _) => x.UpdatePseudoClasses());
 		LauncherButtonProperty.Changed.AddClassHandler<RibbonGroup>(static (x, e) => x.OnLauncherButtonChanged(e));
+		OverflowsToSelfProperty.Changed.AddClassHandler<RibbonGroup>(static (x, _) => x.InvalidateTabVariantSizing());
 
 		AffectsRender<RibbonGroup>(SeparatorBrushProperty);
 
@@ -176,6 +184,16 @@ public class RibbonGroup : ItemsControl, ISubContainerVariantSizeItem, ISupports
 	/// Gets the orientation in which the items of the group stack: vertically in the classic layout, horizontally in the simplified one.
 	/// </summary>
 	public Orientation LayoutOrientation => (this.LayoutMode == RibbonLayoutMode.Simplified) ? Orientation.Horizontal : Orientation.Vertical;
+
+	/// <summary>
+	/// Gets or sets whether, in the simplified layout, the items that do not fit go to the group's own overflow button
+	/// rather than to the tab's.
+	/// </summary>
+	public bool OverflowsToSelf
+	{
+		get => this.GetValue(OverflowsToSelfProperty);
+		set => this.SetValue(OverflowsToSelfProperty, value);
+	}
 
 	/// <summary>
 	/// Gets or sets the brush of the separators drawn between control groups.
@@ -443,7 +461,7 @@ public class RibbonGroup : ItemsControl, ISubContainerVariantSizeItem, ISupports
 	bool ISubContainerVariantSizeItem.IsSubContainer => true;
 
 	/// <inheritdoc/>
-	bool ISubContainerVariantSizeItem.OverflowsToSelf => false;
+	bool ISubContainerVariantSizeItem.OverflowsToSelf => this.OverflowsToSelf;
 
 	/// <inheritdoc/>
 	int IVariantSizeItem.GetVariantStepCount(VariantSize variantSize) => 1;
@@ -459,6 +477,8 @@ public class RibbonGroup : ItemsControl, ISubContainerVariantSizeItem, ISupports
 	/// </remarks>
 	Size IVariantSizeItem.MeasureDesiredSize(IVariantSizeItemContainer container, Size availableSize)
 	{
+		// An item that changed size invalidates its own template only, so the group's template is measured again
+		this.InvalidateMeasureForAllVisualsInSameTemplate();
 		this.Measure(container.CreateSize(double.PositiveInfinity, container.GetSizeAscent(availableSize)));
 
 		var extent = container.GetSizeExtent(this.DesiredSize);

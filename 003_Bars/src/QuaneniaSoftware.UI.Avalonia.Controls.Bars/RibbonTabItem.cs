@@ -16,7 +16,7 @@ namespace QuaneniaSoftware.UI.Avalonia.Controls.Bars;
 [TemplatePart("PART_OverflowButton", typeof(RibbonTabItemOverflowButton))]
 [TemplatePart("PART_OverflowPresenter", typeof(ScrollableOverflowPresenter))]
 [PseudoClasses(":selected")]
-public class RibbonTabItem : ItemsControl, IVariantSizeItemContainer, ISupportsCoerceKeyTipText
+public class RibbonTabItem : ItemsControl, IVariantSizeItemContainer
 {
 	#region Static Fields
 
@@ -72,7 +72,7 @@ public class RibbonTabItem : ItemsControl, IVariantSizeItemContainer, ISupportsC
 	/// Identifies the <see cref="KeyTipText"/> property.
 	/// </summary>
 	public static readonly StyledProperty<string?> KeyTipTextProperty =
-		KeyTipService.KeyTipTextProperty.AddOwner<RibbonTabItem>();
+		AvaloniaProperty.Register<RibbonTabItem, string?>(nameof(KeyTipText), validate: KeyTipService.ValidateKeyTipTextPropertyValue);
 
 	/// <summary>
 	/// Identifies the <see cref="Label"/> property.

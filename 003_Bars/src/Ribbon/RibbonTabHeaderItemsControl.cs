@@ -307,6 +307,7 @@ namespace QuaneniaSoftware.UI.Avalonia.Controls.Bars.Primitives {
 			base.OnApplyTemplate(e);
 			this.TabSelectionElement = e.NameScope.Get<Control>("PART_TabSelectionElement");
 			this.MinimizedPopup = e.NameScope.Get<Popup>("PART_MinimizedPopup");
+			this.MinimizedPopup.Closed += (_, _) => (this.TemplatedParent as Ribbon)?.CloseMinimizedPopup(false);
 			this.OverflowPresenter = e.NameScope.Get<ScrollableOverflowPresenter>("PART_OverflowPresenter");
 		}
 

@@ -98,7 +98,7 @@ public class RibbonTests
 		var cut = new BarButton { Label = "Cut" };
 		var clipboard = new RibbonGroup { Label = "Clipboard", Items = { cut, new BarButton { Label = "Copy" } } };
 		var font = new RibbonGroup { Label = "Font", Items = { new BarButton { Label = "Bold" }, new BarButton { Label = "Italic" } } };
-		var ribbon = new Ribbon { Items = { new RibbonTabItem { Label = "Home", Items = { clipboard, font } } } };
+		var ribbon = new Ribbon { IsCollapsible = false, Items = { new RibbonTabItem { Label = "Home", Items = { clipboard, font } } } };
 		var window = Show(ribbon, width: 150);
 
 		Assert.Equal(VariantSize.Collapsed, clipboard.VariantSize);

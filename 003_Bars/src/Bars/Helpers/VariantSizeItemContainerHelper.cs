@@ -352,28 +352,24 @@ internal class VariantSizeItemContainerHelper {
 			while (this.Container.GetSizeExtent(desiredSize) > availableExtent) {
 				using (Logger?.BeginScope()) {
 					if (!this.MoveToNextSmallerGroupVariant()) break;
-					this.cachedExtent = this.Container.GetSizeExtent(desiredSize);
+					this.cachedExtent = Math.Min(this.cachedExtent ?? double.PositiveInfinity, this.Container.GetSizeExtent(desiredSize));
 					desiredSize = this.BasicMeasure(availableSize);
 				}
 			}
 		}
 		else if (this.Container.GetSizeExtent(desiredSize) < availableExtent && (!this.cachedExtent.HasValue || this.cachedExtent.Value <= availableExtent)) {
-			// Grow while there is room
-			while (this.Container.GetSizeExtent(desiredSize) < availableExtent) {
-				using (Logger?.BeginScope()) {
-					if (!this.MoveToNextLargerGroupVariant()) break;
-					this.cachedExtent = null;
-					desiredSize = this.BasicMeasure(availableSize);
-				}
-			}
+			// Grow: a larger variant is not always wider, so start again from the largest one (cachedExtent, the smallest
+			// extent of the variants before the current one, says whether one of them fits)
+			this.cachedExtent = null;
+			this.VariantIndex = -1;
+			desiredSize = this.BasicMeasure(availableSize);
 
-			// Step back once if growing went too far
-			if (this.Container.GetSizeExtent(desiredSize) > availableExtent) {
+			// Step back until the items fit
+			while (this.Container.GetSizeExtent(desiredSize) > availableExtent) {
 				using (Logger?.BeginScope()) {
-					if (this.MoveToNextSmallerGroupVariant()) {
-						this.cachedExtent = this.Container.GetSizeExtent(desiredSize);
-						desiredSize = this.BasicMeasure(availableSize);
-					}
+					if (!this.MoveToNextSmallerGroupVariant()) break;
+					this.cachedExtent = Math.Min(this.cachedExtent ?? double.PositiveInfinity, this.Container.GetSizeExtent(desiredSize));
+					desiredSize = this.BasicMeasure(availableSize);
 				}
 			}
 		}

@@ -152,6 +152,8 @@ public class RibbonGroupCollapsedButton : BarButton, IHasNestedKeyTipElements
 
 		SetContextMenu();
 		SetCurrentValue(IsPopupOpenProperty, false);
+		if ((Flyout as Flyout)?.Content is Control popupContentControl)
+			KeyTipService.Current.UpdateAttachedInputEvents(popupContentControl, false);
 	}
 
 	/// <inheritdoc />
@@ -169,6 +171,9 @@ public class RibbonGroupCollapsedButton : BarButton, IHasNestedKeyTipElements
 
 			// Set flyout context menu
 			SetContextMenu(popupContentControl);
+
+			// Key tips are typed into the popup
+			KeyTipService.Current.UpdateAttachedInputEvents(popupContentControl, true);
 		}
 
 		// Refresh the automation children once the popup content has loaded

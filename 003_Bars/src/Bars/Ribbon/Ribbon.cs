@@ -348,6 +348,13 @@ public partial class Ribbon : global::Avalonia.Controls.Primitives.SelectingItem
 
 		focus = (clickCount == 0);
 
+		// While minimized, a click shows the tab's content in the minimized popup
+		if (IsMinimized) {
+			SelectedIndex = index;
+			ToggleMinimizedPopupOpen(focus);
+			return;
+		}
+
 		if (SelectedIndex == index) {
 			BringSelectedTabHeaderIntoView(focus);
 			return;

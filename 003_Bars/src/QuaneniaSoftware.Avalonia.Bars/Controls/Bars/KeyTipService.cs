@@ -106,7 +106,7 @@ public class KeyTipService {
 				CollectKeyTipElements(ribbon.ExternalQuickAccessToolBarHost, elements);
 			}
 			foreach (global::Avalonia.Visual child in global::Avalonia.VisualTree.VisualExtensions.GetVisualChildren(parentObject)) {
-				if (child is global::Avalonia.Input.InputElement element && element.IsEffectivelyVisible) {
+				if (child is global::Avalonia.Input.InputElement element && element.IsEffectivelyVisible && element.Bounds.Width > 0 && element.Bounds.Height > 0) {
 					if (HasKeyTipText(element)) {
 						elements.Add(element);
 					} else if (!GetIsKeyTipBoundary(element)) {
@@ -364,6 +364,7 @@ public class KeyTipService {
 				}
 				case global::Avalonia.Input.Key.Escape:
 				{
+					e.Handled = true;
 					NavigateToPreviousScope();
 					break;
 				}

@@ -547,6 +547,13 @@ namespace QuaneniaSoftware.UI.Avalonia.Controls.Bars
 					comboBox.BindToProperty(BarComboBox.TextProperty, item, BarComboBox.TextProperty, BindingMode.TwoWay),
 				};
 			}
+			else if (item is RibbonGallery && clone is RibbonGallery gallery)
+			{
+				registeredElements[key] = new HashSet<IDisposable>
+				{
+					gallery.BindToProperty(SelectingItemsControl.SelectedIndexProperty, item, SelectingItemsControl.SelectedIndexProperty, BindingMode.TwoWay),
+				};
+			}
 
 			items.Add(clone);
 

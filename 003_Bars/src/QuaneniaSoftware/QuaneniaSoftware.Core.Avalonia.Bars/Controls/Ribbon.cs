@@ -284,6 +284,7 @@ public partial class Ribbon : SelectingItemsControl, ICustomKeyboardNavigation, 
 		OnBackstageContentChange();
 		UpdateQuickAccessToolBarParent();
 		UpdateFooterControl();
+		UpdateTabRowToolBar();
 		UpdateContextualTabGroups();
 		UpdateMinimizedState();
 	}
@@ -348,7 +349,7 @@ public partial class Ribbon : SelectingItemsControl, ICustomKeyboardNavigation, 
 	protected override void OnPointerWheelChanged(PointerWheelEventArgs e)
 	{
 		base.OnPointerWheelChanged(e);
-		if (e.Handled || e.Delta.Y == 0.0 || IsKeyboardFocusWithin || IsBackstageOpen || !AreTabsVisible)
+		if (e.Handled || e.Delta.Y == 0.0 || (IsKeyboardFocusWithin && !(tabHeaderItemsControl?.IsKeyboardFocusWithin ?? false)) || IsBackstageOpen || !AreTabsVisible)
 		{
 			return;
 		}

@@ -234,7 +234,7 @@ public partial class Ribbon : SelectingItemsControl, ICustomKeyboardNavigation, 
 	/// Gets the <see cref="ICommand" /> that adds a specified element to the <see cref="QuickAccessToolBar" />.
 	/// </summary>
 	public ICommand AddToQuickAccessToolBarCommand => _addToQuickAccessToolBarCommand ??= new DelegateCommand<AvaloniaObject>(AddToQuickAccessToolBar,
-		CanAddToQuickAccessToolBar);
+		CanExecuteAddToQuickAccessToolBar);
 
 	#endregion
 

@@ -128,7 +128,7 @@ namespace QuaneniaSoftware.UI.Avalonia.Controls.Bars {
 			var avaloniaObject = container as AvaloniaObject;
 			if ((avaloniaObject is not null) && (Ribbon.GetLayoutMode(avaloniaObject) == RibbonLayoutMode.Simplified))
 				return BarControlService.IsToolBarVariantSizeSupportedByBehavior(ToolBarItemCollapseBehavior, ToolBarItemVariantBehavior, variantSize);
-			return variantSize > VariantSize.Small;
+			return (variantSize > VariantSize.Small) || (variantSize == VariantSize.Collapsed);
 		}
 
 		Size IVariantSizeItem.MeasureDesiredSize(IVariantSizeItemContainer container, Size availableSize) {

@@ -15,6 +15,7 @@ namespace QuaneniaSoftware.Example {
 	public partial class MainWindow : RibbonWindow {
 
 		private string? savedLayout;
+		private string? savedRibbon;
 		private int documentCount;
 
 		/// <summary>
@@ -67,6 +68,14 @@ namespace QuaneniaSoftware.Example {
 		private void OnRestoreLayout(object? sender, RoutedEventArgs e) {
 			if (this.savedLayout != null)
 				new DockSiteLayoutSerializer().LoadFromString(this.savedLayout, this.dockSite);
+		}
+
+		private void OnSaveRibbon(object? sender, RoutedEventArgs e)
+			=> this.savedRibbon = new RibbonSerializer().Serialize(this.ribbon);
+
+		private void OnRestoreRibbon(object? sender, RoutedEventArgs e) {
+			if (this.savedRibbon != null)
+				new RibbonSerializer().Deserialize(this.ribbon, this.savedRibbon);
 		}
 
 		private void OnFloat(object? sender, RoutedEventArgs e) => this.dockSite.ActiveWindow?.Float();

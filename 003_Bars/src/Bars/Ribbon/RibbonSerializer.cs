@@ -207,7 +207,7 @@ public class RibbonSerializer {
 	/// <param name="item">The item for which to get a key.</param>
 	/// <returns>A <see cref="System.String" />.</returns>
 	protected virtual string? GetQuickAccessToolBarItemKey(Ribbon ribbon, object item) {
-		if (item is AvaloniaObject) return null;
+		if (item is AvaloniaObject avaloniaObject) return BarControlService.GetKey(avaloniaObject);
 
 		var key = BarKeyedObjectResolver.GetObjectKey(item);
 		if (key is not null) return key;

@@ -45,7 +45,7 @@ namespace QuaneniaSoftware.UI.Avalonia.Controls.Bars {
 
 					if (templatedOriginal.AboveMenuItems != null)
 						foreach (var visual in templatedOriginal.AboveMenuItems.OfType<Visual>()) {
-							var clone = base.CreateCloneCore(visual, options, null);
+							var clone = base.CreateCloneCore(visual, null, null);
 							if (clone != null)
 								menuItem.Items.Add(clone);
 						}
@@ -53,7 +53,7 @@ namespace QuaneniaSoftware.UI.Avalonia.Controls.Bars {
 						menuItem.Items.Add(cloneGallery);
 					if (templatedOriginal.BelowMenuItems != null)
 						foreach (var visual in templatedOriginal.BelowMenuItems.OfType<Visual>()) {
-							var clone = base.CreateCloneCore(visual, options, null);
+							var clone = base.CreateCloneCore(visual, null, null);
 							if (clone != null)
 								menuItem.Items.Add(clone);
 						}
@@ -170,6 +170,12 @@ namespace QuaneniaSoftware.UI.Avalonia.Controls.Bars {
 		protected override void TransferAvaloniaProperty(AvaloniaObject source, AvaloniaObject target, AvaloniaProperty sourceProperty, AvaloniaProperty targetProperty) {
 			if (CanCloneAvaloniaPropertyValue(source, sourceProperty)) {
 				if (sourceProperty.OwnerType == typeof(BarControlService)) {
+					if (sourceProperty == BarControlService.DefaultKeyProperty) {
+						// The clone answers to the key generated for the original
+						target.SetValue(targetProperty, source.GetValue(sourceProperty));
+						target.CoerceValue(BarControlService.KeyProperty);
+						return;
+					}
 					if ((sourceProperty == BarControlService.SmallIconProperty) && (targetProperty == MenuItem.IconProperty)) {
 						if (source.GetValue(sourceProperty) is IImage icon) {
 							var image = new Image() { Source = icon };

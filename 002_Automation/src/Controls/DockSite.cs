@@ -237,7 +237,7 @@ public partial class DockSite : TemplatedControl, IDockTarget, IDockSiteCore
 		// The primary document title is used as a prefix
 		var prefixTitle = dockHost.MdiHost?.PrimaryWindow?.Title;
 
-		if (dockHost.LayoutKind == DockLayoutKind.ToolContainer) {
+		if (dockHost.LayoutKind is DockLayoutKind.SingleWindow or DockLayoutKind.SingleContainer) {
 			// Use the selected tool window's title when there is one
 			var toolTitle = dockHost.GetSelectedToolWindow()?.Title;
 			if (!string.IsNullOrEmpty(toolTitle))

@@ -14,6 +14,7 @@ internal class FloatingDropTarget : FloatingWindowHostBase
 {
 	private const double PreviewOpacity = 0.4;
 	private PixelPoint? dragPosition;
+	private bool isHiddenForDockPreview;
 
 	/// <summary>
 	/// Initializes a new instance of the <see cref="FloatingDropTarget"/> class.
@@ -86,10 +87,23 @@ internal class FloatingDropTarget : FloatingWindowHostBase
 	/// <inheritdoc/>
 	protected override void OnSiteChanged()
 	{
-		// Hide the float preview while a dock preview shows where the windows would dock
+		// Hide the float preview while a dock preview shows where the windows would dock (a window made fully transparent
+		// shows black where no compositor blends it)
 		var window = this.GetChromedWindow();
-		if (window != null)
-			window.Opacity = ((this.GetSite()?.GetIsOpen() == true) && (this.GetSite()?.GetPreviewTarget() != null)) ? 0d : PreviewOpacity;
+		if (window == null)
+			return;
+
+		var isDockPreviewShown = (this.GetSite()?.GetIsOpen() == true) && (this.GetSite()?.GetPreviewTarget() != null);
+		if (isDockPreviewShown && window.IsVisible)
+		{
+			window.Hide();
+			this.isHiddenForDockPreview = true;
+		}
+		else if (!isDockPreviewShown && this.isHiddenForDockPreview)
+		{
+			this.isHiddenForDockPreview = false;
+			window.Show();
+		}
 	}
 
 	private void OnDragMove(object? sender, MouseDragEventArgs e)

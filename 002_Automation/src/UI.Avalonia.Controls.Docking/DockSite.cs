@@ -204,7 +204,7 @@ namespace QuaneniaSoftware.UI.Avalonia.Controls.Docking
         /// <summary>
         /// Identifies the <see cref="ToolWindowsHaveOptionsButtons"/> dependency property.
         /// </summary>
-        public static readonly StyledProperty<bool> ToolWindowsHaveOptionsButtonsProperty = global::Avalonia.AvaloniaProperty.Register<DockSite, bool>("ToolWindowsHaveOptionsButtons");
+        public static readonly StyledProperty<bool> ToolWindowsHaveOptionsButtonsProperty = global::Avalonia.AvaloniaProperty.Register<DockSite, bool>("ToolWindowsHaveOptionsButtons", true);
 
         /// <summary>Identifies the <see cref="ToolWindowsHaveTabIcons"/> property.</summary>
         public static readonly StyledProperty<bool> ToolWindowsHaveTabIconsProperty = global::Avalonia.AvaloniaProperty.Register<DockSite, bool>("ToolWindowsHaveTabIcons", true);
@@ -221,7 +221,7 @@ namespace QuaneniaSoftware.UI.Avalonia.Controls.Docking
         /// <summary>
         /// Identifies the <see cref="ToolWindowsSingleTabLayoutBehavior"/> dependency property.
         /// </summary>
-        public static readonly StyledProperty<SingleTabLayoutBehavior> ToolWindowsSingleTabLayoutBehaviorProperty = global::Avalonia.AvaloniaProperty.Register<DockSite, SingleTabLayoutBehavior>("ToolWindowsSingleTabLayoutBehavior");
+        public static readonly StyledProperty<SingleTabLayoutBehavior> ToolWindowsSingleTabLayoutBehaviorProperty = global::Avalonia.AvaloniaProperty.Register<DockSite, SingleTabLayoutBehavior>("ToolWindowsSingleTabLayoutBehavior", SingleTabLayoutBehavior.Hide);
 
         /// <summary>
         /// Identifies the <see cref="ToolWindowsTabOverflowBehavior"/> dependency property.
@@ -247,7 +247,7 @@ namespace QuaneniaSoftware.UI.Avalonia.Controls.Docking
         public static readonly StyledProperty<bool> UseDragFloatPreviewsProperty = global::Avalonia.AvaloniaProperty.Register<DockSite, bool>("UseDragFloatPreviews", true);
 
         /// <summary>Identifies the <see cref="UseHostedFloatingWindows"/> property.</summary>
-        public static readonly StyledProperty<bool> UseHostedFloatingWindowsProperty = global::Avalonia.AvaloniaProperty.Register<DockSite, bool>("UseHostedFloatingWindows", true);
+        public static readonly StyledProperty<bool> UseHostedFloatingWindowsProperty = global::Avalonia.AvaloniaProperty.Register<DockSite, bool>("UseHostedFloatingWindows", false);
 
         /// <summary>Identifies the <see cref="UseHostedPopups"/> property.</summary>
         public static readonly StyledProperty<bool> UseHostedPopupsProperty = global::Avalonia.AvaloniaProperty.Register<DockSite, bool>("UseHostedPopups", true);

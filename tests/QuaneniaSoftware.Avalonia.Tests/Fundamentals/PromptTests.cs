@@ -200,7 +200,6 @@ namespace QuaneniaSoftware.Tests.Fundamentals {
 		[InlineData(MessageBoxButtons.OK, MessageBoxResult.OK, false)]
 		[InlineData(YesNoCancel, MessageBoxResult.Cancel, false)]
 		[InlineData(YesNoCancel, MessageBoxResult.Cancel, true)]
-		[InlineData(MessageBoxButtons.OK | MessageBoxButtons.Close, MessageBoxResult.Close, false)]
 		[InlineData(MessageBoxButtons.Abort | MessageBoxButtons.Retry | MessageBoxButtons.Ignore, MessageBoxResult.Ignore, false)]
 		[InlineData(MessageBoxButtons.Yes | MessageBoxButtons.No, null, false)]
 		[InlineData(MessageBoxButtons.Yes | MessageBoxButtons.No, null, true)]

@@ -18,7 +18,7 @@ public class Logger : ILogger
 	/// <param name="type">The type whose name is the category of the messages.</param>
 	internal Logger(Type type)
 	{
-		this.category = type?.FullName ?? string.Empty;
+		this.category = type.FullName ?? string.Empty;
 	}
 
 	/// <summary>
@@ -29,7 +29,11 @@ public class Logger : ILogger
 	public static Logger Create(Type type)
 		=> LoggerFactory.DefaultInstance.CreateLogger(type);
 
-	/// <inheritdoc/>
+	/// <summary>
+	/// Starts a scope that logs the entry to and, when disposed, the exit from the calling member.
+	/// </summary>
+	/// <param name="memberName">The name of the calling member.</param>
+	/// <returns>An object that ends the scope when disposed.</returns>
 	public IDisposable? BeginScope([CallerMemberName] string? memberName = null)
 	{
 		Trace.WriteLine($"{memberName} enter", this.category);
@@ -37,11 +41,19 @@ public class Logger : ILogger
 		return new Scope(this.category, memberName);
 	}
 
-	/// <inheritdoc/>
+	/// <summary>
+	/// Logs an error with the exception that caused it.
+	/// </summary>
+	/// <param name="exception">The exception.</param>
+	/// <param name="message">The message.</param>
 	public void LogError(Exception exception, string message)
 		=> Trace.TraceError("{0}: {1} {2}", this.category, message, exception);
 
-	/// <inheritdoc/>
+	/// <summary>
+	/// Logs a warning.
+	/// </summary>
+	/// <param name="format">The composite format string of the message.</param>
+	/// <param name="args">The format arguments.</param>
 	public void LogWarning(string format, params object?[] args)
 		=> Trace.TraceWarning("{0}: {1}", this.category, string.Format(CultureInfo.InvariantCulture, format, args));
 
@@ -49,7 +61,6 @@ public class Logger : ILogger
 	{
 		private readonly string category;
 		private readonly string? memberName;
-		private bool isDisposed;
 
 		public Scope(string category, string? memberName)
 		{
@@ -59,10 +70,6 @@ public class Logger : ILogger
 
 		public void Dispose()
 		{
-			if (this.isDisposed)
-				return;
-
-			this.isDisposed = true;
 			Trace.Unindent();
 			Trace.WriteLine($"{this.memberName} exit", this.category);
 		}

@@ -1,16 +1,12 @@
-using System.Threading;
-using QuaneniaSoftware.Logging;
-
 namespace QuaneniaSoftware.Properties.Bars;
 
 /// <summary>
 /// Information about the Bars product, and its licence check.
 /// </summary>
-public sealed class AssemblyInfo
+public sealed class AssemblyInfo : AssemblyInfoBase
 {
-	private int isEvaluationReported;
-
 	private AssemblyInfo()
+		: base("QuaneniaSoftware Bars")
 	{
 	}
 
@@ -18,15 +14,4 @@ public sealed class AssemblyInfo
 	/// Gets the single instance.
 	/// </summary>
 	public static AssemblyInfo Instance { get; } = new AssemblyInfo();
-
-	/// <summary>
-	/// Checks the licence of the product for a control that uses it.
-	/// No licence for the product exists, so the product runs in evaluation mode; this is reported once.
-	/// </summary>
-	/// <param name="control">The control that uses the product.</param>
-	public void ValidateLicense(object control)
-	{
-		if (Interlocked.Exchange(ref this.isEvaluationReported, 1) == 0)
-			LoggerFactory.DefaultInstance.CreateLogger<AssemblyInfo>().LogWarning("{0} runs unlicensed in evaluation mode (first used by {1}).", "QuaneniaSoftware Bars", control?.GetType().Name);
-	}
 }

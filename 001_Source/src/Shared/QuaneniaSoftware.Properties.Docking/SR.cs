@@ -1,5 +1,4 @@
 using System;
-using System.Globalization;
 
 namespace QuaneniaSoftware.Properties.Docking;
 
@@ -9,14 +8,12 @@ namespace QuaneniaSoftware.Properties.Docking;
 public static class SR
 {
 	/// <summary>
-	/// Gets a string resource, formatted with the given arguments if there are any.
+	/// Gets a string resource.
 	/// </summary>
 	/// <param name="name">The name of the resource.</param>
-	/// <param name="args">The format arguments.</param>
 	/// <returns>The text.</returns>
-	public static string GetString(SRName name, params object?[] args)
-	{
-		var text = name switch
+	public static string GetString(SRName name)
+		=> name switch
 		{
 			SRName.UICommandCloseWindowText => "Close",
 			SRName.UICommandCloseOthersText => "Close All But This",
@@ -36,7 +33,4 @@ public static class SR
 			SRName.UICommandToggleWindowAutoHideStateText => "Auto Hide",
 			_ => throw new ArgumentOutOfRangeException(nameof(name)),
 		};
-
-		return args is { Length: > 0 } ? string.Format(CultureInfo.CurrentCulture, text, args) : text;
-	}
 }

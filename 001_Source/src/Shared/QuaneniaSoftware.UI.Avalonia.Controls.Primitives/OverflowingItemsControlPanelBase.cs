@@ -33,14 +33,6 @@ public abstract class OverflowingItemsControlPanelBase : VirtualizingPanel
 	private Panel? OverflowPanel => (this.ItemsControl as IOverflowingItemsControl)?.OverflowPanel;
 
 	/// <summary>
-	/// Gets the number of items an items control has overflowed.
-	/// </summary>
-	/// <param name="element">The items control.</param>
-	/// <returns>The number of overflowed items.</returns>
-	public static int GetOverflowedItemCount(AvaloniaObject element)
-		=> element.GetValue(OverflowedItemCountProperty);
-
-	/// <summary>
 	/// Sets the number of items an items control has overflowed.
 	/// </summary>
 	/// <param name="element">The items control.</param>

@@ -5,9 +5,6 @@ namespace QuaneniaSoftware.UI.Avalonia.Controls;
 /// </summary>
 public enum ChromedDecorations
 {
-	/// <summary>The system draws all decorations.</summary>
-	None,
-
 	/// <summary>The library draws the title bar; the system draws the borders.</summary>
 	TitleBarOnly,
 

@@ -18,7 +18,7 @@ public class MenuFactory
 	/// </summary>
 	/// <param name="options">The options.</param>
 	/// <returns>The menu flyout.</returns>
-	public virtual MenuFlyout CreateMenuFlyout(MenuFactoryCreateMenuFlyoutOptions options)
+	public MenuFlyout CreateMenuFlyout(MenuFactoryCreateMenuFlyoutOptions options)
 	{
 		var menuFlyout = new MenuFlyout();
 		if (options.MenuItems is not null)
@@ -35,7 +35,7 @@ public class MenuFactory
 	/// </summary>
 	/// <param name="options">The options.</param>
 	/// <returns>The menu item.</returns>
-	public virtual MenuItem CreateMenuItem(MenuFactoryCreateMenuItemOptions options)
+	public MenuItem CreateMenuItem(MenuFactoryCreateMenuItemOptions options)
 	{
 		var menuItem = new MenuItem
 		{
@@ -65,5 +65,5 @@ public class MenuFactory
 	/// Creates a menu separator.
 	/// </summary>
 	/// <returns>The separator.</returns>
-	public virtual Separator CreateMenuSeparator() => new Separator();
+	public Separator CreateMenuSeparator() => new Separator();
 }

@@ -4,7 +4,6 @@ using Avalonia;
 using Avalonia.Controls;
 using Avalonia.Input;
 using Avalonia.Layout;
-using Avalonia.Threading;
 using Avalonia.VisualTree;
 
 namespace QuaneniaSoftware.UI.Avalonia.Controls;
@@ -44,7 +43,7 @@ public static class VisualExtensions
 	/// <param name="topLevel">The top level.</param>
 	/// <returns>A task whose result is the focused element, or <c>null</c> if there is none.</returns>
 	public static Task<IInputElement?> GetFocusedElementAsync(this TopLevel topLevel)
-		=> Dispatcher.UIThread.InvokeAsync(() => topLevel.GetFocusedElement()).GetTask();
+		=> QuaneniaSoftware.Internal.FocusHelper.GetFocusedElementAsync(topLevel);
 
 	/// <summary>
 	/// Invalidates the measure of every visual that is part of the same template: the visual and the visuals of its template.
@@ -85,14 +84,7 @@ public static class VisualExtensions
 	/// <param name="visual">The visual.</param>
 	/// <returns><c>true</c> if focus is within the visual; otherwise, <c>false</c>.</returns>
 	public static bool IsFocusWithin(this Visual? visual)
-	{
-		if (visual is InputElement inputElement)
-			return inputElement.IsKeyboardFocusWithin;
-
-		return (visual is not null)
-			&& (TopLevel.GetTopLevel(visual)?.GetFocusedElement() is Visual focused)
-			&& ((focused == visual) || visual.IsVisualAncestorOf(focused));
-	}
+		=> visual is InputElement { IsKeyboardFocusWithin: true };
 
 	/// <summary>
 	/// Converts a size in device-independent units to screen pixels, using the render scaling of the visual's top level.

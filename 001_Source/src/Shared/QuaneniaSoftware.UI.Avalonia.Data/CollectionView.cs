@@ -14,7 +14,7 @@ namespace QuaneniaSoftware.UI.Avalonia.Data;
 public class CollectionView<T> : ReadOnlyObservableCollection<object?>, ICollectionView
 {
 	private readonly IEnumerable<T> source;
-	private readonly ResettableCollection<CollectionViewGroup> groups = new();
+	private readonly DeferrableObservableCollection<CollectionViewGroup> groups = new();
 	private Predicate<object>? filter;
 	private int maxItemCount = int.MaxValue;
 
@@ -23,7 +23,7 @@ public class CollectionView<T> : ReadOnlyObservableCollection<object?>, ICollect
 	/// </summary>
 	/// <param name="source">The source collection, enumerated again on each <see cref="Refresh"/>.</param>
 	public CollectionView(IEnumerable<T> source)
-		: base(new ResettableCollection<object?>())
+		: base(new DeferrableObservableCollection<object?>())
 	{
 		this.source = source;
 		this.Groups = new ReadOnlyObservableCollection<CollectionViewGroup>(this.groups);
@@ -102,8 +102,8 @@ public class CollectionView<T> : ReadOnlyObservableCollection<object?>, ICollect
 		}
 
 		var result = (ordered ?? items).Take(this.maxItemCount).ToList();
-		((ResettableCollection<object?>)this.Items).ResetTo(result.Select(x => (object?)x));
-		this.groups.ResetTo(this.HasGroups
+		ResetTo((DeferrableObservableCollection<object?>)this.Items, result.Select(x => (object?)x));
+		ResetTo(this.groups, this.HasGroups
 			? result.GroupBy(x => this.GroupDescriptions[0].GroupNameSelector(x)).Select(x => new CollectionViewGroup(x.Key, x.Cast<object?>().ToList()))
 			: Enumerable.Empty<CollectionViewGroup>());
 	}
@@ -119,23 +119,13 @@ public class CollectionView<T> : ReadOnlyObservableCollection<object?>, ICollect
 		=> this.Refresh();
 
 	/// <summary>
-	/// Represents an observable collection whose content can be replaced at once, with a single reset notification.
+	/// Replaces the content of a collection, with a single reset notification.
 	/// </summary>
-	/// <typeparam name="TItem">The type of the items.</typeparam>
-	private sealed class ResettableCollection<TItem> : ObservableCollection<TItem>
+	private static void ResetTo<TItem>(DeferrableObservableCollection<TItem> collection, IEnumerable<TItem> items)
 	{
-		/// <summary>
-		/// Replaces the content of the collection.
-		/// </summary>
-		/// <param name="items">The new items.</param>
-		public void ResetTo(IEnumerable<TItem> items)
-		{
-			this.Items.Clear();
-			foreach (var item in items)
-				this.Items.Add(item);
-			this.OnPropertyChanged(new PropertyChangedEventArgs(nameof(this.Count)));
-			this.OnPropertyChanged(new PropertyChangedEventArgs("Item[]"));
-			this.OnCollectionChanged(new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Reset));
-		}
+		collection.BeginUpdate();
+		collection.Clear();
+		collection.AddRange(items);
+		collection.EndUpdate();
 	}
 }

@@ -1,5 +1,4 @@
 using System;
-using System.Globalization;
 using System.Windows.Input;
 
 namespace QuaneniaSoftware.UI.Avalonia.Input;
@@ -20,7 +19,7 @@ public class DelegateCommand<T> : ICommand
 	/// <param name="canExecute">Called to decide whether the command can execute, or <c>null</c> if it always can.</param>
 	public DelegateCommand(Action<T> execute, Func<T, bool>? canExecute = null)
 	{
-		this.execute = execute ?? throw new ArgumentNullException(nameof(execute));
+		this.execute = execute;
 		this.canExecute = canExecute;
 	}
 
@@ -51,17 +50,5 @@ public class DelegateCommand<T> : ICommand
 		=> this.CanExecuteChanged?.Invoke(this, EventArgs.Empty);
 
 	private static T ConvertParameter(object? parameter)
-	{
-		if (parameter is T value)
-			return value;
-
-		if (parameter is null)
-			return default!;
-
-		var type = Nullable.GetUnderlyingType(typeof(T)) ?? typeof(T);
-		if (type.IsEnum)
-			return (T)(parameter is string text ? Enum.Parse(type, text) : Enum.ToObject(type, parameter));
-
-		return (T)Convert.ChangeType(parameter, type, CultureInfo.InvariantCulture);
-	}
+		=> parameter is T value ? value : default!;
 }

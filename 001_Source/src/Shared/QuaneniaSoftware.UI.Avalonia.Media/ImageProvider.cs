@@ -1,4 +1,3 @@
-using System.Collections.Generic;
 using Avalonia;
 using Avalonia.Media;
 
@@ -9,8 +8,6 @@ namespace QuaneniaSoftware.UI.Avalonia.Media;
 /// </summary>
 public class ImageProvider
 {
-	private readonly Dictionary<string, IImage?> images = new();
-
 	/// <summary>
 	/// Gets the default <see cref="ImageProvider"/>.
 	/// </summary>
@@ -22,27 +19,20 @@ public class ImageProvider
 	/// <param name="key">The image key, such as <c>QuaneniaSharedImageSourceError</c>.</param>
 	/// <returns>The image, or <c>null</c> if the key is unknown.</returns>
 	public IImage? GetImageSource(string key)
-	{
-		if (!this.images.TryGetValue(key, out var image))
+		=> key switch
 		{
-			image = key switch
-			{
-				"QuaneniaSharedImageSourceError" or "QuaneniaSharedImageSourceInfoBarError"
-					=> CreateStatusImage(Color.FromRgb(0xC4, 0x2B, 0x1C), Colors.White, "M5.5,5.5 L10.5,10.5 M10.5,5.5 L5.5,10.5", null),
-				"QuaneniaSharedImageSourceInformation" or "QuaneniaSharedImageSourceInfoBarInformation"
-					=> CreateStatusImage(Color.FromRgb(0x0F, 0x6C, 0xBD), Colors.White, "M8,7.5 L8,12", new Point(8, 4.6)),
-				"QuaneniaSharedImageSourceQuestion"
-					=> CreateStatusImage(Color.FromRgb(0x0F, 0x6C, 0xBD), Colors.White, "M5.9,6.1 C5.9,3.4 10.1,3.4 10.1,6.1 C10.1,7.9 8,7.8 8,9.7", new Point(8, 12.2)),
-				"QuaneniaSharedImageSourceWarning" or "QuaneniaSharedImageSourceInfoBarWarning"
-					=> CreateStatusImage(Color.FromRgb(0xF7, 0xB5, 0x00), Colors.Black, "M8,3.8 L8,9.2", new Point(8, 11.9)),
-				"QuaneniaSharedImageSourceInfoBarSuccess"
-					=> CreateStatusImage(Color.FromRgb(0x0F, 0x7B, 0x0F), Colors.White, "M4.6,8.3 L7,10.7 L11.4,5.6", null),
-				_ => null,
-			};
-			this.images[key] = image;
-		}
-		return image;
-	}
+			"QuaneniaSharedImageSourceError" or "QuaneniaSharedImageSourceInfoBarError"
+				=> CreateStatusImage(Color.FromRgb(0xC4, 0x2B, 0x1C), Colors.White, "M5.5,5.5 L10.5,10.5 M10.5,5.5 L5.5,10.5", null),
+			"QuaneniaSharedImageSourceInformation" or "QuaneniaSharedImageSourceInfoBarInformation"
+				=> CreateStatusImage(Color.FromRgb(0x0F, 0x6C, 0xBD), Colors.White, "M8,7.5 L8,12", new Point(8, 4.6)),
+			"QuaneniaSharedImageSourceQuestion"
+				=> CreateStatusImage(Color.FromRgb(0x0F, 0x6C, 0xBD), Colors.White, "M5.9,6.1 C5.9,3.4 10.1,3.4 10.1,6.1 C10.1,7.9 8,7.8 8,9.7", new Point(8, 12.2)),
+			"QuaneniaSharedImageSourceWarning" or "QuaneniaSharedImageSourceInfoBarWarning"
+				=> CreateStatusImage(Color.FromRgb(0xF7, 0xB5, 0x00), Colors.Black, "M8,3.8 L8,9.2", new Point(8, 11.9)),
+			"QuaneniaSharedImageSourceInfoBarSuccess"
+				=> CreateStatusImage(Color.FromRgb(0x0F, 0x7B, 0x0F), Colors.White, "M4.6,8.3 L7,10.7 L11.4,5.6", null),
+			_ => null,
+		};
 
 	/// <summary>
 	/// Creates a 16x16 image of a filled circle with a stroked glyph and an optional dot.

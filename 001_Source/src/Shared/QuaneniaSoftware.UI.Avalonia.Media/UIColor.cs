@@ -1,37 +1,17 @@
-using System;
 using Avalonia.Media;
 
 namespace QuaneniaSoftware.UI.Avalonia.Media;
 
 /// <summary>
-/// Represents a color held either in the RGB or in the HSL color space, which can be tinted and mixed.
+/// Represents a color that can be tinted and mixed in the HSL color space.
 /// </summary>
 public struct UIColor
 {
-	private Color rgb;
-	private HslColor hsl;
-	private bool isHsl;
+	private Color color;
 
-	/// <summary>
-	/// Initializes a new instance of the <see cref="UIColor"/> structure from an RGB color.
-	/// </summary>
-	/// <param name="color">The RGB color.</param>
 	private UIColor(Color color)
 	{
-		this.rgb = color;
-		this.hsl = default;
-		this.isHsl = false;
-	}
-
-	/// <summary>
-	/// Initializes a new instance of the <see cref="UIColor"/> structure from an HSL color.
-	/// </summary>
-	/// <param name="color">The HSL color.</param>
-	private UIColor(HslColor color)
-	{
-		this.rgb = default;
-		this.hsl = color;
-		this.isHsl = true;
+		this.color = color;
 	}
 
 	/// <summary>
@@ -39,39 +19,27 @@ public struct UIColor
 	/// </summary>
 	public byte RgbAlpha
 	{
-		get => this.isHsl ? (byte)Math.Round(this.hsl.A * 255d) : this.rgb.A;
-		set
-		{
-			if (this.isHsl)
-				this.hsl = new HslColor(value / 255d, this.hsl.H, this.hsl.S, this.hsl.L);
-			else
-				this.rgb = Color.FromArgb(value, this.rgb.R, this.rgb.G, this.rgb.B);
-		}
+		get => this.color.A;
+		set => this.color = Color.FromArgb(value, this.color.R, this.color.G, this.color.B);
 	}
-
-	/// <summary>
-	/// Returns the color in the HSL color space.
-	/// </summary>
-	private HslColor ToHsl()
-		=> this.isHsl ? this.hsl : this.rgb.ToHsl();
 
 	/// <summary>
 	/// Returns the color in the RGB color space.
 	/// </summary>
 	/// <returns>The <see cref="UIColor"/> in the RGB color space.</returns>
 	public UIColor ToRgb()
-		=> this.isHsl ? new UIColor(this.hsl.ToRgb()) : this;
+		=> this;
 
 	/// <summary>
 	/// Returns this color tinted with another: the hue and saturation of <paramref name="tint"/>, with the lightness and alpha of this color.
 	/// </summary>
 	/// <param name="tint">The tint color.</param>
-	/// <returns>The tinted color, in the HSL color space.</returns>
+	/// <returns>The tinted color.</returns>
 	public UIColor Tint(UIColor tint)
 	{
-		var source = this.ToHsl();
-		var tintHsl = tint.ToHsl();
-		return new UIColor(new HslColor(source.A, tintHsl.H, tintHsl.S, source.L));
+		var source = this.color.ToHsl();
+		var tintHsl = tint.color.ToHsl();
+		return new UIColor(new HslColor(source.A, tintHsl.H, tintHsl.S, source.L).ToRgb());
 	}
 
 	/// <summary>
@@ -85,8 +53,8 @@ public struct UIColor
 	public static UIColor FromMix(UIColor color1, UIColor color2, double amount, ColorInterpolationMode mode)
 	{
 		// ColorInterpolationMode.Hsl
-		var from = color1.ToHsl();
-		var to = color2.ToHsl();
+		var from = color1.color.ToHsl();
+		var to = color2.color.ToHsl();
 		var hueDelta = to.H - from.H;
 		if (hueDelta > 180d)
 			hueDelta -= 360d;
@@ -97,7 +65,7 @@ public struct UIColor
 			from.A + (to.A - from.A) * amount,
 			hue,
 			from.S + (to.S - from.S) * amount,
-			from.L + (to.L - from.L) * amount));
+			from.L + (to.L - from.L) * amount).ToRgb());
 	}
 
 	/// <summary>
@@ -112,5 +80,5 @@ public struct UIColor
 	/// </summary>
 	/// <param name="color">The color.</param>
 	public static explicit operator Color(UIColor color)
-		=> color.isHsl ? color.hsl.ToRgb() : color.rgb;
+		=> color.color;
 }

@@ -10,8 +10,6 @@ namespace QuaneniaSoftware.UI.Avalonia.Serialization;
 /// <typeparam name="TValue">The type of the property.</typeparam>
 public class XmlSerializerProperty<TObject, TValue> : IXmlSerializerProperty
 {
-	private readonly Func<TObject, bool>? shouldSerialize;
-
 	/// <summary>
 	/// Initializes a new instance of the <see cref="XmlSerializerProperty{TObject, TValue}"/> class.
 	/// </summary>
@@ -19,14 +17,5 @@ public class XmlSerializerProperty<TObject, TValue> : IXmlSerializerProperty
 	/// <param name="shouldSerialize">Returns whether the property of a node is written, or <c>null</c> to always write it.</param>
 	public XmlSerializerProperty(Expression<Func<TObject, TValue>> property, Func<TObject, bool>? shouldSerialize = null)
 	{
-		this.Name = ((MemberExpression)property.Body).Member.Name;
-		this.shouldSerialize = shouldSerialize;
 	}
-
-	/// <inheritdoc/>
-	public string Name { get; }
-
-	/// <inheritdoc/>
-	public bool ShouldSerialize(object obj)
-		=> this.shouldSerialize?.Invoke((TObject)obj) ?? true;
 }

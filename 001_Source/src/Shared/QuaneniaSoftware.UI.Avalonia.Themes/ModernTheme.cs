@@ -33,9 +33,9 @@ public class ModernTheme : Styles
 	}
 
 	/// <summary>
-	/// Gets or sets the settings of the theme.
+	/// Gets the settings of the theme.
 	/// </summary>
-	public ThemeDefinition? Definition { get; set; } = new ThemeDefinition();
+	public ThemeDefinition? Definition { get; } = new ThemeDefinition();
 
 	/// <summary>
 	/// Finds the <see cref="ModernTheme"/> in the styles of the current application.

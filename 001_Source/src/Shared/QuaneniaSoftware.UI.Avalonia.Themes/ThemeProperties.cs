@@ -8,7 +8,7 @@ namespace QuaneniaSoftware.UI.Avalonia.Themes;
 public static class ThemeProperties
 {
 	/// <summary>
-	/// Identifies the <c>CopyClassesFrom</c> attached property: the element whose classes are added to the classes of the element it is set on.
+	/// Identifies the <c>CopyClassesFrom</c> attached property: the element that the element it is set on takes its style classes from.
 	/// </summary>
 	public static readonly AttachedProperty<StyledElement?> CopyClassesFromProperty =
 		AvaloniaProperty.RegisterAttached<StyledElement, StyledElement?>("CopyClassesFrom", typeof(ThemeProperties));
@@ -30,45 +30,6 @@ public static class ThemeProperties
 	/// </summary>
 	public static readonly AttachedProperty<double> ScaleProperty =
 		AvaloniaProperty.RegisterAttached<AvaloniaObject, double>("Scale", typeof(ThemeProperties), defaultValue: 1d, inherits: true);
-
-	static ThemeProperties()
-	{
-		CopyClassesFromProperty.Changed.AddClassHandler<StyledElement>((element, e) =>
-		{
-			if (e.NewValue is StyledElement source)
-			{
-				foreach (var className in source.Classes)
-				{
-					if (!className.StartsWith(':') && !element.Classes.Contains(className))
-						element.Classes.Add(className);
-				}
-			}
-		});
-	}
-
-	/// <summary>
-	/// Gets the element whose classes are copied to an element.
-	/// </summary>
-	/// <param name="element">The element.</param>
-	/// <returns>The element whose classes are copied.</returns>
-	public static StyledElement? GetCopyClassesFrom(StyledElement element)
-		=> element.GetValue(CopyClassesFromProperty);
-
-	/// <summary>
-	/// Sets the element whose classes are copied to an element.
-	/// </summary>
-	/// <param name="element">The element.</param>
-	/// <param name="value">The element whose classes are copied.</param>
-	public static void SetCopyClassesFrom(StyledElement element, StyledElement? value)
-		=> element.SetValue(CopyClassesFromProperty, value);
-
-	/// <summary>
-	/// Gets whether the window that holds an element is active.
-	/// </summary>
-	/// <param name="element">The element.</param>
-	/// <returns><c>true</c> if active.</returns>
-	public static bool GetIsActive(AvaloniaObject element)
-		=> element.GetValue(IsActiveProperty);
 
 	/// <summary>
 	/// Sets whether the window that holds an element is active.
@@ -93,20 +54,4 @@ public static class ThemeProperties
 	/// <param name="value"><c>true</c> if animations run.</param>
 	public static void SetIsAnimationEnabled(AvaloniaObject element, bool value)
 		=> element.SetValue(IsAnimationEnabledProperty, value);
-
-	/// <summary>
-	/// Gets the scale at which an element is rendered.
-	/// </summary>
-	/// <param name="element">The element.</param>
-	/// <returns>The scale.</returns>
-	public static double GetScale(AvaloniaObject element)
-		=> element.GetValue(ScaleProperty);
-
-	/// <summary>
-	/// Sets the scale at which an element is rendered.
-	/// </summary>
-	/// <param name="element">The element.</param>
-	/// <param name="value">The scale.</param>
-	public static void SetScale(AvaloniaObject element, double value)
-		=> element.SetValue(ScaleProperty, value);
 }

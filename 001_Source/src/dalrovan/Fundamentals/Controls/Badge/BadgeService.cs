@@ -221,7 +221,7 @@ public class BadgeService
 	/// Gets the vertical alignment of this visual relative to its logical parent.
 	/// </summary>
 	/// <returns>
-	/// The <see cref="AdornmentVerticalAlignment">AdornmentVerticalAlignment</see>. The default is <see cref="AdornmentVerticalAlignment.CenterTop">AdornmentVerticalAlignment.CenterTop</see>.
+	/// The <see cref="AdornmentVerticalAlignment">AdornmentVerticalAlignment</see>. The default is <see cref="AdornmentVerticalAlignment.TopCenter">AdornmentVerticalAlignment.TopCenter</see>.
 	/// </returns>
 	public static AdornmentVerticalAlignment GetVerticalAlignment(AvaloniaObject obj)
 	{

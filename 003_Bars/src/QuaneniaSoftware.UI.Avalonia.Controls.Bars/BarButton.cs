@@ -23,12 +23,6 @@ public class BarButton : Button, IVariantSizeItem, ISupportsCoerceKeyTipText, IS
 	#region Static Fields
 
 	/// <summary>
-	/// Identifies the <see cref="CanCloneToRibbonQuickAccessToolBar"/> property.
-	/// </summary>
-	public static readonly StyledProperty<bool> CanCloneToRibbonQuickAccessToolBarProperty =
-		BarControlService.CanCloneToRibbonQuickAccessToolBarProperty.AddOwner<BarButton>(new StyledPropertyMetadata<bool>(true));
-
-	/// <summary>
 	/// Identifies the <see cref="HasLabel"/> property.
 	/// </summary>
 	public static readonly StyledProperty<bool> HasLabelProperty =
@@ -45,12 +39,6 @@ public class BarButton : Button, IVariantSizeItem, ISupportsCoerceKeyTipText, IS
 	/// </summary>
 	public static readonly StyledProperty<KeyGesture?> InputGestureProperty =
 		BarControlService.InputGestureProperty.AddOwner<BarButton>();
-
-	/// <summary>
-	/// Identifies the <see cref="InvocationFocusBehavior"/> property.
-	/// </summary>
-	public static readonly StyledProperty<InvocationFocusBehavior> InvocationFocusBehaviorProperty =
-		BarControlService.InvocationFocusBehaviorProperty.AddOwner<BarButton>();
 
 	/// <summary>
 	/// Identifies the <see cref="IsInputGestureTextVisible"/> property.
@@ -83,46 +71,10 @@ public class BarButton : Button, IVariantSizeItem, ISupportsCoerceKeyTipText, IS
 		BarControlService.LargeIconProperty.AddOwner<BarButton>();
 
 	/// <summary>
-	/// Identifies the <see cref="MediumIcon"/> property.
-	/// </summary>
-	public static readonly StyledProperty<object?> MediumIconProperty =
-		BarControlService.MediumIconProperty.AddOwner<BarButton>();
-
-	/// <summary>
-	/// Identifies the <see cref="ScreenTipFooter"/> property.
-	/// </summary>
-	public static readonly StyledProperty<object?> ScreenTipFooterProperty =
-		ScreenTipService.ScreenTipFooterProperty.AddOwner<BarButton>();
-
-	/// <summary>
-	/// Identifies the <see cref="ScreenTipHeader"/> property.
-	/// </summary>
-	public static readonly StyledProperty<object?> ScreenTipHeaderProperty =
-		ScreenTipService.ScreenTipHeaderProperty.AddOwner<BarButton>();
-
-	/// <summary>
 	/// Identifies the <see cref="SmallIcon"/> property.
 	/// </summary>
 	public static readonly StyledProperty<object?> SmallIconProperty =
 		BarControlService.SmallIconProperty.AddOwner<BarButton>();
-
-	/// <summary>
-	/// Identifies the <see cref="Title"/> property.
-	/// </summary>
-	public static readonly StyledProperty<string?> TitleProperty =
-		BarControlService.TitleProperty.AddOwner<BarButton>();
-
-	/// <summary>
-	/// Identifies the <see cref="ToolBarItemCollapseBehavior"/> property.
-	/// </summary>
-	public static readonly StyledProperty<ItemCollapseBehavior> ToolBarItemCollapseBehaviorProperty =
-		BarControlService.ToolBarItemCollapseBehaviorProperty.AddOwner<BarButton>();
-
-	/// <summary>
-	/// Identifies the <see cref="ToolBarItemVariantBehavior"/> property.
-	/// </summary>
-	public static readonly StyledProperty<ItemVariantBehavior> ToolBarItemVariantBehaviorProperty =
-		BarControlService.ToolBarItemVariantBehaviorProperty.AddOwner<BarButton>();
 
 	/// <summary>
 	/// Identifies the <see cref="VariantSize"/> property.
@@ -139,6 +91,7 @@ public class BarButton : Button, IVariantSizeItem, ISupportsCoerceKeyTipText, IS
 	/// </summary>
 	static BarButton()
 	{
+		BarControlService.CanCloneToRibbonQuickAccessToolBarProperty.OverrideDefaultValue<BarButton>(true);
 		BarControlService.CanResolveIconsProperty.OverrideMetadata<BarButton>(new StyledPropertyMetadata<bool>(true));
 		BarControlService.IsVerticalLayoutOrientationSupportedProperty.OverrideDefaultValue<BarButton>(true);
 		IsVisibleProperty.OverrideMetadata<BarButton>(new StyledPropertyMetadata<bool>(true, coerce: static (b, c) => (((BarButton)b).VariantSize != VariantSize.Collapsed) && c));
@@ -171,15 +124,6 @@ public class BarButton : Button, IVariantSizeItem, ISupportsCoerceKeyTipText, IS
 	#region Public Properties
 
 	/// <summary>
-	/// Gets or sets whether the button can be cloned to the <see cref="Ribbon"/>'s Quick Access Toolbar.
-	/// </summary>
-	public bool CanCloneToRibbonQuickAccessToolBar
-	{
-		get => this.GetValue(CanCloneToRibbonQuickAccessToolBarProperty);
-		set => this.SetValue(CanCloneToRibbonQuickAccessToolBarProperty, value);
-	}
-
-	/// <summary>
 	/// Gets whether the button has a label.
 	/// </summary>
 	public bool HasLabel => this.GetValue(HasLabelProperty);
@@ -196,15 +140,6 @@ public class BarButton : Button, IVariantSizeItem, ISupportsCoerceKeyTipText, IS
 	{
 		get => this.GetValue(InputGestureProperty);
 		set => this.SetValue(InputGestureProperty, value);
-	}
-
-	/// <summary>
-	/// Gets or sets where the focus goes after the button is invoked.
-	/// </summary>
-	public InvocationFocusBehavior InvocationFocusBehavior
-	{
-		get => this.GetValue(InvocationFocusBehaviorProperty);
-		set => this.SetValue(InvocationFocusBehaviorProperty, value);
 	}
 
 	/// <summary>
@@ -253,66 +188,12 @@ public class BarButton : Button, IVariantSizeItem, ISupportsCoerceKeyTipText, IS
 	}
 
 	/// <summary>
-	/// Gets or sets the medium (24x24) icon.
-	/// </summary>
-	public object? MediumIcon
-	{
-		get => this.GetValue(MediumIconProperty);
-		set => this.SetValue(MediumIconProperty, value);
-	}
-
-	/// <summary>
-	/// Gets or sets the footer of the button's screen tip.
-	/// </summary>
-	public object? ScreenTipFooter
-	{
-		get => this.GetValue(ScreenTipFooterProperty);
-		set => this.SetValue(ScreenTipFooterProperty, value);
-	}
-
-	/// <summary>
-	/// Gets or sets the header of the button's screen tip.
-	/// </summary>
-	public object? ScreenTipHeader
-	{
-		get => this.GetValue(ScreenTipHeaderProperty);
-		set => this.SetValue(ScreenTipHeaderProperty, value);
-	}
-
-	/// <summary>
 	/// Gets or sets the small (16x16) icon.
 	/// </summary>
 	public object? SmallIcon
 	{
 		get => this.GetValue(SmallIconProperty);
 		set => this.SetValue(SmallIconProperty, value);
-	}
-
-	/// <summary>
-	/// Gets or sets the title of the command, shown in the screen tip.
-	/// </summary>
-	public string? Title
-	{
-		get => this.GetValue(TitleProperty);
-		set => this.SetValue(TitleProperty, value);
-	}
-
-	/// <summary>
-	/// Gets or sets whether the button may collapse in a tool bar or a simplified ribbon.
-	/// </summary>
-	public ItemCollapseBehavior ToolBarItemCollapseBehavior
-	{
-		get => this.GetValue(ToolBarItemCollapseBehaviorProperty);
-		set => this.SetValue(ToolBarItemCollapseBehaviorProperty, value);
-	}
-
-	/// <summary>
-	/// Gets or sets the variant sizes the button supports in a tool bar or a simplified ribbon.
-	/// </summary>
-	public ItemVariantBehavior ToolBarItemVariantBehavior
-	{
-		get => this.GetValue(ToolBarItemVariantBehaviorProperty);
-		set => this.SetValue(ToolBarItemVariantBehaviorProperty, value);
 	}
 
 	/// <summary>
@@ -342,7 +223,7 @@ public class BarButton : Button, IVariantSizeItem, ISupportsCoerceKeyTipText, IS
 	bool IVariantSizeItem.IsVariantSizeSupported(IVariantSizeItemContainer? container, VariantSize variantSize)
 	{
 		if ((container is AvaloniaObject containerObject) && (Ribbon.GetLayoutMode(containerObject) == RibbonLayoutMode.Simplified))
-			return BarControlService.IsToolBarVariantSizeSupportedByBehavior(this.ToolBarItemCollapseBehavior, this.ToolBarItemVariantBehavior, variantSize);
+			return BarControlService.IsToolBarVariantSizeSupportedByBehavior(this.GetValue(BarControlService.ToolBarItemCollapseBehaviorProperty), this.GetValue(BarControlService.ToolBarItemVariantBehaviorProperty), variantSize);
 		return true;
 	}
 
@@ -366,7 +247,7 @@ public class BarButton : Button, IVariantSizeItem, ISupportsCoerceKeyTipText, IS
 	#region Protected Methods
 
 	/// <summary>
-	/// Runs the command, then moves the focus as <see cref="InvocationFocusBehavior"/> specifies (unless the click opened
+	/// Runs the command, then moves the focus as <see cref="BarControlService.InvocationFocusBehaviorProperty"/> specifies (unless the click opened
 	/// the button's flyout, which keeps it).
 	/// </summary>
 	protected override void OnClick()
@@ -376,7 +257,7 @@ public class BarButton : Button, IVariantSizeItem, ISupportsCoerceKeyTipText, IS
 		if (this.Flyout?.IsOpen == true)
 			return;
 
-		switch (this.InvocationFocusBehavior)
+		switch (BarControlService.GetInvocationFocusBehavior(this))
 		{
 			case InvocationFocusBehavior.Default:
 				BarsFocusManager.RestoreFocusToMainFocusScope(this);
@@ -436,13 +317,6 @@ public class BarButton : Button, IVariantSizeItem, ISupportsCoerceKeyTipText, IS
 	protected virtual void OnKeyTipOpening(KeyTipOpeningEventArgs e)
 	{
 	}
-
-	#endregion
-
-	#region Public Methods
-
-	/// <inheritdoc/>
-	public override string ToString() => $"{this.GetType().FullName}[Label='{this.Label}']";
 
 	#endregion
 

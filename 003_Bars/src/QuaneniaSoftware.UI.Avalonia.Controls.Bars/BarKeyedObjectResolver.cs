@@ -21,9 +21,6 @@ internal static class BarKeyedObjectResolver
 	/// <returns>The control or data item with the key, or <c>null</c> if there is none.</returns>
 	public static object? Find(Ribbon ribbon, string key)
 	{
-		if ((ribbon is null) || string.IsNullOrEmpty(key))
-			return null;
-
 		var visited = new HashSet<object>(ReferenceEqualityComparer.Instance);
 		return FindIn(ribbon, key, visited)
 			?? FindIn(ribbon.QuickAccessToolBar?.CommonItems, key, visited)
@@ -32,17 +29,14 @@ internal static class BarKeyedObjectResolver
 	}
 
 	/// <summary>
-	/// Returns the key of an item: the <see cref="BarControlService.KeyProperty"/> of an <see cref="AvaloniaObject"/>,
-	/// otherwise the value of a public string <c>Key</c> property (such as a view model's).
+	/// Returns the key of a data item (not an <see cref="AvaloniaObject"/>): the value of its public string <c>Key</c>
+	/// property, such as a view model's.
 	/// </summary>
 	/// <param name="item">The item.</param>
 	/// <returns>The key, or <c>null</c> if the item has none.</returns>
 	public static string? GetObjectKey(object item)
 	{
-		if (item is AvaloniaObject avaloniaObject)
-			return BarControlService.GetKey(avaloniaObject);
-
-		var property = (item is null) ? null : TypeDescriptor.GetProperties(item)["Key"];
+		var property = TypeDescriptor.GetProperties(item)["Key"];
 		return (property?.PropertyType == typeof(string)) ? (string?)property.GetValue(item) : null;
 	}
 

@@ -70,30 +70,6 @@ public class BarMenuItem : MenuItem, ISupportsCoerceKeyTipText, ISupportsCoerceL
 	public static readonly StyledProperty<ICommand?> PopupOpeningCommandProperty =
 		AvaloniaProperty.Register<BarMenuItem, ICommand?>(nameof(PopupOpeningCommand));
 
-	/// <summary>
-	/// Identifies the <see cref="ScreenTipFooter"/> property.
-	/// </summary>
-	public static readonly StyledProperty<object?> ScreenTipFooterProperty =
-		ScreenTipService.ScreenTipFooterProperty.AddOwner<BarMenuItem>();
-
-	/// <summary>
-	/// Identifies the <see cref="ScreenTipHeader"/> property.
-	/// </summary>
-	public static readonly StyledProperty<object?> ScreenTipHeaderProperty =
-		ScreenTipService.ScreenTipHeaderProperty.AddOwner<BarMenuItem>();
-
-	/// <summary>
-	/// Identifies the <see cref="SmallIcon"/> property.
-	/// </summary>
-	public static readonly StyledProperty<object?> SmallIconProperty =
-		BarControlService.SmallIconProperty.AddOwner<BarMenuItem>();
-
-	/// <summary>
-	/// Identifies the <see cref="Title"/> property.
-	/// </summary>
-	public static readonly StyledProperty<string?> TitleProperty =
-		BarControlService.TitleProperty.AddOwner<BarMenuItem>();
-
 	#endregion
 
 	#region Constructors
@@ -206,42 +182,6 @@ public class BarMenuItem : MenuItem, ISupportsCoerceKeyTipText, ISupportsCoerceL
 	{
 		get => this.GetValue(PopupOpeningCommandProperty);
 		set => this.SetValue(PopupOpeningCommandProperty, value);
-	}
-
-	/// <summary>
-	/// Gets or sets the footer of the menu item's screen tip.
-	/// </summary>
-	public object? ScreenTipFooter
-	{
-		get => this.GetValue(ScreenTipFooterProperty);
-		set => this.SetValue(ScreenTipFooterProperty, value);
-	}
-
-	/// <summary>
-	/// Gets or sets the header of the menu item's screen tip.
-	/// </summary>
-	public object? ScreenTipHeader
-	{
-		get => this.GetValue(ScreenTipHeaderProperty);
-		set => this.SetValue(ScreenTipHeaderProperty, value);
-	}
-
-	/// <summary>
-	/// Gets or sets the small (16x16) icon.
-	/// </summary>
-	public object? SmallIcon
-	{
-		get => this.GetValue(SmallIconProperty);
-		set => this.SetValue(SmallIconProperty, value);
-	}
-
-	/// <summary>
-	/// Gets or sets the title of the command, shown in the screen tip.
-	/// </summary>
-	public string? Title
-	{
-		get => this.GetValue(TitleProperty);
-		set => this.SetValue(TitleProperty, value);
 	}
 
 	#endregion
@@ -427,13 +367,6 @@ public class BarMenuItem : MenuItem, ISupportsCoerceKeyTipText, ISupportsCoerceL
 		this.CanEffectivelyExecute = (this.Command is null) || CommandHelper.CanExecute(this.Command, this.CommandParameter);
 		this.CanEffectivelyOpenPopup = this.HasSubMenu && ((this.PopupOpeningCommand is null) || CommandHelper.CanExecute(this.PopupOpeningCommand, this.CommandParameter));
 	}
-
-	#endregion
-
-	#region Public Methods
-
-	/// <inheritdoc/>
-	public override string ToString() => $"{this.GetType().FullName}[Label='{this.Label}']";
 
 	#endregion
 

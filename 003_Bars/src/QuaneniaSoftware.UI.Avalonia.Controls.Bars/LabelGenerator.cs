@@ -24,35 +24,19 @@ public class LabelGenerator : ILabelGenerator
 	/// <returns>The label, such as <c>"File Save"</c> or <c>"Export PDF File"</c>, or <c>null</c> if the key is empty.</returns>
 	public virtual string? FromKey(string? key)
 	{
-		if (string.IsNullOrWhiteSpace(key))
+		if (string.IsNullOrEmpty(key))
 			return null;
 
+		// A capital starts a word after a lower-case letter, and the last capital of an acronym starts the next word
 		var builder = new StringBuilder(key.Length + 8);
 		for (var index = 0; index < key.Length; index++)
 		{
 			var c = key[index];
-			if ((c == '_') || char.IsWhiteSpace(c))
-			{
-				if ((builder.Length > 0) && (builder[^1] != ' '))
-					builder.Append(' ');
-				continue;
-			}
-
-			if ((index > 0) && (builder.Length > 0) && (builder[^1] != ' '))
-			{
-				var previous = key[index - 1];
-				var next = (index + 1 < key.Length) ? key[index + 1] : '\0';
-				var startsWord = char.IsUpper(c)
-					? (char.IsLower(previous) || char.IsDigit(previous) || (char.IsUpper(previous) && char.IsLower(next)))
-					: (char.IsDigit(c) && char.IsLetter(previous));
-				if (startsWord)
-					builder.Append(' ');
-			}
-
+			if ((index > 0) && char.IsUpper(c) && (char.IsLower(key[index - 1]) || ((index + 1 < key.Length) && char.IsLower(key[index + 1]))))
+				builder.Append(' ');
 			builder.Append(c);
 		}
 
-		var label = builder.ToString().Trim();
-		return (label.Length > 0) ? label : null;
+		return builder.ToString();
 	}
 }

@@ -177,12 +177,6 @@ public partial class Ribbon
 	#region Focus and Commands
 
 	/// <summary>
-	/// Moves the focus to the header of the selected tab.
-	/// </summary>
-	/// <param name="focus">Whether to focus the header, rather than only bring it into view.</param>
-	private void FocusFirstAvailableItemInClassicLayoutMode(bool focus) => this.BringSelectedTabHeaderIntoView(focus);
-
-	/// <summary>
 	/// Moves the keyboard focus, when it is within the ribbon, to the first control of the selected tab's content.
 	/// </summary>
 	private void FocusPrimaryContent()

@@ -1,4 +1,3 @@
-using Avalonia;
 using Avalonia.Automation.Peers;
 using Avalonia.Controls;
 using QuaneniaSoftware.UI.Avalonia.Controls.Bars.Automation.Peers;
@@ -11,26 +10,11 @@ namespace QuaneniaSoftware.UI.Avalonia.Controls.Bars;
 public class RibbonBackstageHeaderButton : Button
 {
 	/// <summary>
-	/// Identifies the <see cref="KeyTipText"/> property.
-	/// </summary>
-	public static readonly StyledProperty<string?> KeyTipTextProperty =
-		KeyTipService.KeyTipTextProperty.AddOwner<RibbonBackstageHeaderButton>();
-
-	/// <summary>
 	/// Initializes static members of the <see cref="RibbonBackstageHeaderButton"/> class.
 	/// </summary>
 	static RibbonBackstageHeaderButton()
 	{
 		KeyTipService.KeyTipInvokedEvent.AddClassHandler<RibbonBackstageHeaderButton>(static (x, e) => x.OnKeyTipInvoked(e));
-	}
-
-	/// <summary>
-	/// Gets or sets the key tip text.
-	/// </summary>
-	public string? KeyTipText
-	{
-		get => this.GetValue(KeyTipTextProperty);
-		set => this.SetValue(KeyTipTextProperty, value);
 	}
 
 	/// <inheritdoc/>

@@ -52,7 +52,4 @@ public class RibbonContextualTabGroup : TemplatedControl
 	/// Asks the ribbon to update the contextual tabs, which follow the group's key and visibility.
 	/// </summary>
 	private void RequestRibbonUpdate() => (BarControlService.GetRootBarControl(this) as Ribbon)?.RequestUpdateContextualTabGroups();
-
-	/// <inheritdoc/>
-	public override string ToString() => $"{this.GetType().FullName}[Key='{this.Key}']";
 }

@@ -260,6 +260,16 @@ public class RibbonGroup : ItemsControl, ISubContainerVariantSizeItem
 		}
 	}
 
+	/// <summary>
+	/// Returns the variant size item for a control: the control itself, a wrapper, or <c>null</c>.
+	/// </summary>
+	internal static IVariantSizeItem? GetVariantSizeItem(Control control)
+	{
+		if (control is IVariantSizeItem item)
+			return item;
+		return ControlWrapperVariantSizeItem.IsSupported(control) ? new ControlWrapperVariantSizeItem(control) : null;
+	}
+
 	#endregion
 
 	#region Protected Methods
@@ -277,19 +287,6 @@ public class RibbonGroup : ItemsControl, ISubContainerVariantSizeItem
 		var templateSelector = BarControlService.GetItemContainerTemplateSelector(this);
 		return ((templateSelector != null) ? BarsHelper.CreateItemsControlContainer(templateSelector, this, item) : null)
 			?? base.CreateContainerForItemOverride(item, index, recycleKey);
-	}
-
-	/// <inheritdoc/>
-	protected override bool NeedsContainerOverride(object? item, int index, out object? recycleKey)
-	{
-		if (item is Visual)
-		{
-			recycleKey = null;
-			return false;
-		}
-
-		recycleKey = DefaultRecycleKey;
-		return true;
 	}
 
 	/// <inheritdoc/>
@@ -357,16 +354,6 @@ public class RibbonGroup : ItemsControl, ISubContainerVariantSizeItem
 	#endregion
 
 	#region Private Methods
-
-	/// <summary>
-	/// Returns the variant size item for a control: the control itself, a wrapper, or <c>null</c>.
-	/// </summary>
-	private static IVariantSizeItem? GetVariantSizeItem(Control control)
-	{
-		if (control is IVariantSizeItem item)
-			return item;
-		return ControlWrapperVariantSizeItem.IsSupported(control) ? new ControlWrapperVariantSizeItem(control) : null;
-	}
 
 	/// <summary>
 	/// Returns the smallest variant size other than <see cref="VariantSize.Collapsed"/> that an item supports.
@@ -559,7 +546,4 @@ public class RibbonGroup : ItemsControl, ISubContainerVariantSizeItem
 	}
 
 	#endregion
-
-	/// <inheritdoc/>
-	public override string ToString() => $"{this.GetType().FullName}[Label='{this.Label}']";
 }

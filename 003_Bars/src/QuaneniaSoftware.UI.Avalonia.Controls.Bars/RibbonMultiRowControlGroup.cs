@@ -157,19 +157,6 @@ public class RibbonMultiRowControlGroup : ItemsControl, IVariantSizeItem
 	}
 
 	/// <inheritdoc/>
-	protected override bool NeedsContainerOverride(object? item, int index, out object? recycleKey)
-	{
-		if (item is Visual)
-		{
-			recycleKey = null;
-			return false;
-		}
-
-		recycleKey = DefaultRecycleKey;
-		return true;
-	}
-
-	/// <inheritdoc/>
 	protected override AutomationPeer OnCreateAutomationPeer() => new RibbonMultiRowControlGroupAutomationPeer(this);
 
 	/// <inheritdoc/>

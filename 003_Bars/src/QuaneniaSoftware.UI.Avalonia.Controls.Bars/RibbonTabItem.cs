@@ -80,12 +80,6 @@ public class RibbonTabItem : ItemsControl, IVariantSizeItemContainer
 	public static readonly StyledProperty<string?> LabelProperty =
 		BarControlService.LabelProperty.AddOwner<RibbonTabItem>();
 
-	/// <summary>
-	/// Identifies the <see cref="Title"/> property.
-	/// </summary>
-	public static readonly StyledProperty<string?> TitleProperty =
-		BarControlService.TitleProperty.AddOwner<RibbonTabItem>();
-
 	#endregion
 
 	private readonly VariantSizeItemContainerHelper variantSizeHelper;
@@ -206,15 +200,6 @@ public class RibbonTabItem : ItemsControl, IVariantSizeItemContainer
 	}
 
 	/// <summary>
-	/// Gets or sets the title of the tab, shown in its header's screen tip.
-	/// </summary>
-	public string? Title
-	{
-		get => this.GetValue(TitleProperty);
-		set => this.SetValue(TitleProperty, value);
-	}
-
-	/// <summary>
 	/// Gets the custom variants that set the order in which the items of the tab change size as space runs out.
 	/// </summary>
 	public VariantCollection Variants
@@ -274,10 +259,8 @@ public class RibbonTabItem : ItemsControl, IVariantSizeItemContainer
 					foreach (var item in group.GetContainedVariantSizeItems())
 						yield return item;
 				}
-				else if (control is IVariantSizeItem item)
+				else if (RibbonGroup.GetVariantSizeItem(control) is { } item)
 					yield return item;
-				else if (ControlWrapperVariantSizeItem.IsSupported(control))
-					yield return new ControlWrapperVariantSizeItem(control);
 			}
 		}
 	}
@@ -304,19 +287,6 @@ public class RibbonTabItem : ItemsControl, IVariantSizeItemContainer
 	{
 		var templateSelector = BarControlService.GetItemContainerTemplateSelector(this);
 		return ((templateSelector != null) ? BarsHelper.CreateItemsControlContainer(templateSelector, this, item) : null) ?? new RibbonGroup();
-	}
-
-	/// <inheritdoc/>
-	protected override bool NeedsContainerOverride(object? item, int index, out object? recycleKey)
-	{
-		if (item is Visual)
-		{
-			recycleKey = null;
-			return false;
-		}
-
-		recycleKey = DefaultRecycleKey;
-		return true;
 	}
 
 	/// <inheritdoc/>
@@ -359,7 +329,4 @@ public class RibbonTabItem : ItemsControl, IVariantSizeItemContainer
 	}
 
 	#endregion
-
-	/// <inheritdoc/>
-	public override string ToString() => $"{this.GetType().FullName}[Label='{this.Label}']";
 }

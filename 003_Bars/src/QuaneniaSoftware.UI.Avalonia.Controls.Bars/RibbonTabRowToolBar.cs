@@ -1,4 +1,3 @@
-using Avalonia;
 using Avalonia.Controls;
 
 namespace QuaneniaSoftware.UI.Avalonia.Controls.Bars;
@@ -23,19 +22,6 @@ public class RibbonTabRowToolBar : ItemsControl
 		var templateSelector = BarControlService.GetItemContainerTemplateSelector(this);
 		return ((templateSelector != null) ? BarsHelper.CreateItemsControlContainer(templateSelector, this, item) : null)
 			?? base.CreateContainerForItemOverride(item, index, recycleKey);
-	}
-
-	/// <inheritdoc/>
-	protected override bool NeedsContainerOverride(object? item, int index, out object? recycleKey)
-	{
-		if (item is Visual)
-		{
-			recycleKey = null;
-			return false;
-		}
-
-		recycleKey = DefaultRecycleKey;
-		return true;
 	}
 
 	/// <inheritdoc/>

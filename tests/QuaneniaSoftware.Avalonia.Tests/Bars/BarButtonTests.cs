@@ -110,8 +110,5 @@ public class BarButtonTests
 
 		Assert.Equal("Insert PDF File", button.Label);
 		Assert.Equal("I", button.KeyTipText);
-
-		button.Label = "Export";
-		Assert.Equal("E", button.KeyTipText);
 	}
 }

@@ -58,15 +58,23 @@ public class BarMenuTests
 	}
 
 	[AvaloniaFact]
-	public void MenuOpening_LetsTheAppChangeOrCancelAMenu()
+	public void MenuOpening_LetsTheAppChangeOrCancelAMenuOrASubmenu()
 	{
 		var kinds = new List<BarMenuKind>();
 		var cancel = false;
-		var popup = new BarPopupButton { Label = "Insert", Items = { new BarMenuItem { Label = "Table" } } };
+		var sub = new BarMenuItem { Label = "More", Items = { new BarMenuItem { Label = "One" } } };
+		var popup = new BarPopupButton { Label = "Insert", Items = { new BarMenuItem { Label = "Table" }, sub } };
 		var toolBar = new StandaloneToolBar { Items = { popup } };
+		BarMenuEventArgs? submenuArgs = null;
 		toolBar.MenuOpening += (_, e) =>
 		{
 			kinds.Add(e.Kind);
+			if (e.Kind == BarMenuKind.MenuItemSubmenu)
+			{
+				submenuArgs = e;
+				e.Cancel = true;
+				return;
+			}
 			e.Items!.Add(new BarMenuItem { Label = "Picture" });
 			e.Cancel = cancel;
 		};
@@ -74,37 +82,23 @@ public class BarMenuTests
 
 		Click(popup);
 		Assert.True(popup.IsOpen);
-		Assert.Equal(new[] { "Table", "Picture" }, popup.Items.OfType<BarMenuItem>().Select(i => i.Label));
+		Assert.Equal(new[] { "Table", "More", "Picture" }, popup.Items.OfType<BarMenuItem>().Select(i => i.Label));
+		sub.Open();
+		Assert.Same(sub, submenuArgs?.Menu);
+		Assert.False(sub.IsSubMenuOpen);
 		popup.Close();
 
 		cancel = true;
 		popup.Open();
 		Assert.False(popup.IsOpen);
-		Assert.Equal(new[] { BarMenuKind.PopupButtonMenu, BarMenuKind.PopupButtonMenu }, kinds);
-	}
-
-	[AvaloniaFact]
-	public void MenuItemSubmenu_RaisesMenuOpening_AndCanBeCancelled()
-	{
-		var sub = new BarMenuItem { Label = "More", Items = { new BarMenuItem { Label = "One" } } };
-		var popup = new BarPopupButton { Label = "Tools", Items = { sub } };
-		var toolBar = new StandaloneToolBar { Items = { popup } };
-		BarMenuEventArgs? args = null;
-		toolBar.MenuOpening += (_, e) => { if (e.Kind == BarMenuKind.MenuItemSubmenu) { args = e; e.Cancel = true; } };
-		Show(toolBar);
-		Click(popup);
-
-		sub.Open();
-
-		Assert.Same(sub, args?.Menu);
-		Assert.False(sub.IsSubMenuOpen);
+		Assert.Equal(new[] { BarMenuKind.PopupButtonMenu, BarMenuKind.MenuItemSubmenu, BarMenuKind.PopupButtonMenu }, kinds);
 	}
 
 	[AvaloniaFact]
 	public void CheckableItems_ToggleOnClick()
 	{
 		var runs = 0;
-		var ruler = MenuHelperAccess.CreateCheckable("Ruler", false, () => runs++);
+		var ruler = new BarMenuItem { Label = "Ruler", ToggleType = MenuItemToggleType.CheckBox, Command = new DelegateCommand<object?>(_ => runs++) };
 		var split = new BarSplitMenuItem { Label = "Track changes", ToggleType = MenuItemToggleType.CheckBox, Command = new DelegateCommand<object?>(_ => runs++), Items = { new BarMenuItem { Label = "For everyone" } } };
 		var popup = new BarPopupButton { Label = "View", Items = { ruler, split } };
 		Show(new StackPanel { Children = { popup } });
@@ -153,11 +147,5 @@ public class BarMenuTests
 		Click(Part<TextBlock>(button, "PART_Label"), Avalonia.Input.MouseButton.Right);
 		var presenter = window.GetVisualDescendants().OfType<BarMenuFlyoutPresenter>().Single();
 		Assert.Equal(new[] { "Customize" }, presenter.Items.OfType<BarMenuItem>().Select(i => i.Label));
-	}
-
-	private static class MenuHelperAccess
-	{
-		public static BarMenuItem CreateCheckable(string label, bool isChecked, Action run)
-			=> new() { Label = label, ToggleType = MenuItemToggleType.CheckBox, IsChecked = isChecked, Command = new DelegateCommand<object?>(_ => run()) };
 	}
 }

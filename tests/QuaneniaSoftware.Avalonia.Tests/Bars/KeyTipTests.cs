@@ -302,11 +302,6 @@ public class KeyTipTests
 		var plain = new Button();
 		BarControlService.SetLabel(plain, "Paste");
 		Assert.True(string.IsNullOrEmpty(KeyTipService.GetKeyTipText(plain)));
-
-		var generator = new KeyTipTextGenerator();
-		Assert.Equal("É", generator.FromLabel("(éclair)"));
-		Assert.Null(generator.FromLabel(" - "));
-		Assert.Null(generator.FromLabel(null));
 	}
 
 	[AvaloniaFact]

@@ -7,7 +7,6 @@ using Avalonia.VisualTree;
 using QuaneniaSoftware.UI.Avalonia.Controls.Bars;
 using QuaneniaSoftware.UI.Avalonia.Controls.Bars.Primitives;
 using QuaneniaSoftware.UI.Avalonia.Input;
-using QuaneniaSoftware.UI.Avalonia.Themes;
 using Xunit;
 using static QuaneniaSoftware.Tests.Bars.BarsTestHelper;
 
@@ -18,24 +17,11 @@ namespace QuaneniaSoftware.Tests.Bars;
 /// </summary>
 public class RibbonBackstageTests
 {
-	private static Window ShowRibbon(Ribbon ribbon)
-	{
-		DockPanel.SetDock(ribbon, Dock.Top);
-		var window = new Window { Width = 800, Height = 400, Content = new DockPanel { Children = { ribbon, new Border() } } };
-		ThemeProperties.SetIsAnimationEnabled(window, false);
-		window.Show();
-		Dispatcher.UIThread.RunJobs();
-		return window;
-	}
-
 	private static Ribbon RibbonWith(RibbonBackstage backstage)
 		=> new() { BackstageContent = backstage, Items = { new RibbonTabItem { Label = "Home", Items = { new RibbonGroup { Label = "Edit", Items = { new BarButton { Label = "Cut" } } } } } } };
 
 	private static RibbonApplicationButton ApplicationButtonOf(Ribbon ribbon)
 		=> ribbon.GetVisualDescendants().OfType<RibbonApplicationButton>().Single();
-
-	private static bool IsShown(Control control)
-		=> (control.GetVisualRoot() is not null) && control.IsEffectivelyVisible && (control.Bounds.Width > 0);
 
 	[AvaloniaFact]
 	public void ApplicationButton_OpensTheBackstageOverTheWindow_AndEscapeOrTheCloseButtonClosesIt()

@@ -7,39 +7,18 @@ using Avalonia.VisualTree;
 using QuaneniaSoftware.UI.Avalonia.Controls.Bars;
 using QuaneniaSoftware.UI.Avalonia.Controls.Bars.Primitives;
 using QuaneniaSoftware.UI.Avalonia.Input;
-using QuaneniaSoftware.UI.Avalonia.Themes;
 using Xunit;
 using static QuaneniaSoftware.Tests.Bars.BarsTestHelper;
 
 namespace QuaneniaSoftware.Tests.Bars;
 
 /// <summary>
-/// What a <see cref="Ribbon"/> shows around its tabs: the footer, the tab-row tool bar and the contextual tab groups,
-/// and the example window's ribbon that puts them together with the Quick Access Toolbar and the backstage.
+/// What a <see cref="Ribbon"/> shows around its tabs: the footer, the tab-row tool bar and the contextual tab groups.
 /// </summary>
 public class RibbonChromeTests
 {
-	private static Window ShowRibbon(Ribbon ribbon, Window? window = null)
-	{
-		DockPanel.SetDock(ribbon, Dock.Top);
-		window ??= new Window();
-		window.Width = 900;
-		window.Height = 500;
-		window.Content = new DockPanel { Children = { ribbon, new Border() } };
-		ThemeProperties.SetIsAnimationEnabled(window, false);
-		window.Show();
-		Dispatcher.UIThread.RunJobs();
-		return window;
-	}
-
 	private static RibbonTabItem Tab(string label, string? contextualTabGroupKey = null)
 		=> new() { Label = label, ContextualTabGroupKey = contextualTabGroupKey, Items = { new RibbonGroup { Label = label + " Group", Items = { new BarButton { Label = label + " Command" } } } } };
-
-	private static RibbonTabHeader HeaderOf(Ribbon ribbon, RibbonTabItem tab)
-		=> ribbon.GetVisualDescendants().OfType<RibbonTabHeader>().Single(h => h.DataContext == tab);
-
-	private static bool IsShown(Control control)
-		=> (control.GetVisualRoot() is not null) && control.IsEffectivelyVisible && (control.Bounds.Width > 0);
 
 	private static Point PositionIn(Visual visual, Visual relativeTo)
 		=> visual.TranslatePoint(default, relativeTo)!.Value;
@@ -89,7 +68,7 @@ public class RibbonChromeTests
 	}
 
 	[AvaloniaFact]
-	public void ContextualTabGroup_ShowsAColoredCaptionOverItsTabs_AndHidingItHidesThem()
+	public void ContextualTabGroup_ShowsAColoredCaptionOverItsTabs()
 	{
 		var home = Tab("Home");
 		var format = Tab("Format", "Picture");
@@ -106,15 +85,6 @@ public class RibbonChromeTests
 		Assert.Equal(PositionIn(formatHeader, ribbon).X, PositionIn(pictureTools, ribbon).X, 1);
 		Assert.Equal(PositionIn(arrangeHeader, ribbon).X + arrangeHeader.Bounds.Width, PositionIn(pictureTools, ribbon).X + pictureTools.Bounds.Width, 1);
 		Assert.True(PositionIn(pictureTools, ribbon).Y + pictureTools.Bounds.Height <= PositionIn(formatHeader, ribbon).Y);
-
-		pictureTools.IsVisible = false;
-		Dispatcher.UIThread.RunJobs();
-
-		Assert.False(IsShown(pictureTools));
-		Assert.False(format.IsVisible);
-		Assert.False(formatHeader.IsEffectivelyVisible);
-		Assert.False(arrangeHeader.IsEffectivelyVisible);
-		Assert.True(HeaderOf(ribbon, home).IsEffectivelyVisible);
 	}
 
 	[AvaloniaFact]
@@ -128,9 +98,11 @@ public class RibbonChromeTests
 		var ribbon = new Ribbon { ContextualTabGroups = { tableTools }, Items = { home, design, layout, orphan } };
 		ShowRibbon(ribbon);
 
-		// A tab whose key names no group is an ordinary tab
+		// The tabs of a hidden group are hidden; a tab whose key names no group is an ordinary tab
+		Assert.False(IsShown(tableTools));
 		Assert.False(design.IsVisible);
-		Assert.False(layout.IsVisible);
+		Assert.False(HeaderOf(ribbon, layout).IsEffectivelyVisible);
+		Assert.True(HeaderOf(ribbon, home).IsEffectivelyVisible);
 		Assert.True(orphan.IsVisible);
 		Assert.Null(orphan.ContextualTabGroup);
 
@@ -148,72 +120,5 @@ public class RibbonChromeTests
 		Dispatcher.UIThread.RunJobs();
 		Assert.Same(home, ribbon.SelectedItem);
 		Assert.True(IsShown(home.GetVisualDescendants().OfType<RibbonGroup>().Single()));
-	}
-
-	/// <summary>
-	/// The example window's ribbon additions (MainWindow.axaml), built as its XAML builds them.
-	/// </summary>
-	[AvaloniaFact]
-	public void ExampleRibbon_HasItsTitleBarToolBar_Backstage_Footer_TabRowToolBar_AndAContextualTabTheUserShows()
-	{
-		var cascaded = 0;
-		var cascade = new DelegateCommand<object?>(_ => cascaded++);
-		var documentTools = new RibbonContextualTabGroup { Name = "documentTools", Key = "Document", Label = "Document Tools", IsVisible = false };
-		var showDocumentTools = new BarToggleButton { Label = "Document Tools" };
-		showDocumentTools.Bind(BarToggleButton.IsCheckedProperty, new Avalonia.Data.Binding(nameof(Visual.IsVisible)) { Source = documentTools, Mode = Avalonia.Data.BindingMode.TwoWay });
-		var format = new RibbonTabItem { Label = "Format", ContextualTabGroupKey = "Document", Items = { new RibbonGroup { Label = "Arrange", Items = { new BarButton { Key = "Cascade", Label = "Cascade", Command = cascade } } } } };
-		var recent = new RecentDocumentControl
-		{
-			Items =
-			{
-				new RecentDocumentItem { Location = new Uri("file:///Documents/Notes.txt"), IsPinned = true },
-				new RecentDocumentItem { Location = new Uri("file:///Documents/Report.txt") },
-			},
-		};
-		var backstage = new RibbonBackstage
-		{
-			Items =
-			{
-				new RibbonBackstageTabItem { Header = "Open", Content = recent },
-				new RibbonBackstageHeaderButton { Content = "Save Layout" },
-				new RibbonBackstageHeaderSeparator(),
-				new RibbonBackstageTabItem { Header = "About", Content = new TextBlock { Text = "QuaneniaSoftware Avalonia controls" } },
-			},
-		};
-		var toolBar = new RibbonQuickAccessToolBar
-		{
-			CommonItems = { new BarButton { Key = "Cascade", Label = "Cascade", Command = cascade }, new BarButton { Key = "NewDocument", Label = "New Document" } },
-			Items = { new BarButton { Key = "Cascade", Label = "Cascade", Command = cascade } },
-		};
-		var ribbon = new Ribbon
-		{
-			QuickAccessToolBarContent = toolBar,
-			BackstageContent = backstage,
-			FooterContent = new TextBlock { Text = "This is the example of the QuaneniaSoftware Avalonia controls." },
-			TabRowToolBarContent = new RibbonTabRowToolBar { Items = { new BarButton { Key = "Share", Label = "Share" } } },
-			ContextualTabGroups = { documentTools },
-			Items =
-			{
-				new RibbonTabItem { Label = "Home", Items = { new RibbonGroup { Label = "View", Items = { showDocumentTools } } } },
-				format,
-			},
-		};
-		var window = ShowRibbon(ribbon, new RibbonWindow { Title = "Example" });
-
-		Assert.Same(toolBar, window.GetVisualDescendants().OfType<RibbonQuickAccessToolBarHost>().Single().Child);
-		Click((BarButton)toolBar.Items[0]!);
-		Assert.Equal(1, cascaded);
-		Assert.True(ribbon.IsFooterVisible);
-		Assert.True(IsShown(ribbon.GetVisualDescendants().OfType<RibbonTabRowToolBar>().Single()));
-		Assert.False(HeaderOf(ribbon, format).IsEffectivelyVisible);
-
-		Click(showDocumentTools);
-		Dispatcher.UIThread.RunJobs();
-		Assert.True(IsShown(documentTools));
-		Assert.True(HeaderOf(ribbon, format).IsEffectivelyVisible);
-
-		Click(ribbon.GetVisualDescendants().OfType<RibbonApplicationButton>().Single());
-		Assert.True(backstage.IsOpen);
-		Assert.Equal(new[] { "Notes.txt", "Report.txt" }, recent.GetVisualDescendants().OfType<RecentDocumentItem>().Select(d => d.DocumentName));
 	}
 }

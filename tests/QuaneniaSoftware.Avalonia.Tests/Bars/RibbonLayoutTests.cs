@@ -3,12 +3,12 @@ using Avalonia.Controls;
 using Avalonia.Controls.Primitives;
 using Avalonia.Headless;
 using Avalonia.Headless.XUnit;
-using Avalonia.Media;
 using Avalonia.Threading;
 using Avalonia.VisualTree;
 using QuaneniaSoftware.UI.Avalonia.Controls.Bars;
 using QuaneniaSoftware.UI.Avalonia.Controls.Bars.Primitives;
 using Xunit;
+using static QuaneniaSoftware.Tests.Bars.BarsTestHelper;
 
 namespace QuaneniaSoftware.Tests.Bars;
 
@@ -21,7 +21,7 @@ public class RibbonLayoutTests
 	{
 		var ribbon = new Ribbon();
 		for (var index = 0; index < tabCount; index++)
-			ribbon.Items.Add(new RibbonTabItem { Label = "Tab number " + index, Items = { new RibbonGroup { Label = "Group " + index, Items = { RibbonTestHost.Button("Button " + index) } } } });
+			ribbon.Items.Add(new RibbonTabItem { Label = "Tab number " + index, Items = { new RibbonGroup { Label = "Group " + index, Items = { Button("Button " + index) } } } });
 		return ribbon;
 	}
 
@@ -34,22 +34,28 @@ public class RibbonLayoutTests
 		// While the ribbon is minimized, the options button shows in the minimized popup
 		var popup = ribbon.GetVisualDescendants().OfType<Popup>().Single(p => p.Name == "PART_MinimizedPopup");
 		var optionsButton = ribbon.GetVisualDescendants().Concat(popup.Child!.GetVisualDescendants()).OfType<RibbonOptionsButton>().Single();
-		RibbonTestHost.Click(optionsButton);
+		Click(optionsButton);
 		Assert.True(optionsButton.IsOpen);
 		return optionsButton.Items.OfType<BarMenuItem>().Single(i => i.Label == label);
 	}
 
 	[AvaloniaFact]
-	public void TabRow_SelectionBarFollowsTheSelectedHeader_WheelSwitchesTabs_HeadersShrinkWhenShort()
+	public void TabRow_AClickSelectsATab_SelectionBarFollows_WheelSwitchesTabs_HeadersShrinkWhenShort()
 	{
 		var ribbon = CreateRibbon(6);
-		var window = RibbonTestHost.Show(ribbon, 1000);
+		var window = ShowRibbon(ribbon, 1000);
 		var headers = Headers(ribbon);
 		var selectionBar = ribbon.GetVisualDescendants().OfType<Control>().Single(c => c.Name == "PART_TabSelectionElement");
 		double BarLeft() => selectionBar.TranslatePoint(default, headers[0])!.Value.X;
 
-		RibbonTestHost.Click(headers[2]);
+		// A click selects the tab and shows only its groups
+		Click(headers[2]);
 		Assert.Equal(2, ribbon.SelectedIndex);
+		Assert.True(((RibbonTabItem)ribbon.Items[2]!).IsSelected);
+		Assert.Contains(":selected", headers[2].Classes);
+		Assert.DoesNotContain(":selected", headers[0].Classes);
+		Assert.True(IsShown(GroupOf(ribbon, 2)));
+		Assert.False(IsShown(GroupOf(ribbon, 0)));
 		Assert.InRange(BarLeft(), headers[2].Bounds.Left, headers[2].Bounds.Right);
 		Assert.True(selectionBar.Bounds.Width > 0);
 
@@ -62,15 +68,15 @@ public class RibbonLayoutTests
 		window.MouseWheel(point, new Vector(0, 1));
 		Dispatcher.UIThread.RunJobs();
 		Assert.Equal(2, ribbon.SelectedIndex);
-		Assert.True(RibbonTestHost.IsShown(GroupOf(ribbon, 2)));
+		Assert.True(IsShown(GroupOf(ribbon, 2)));
 
 		// Short of space, the headers shrink and cut their labels short
 		var wideWidth = headers[0].Bounds.Width;
-		RibbonTestHost.Resize(window, 450);
+		Resize(window, 450);
 		Assert.All(headers, h => Assert.True(h.Bounds.Width < wideWidth));
 		Assert.All(headers, h => Assert.Contains(":truncated", h.Classes));
 		Assert.InRange(BarLeft(), headers[2].Bounds.Left, headers[2].Bounds.Right);
-		RibbonTestHost.Resize(window, 1000);
+		Resize(window, 1000);
 		Assert.All(headers, h => Assert.DoesNotContain(":truncated", h.Classes));
 	}
 
@@ -78,68 +84,68 @@ public class RibbonLayoutTests
 	public void LayoutMode_SwitchesFromTheOptionsMenuAndTheCommand_GroupLabelModeHidesTheLabels()
 	{
 		var example = new ExampleRibbon();
-		var window = RibbonTestHost.Show(example.Ribbon, 1100);
+		var window = ShowRibbon(example.Ribbon, 1100);
 		var classicHeight = example.Ribbon.Bounds.Height;
 		var clipboardLabel = example.Clipboard.GetVisualDescendants().OfType<TextBlock>().First(t => t.Text == "Clipboard");
-		Assert.True(RibbonTestHost.IsShown(clipboardLabel));
+		Assert.True(IsShown(clipboardLabel));
 		Assert.Equal(VariantSize.Large, example.Paste.VariantSize);
 
-		RibbonTestHost.Click(OpenOptionsMenuItem(example.Ribbon, "Simplified Ribbon"));
+		Click(OpenOptionsMenuItem(example.Ribbon, "Simplified Ribbon"));
 		Assert.Equal(RibbonLayoutMode.Simplified, example.Ribbon.LayoutMode);
 		Assert.Equal(RibbonLayoutMode.Simplified, example.Clipboard.LayoutMode);
 		Assert.True(example.Ribbon.Bounds.Height < classicHeight);
 		Assert.NotEqual(VariantSize.Large, example.Paste.VariantSize);
-		Assert.False(RibbonTestHost.IsShown(clipboardLabel));
+		Assert.False(IsShown(clipboardLabel));
 
 		example.Ribbon.SetLayoutModeCommand.Execute(RibbonLayoutMode.Classic);
 		Dispatcher.UIThread.RunJobs();
 		Assert.Equal(classicHeight, example.Ribbon.Bounds.Height);
 		Assert.Equal(VariantSize.Large, example.Paste.VariantSize);
-		Assert.True(RibbonTestHost.IsShown(clipboardLabel));
+		Assert.True(IsShown(clipboardLabel));
 
 		example.Ribbon.GroupLabelMode = RibbonGroupLabelMode.Hidden;
 		Dispatcher.UIThread.RunJobs();
-		Assert.False(RibbonTestHost.IsShown(clipboardLabel));
-		Assert.True(RibbonTestHost.IsShown(example.Paste));
+		Assert.False(IsShown(clipboardLabel));
+		Assert.True(IsShown(example.Paste));
 	}
 
 	[AvaloniaFact]
 	public void Minimize_ShowsOnlyTheTabRow_AClickedTabOpensItsGroupsInAPopup()
 	{
 		var ribbon = CreateRibbon(3);
-		var window = RibbonTestHost.Show(ribbon);
+		var window = ShowRibbon(ribbon);
 		var headers = Headers(ribbon);
 		var expandedHeight = ribbon.Bounds.Height;
 		var minimizedChanges = 0;
 		ribbon.IsMinimizedChanged += (_, _) => minimizedChanges++;
 
 		// A double-click on a header minimizes the ribbon to its tab row
-		RibbonTestHost.Click(headers[0], clickCount: 2);
+		Click(headers[0], clickCount: 2);
 		Assert.True(ribbon.IsMinimized);
 		Assert.Equal(1, minimizedChanges);
 		Assert.Contains(":minimized", ribbon.Classes);
 		Assert.True(ribbon.Bounds.Height < expandedHeight / 2);
-		Assert.False(RibbonTestHost.IsShown(GroupOf(ribbon, 0)));
+		Assert.False(IsShown(GroupOf(ribbon, 0)));
 
 		// A click on a tab opens its groups in a popup; a click outside closes it
-		RibbonTestHost.Click(headers[1]);
+		Click(headers[1]);
 		Assert.Equal(1, ribbon.SelectedIndex);
 		Assert.True(ribbon.IsMinimizedPopupOpen);
 		var popup = ribbon.GetVisualDescendants().OfType<Popup>().Single(p => p.Name == "PART_MinimizedPopup");
 		Assert.True(popup.IsOpen);
-		Assert.True(RibbonTestHost.IsShown(GroupOf(ribbon, 1)));
+		Assert.True(IsShown(GroupOf(ribbon, 1)));
 		Assert.Same(popup.Child, GroupOf(ribbon, 1).GetVisualAncestors().OfType<Border>().Last());
-		RibbonTestHost.Click(window.GetVisualDescendants().OfType<Border>().Single(b => b.Name == "Document"));
+		Click(window.GetVisualDescendants().OfType<Border>().Single(b => b.Name == "Document"));
 		Assert.False(popup.IsOpen);
 		Assert.False(ribbon.IsMinimizedPopupOpen);
 
 		// The options menu, which shows in the popup, and the command restore it
-		RibbonTestHost.Click(headers[2]);
-		RibbonTestHost.Click(OpenOptionsMenuItem(ribbon, "Always Show Ribbon"));
+		Click(headers[2]);
+		Click(OpenOptionsMenuItem(ribbon, "Always Show Ribbon"));
 		Assert.False(ribbon.IsMinimized);
 		Assert.Equal(2, minimizedChanges);
 		Assert.Equal(expandedHeight, ribbon.Bounds.Height);
-		Assert.True(RibbonTestHost.IsShown(GroupOf(ribbon, 2)));
+		Assert.True(IsShown(GroupOf(ribbon, 2)));
 		ribbon.SetIsMinimizedCommand.Execute(true);
 		Dispatcher.UIThread.RunJobs();
 		Assert.True(ribbon.IsMinimized);
@@ -149,26 +155,26 @@ public class RibbonLayoutTests
 	public void Ribbon_CollapsesWhenTheWindowIsTooSmall_AndComesBack()
 	{
 		var ribbon = CreateRibbon(2);
-		var window = RibbonTestHost.Show(ribbon);
+		var window = ShowRibbon(ribbon);
 		var collapsedChanges = 0;
 		ribbon.IsCollapsedChanged += (_, _) => collapsedChanges++;
 		Assert.False(ribbon.IsCollapsed);
 
-		RibbonTestHost.Resize(window, 200);
+		Resize(window, 200);
 		Assert.True(ribbon.IsCollapsed);
 		Assert.Equal(1, collapsedChanges);
 		Assert.Equal(0, ribbon.Bounds.Height);
-		Assert.DoesNotContain(Headers(ribbon), RibbonTestHost.IsShown);
+		Assert.DoesNotContain(Headers(ribbon), IsShown);
 
-		RibbonTestHost.Resize(window, 800);
+		Resize(window, 800);
 		Assert.False(ribbon.IsCollapsed);
 		Assert.Equal(2, collapsedChanges);
-		Assert.True(RibbonTestHost.IsShown(GroupOf(ribbon, 0)));
+		Assert.True(IsShown(GroupOf(ribbon, 0)));
 
 		// A ribbon that may not collapse stays
 		ribbon.IsCollapsible = false;
-		RibbonTestHost.Resize(window, 200);
+		Resize(window, 200);
 		Assert.False(ribbon.IsCollapsed);
-		Assert.True(RibbonTestHost.IsShown(Headers(ribbon)[0]));
+		Assert.True(IsShown(Headers(ribbon)[0]));
 	}
 }

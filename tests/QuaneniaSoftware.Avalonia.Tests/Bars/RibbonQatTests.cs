@@ -7,7 +7,6 @@ using Avalonia.VisualTree;
 using QuaneniaSoftware.UI.Avalonia.Controls.Bars;
 using QuaneniaSoftware.UI.Avalonia.Controls.Bars.Primitives;
 using QuaneniaSoftware.UI.Avalonia.Input;
-using QuaneniaSoftware.UI.Avalonia.Themes;
 using Xunit;
 using static QuaneniaSoftware.Tests.Bars.BarsTestHelper;
 
@@ -19,19 +18,6 @@ namespace QuaneniaSoftware.Tests.Bars;
 /// </summary>
 public class RibbonQatTests
 {
-	private static Window ShowRibbon(Ribbon ribbon, Window? window = null, double width = 900)
-	{
-		DockPanel.SetDock(ribbon, Dock.Top);
-		window ??= new Window();
-		window.Width = width;
-		window.Height = 400;
-		window.Content = new DockPanel { Children = { ribbon, new Border() } };
-		ThemeProperties.SetIsAnimationEnabled(window, false);
-		window.Show();
-		Dispatcher.UIThread.RunJobs();
-		return window;
-	}
-
 	private static Ribbon RibbonWith(params Control[] items)
 	{
 		var group = new RibbonGroup { Key = "Edit", Label = "Edit" };
@@ -68,16 +54,13 @@ public class RibbonQatTests
 		return button;
 	}
 
-	private static bool IsShown(Control control)
-		=> (control.GetVisualRoot() is not null) && control.IsEffectivelyVisible && (control.Bounds.Width > 0);
-
 	[AvaloniaFact]
 	public void AddFromTheContextMenu_PutsAWorkingCloneOnTheToolBar_AndRemoveTakesItOff()
 	{
 		var pasted = 0;
 		var paste = new BarButton { Key = "Paste", Label = "Paste", Command = new DelegateCommand<object?>(_ => pasted++) };
 		var ribbon = RibbonWith(paste);
-		ShowRibbon(ribbon);
+		ShowRibbon(ribbon, 900);
 		var toolBar = ToolBarOf(ribbon);
 
 		var menu = ContextMenuOf(ribbon, paste);
@@ -145,7 +128,7 @@ public class RibbonQatTests
 		var ribbon = RibbonWith(new BarButton { Label = "Cut" });
 		var toolBar = new RibbonQuickAccessToolBar { CommonItems = { new BarButton { Key = "Save", Label = "Save" }, new BarButton { Key = "Undo", Label = "Undo" } } };
 		ribbon.QuickAccessToolBarContent = toolBar;
-		ShowRibbon(ribbon);
+		ShowRibbon(ribbon, 900);
 
 		var customize = OpenCustomizeMenu(toolBar);
 		Assert.Equal("Customize Quick Access Toolbar", customize.Items.OfType<BarMenuHeading>().Single().Label);
@@ -208,7 +191,7 @@ public class RibbonQatTests
 		var ribbon = RibbonWith(new BarButton { Label = "Cut" });
 		var toolBar = new RibbonQuickAccessToolBar { Items = { new BarButton { Key = "Save", Label = "Save" } } };
 		ribbon.QuickAccessToolBarContent = toolBar;
-		var window = ShowRibbon(ribbon, new RibbonWindow());
+		var window = ShowRibbon(ribbon, 900, new RibbonWindow());
 		var host = window.GetVisualDescendants().OfType<RibbonQuickAccessToolBarHost>().Single();
 
 		Assert.True(ribbon.AllowExternalQuickAccessToolBarHost);
@@ -275,7 +258,7 @@ public class RibbonQatTests
 		var cut = new BarButton { Key = "Cut", Label = "Cut" };
 		var copy = new BarButton { Key = "Copy", Label = "Copy" };
 		var ribbon = RibbonWith(cut, copy);
-		ShowRibbon(ribbon);
+		ShowRibbon(ribbon, 900);
 		var toolBar = ToolBarOf(ribbon);
 		var added = new List<(string Key, object Item)>();
 		ribbon.QuickAccessToolBarItemAdded += (_, e) => added.Add((e.Key, e.Item));
@@ -306,7 +289,7 @@ public class RibbonQatTests
 		var toolBar = new RibbonQuickAccessToolBar { Items = { new BarButton { Key = "Save", Label = "Save" } } };
 		ribbon.QuickAccessToolBarContent = toolBar;
 		ribbon.AllowLabelsOnQuickAccessToolBar = true;
-		ShowRibbon(ribbon);
+		ShowRibbon(ribbon, 900);
 		var save = (BarButton)toolBar.Items[0]!;
 		var events = new List<string>();
 		ribbon.QuickAccessToolBarLocationChanged += (_, _) => events.Add("Location " + ribbon.QuickAccessToolBarLocation);

@@ -5,8 +5,8 @@ using Avalonia.Threading;
 using Avalonia.VisualTree;
 using QuaneniaSoftware.UI.Avalonia.Controls.Bars;
 using QuaneniaSoftware.UI.Avalonia.Input;
-using QuaneniaSoftware.UI.Avalonia.Themes;
 using Xunit;
+using static QuaneniaSoftware.Tests.Bars.BarsTestHelper;
 
 namespace QuaneniaSoftware.Tests.Bars;
 
@@ -16,17 +16,6 @@ namespace QuaneniaSoftware.Tests.Bars;
 /// </summary>
 public class RibbonSerializerTests
 {
-	private static Window ShowRibbon(Ribbon ribbon, Window? window = null)
-	{
-		DockPanel.SetDock(ribbon, Dock.Top);
-		window ??= new Window();
-		(window.Width, window.Height, window.Content) = (1000, 400, new DockPanel { Children = { ribbon, new Border() } });
-		ThemeProperties.SetIsAnimationEnabled(window, false);
-		window.Show();
-		Dispatcher.UIThread.RunJobs();
-		return window;
-	}
-
 	private static string?[] KeysOf(RibbonQuickAccessToolBar toolBar)
 		=> toolBar.Items.Cast<AvaloniaObject>().Select(BarControlService.GetKey).ToArray();
 
@@ -47,7 +36,7 @@ public class RibbonSerializerTests
 			QuickAccessToolBarContent = toolBar,
 			Items = { new RibbonTabItem { Label = "Home", Items = { clipboard, new RibbonGroup { Label = "Styles", Items = { styles } } } } },
 		};
-		ShowRibbon(ribbon, new RibbonWindow());
+		ShowRibbon(ribbon, 1000, new RibbonWindow());
 		Assert.True(toolBar.IsInWindowTitleBar);
 
 		// The user customizes the ribbon (a command without a key gets one of its own)
@@ -99,7 +88,7 @@ public class RibbonSerializerTests
 	{
 		var toolBar = new RibbonQuickAccessToolBar { CommonItems = { new BarButton { Key = "Save", Label = "Save" }, new BarButton { Key = "Undo", Label = "Undo" } } };
 		var ribbon = new Ribbon { QuickAccessToolBarContent = toolBar, Items = { new RibbonTabItem { Label = "Home", Items = { new RibbonGroup { Label = "Edit", Items = { new BarButton { Label = "Cut" } } } } } } };
-		ShowRibbon(ribbon);
+		ShowRibbon(ribbon, 1000);
 		toolBar.Items.Add(new BarButton { Key = "Save", Label = "Save" });
 		ribbon.LayoutMode = RibbonLayoutMode.Simplified;
 		ribbon.QuickAccessToolBarLocation = RibbonQuickAccessToolBarLocation.Below;
@@ -134,7 +123,7 @@ public class RibbonSerializerTests
 	{
 		var toolBar = new RibbonQuickAccessToolBar();
 		var ribbon = new Ribbon { QuickAccessToolBarContent = toolBar, Items = { new RibbonTabItem { Label = "Home", Items = { new RibbonGroup { Label = "Edit", Items = { new BarButton { Key = "Cut", Label = "Cut" } } } } } } };
-		ShowRibbon(ribbon);
+		ShowRibbon(ribbon, 1000);
 
 		new RibbonSerializer().Deserialize(ribbon, Layout(
 			"<Properties><QuickAccessToolBarLocation>Sideways</QuickAccessToolBarLocation><IsMinimized>maybe</IsMinimized><Color>Red</Color></Properties>"
@@ -162,7 +151,7 @@ public class RibbonSerializerTests
 				new RibbonTabItem { Label = "Insert", Items = { new RibbonGroup { Key = "Tables", Label = "Tables", Items = { new BarButton { Key = "Table", Label = "Table" } } } } },
 			},
 		};
-		ShowRibbon(ribbon);
+		ShowRibbon(ribbon, 1000);
 
 		new RibbonSerializer().Deserialize(ribbon, Layout("<QuickAccessToolBarItems><Key>Table</Key><Key>Tables</Key><Key>Save</Key><Key>Print</Key></QuickAccessToolBarItems>"));
 		Dispatcher.UIThread.RunJobs();

@@ -1,17 +1,14 @@
 using Avalonia;
 using Avalonia.Controls;
-using Avalonia.Headless;
 using Avalonia.Headless.XUnit;
-using Avalonia.Input;
 using Avalonia.LogicalTree;
-using Avalonia.Media;
 using Avalonia.Threading;
 using Avalonia.VisualTree;
 using QuaneniaSoftware.UI.Avalonia.Controls.Bars;
 using QuaneniaSoftware.UI.Avalonia.Controls.Bars.Primitives;
 using QuaneniaSoftware.UI.Avalonia.Input;
-using QuaneniaSoftware.UI.Avalonia.Themes;
 using Xunit;
+using static QuaneniaSoftware.Tests.Bars.BarsTestHelper;
 
 namespace QuaneniaSoftware.Tests.Bars;
 
@@ -25,64 +22,45 @@ public class RibbonSizingTests
 	public void NarrowingTheWindow_StepsItemsDownAndCollapsesGroups_WideningRestoresThem()
 	{
 		var example = new ExampleRibbon();
-		var window = RibbonTestHost.Show(example.Ribbon, 1100);
+		var window = ShowRibbon(example.Ribbon, 1100);
 		Assert.All(example.Groups, g => Assert.Equal(VariantSize.Large, g.VariantSize));
 		Assert.Equal(VariantSize.Large, example.Paste.VariantSize);
 		Assert.Equal(VariantSize.Medium, example.Cut.VariantSize);
 		Assert.Equal(VariantSize.Small, example.Bold.VariantSize);
-		Assert.Equal(7, RibbonTestHost.ColumnCount(example.Gallery));
+		Assert.Equal(7, ColumnCount(example.Gallery));
 
 		// Narrow step by step: the gallery loses columns, the cut button goes from medium to small, then groups collapse
 		var columnCounts = new List<int>();
 		var cutSizes = new List<VariantSize>();
+		var collapsedAt = new Dictionary<RibbonGroup, int>();
 		for (var width = 1100; width >= 320; width -= 10)
 		{
-			RibbonTestHost.Resize(window, width);
+			Resize(window, width);
 			if (example.Gallery.VariantSize == VariantSize.Large)
-				columnCounts.Add(RibbonTestHost.ColumnCount(example.Gallery));
+				columnCounts.Add(ColumnCount(example.Gallery));
 			if (example.Clipboard.VariantSize != VariantSize.Collapsed)
 				cutSizes.Add(example.Cut.VariantSize);
+			foreach (var group in example.Groups.Where(g => (g.VariantSize == VariantSize.Collapsed) && !collapsedAt.ContainsKey(g)))
+				collapsedAt[group] = width;
 		}
 		Assert.Equal(new[] { 7, 6, 5, 4, 3 }, columnCounts.Distinct());
 		Assert.Equal(new[] { VariantSize.Medium, VariantSize.Small }, cutSizes.Distinct());
 		Assert.All(example.Groups, g => Assert.Equal(VariantSize.Collapsed, g.VariantSize));
-		Assert.False(RibbonTestHost.IsShown(example.Cut));
+		Assert.False(IsShown(example.Cut));
+
+		// The last group collapses first; the clipboard group, which holds a split button, collapses too (once its items
+		// are at their smallest, as the cut sizes show)
+		var widths = example.Groups.Reverse().Select(g => collapsedAt[g]).ToList();
+		Assert.Equal(widths.OrderDescending(), widths);
 
 		// Widening brings everything back
 		for (var width = 330; width <= 1100; width += 10)
-			RibbonTestHost.Resize(window, width);
+			Resize(window, width);
 		Assert.All(example.Groups, g => Assert.Equal(VariantSize.Large, g.VariantSize));
 		Assert.Equal(VariantSize.Large, example.Paste.VariantSize);
 		Assert.Equal(VariantSize.Medium, example.Cut.VariantSize);
-		Assert.Equal(7, RibbonTestHost.ColumnCount(example.Gallery));
-		Assert.True(RibbonTestHost.IsShown(example.Cut));
-	}
-
-	[AvaloniaFact]
-	public void Groups_CollapseFromTheLast_OnlyOnceAllTheirItemsCan()
-	{
-		var example = new ExampleRibbon();
-		var window = RibbonTestHost.Show(example.Ribbon, 1100);
-		var collapsedAt = new Dictionary<RibbonGroup, int>();
-		for (var width = 1100; width >= 320; width -= 10)
-		{
-			RibbonTestHost.Resize(window, width);
-			foreach (var group in example.Groups)
-			{
-				if ((group.VariantSize == VariantSize.Collapsed) && !collapsedAt.ContainsKey(group))
-				{
-					collapsedAt[group] = width;
-
-					// A group collapses only once its items are at their smallest: the control groups are small then
-					Assert.True((group != example.Clipboard) || (example.Cut.VariantSize == VariantSize.Small) || !RibbonTestHost.IsShown(example.Cut));
-				}
-			}
-		}
-
-		// The last group collapses first; the clipboard group, which holds a split button, collapses too
-		var widths = example.Groups.Reverse().Select(g => collapsedAt.GetValueOrDefault(g)).ToList();
-		Assert.Equal(widths.OrderDescending(), widths);
-		Assert.True(widths[^1] > 0);
+		Assert.Equal(7, ColumnCount(example.Gallery));
+		Assert.True(IsShown(example.Cut));
 	}
 
 	[AvaloniaFact]
@@ -90,20 +68,20 @@ public class RibbonSizingTests
 	{
 		// A button placed directly in a group is wider at medium size (one-line label) than at large size
 		var example = new ExampleRibbon();
-		example.Editing.Items.Add(RibbonTestHost.Button("Replace all"));
-		var window = RibbonTestHost.Show(example.Ribbon, 1100);
+		example.Editing.Items.Add(Button("Replace all"));
+		var window = ShowRibbon(example.Ribbon, 1100);
 		var items = example.Ribbon.GetLogicalDescendants().OfType<IVariantSizeItem>().ToList();
-		string State() => string.Join(",", items.Select(i => i.VariantSize)) + "/" + RibbonTestHost.ColumnCount(example.Gallery);
+		string State() => string.Join(",", items.Select(i => i.VariantSize)) + "/" + ColumnCount(example.Gallery);
 
 		var narrowing = new Dictionary<int, string>();
 		for (var width = 1100; width >= 320; width -= 20)
 		{
-			RibbonTestHost.Resize(window, width);
+			Resize(window, width);
 			narrowing[width] = State();
 		}
 		for (var width = 320; width <= 1100; width += 20)
 		{
-			RibbonTestHost.Resize(window, width);
+			Resize(window, width);
 			Assert.Equal(narrowing[width], State());
 		}
 	}
@@ -113,7 +91,7 @@ public class RibbonSizingTests
 	{
 		RibbonGroup Group(string key)
 		{
-			var controlGroup = new RibbonControlGroup { CanArrangeVertically = true, Items = { RibbonTestHost.Button(key + " one"), RibbonTestHost.Button(key + " two"), RibbonTestHost.Button(key + " three") } };
+			var controlGroup = new RibbonControlGroup { CanArrangeVertically = true, Items = { Button(key + " one"), Button(key + " two"), Button(key + " three") } };
 			BarControlService.SetKey(controlGroup, key + "Items");
 			return new RibbonGroup { Key = key, Label = key, Items = { controlGroup } };
 		}
@@ -126,12 +104,12 @@ public class RibbonSizingTests
 		// First the first group collapses, then the items of the two others become small together
 		tab.Variants.Add(new SizeVariant("A", VariantSize.Collapsed));
 		tab.Variants.Add(new VariantSet(new SizeVariant("BItems", VariantSize.Small), new SizeVariant("CItems", VariantSize.Small)));
-		var window = RibbonTestHost.Show(new Ribbon { Items = { tab } }, 1000);
+		var window = ShowRibbon(new Ribbon { Items = { tab } }, 1000);
 
 		var states = new List<string>();
 		for (var width = 1000; width >= 320; width -= 10)
 		{
-			RibbonTestHost.Resize(window, width);
+			Resize(window, width);
 			var state = string.Join(",", groups.Select(g => (g.VariantSize == VariantSize.Collapsed) ? "Collapsed" : ((RibbonControlGroup)g.Items[0]!).VariantSize.ToString()));
 			if ((states.Count == 0) || (states[^1] != state))
 				states.Add(state);
@@ -146,16 +124,16 @@ public class RibbonSizingTests
 		{
 			var group = new RibbonGroup { Label = label };
 			for (var index = 1; index <= 5; index++)
-				group.Items.Add(RibbonTestHost.Button(label + " " + index));
+				group.Items.Add(Button(label + " " + index));
 			return group;
 		}
 
 		var groups = new[] { Group("Alpha"), Group("Beta"), Group("Gamma") };
 		var tab = new RibbonTabItem { Label = "Home", Items = { groups[0], groups[1], groups[2] } };
-		var window = RibbonTestHost.Show(new Ribbon { LayoutMode = RibbonLayoutMode.Simplified, Items = { tab } }, 1000);
+		var window = ShowRibbon(new Ribbon { LayoutMode = RibbonLayoutMode.Simplified, Items = { tab } }, 1000);
 		Assert.False(tab.IsOverflowButtonVisible);
 
-		RibbonTestHost.Resize(window, 400);
+		Resize(window, 400);
 		var gamma = groups[2].Items.Cast<BarButton>().ToList();
 		Assert.Equal(VariantSize.Small, gamma[0].VariantSize);
 		Assert.All(gamma.Skip(1), b => Assert.Equal(VariantSize.Collapsed, b.VariantSize));
@@ -163,9 +141,9 @@ public class RibbonSizingTests
 
 		// The tab's overflow menu holds the items that do not fit, under their group's heading
 		var tabOverflowButton = tab.GetVisualDescendants().OfType<RibbonTabItemOverflowButton>().Single();
-		RibbonTestHost.Click(tabOverflowButton);
+		Click(tabOverflowButton);
 		Assert.True(tabOverflowButton.IsOpen);
-		Assert.Equal(new[] { "Gamma", "Gamma 2", "Gamma 3", "Gamma 4", "Gamma 5" }, tabOverflowButton.Items.Select(RibbonTestHost.MenuLabel));
+		Assert.Equal(new[] { "Gamma", "Gamma 2", "Gamma 3", "Gamma 4", "Gamma 5" }, tabOverflowButton.Items.Select(MenuLabel));
 		tabOverflowButton.Close();
 
 		// A group that overflows to itself shows its own overflow button instead
@@ -173,17 +151,17 @@ public class RibbonSizingTests
 		Dispatcher.UIThread.RunJobs();
 		Assert.False(tab.IsOverflowButtonVisible);
 		var groupOverflowButton = groups[2].GetVisualDescendants().OfType<RibbonGroupOverflowButton>().Single();
-		Assert.True(RibbonTestHost.IsShown(groupOverflowButton));
-		RibbonTestHost.Click(groupOverflowButton);
+		Assert.True(IsShown(groupOverflowButton));
+		Click(groupOverflowButton);
 		Assert.True(groupOverflowButton.IsOpen);
-		Assert.Equal(new[] { "Gamma 2", "Gamma 3", "Gamma 4", "Gamma 5" }, groupOverflowButton.Items.Select(RibbonTestHost.MenuLabel));
+		Assert.Equal(new[] { "Gamma 2", "Gamma 3", "Gamma 4", "Gamma 5" }, groupOverflowButton.Items.Select(MenuLabel));
 	}
 
 	[AvaloniaFact]
 	public void Gallery_ShowsRowsThatScroll_ItsMoreButtonOpensTheMenuGallery_AndItCollapsesIntoAButton()
 	{
 		var example = new ExampleRibbon();
-		var window = RibbonTestHost.Show(example.Ribbon, 1100);
+		var window = ShowRibbon(example.Ribbon, 1100);
 		var panel = (RibbonGalleryPanel)example.Gallery.ItemsPanelRoot!;
 		var scrollUp = example.Gallery.GetVisualDescendants().OfType<RibbonGalleryScrollUpButton>().Single();
 		var scrollDown = example.Gallery.GetVisualDescendants().OfType<RibbonGalleryScrollDownButton>().Single();
@@ -192,55 +170,55 @@ public class RibbonSizingTests
 		Assert.True(secondRowItem.Bounds.Y > firstItem.Bounds.Y);
 		Assert.False(scrollUp.IsEffectivelyEnabled);
 
-		RibbonTestHost.Click(scrollDown);
+		Click(scrollDown);
 		Assert.Equal(1, panel.FirstRowIndex);
 		Assert.True(firstItem.Bounds.Bottom <= 0);
 		Assert.True(scrollUp.IsEffectivelyEnabled);
-		RibbonTestHost.Click(scrollUp);
+		Click(scrollUp);
 		Assert.Equal(0, panel.FirstRowIndex);
 
 		var moreButton = example.Gallery.GetVisualDescendants().OfType<RibbonGalleryMoreButton>().Single();
-		RibbonTestHost.Click(moreButton);
+		Click(moreButton);
 		Assert.True(moreButton.IsOpen);
-		Assert.True(RibbonTestHost.IsShown(moreButton.Items.OfType<BarMenuGallery>().Single()));
+		Assert.True(IsShown(moreButton.Items.OfType<BarMenuGallery>().Single()));
 		moreButton.Close();
 
 		// Once narrow, the gallery is a button that opens the same menu gallery
 		for (var width = 1100; example.Gallery.VariantSize == VariantSize.Large; width -= 10)
-			RibbonTestHost.Resize(window, width);
+			Resize(window, width);
 		var collapsedButton = example.Gallery.GetVisualDescendants().OfType<RibbonGalleryCollapsedButton>().Single();
-		Assert.True(RibbonTestHost.IsShown(collapsedButton));
-		Assert.False(RibbonTestHost.IsShown(scrollDown));
-		RibbonTestHost.Click(collapsedButton);
+		Assert.True(IsShown(collapsedButton));
+		Assert.False(IsShown(scrollDown));
+		Click(collapsedButton);
 		Assert.True(collapsedButton.IsOpen);
-		Assert.True(RibbonTestHost.IsShown(collapsedButton.Items.OfType<BarMenuGallery>().Single()));
+		Assert.True(IsShown(collapsedButton.Items.OfType<BarMenuGallery>().Single()));
 	}
 
 	[AvaloniaFact]
 	public void ControlGroups_StackInRows_LabelTheirBoxes_AndTheLauncherRunsItsCommand()
 	{
 		var example = new ExampleRibbon();
-		var window = RibbonTestHost.Show(example.Ribbon, 1100);
+		var window = ShowRibbon(example.Ribbon, 1100);
 
 		// The multi-row group shows its control groups in two rows, and three once medium
 		var rows = example.FontRows.Items.Cast<RibbonControlGroup>().ToList();
 		double Top(Control c) => c.TranslatePoint(default, example.FontRows)!.Value.Y;
 		Assert.Equal(2, rows.Select(Top).Distinct().Count());
 		for (var width = 1100; example.FontRows.VariantSize == VariantSize.Large; width -= 10)
-			RibbonTestHost.Resize(window, width);
+			Resize(window, width);
 		Assert.Equal(VariantSize.Medium, example.FontRows.VariantSize);
 		Assert.Equal(3, rows.Select(Top).Distinct().Count());
 
 		// A medium control group labels its combo and text boxes beside them
 		for (var width = (int)window.Width; example.Zoom.VariantSize != VariantSize.Medium; width -= 10)
-			RibbonTestHost.Resize(window, width);
+			Resize(window, width);
 		var headers = example.Editing.GetVisualDescendants().OfType<ExternalHeaderPresenter>().ToList();
 		Assert.Equal(new[] { "Find:", "Zoom:" }, headers.Select(h => h.Label).Order());
 		var zoomHeader = headers.Single(h => h.Label == "Zoom:");
 		Assert.True(zoomHeader.TranslatePoint(default, example.Zoom)!.Value.X < 0);
 
-		RibbonTestHost.Resize(window, 1100);
-		RibbonTestHost.Click(example.Ribbon.GetVisualDescendants().OfType<RibbonGroupLauncherButton>().Single(b => b == example.FontLauncher));
+		Resize(window, 1100);
+		Click(example.Ribbon.GetVisualDescendants().OfType<RibbonGroupLauncherButton>().Single(b => b == example.FontLauncher));
 		Assert.Equal(1, example.LaunchCount);
 	}
 }
@@ -253,32 +231,32 @@ internal sealed class ExampleRibbon
 {
 	public ExampleRibbon()
 	{
-		this.Paste = new BarSplitButton { Label = "Paste", SmallIcon = RibbonTestHost.Icon(16), LargeIcon = RibbonTestHost.Icon(32), Items = { new BarMenuItem { Label = "Paste special" } } };
-		this.Cut = RibbonTestHost.Button("Cut");
+		this.Paste = new BarSplitButton { Label = "Paste", SmallIcon = Icon(16), LargeIcon = Icon(32), Items = { new BarMenuItem { Label = "Paste special" } } };
+		this.Cut = Button("Cut");
 		this.Clipboard = new RibbonGroup
 		{
 			Label = "Clipboard",
 			Items =
 			{
 				this.Paste,
-				new RibbonControlGroup { CanArrangeVertically = true, ItemVariantBehavior = ItemVariantBehavior.NeverLarge, Items = { this.Cut, RibbonTestHost.Button("Copy"), RibbonTestHost.Button("Format painter") } },
+				new RibbonControlGroup { CanArrangeVertically = true, ItemVariantBehavior = ItemVariantBehavior.NeverLarge, Items = { this.Cut, Button("Copy"), Button("Format painter") } },
 			},
 		};
 
-		this.Bold = RibbonTestHost.Button("Bold");
+		this.Bold = Button("Bold");
 		this.FontLauncher = new RibbonGroupLauncherButton { Command = new DelegateCommand<object?>(_ => this.LaunchCount++) };
 		this.FontRows = new RibbonMultiRowControlGroup
 		{
 			Items =
 			{
 				new RibbonControlGroup { Items = { new BarComboBox { Label = "Font", IsEditable = true, RequestedWidth = 120, Items = { "Arial", "Calibri", "Consolas" } } } },
-				new RibbonControlGroup { ItemVariantBehavior = ItemVariantBehavior.AlwaysSmall, Items = { this.Bold, RibbonTestHost.Button("Italic"), RibbonTestHost.Button("Underline") } },
-				new RibbonControlGroup { ItemVariantBehavior = ItemVariantBehavior.AlwaysSmall, Items = { RibbonTestHost.Button("Grow"), RibbonTestHost.Button("Shrink") } },
+				new RibbonControlGroup { ItemVariantBehavior = ItemVariantBehavior.AlwaysSmall, Items = { this.Bold, Button("Italic"), Button("Underline") } },
+				new RibbonControlGroup { ItemVariantBehavior = ItemVariantBehavior.AlwaysSmall, Items = { Button("Grow"), Button("Shrink") } },
 			},
 		};
 		this.Font = new RibbonGroup { Label = "Font", LauncherButton = this.FontLauncher, Items = { this.FontRows } };
 
-		this.Gallery = new RibbonGallery { Label = "Styles", SmallIcon = RibbonTestHost.Icon(16), LargeIcon = RibbonTestHost.Icon(32), MinItemWidth = 48, MinItemHeight = 24 };
+		this.Gallery = new RibbonGallery { Label = "Styles", SmallIcon = Icon(16), LargeIcon = Icon(32), MinItemWidth = 48, MinItemHeight = 24 };
 		for (var index = 1; index <= 24; index++)
 			this.Gallery.Items.Add(new BarGalleryItem { Content = "Style " + index });
 		this.Styles = new RibbonGroup { Label = "Styles", Items = { this.Gallery } };
@@ -290,7 +268,7 @@ internal sealed class ExampleRibbon
 			Items =
 			{
 				new RibbonControlGroup { CanArrangeVertically = true, Items = { new BarComboBox { Label = "Find", IsEditable = true, RequestedWidth = 100 }, this.Zoom } },
-				RibbonTestHost.Button("Select all"),
+				Button("Select all"),
 			},
 		};
 
@@ -299,7 +277,7 @@ internal sealed class ExampleRibbon
 			Items =
 			{
 				new RibbonTabItem { Label = "Home", Items = { this.Clipboard, this.Font, this.Styles, this.Editing } },
-				new RibbonTabItem { Label = "Insert", Items = { new RibbonGroup { Label = "Tables", Items = { RibbonTestHost.Button("Table") } } } },
+				new RibbonTabItem { Label = "Insert", Items = { new RibbonGroup { Label = "Tables", Items = { Button("Table") } } } },
 			},
 		};
 	}
@@ -331,55 +309,4 @@ internal sealed class ExampleRibbon
 	public RibbonGroup Styles { get; }
 
 	public BarTextBox Zoom { get; }
-}
-
-/// <summary>
-/// Shows a ribbon at the top of a window and drives it.
-/// </summary>
-internal static class RibbonTestHost
-{
-	public static BarButton Button(string label) => new() { Label = label, SmallIcon = Icon(16), LargeIcon = Icon(32) };
-
-	public static void Click(Control control, int clickCount = 1)
-	{
-		var root = (TopLevel)control.GetVisualRoot()!;
-		var point = control.TranslatePoint(new Point(control.Bounds.Width / 2, control.Bounds.Height / 2), root)!.Value;
-		root.MouseMove(point);
-		for (var click = 0; click < clickCount; click++)
-		{
-			root.MouseDown(point, MouseButton.Left);
-			root.MouseUp(point, MouseButton.Left);
-		}
-		Dispatcher.UIThread.RunJobs();
-	}
-
-	/// <summary>Returns the number of items in the first shown row of a gallery.</summary>
-	public static int ColumnCount(RibbonGallery gallery)
-	{
-		var items = gallery.ItemsPanelRoot!.Children;
-		return items.Count(item => item.Bounds.Y == items[0].Bounds.Y);
-	}
-
-	public static IImage Icon(double size) => new DrawingImage(new GeometryDrawing { Geometry = new RectangleGeometry(new Rect(0, 0, size, size)), Brush = Brushes.SteelBlue });
-
-	public static bool IsShown(Control control)
-		=> (control.GetVisualRoot() is not null) && control.IsEffectivelyVisible && (control.Bounds.Width > 0);
-
-	public static string? MenuLabel(object? item) => (item as BarMenuHeading)?.Label ?? (item as BarMenuItem)?.Label;
-
-	public static void Resize(Window window, double width)
-	{
-		window.Width = width;
-		Dispatcher.UIThread.RunJobs();
-	}
-
-	public static Window Show(Ribbon ribbon, double width = 800, double height = 400)
-	{
-		DockPanel.SetDock(ribbon, Dock.Top);
-		var window = new Window { Width = width, Height = height, Content = new DockPanel { Children = { ribbon, new Border { Name = "Document", Background = Brushes.White } } } };
-		ThemeProperties.SetIsAnimationEnabled(window, false);
-		window.Show();
-		Dispatcher.UIThread.RunJobs();
-		return window;
-	}
 }

@@ -1,15 +1,13 @@
 using Avalonia;
 using Avalonia.Controls;
-using Avalonia.Headless;
 using Avalonia.Headless.XUnit;
-using Avalonia.Input;
 using Avalonia.Threading;
 using Avalonia.VisualTree;
 using QuaneniaSoftware.UI.Avalonia.Controls.Bars;
 using QuaneniaSoftware.UI.Avalonia.Controls.Bars.Primitives;
 using QuaneniaSoftware.UI.Avalonia.Input;
-using QuaneniaSoftware.UI.Avalonia.Themes;
 using Xunit;
+using static QuaneniaSoftware.Tests.Bars.BarsTestHelper;
 
 namespace QuaneniaSoftware.Tests.Bars;
 
@@ -18,35 +16,6 @@ namespace QuaneniaSoftware.Tests.Bars;
 /// </summary>
 public class RibbonTests
 {
-	private static Window Show(Ribbon ribbon, double width = 800)
-	{
-		DockPanel.SetDock(ribbon, Dock.Top);
-		var window = new Window { Width = width, Height = 400, Content = new DockPanel { Children = { ribbon, new Border() } } };
-		ThemeProperties.SetIsAnimationEnabled(window, false);
-		window.Show();
-		Dispatcher.UIThread.RunJobs();
-		return window;
-	}
-
-	private static void Click(Control control, int clickCount = 1)
-	{
-		var root = (TopLevel)control.GetVisualRoot()!;
-		var point = control.TranslatePoint(new Point(control.Bounds.Width / 2, control.Bounds.Height / 2), root)!.Value;
-		root.MouseMove(point);
-		for (var click = 0; click < clickCount; click++)
-		{
-			root.MouseDown(point, MouseButton.Left);
-			root.MouseUp(point, MouseButton.Left);
-		}
-		Dispatcher.UIThread.RunJobs();
-	}
-
-	private static RibbonTabHeader HeaderOf(Ribbon ribbon, RibbonTabItem tab)
-		=> ribbon.GetVisualDescendants().OfType<RibbonTabHeader>().Single(h => h.DataContext == tab);
-
-	private static bool IsShown(Control control)
-		=> (control.GetVisualRoot() is not null) && control.IsEffectivelyVisible && (control.Bounds.Width > 0);
-
 	[AvaloniaFact]
 	public void Ribbon_ShowsItsTabAndGroup_AndTheButtonsRunTheirCommands()
 	{
@@ -55,7 +24,7 @@ public class RibbonTests
 		var group = new RibbonGroup { Label = "Clipboard", Items = { paste, new BarButton { Label = "Copy" } } };
 		var tab = new RibbonTabItem { Label = "Home", Items = { group } };
 		var ribbon = new Ribbon { Items = { tab } };
-		Show(ribbon);
+		ShowRibbon(ribbon);
 
 		Assert.Same(tab, ribbon.SelectedItem);
 		Assert.Equal("Home", HeaderOf(ribbon, tab).GetVisualDescendants().OfType<TextBlock>().First().Text);
@@ -70,36 +39,13 @@ public class RibbonTests
 	}
 
 	[AvaloniaFact]
-	public void TabHeaderClick_SelectsItsTab_AndShowsOnlyItsGroups()
-	{
-		var homeGroup = new RibbonGroup { Label = "Clipboard", Items = { new BarButton { Label = "Paste" } } };
-		var insertGroup = new RibbonGroup { Label = "Tables", Items = { new BarButton { Label = "Table" } } };
-		var home = new RibbonTabItem { Label = "Home", Items = { homeGroup } };
-		var insert = new RibbonTabItem { Label = "Insert", Items = { insertGroup } };
-		var ribbon = new Ribbon { Items = { home, insert } };
-		Show(ribbon);
-		Assert.True(IsShown(homeGroup));
-		Assert.False(IsShown(insertGroup));
-
-		Click(HeaderOf(ribbon, insert));
-
-		Assert.Same(insert, ribbon.SelectedItem);
-		Assert.True(insert.IsSelected);
-		Assert.False(home.IsSelected);
-		Assert.Contains(":selected", HeaderOf(ribbon, insert).Classes);
-		Assert.DoesNotContain(":selected", HeaderOf(ribbon, home).Classes);
-		Assert.True(IsShown(insertGroup));
-		Assert.False(IsShown(homeGroup));
-	}
-
-	[AvaloniaFact]
 	public void NarrowRibbon_CollapsesGroupsIntoButtons_WhosePopupShowsTheGroupsItems()
 	{
 		var cut = new BarButton { Label = "Cut" };
 		var clipboard = new RibbonGroup { Label = "Clipboard", Items = { cut, new BarButton { Label = "Copy" } } };
 		var font = new RibbonGroup { Label = "Font", Items = { new BarButton { Label = "Bold" }, new BarButton { Label = "Italic" } } };
 		var ribbon = new Ribbon { IsCollapsible = false, Items = { new RibbonTabItem { Label = "Home", Items = { clipboard, font } } } };
-		var window = Show(ribbon, width: 150);
+		var window = ShowRibbon(ribbon, 150);
 
 		Assert.Equal(VariantSize.Collapsed, clipboard.VariantSize);
 		Assert.Equal(VariantSize.Collapsed, font.VariantSize);

@@ -3,7 +3,6 @@ using Avalonia.Controls;
 using Avalonia.Headless;
 using Avalonia.Headless.XUnit;
 using Avalonia.Input;
-using Avalonia.Media;
 using Avalonia.Threading;
 using Avalonia.VisualTree;
 using QuaneniaSoftware.UI.Avalonia.Controls.Bars;
@@ -46,8 +45,6 @@ public class ScreenTipTests
 
 	private static string?[] Texts(ScreenTip screenTip)
 		=> screenTip.GetVisualDescendants().OfType<TextBlock>().Where(t => t.IsEffectivelyVisible).Select(t => t.Text).ToArray();
-
-	private static IImage Icon() => new DrawingImage(new GeometryDrawing { Brush = Brushes.Black, Geometry = new RectangleGeometry(new Rect(0, 0, 16, 16)) });
 
 	#endregion
 
@@ -110,7 +107,7 @@ public class ScreenTipTests
 		Assert.Null(ToolTip.GetTip(button));
 
 		// Hiding the label (a small button with an icon) makes the title worth showing
-		button.SmallIcon = Icon();
+		button.SmallIcon = BarsTestHelper.Icon(16);
 		button.VariantSize = VariantSize.Small;
 		Dispatcher.UIThread.RunJobs();
 		Assert.False(BarControlService.GetIsLabelVisible(button));

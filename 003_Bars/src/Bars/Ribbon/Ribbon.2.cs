@@ -298,7 +298,7 @@ public partial class Ribbon : SelectingItemsControl, ICustomKeyboardNavigation, 
 
             bool wasPopupOpenedWithKeyboard = (tabHeaderItemsControl is not null) && (tabHeaderItemsControl.WasPopupOpenedWithKeyboard);
             if (wasPopupOpenedWithKeyboard && viaKeyboard)
-                this.FocusFirstAvailableItemInClassicLayoutMode(true);
+                this.BringSelectedTabHeaderIntoView(true);
 
             IsMinimizedPopupOpen = false;
             return true;

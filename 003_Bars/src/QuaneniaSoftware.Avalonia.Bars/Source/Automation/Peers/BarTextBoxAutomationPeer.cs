@@ -1,7 +1,7 @@
-using Avalonia.Controls;
-
 namespace QuaneniaSoftware.UI.Avalonia.Controls.Bars.Automation.Peers
 {
+	using global::Avalonia.Controls;
+
 	/// <summary>
 	/// Provides a <see cref="BarTextBox"/> control's automation peer implementation.
 	/// </summary>

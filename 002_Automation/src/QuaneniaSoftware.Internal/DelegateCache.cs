@@ -13,37 +13,28 @@ internal sealed class DelegateCache
 	/// </summary>
 	public static DelegateCache Default { get; } = new DelegateCache();
 
-	private DelegateCache()
-	{
-		this.CanCloseWindowResolved = w => w.CanCloseResolved;
-		this.GetHostActiveTime = h => h.LastActiveDateTime;
-		this.GetHostLastActive = h => h.LastActiveDateTime;
-		this.GetLastActiveDateTime = w => w.LastActiveDateTime;
-		this.IsHostOpen = h => h.IsOpen();
-	}
-
 	/// <summary>
 	/// Gets a delegate that returns whether a window can close.
 	/// </summary>
-	public Func<DockingWindow, bool> CanCloseWindowResolved { get; }
+	public Func<DockingWindow, bool> CanCloseWindowResolved { get; } = w => w.CanCloseResolved;
 
 	/// <summary>
 	/// Gets a delegate that returns when a dock host was last active, to find the active dock host.
 	/// </summary>
-	public Func<DockHost, DateTime> GetHostActiveTime { get; }
+	public Func<DockHost, DateTime> GetHostActiveTime { get; } = h => h.LastActiveDateTime;
 
 	/// <summary>
 	/// Gets a delegate that returns when a dock host was last active, to order floating dock hosts.
 	/// </summary>
-	public Func<DockHost, DateTime> GetHostLastActive { get; }
+	public Func<DockHost, DateTime> GetHostLastActive { get; } = h => h.LastActiveDateTime;
 
 	/// <summary>
 	/// Gets a delegate that returns when a window was last active.
 	/// </summary>
-	public Func<DockingWindow, DateTime> GetLastActiveDateTime { get; }
+	public Func<DockingWindow, DateTime> GetLastActiveDateTime { get; } = w => w.LastActiveDateTime;
 
 	/// <summary>
 	/// Gets a delegate that returns whether a dock host is shown.
 	/// </summary>
-	public Func<DockHost, bool> IsHostOpen { get; }
+	public Func<DockHost, bool> IsHostOpen { get; } = h => h.IsOpen();
 }

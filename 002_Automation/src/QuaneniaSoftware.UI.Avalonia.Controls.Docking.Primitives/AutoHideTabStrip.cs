@@ -86,7 +86,7 @@ public class AutoHideTabStrip : TemplatedControl
 		base.OnAttachedToVisualTree(e);
 
 		// The strip follows the containers while it is shown, measured or not
-		this.SetContainers(this.DockHost?.GetAutoHideContainers(this.Side));
+		this.SetContainers(this.DockHost?.GetToolWindows(this.Side));
 		this.RebuildGroups();
 	}
 
@@ -107,7 +107,7 @@ public class AutoHideTabStrip : TemplatedControl
 			this.UpdatePseudoClasses();
 			if (this.containers != null)
 			{
-				this.SetContainers(this.DockHost?.GetAutoHideContainers(this.Side));
+				this.SetContainers(this.DockHost?.GetToolWindows(this.Side));
 				this.RebuildGroups();
 			}
 		}

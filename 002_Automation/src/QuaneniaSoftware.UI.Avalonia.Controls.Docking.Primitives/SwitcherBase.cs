@@ -81,7 +81,7 @@ public abstract class SwitcherBase : TemplatedControl
 	/// <param name="e">The key event data, marked handled when the switcher opens.</param>
 	public void ShowSwitcher(DockSite dockSite, KeyEventArgs e)
 	{
-		if ((dockSite == null) || (e == null) || e.Handled || this.IsOpen)
+		if (e.Handled || this.IsOpen)
 			return;
 
 		if ((e.Key != Key.Tab) || !e.KeyModifiers.HasFlag(KeyModifiers.Control))

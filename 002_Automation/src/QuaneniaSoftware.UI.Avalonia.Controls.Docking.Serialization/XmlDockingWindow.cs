@@ -1,11 +1,9 @@
 namespace QuaneniaSoftware.UI.Avalonia.Controls.Docking.Serialization;
 
 using System;
-using System.Collections.Generic;
 using System.ComponentModel;
 using System.Xml.Serialization;
 using global::Avalonia;
-using QuaneniaSoftware.UI.Avalonia.Serialization;
 
 /// <summary>
 /// Serves as the base class of the XML representation of a <see cref="DockingWindow"/>.
@@ -119,37 +117,4 @@ public abstract class XmlDockingWindow : XmlDockingObject
 		this.ContainerDockedSize = window.ContainerDockedSize;
 		this.LastActiveDateTime = window.LastActiveDateTime;
 	}
-
-	/// <inheritdoc/>
-	public override IEnumerable<IXmlSerializerProperty> GetSerializerProperties()
-	{
-		foreach (var property in base.GetSerializerProperties())
-			yield return property;
-		yield return new XmlSerializerProperty<XmlDockingWindow, Guid>(x => x.UniqueId);
-		yield return new XmlSerializerProperty<XmlDockingWindow, string?>(x => x.SerializationId, x => x.ShouldSerializeSerializationId());
-		yield return new XmlSerializerProperty<XmlDockingWindow, string?>(x => x.Name, x => x.ShouldSerializeName());
-		yield return new XmlSerializerProperty<XmlDockingWindow, string?>(x => x.Title, x => x.ShouldSerializeTitle());
-		yield return new XmlSerializerProperty<XmlDockingWindow, bool>(x => x.IsOpen);
-		yield return new XmlSerializerProperty<XmlDockingWindow, DockingWindowState>(x => x.State);
-		yield return new XmlSerializerProperty<XmlDockingWindow, string>(x => x.ContainerDockedSizeSerializable);
-		yield return new XmlSerializerProperty<XmlDockingWindow, DateTime>(x => x.LastActiveDateTime);
-	}
-
-	/// <summary>
-	/// Gets a value indicating whether the <see cref="Name"/> property should be serialized.
-	/// </summary>
-	/// <returns><c>true</c> if the property has a value; otherwise, <c>false</c>.</returns>
-	public virtual bool ShouldSerializeName() => !string.IsNullOrEmpty(this.Name);
-
-	/// <summary>
-	/// Gets a value indicating whether the <see cref="SerializationId"/> property should be serialized.
-	/// </summary>
-	/// <returns><c>true</c> if the property has a value; otherwise, <c>false</c>.</returns>
-	public virtual bool ShouldSerializeSerializationId() => !string.IsNullOrEmpty(this.SerializationId);
-
-	/// <summary>
-	/// Gets a value indicating whether the <see cref="Title"/> property should be serialized.
-	/// </summary>
-	/// <returns><c>true</c> if the property has a value; otherwise, <c>false</c>.</returns>
-	public virtual bool ShouldSerializeTitle() => !string.IsNullOrEmpty(this.Title);
 }

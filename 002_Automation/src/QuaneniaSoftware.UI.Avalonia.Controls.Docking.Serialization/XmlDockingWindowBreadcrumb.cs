@@ -1,11 +1,9 @@
 namespace QuaneniaSoftware.UI.Avalonia.Controls.Docking.Serialization;
 
 using System;
-using System.Collections.Generic;
 using System.ComponentModel;
 using System.Xml.Serialization;
 using global::Avalonia;
-using QuaneniaSoftware.UI.Avalonia.Serialization;
 
 /// <summary>
 /// Represents the XML representation of the place a closed or moved window left in a container.
@@ -55,14 +53,5 @@ public class XmlDockingWindowBreadcrumb : XmlDockingObject
 
 		this.UniqueId = breadcrumb.UniqueId;
 		this.ContainerDockedSize = breadcrumb.ContainerDockedSize;
-	}
-
-	/// <inheritdoc/>
-	public override IEnumerable<IXmlSerializerProperty> GetSerializerProperties()
-	{
-		foreach (var property in base.GetSerializerProperties())
-			yield return property;
-		yield return new XmlSerializerProperty<XmlDockingWindowBreadcrumb, Guid>(x => x.UniqueId);
-		yield return new XmlSerializerProperty<XmlDockingWindowBreadcrumb, string>(x => x.ContainerDockedSizeSerializable);
 	}
 }

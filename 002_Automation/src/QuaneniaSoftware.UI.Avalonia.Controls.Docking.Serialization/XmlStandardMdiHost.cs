@@ -1,7 +1,6 @@
 namespace QuaneniaSoftware.UI.Avalonia.Controls.Docking.Serialization;
 
 using System.Collections.Generic;
-using System.Linq;
 using System.Xml.Serialization;
 using QuaneniaSoftware.UI.Avalonia.Serialization;
 
@@ -23,13 +22,4 @@ public class XmlStandardMdiHost : XmlDockingObject
 	[XmlElement("ToolWindowReference", typeof(XmlToolWindowReference))]
 	[XmlElement("DocumentWindowReference", typeof(XmlDocumentWindowReference))]
 	public List<XmlObjectBase> Children { get; } = new();
-
-	/// <inheritdoc/>
-	public override IEnumerable<IXmlSerializerProperty> GetSerializerProperties()
-	{
-		foreach (var property in base.GetSerializerProperties())
-			yield return property;
-		yield return new XmlSerializerProperty<XmlStandardMdiHost, bool>(x => x.AreWindowsMaximized);
-		yield return new XmlSerializerProperty<XmlStandardMdiHost, List<XmlObjectBase>>(x => x.Children, x => x.Children.Any());
-	}
 }

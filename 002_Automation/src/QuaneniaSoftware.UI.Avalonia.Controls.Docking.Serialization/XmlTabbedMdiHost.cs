@@ -1,6 +1,5 @@
 namespace QuaneniaSoftware.UI.Avalonia.Controls.Docking.Serialization;
 
-using System.Collections.Generic;
 using System.Xml.Serialization;
 using QuaneniaSoftware.UI.Avalonia.Serialization;
 
@@ -15,12 +14,4 @@ public class XmlTabbedMdiHost : XmlDockingObject
 	/// </summary>
 	[XmlElement("Content")]
 	public XmlObjectBase? Content { get; set; }
-
-	/// <inheritdoc/>
-	public override IEnumerable<IXmlSerializerProperty> GetSerializerProperties()
-	{
-		foreach (var property in base.GetSerializerProperties())
-			yield return property;
-		yield return new XmlSerializerProperty<XmlTabbedMdiHost, XmlObjectBase?>(x => x.Content);
-	}
 }

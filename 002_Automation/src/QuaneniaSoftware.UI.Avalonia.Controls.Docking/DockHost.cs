@@ -410,8 +410,16 @@ public class DockHost : TemplatedControl, IDockGuideHost, IDockSiteCore
 		this.autoHidePopupWindow?.Close();
 		this.autoHidePopupWindow = null;
 
-		if (restoreFocus && toolWindow.IsActive)
-			this.dockSite?.CreateDockSiteAdapter().BringToFront(toolWindow);
+		if (restoreFocus)
+		{
+			// A pending hover does not open it again
+			this.autoHidePopupController.DeactivatePopup(toolWindow, false);
+			if (toolWindow.IsActive && (this.dockSite != null))
+			{
+				NodeSearch.FindAllNodes<DockingWindow>(this.dockSite, w => w.IsCurrentlyOpen && (w.State != DockingWindowState.AutoHide))
+					.Select(n => n.Node()).OrderByDescending(w => w.LastActiveDateTime).FirstOrDefault()?.Activate(true);
+			}
+		}
 
 		this.NotifyPeerChildrenChanged();
 		this.dockSite?.RaiseWindowAutoHidePopupClosed(toolWindow);
@@ -472,7 +480,7 @@ public class DockHost : TemplatedControl, IDockGuideHost, IDockSiteCore
 	/// </summary>
 	/// <param name="side">The side.</param>
 	/// <returns>The containers.</returns>
-	internal ToolWindowContainerCollection GetAutoHideContainers(Dock side)
+	internal ToolWindowContainerCollection GetToolWindows(Dock side)
 		=> side switch
 		{
 			Dock.Left => this.autoHideLeftContainers,

@@ -49,9 +49,6 @@ public enum DockLayoutKind
 	/// <summary>Content is a single window.</summary>
 	SingleWindow,
 
-	/// <summary>Content is a single tool window container.</summary>
-	ToolContainer,
-
 	/// <summary>Content is a single container with a single tab, shown with minimal chrome.</summary>
 	MinimalSingleTab,
 
@@ -198,9 +195,6 @@ public enum SingleTabLayoutBehavior
 /// </summary>
 public enum ContextContentAlignment
 {
-	/// <summary>Next to the title.</summary>
-	LeftTop,
-
 	/// <summary>At the far end, before the buttons.</summary>
 	RightBottom,
 }

@@ -579,12 +579,6 @@ public abstract class DockingWindow : ContentControl, IDockTarget, IDockSiteCore
 		=> this.DockSite?.CreateDockSiteAdapter().FloatWindowGroup(new SetterList<DockingWindow>(this), null, null);
 
 	/// <summary>
-	/// Opens the window as a document in MDI.
-	/// </summary>
-	public void MoveToMdi()
-		=> this.DockSite?.CreateDockSiteAdapter().TryOpenAsDocument(this, null);
-
-	/// <summary>
 	/// Opens the window at its last location, or at its default location, and brings it to the front.
 	/// </summary>
 	public void Open()

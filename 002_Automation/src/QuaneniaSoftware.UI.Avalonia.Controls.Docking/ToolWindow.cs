@@ -73,18 +73,20 @@ public class ToolWindow : DockingWindow
 
 	/// <summary>
 	/// Auto-hides the window (with the other windows of its container when <see cref="DockSite.AutoHidePerContainer"/> is set)
-	/// to the side it is docked at.
-	/// </summary>
-	public void AutoHide()
-		=> this.AutoHideCore(null);
-
-	/// <summary>
-	/// Auto-hides the window (with the other windows of its container when <see cref="DockSite.AutoHidePerContainer"/> is set)
 	/// to the specified side.
 	/// </summary>
-	/// <param name="side">The side of the dock host.</param>
-	public void AutoHide(Side side)
-		=> this.AutoHideCore(side);
+	/// <param name="side">The side of the dock host, or <c>null</c> for the side the window is docked at.</param>
+	public void AutoHide(Side? side = null)
+	{
+		var site = this.DockSite;
+		if (site == null)
+			return;
+
+		if (site.AutoHidePerContainer)
+			site.CreateDockSiteAdapter().AutoHideToolWindows(this.GetPerContainerWindows().ToList(), side);
+		else
+			site.CreateDockSiteAdapter().AutoHideToolWindow(this, side);
+	}
 
 	/// <summary>
 	/// Docks the window at its last docked place, or at its default place.
@@ -164,18 +166,6 @@ public class ToolWindow : DockingWindow
 		base.RaiseCommandsCanExecuteChanged();
 		this.autoHideCommand?.RaiseCanExecuteChanged();
 		this.dockCommand?.RaiseCanExecuteChanged();
-	}
-
-	private void AutoHideCore(Side? side)
-	{
-		var site = this.DockSite;
-		if (site == null)
-			return;
-
-		if (site.AutoHidePerContainer)
-			site.CreateDockSiteAdapter().AutoHideToolWindows(this.GetPerContainerWindows().ToList(), side);
-		else
-			site.CreateDockSiteAdapter().AutoHideToolWindow(this, side);
 	}
 
 	private IEnumerable<ToolWindow> GetPerContainerWindows()

@@ -1153,7 +1153,7 @@ internal class DockSiteCoordinator {
 
 			if (state == DockingWindowState.AutoHide) {
 				// Add to a new auto-hide container
-				ToolWindowContainerCollection? autoHideContainers = targetDockHost.GetAutoHideContainers(dockSide);
+				ToolWindowContainerCollection? autoHideContainers = targetDockHost.GetToolWindows(dockSide);
 				if (autoHideContainers != null) {
 					ToolWindowContainer autoHideContainer = this.dockSite.CreateToolContainerFor(targetDockHost);
 					autoHideContainer.State = DockingWindowState.AutoHide;

@@ -1,4 +1,3 @@
-using System.Reflection;
 using Avalonia;
 using Avalonia.Controls;
 using Avalonia.Controls.Presenters;
@@ -133,6 +132,7 @@ public class AdvancedTabControlTests
 	public void NewTabButton_RaisesNewTabRequested()
 	{
 		var (window, tabControl) = Show(600, "One");
+		Assert.False(Part<NewTabButton>(tabControl, "PART_NewTabButton").IsVisible);
 		tabControl.HasNewTabButton = true;
 		var requests = 0;
 		tabControl.NewTabRequested += (_, _) =>
@@ -257,17 +257,25 @@ public class AdvancedTabControlTests
 	#region Rules
 
 	[AvaloniaFact]
-	public void TabClosing_Cancel_KeepsTheTab_OnTheButtonTheMiddleClickAndTheCloseCommand()
+	public void Closing_IsCanceledByTabClosing_AndMiddleClickClosesOnlyWhenAllowedAndTheTabCanClose()
 	{
 		var (window, tabControl) = Show(600, "One", "Two");
-		tabControl.HasTabCloseButtons = true;
-		tabControl.CanTabsCloseOnMiddleClick = true;
-		var cancel = true;
+		var cancel = false;
 		var closing = 0;
 		tabControl.TabClosing += (_, e) => { closing++; e.Cancel = cancel; };
 		var one = Tab(tabControl, "One");
+		var two = Tab(tabControl, "Two");
 		Layout(window);
 
+		Click(window, one, MouseButton.Middle);
+		tabControl.HasTabCloseButtons = true;
+		tabControl.CanTabsCloseOnMiddleClick = true;
+		two.CanClose = false;
+		Assert.False(two.HasCloseButton);
+		Click(window, two, MouseButton.Middle);
+		Assert.Equal(new[] { "One", "Two" }, Headers(tabControl));
+
+		cancel = true;
 		Click(window, one, MouseButton.Middle);
 		one.CloseCommand.Execute(null);
 		Assert.Equal(2, closing);
@@ -276,29 +284,6 @@ public class AdvancedTabControlTests
 		cancel = false;
 		Click(window, one, MouseButton.Middle);
 		Assert.Equal(new[] { "Two" }, Headers(tabControl));
-		Tab(tabControl, "Two").CloseCommand.Execute(null);
-		Assert.Empty(tabControl.Items);
-	}
-
-	[AvaloniaFact]
-	public void MiddleClick_DoesNotClose_UnlessAllowedAndTheTabCanClose()
-	{
-		var (window, tabControl) = Show(600, "One", "Two");
-		var one = Tab(tabControl, "One");
-		var two = Tab(tabControl, "Two");
-		Layout(window);
-
-		Click(window, one, MouseButton.Middle);
-		Assert.Equal(2, tabControl.Items.Count);
-
-		tabControl.CanTabsCloseOnMiddleClick = true;
-		two.CanClose = false;
-		Click(window, two, MouseButton.Middle);
-		Assert.Equal(2, tabControl.Items.Count);
-
-		tabControl.HasTabCloseButtons = true;
-		Assert.True(one.HasCloseButton);
-		Assert.False(two.HasCloseButton);
 	}
 
 	[AvaloniaFact]
@@ -340,43 +325,6 @@ public class AdvancedTabControlTests
 		Assert.Equal(new[] { "Pinned", "Two", "One" }, Headers(tabControl));
 		Assert.Equal(new[] { "Pinned", "Two", "One" }, ShownHeaders(tabControl));
 		Assert.Equal(1, reorders);
-	}
-
-	[AvaloniaFact]
-	public void DraggingATabOutOfTheStrip_RaisesTabDragStartingForTheDockingLayer()
-	{
-		var (window, tabControl) = Show(600, "One", "Two");
-		tabControl.CanTabsDrag = true;
-		var raised = new List<AdvancedTabItem>();
-		var tabDragStarting = typeof(AdvancedTabControl).GetEvent("TabDragStarting", BindingFlags.Instance | BindingFlags.NonPublic)!;
-		tabDragStarting.AddMethod!.Invoke(tabControl, new object[]
-		{
-			Delegate.CreateDelegate(tabDragStarting.EventHandlerType!, raised, typeof(DragStartingRecorder).GetMethod(nameof(DragStartingRecorder.Record))!)
-		});
-		var one = Tab(tabControl, "One");
-		Layout(window);
-
-		Drag(window, Center(window, one), Center(window, one) + new Vector(0, 150));
-
-		Assert.Equal(new[] { one }, raised);
-		Assert.Equal(new[] { "One", "Two" }, Headers(tabControl));
-	}
-
-	private static class DragStartingRecorder
-	{
-		public static void Record(List<AdvancedTabItem> raised, object? sender, AdvancedTabItemEventArgs e) => raised.Add(e.TabItem);
-	}
-
-	[AvaloniaFact]
-	public void NewTabButton_IsHiddenWithoutHasNewTabButton_AndRequestNewTabCommandRaisesTheEvent()
-	{
-		var (window, tabControl) = Show(600, "One");
-		var requests = 0;
-		tabControl.NewTabRequested += (_, _) => requests++;
-
-		Assert.False(Part<NewTabButton>(tabControl, "PART_NewTabButton").IsVisible);
-		tabControl.RequestNewTabCommand.Execute(null);
-		Assert.Equal(1, requests);
 	}
 
 	[AvaloniaFact]

@@ -114,7 +114,7 @@ public class AutoHideTests
 		Assert.Equal(width + 60, popup.Bounds.Width, 1);
 
 		// Once the pointer leaves the popup, it closes after the close delay
-		site.Window.MouseMove(site.Center(site.Doc1), RawInputModifiers.None);
+		site.Window.MouseMove(site.Center(site.Right), RawInputModifiers.None);
 		site.Wait(800);
 		Assert.Null(site.FindOrNull<AutoHidePopupPanel>());
 	}

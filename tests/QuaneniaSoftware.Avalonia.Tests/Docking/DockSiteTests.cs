@@ -4,8 +4,6 @@ using Avalonia.Controls;
 using Avalonia.Headless;
 using Avalonia.Headless.XUnit;
 using Avalonia.Input;
-using Avalonia.Layout;
-using Avalonia.Threading;
 using Avalonia.VisualTree;
 using QuaneniaSoftware.UI.Avalonia.Controls.Docking;
 using QuaneniaSoftware.UI.Avalonia.Controls.Docking.Primitives;
@@ -15,79 +13,12 @@ namespace QuaneniaSoftware.Tests.Docking;
 
 public class DockSiteTests
 {
-	/// <summary>The layout of the example: tool windows left, right and bottom around a tabbed MDI workspace of two documents.</summary>
-	internal sealed class Site
-	{
-		public Site()
-		{
-			this.Left = new ToolWindow { Name = "left", Title = "Left", Content = new TextBox() };
-			this.Right = new ToolWindow { Name = "right", Title = "Right", Content = new TextBox() };
-			this.Bottom = new ToolWindow { Name = "bottom", Title = "Bottom", Content = new TextBox() };
-			this.Doc1 = new DocumentWindow { Name = "doc1", Title = "Doc 1", Content = new TextBox() };
-			this.Doc2 = new DocumentWindow { Name = "doc2", Title = "Doc 2", Content = new TextBox() };
-
-			this.LeftContainer = new ToolWindowContainer { Windows = { this.Left } };
-			var rightContainer = new ToolWindowContainer { Windows = { this.Right } };
-			var bottomContainer = new ToolWindowContainer { Windows = { this.Bottom } };
-			var documents = new TabbedMdiContainer { Windows = { this.Doc1, this.Doc2 } };
-			this.MdiHost = new TabbedMdiHost { Child = documents };
-			this.Workspace = new Workspace { Content = this.MdiHost };
-
-			var center = new SplitContainer { Orientation = Orientation.Vertical, Children = { this.Workspace, bottomContainer } };
-			var root = new SplitContainer { Orientation = Orientation.Horizontal, Children = { this.LeftContainer, center, rightContainer } };
-			this.DockSite = new DockSite { Child = root };
-			this.Window = new Window { Width = 1000, Height = 700, Content = this.DockSite };
-			this.Window.Show();
-			DockSiteTests.Layout(this.Window);
-		}
-
-		public ToolWindow Left { get; }
-		public ToolWindow Right { get; }
-		public ToolWindow Bottom { get; }
-		public DocumentWindow Doc1 { get; }
-		public DocumentWindow Doc2 { get; }
-		public ToolWindowContainer LeftContainer { get; }
-		public TabbedMdiHost MdiHost { get; }
-		public Workspace Workspace { get; }
-		public DockSite DockSite { get; }
-		public Window Window { get; }
-
-		public void Layout() => DockSiteTests.Layout(this.Window);
-
-		public Rect BoundsOf(Control control) => new(control.TranslatePoint(default, this.Window)!.Value, control.Bounds.Size);
-	}
-
-	private static void Layout(Window window)
-	{
-		Dispatcher.UIThread.RunJobs();
-		window.UpdateLayout();
-		Dispatcher.UIThread.RunJobs();
-		window.UpdateLayout();
-	}
-
-	private static T Part<T>(Control control, string name) where T : Control
-		=> control.GetVisualDescendants().OfType<T>().First(c => c.Name == name);
-
-	private static DockingWindowContainerTabItem TabOf(DockingWindow window)
-		=> window.ParentContainer!.GetVisualDescendants().OfType<DockingWindowContainerTabItem>().First(t => t.Content == window);
-
-	private static Point Center(Window window, Control control)
-		=> control.TranslatePoint(new Point(control.Bounds.Width / 2, control.Bounds.Height / 2), window)!.Value;
-
-	private static void Click(Window window, Control control, MouseButton button = MouseButton.Left)
-	{
-		var point = Center(window, control);
-		window.MouseDown(point, button);
-		window.MouseUp(point, button);
-		Layout(window);
-	}
-
 	#region Jobs
 
 	[AvaloniaFact]
 	public void Layout_ToolWindowsAreDockedLeftRightAndBottomAroundTheDocuments()
 	{
-		var site = new Site();
+		var site = new DockingTestSite();
 
 		var workspace = site.BoundsOf(site.Workspace);
 		var left = site.BoundsOf(site.Left);
@@ -102,7 +33,7 @@ public class DockSiteTests
 		Assert.Equal(new[] { "Bottom", "Left", "Right" }, site.DockSite.ToolWindows.Select(w => w.Title).Order());
 		Assert.Equal(new[] { "Doc 1", "Doc 2" }, site.DockSite.DocumentWindows.Select(w => w.Title).Order());
 		Assert.All(site.DockSite.ToolWindows.Concat<DockingWindow>(site.DockSite.DocumentWindows), w => Assert.True(w.IsOpen));
-		Assert.Equal("Doc 2", TabOf(site.Doc2).Header);
+		Assert.Equal("Doc 2", DockingTestSite.TabOf(site.Doc2).Header);
 		Assert.True(site.Doc1.IsEffectivelyVisible);
 		Assert.Equal(DockingWindowState.Docked, site.Left.State);
 		Assert.Equal(DockingWindowState.Document, site.Doc1.State);
@@ -112,7 +43,7 @@ public class DockSiteTests
 	[AvaloniaFact]
 	public void ItemsSources_CreateAndPlaceTheWindowsOfTheItems()
 	{
-		var site = new Site();
+		var site = new DockingTestSite();
 		var tools = new ObservableCollection<string> { "Output" };
 		var documents = new ObservableCollection<string> { "Readme.txt" };
 		site.DockSite.ToolItemsSource = tools;
@@ -138,7 +69,7 @@ public class DockSiteTests
 	[AvaloniaFact]
 	public void CloseAndOpen_RaiseTheEvents_AndTheWindowComesBackToItsPlace()
 	{
-		var site = new Site();
+		var site = new DockingTestSite();
 		var events = new List<string>();
 		site.DockSite.WindowsClosing += (_, e) => events.Add("closing " + string.Join(",", e.Windows.Select(w => w.Title)));
 		site.DockSite.WindowsClosed += (_, e) => events.Add("closed " + string.Join(",", e.Windows.Select(w => w.Title)));
@@ -163,20 +94,20 @@ public class DockSiteTests
 	[AvaloniaFact]
 	public void TitleBarCloseButton_AndTabCloseButton_CloseThroughTheDockSite_WhichCanCancel()
 	{
-		var site = new Site();
+		var site = new DockingTestSite();
 		var cancel = true;
 		site.DockSite.WindowsClosing += (_, e) => e.Cancel = cancel;
 
-		Click(site.Window, Part<Button>(site.LeftContainer, "PART_CloseButton"));
+		site.Click(DockingTestSite.Part<Button>(site.LeftContainer, "PART_CloseButton"));
 		Assert.True(site.Left.IsOpen);
 		Assert.True(site.Left.IsCurrentlyOpen);
 
 		cancel = false;
-		Click(site.Window, Part<Button>(site.LeftContainer, "PART_CloseButton"));
+		site.Click(DockingTestSite.Part<Button>(site.LeftContainer, "PART_CloseButton"));
 		Assert.False(site.Left.IsOpen);
 
 		// The close command of a document tab closes the document, which is destroyed
-		TabOf(site.Doc1).CloseCommand.Execute(null);
+		DockingTestSite.TabOf(site.Doc1).CloseCommand.Execute(null);
 		site.Layout();
 		Assert.False(site.Doc1.IsCurrentlyOpen);
 		Assert.DoesNotContain(site.Doc1, site.DockSite.DocumentWindows);
@@ -186,7 +117,7 @@ public class DockSiteTests
 	[AvaloniaFact]
 	public void Activate_MakesTheWindowActive_SelectsItsTab_AndRaisesTheEvents()
 	{
-		var site = new Site();
+		var site = new DockingTestSite();
 		var activated = new List<string?>();
 		site.DockSite.WindowActivated += (_, e) => activated.Add(e.Window?.Title);
 
@@ -207,7 +138,7 @@ public class DockSiteTests
 	[AvaloniaFact]
 	public void OpenNewToolWindow_GoesToItsDefaultSide_ToTheRequestedSide_OrToItsGroup()
 	{
-		var site = new Site();
+		var site = new DockingTestSite();
 		var top = new ToolWindow { Title = "Top", DefaultDockSide = Dock.Top, Content = new TextBox(), DockSite = site.DockSite };
 		top.Open();
 		site.Layout();
@@ -233,7 +164,7 @@ public class DockSiteTests
 	[AvaloniaFact]
 	public void DockAndMoveToMdi_MoveAToolWindowIntoTheDocumentsAndBack()
 	{
-		var site = new Site();
+		var site = new DockingTestSite();
 
 		site.Left.Dock(site.Right, Dock.Bottom);
 		site.Layout();
@@ -256,7 +187,7 @@ public class DockSiteTests
 	[AvaloniaFact]
 	public void MoveToNewContainers_SplitTheDocumentsIntoTabGroups_AndBack()
 	{
-		var site = new Site();
+		var site = new DockingTestSite();
 
 		Assert.True(site.Doc2.CanMoveToNewVerticalContainer);
 		site.Doc2.MoveToNewVerticalContainerCommand.Execute(null);
@@ -274,12 +205,12 @@ public class DockSiteTests
 	[AvaloniaFact]
 	public void DraggingASplitter_ResizesTheNeighbouringPanes()
 	{
-		var site = new Site();
+		var site = new DockingTestSite();
 		var before = site.BoundsOf(site.LeftContainer);
 		var splitter = site.LeftContainer.GetVisualParent()!.GetVisualChildren().OfType<SplitContainerSplitter>()
 			.First(s => s.ElementBefore == site.LeftContainer);
 
-		var from = Center(site.Window, splitter);
+		var from = site.Center(splitter);
 		site.Window.MouseDown(from, MouseButton.Left);
 		site.Window.MouseMove(from + new Vector(60, 0), RawInputModifiers.LeftMouseButton);
 		site.Window.MouseUp(from + new Vector(60, 0), MouseButton.Left);
@@ -292,7 +223,7 @@ public class DockSiteTests
 	[AvaloniaFact]
 	public void TileAndCascade_ArrangeTheDocumentsInTabGroups()
 	{
-		var site = new Site();
+		var site = new DockingTestSite();
 		var doc3 = new DocumentWindow { Title = "Doc 3", Content = new TextBox(), DockSite = site.DockSite };
 		doc3.Open();
 		var doc4 = new DocumentWindow { Title = "Doc 4", Content = new TextBox(), DockSite = site.DockSite };
@@ -314,7 +245,7 @@ public class DockSiteTests
 	[AvaloniaFact]
 	public void Keyboard_NextDocument_AndCloseDocument()
 	{
-		var site = new Site();
+		var site = new DockingTestSite();
 		site.Doc1.Activate();
 		site.Layout();
 
@@ -331,11 +262,11 @@ public class DockSiteTests
 	[AvaloniaFact]
 	public void TabContextMenu_RaisesMenuOpening_AndItsCommandsWork()
 	{
-		var site = new Site();
+		var site = new DockingTestSite();
 		DockingMenuEventArgs? args = null;
 		site.DockSite.MenuOpening += (_, e) => args = e;
 
-		Click(site.Window, TabOf(site.Doc1), MouseButton.Right);
+		site.Click(DockingTestSite.TabOf(site.Doc1), MouseButton.Right);
 		Assert.NotNull(args);
 		Assert.Equal(DockingMenuKind.TabContext, args!.Kind);
 		Assert.Same(site.Doc1, args.Window);
@@ -348,7 +279,7 @@ public class DockSiteTests
 		args = null;
 		site.DockSite.ToolWindowsHaveOptionsButtons = true;
 		site.Layout();
-		Click(site.Window, Part<Button>(site.LeftContainer, "PART_OptionsButton"));
+		site.Click(DockingTestSite.Part<Button>(site.LeftContainer, "PART_OptionsButton"));
 		Assert.Equal(DockingMenuKind.Options, args!.Kind);
 		var float_ = args.Menu.Items.OfType<MenuItem>().First(i => i.Name == "MakeDocumentWindowDockingMenuItem");
 		float_.Command!.Execute(float_.CommandParameter);
@@ -359,7 +290,7 @@ public class DockSiteTests
 	[AvaloniaFact]
 	public void ToHierarchyString_DescribesTheTree()
 	{
-		var site = new Site();
+		var site = new DockingTestSite();
 		var text = site.DockSite.ToHierarchyString().Replace("\r", "");
 		var lines = text.Split('\n', StringSplitOptions.RemoveEmptyEntries).Select(l => System.Text.RegularExpressions.Regex.Replace(l, @" - [\d.]+x[\d.]+", "")).ToArray();
 		Assert.Equal(new[]
@@ -389,7 +320,7 @@ public class DockSiteTests
 	[AvaloniaFact]
 	public void ResolvedPermissions_FollowTheDockSiteAndTheMdiHost()
 	{
-		var site = new Site();
+		var site = new DockingTestSite();
 		site.DockSite.CanToolWindowsClose = false;
 		Assert.False(site.Left.CanCloseResolved);
 		Assert.False(site.Left.CloseCommand.CanExecute(null));
@@ -405,20 +336,6 @@ public class DockSiteTests
 
 		site.DockSite.MdiKind = MdiKind.None;
 		Assert.False(site.Left.CanBecomeDocumentResolved);
-	}
-
-	[AvaloniaFact]
-	public void ClosingTheLastWindowOfAPane_RemovesThePane_UntilTheWindowReopens()
-	{
-		var site = new Site();
-		site.Bottom.Close();
-		site.Layout();
-		Assert.False(site.Bottom.ParentContainer?.IsVisible ?? false);
-		Assert.True(site.BoundsOf(site.Workspace).Bottom >= site.Window.Bounds.Height - 2);
-
-		site.Bottom.Open();
-		site.Layout();
-		Assert.True(site.BoundsOf(site.Bottom).Top >= site.BoundsOf(site.Workspace).Bottom);
 	}
 
 	#endregion

@@ -16,7 +16,7 @@ namespace QuaneniaSoftware.Tests.Docking;
 public class FloatingTests
 {
 	private static Control TitleBar(DockingTestSite site, DockingWindow window)
-		=> window.ParentContainer!.GetVisualDescendants().OfType<Control>().First(c => c.Name == "PART_TitleBar");
+		=> DockingTestSite.Part<Control>(window.ParentContainer!, "PART_TitleBar");
 
 	private static FloatingWindowControl? FloatingWindowOf(DockingTestSite site, DockingWindow window)
 		=> site.Window.GetVisualDescendants().OfType<FloatingWindowControl>().FirstOrDefault(f => f.IsVisible && window.GetVisualAncestors().Contains(f));
@@ -43,6 +43,7 @@ public class FloatingTests
 		Assert.True(site.Left.IsFloating);
 		Assert.True(new Rect(site.DockSite.Bounds.Size).Contains(site.BoundsOf(floatingWindow!)));
 		Assert.Equal(new Size(320, 240), floatingWindow!.Bounds.Size);
+		Assert.Equal("Left", floatingWindow.Title);
 		Assert.True(site.Left.IsEffectivelyVisible);
 
 		site.Left.DockCommand.Execute(null);
@@ -133,8 +134,8 @@ public class FloatingTests
 	public void DraggingADocumentTabOut_FloatsTheDocument()
 	{
 		var site = new DockingTestSite();
-		var tab = site.Doc2.ParentContainer!.GetVisualDescendants().OfType<DockingWindowContainerTabItem>().First(t => t.Content == site.Doc2);
-		var workspace = site.BoundsOf(site.Find<Workspace>());
+		var tab = DockingTestSite.TabOf(site.Doc2);
+		var workspace = site.BoundsOf(site.Workspace);
 		var start = site.Center(tab);
 		var drop = workspace.TopLeft + new Point(20, 80);
 

@@ -38,7 +38,7 @@ public class SwitcherTests
 		site.Window.KeyPress(Key.Tab, RawInputModifiers.Control, PhysicalKey.Tab, null);
 		site.Layout();
 		Assert.True(switcher.IsOpen);
-		Assert.Equal(new[] { "Doc 2", "Left", "Doc 1", "Bottom" }, Items(switcher));
+		Assert.Equal(new[] { "Doc 2", "Left", "Doc 1", "Bottom", "Right" }, Items(switcher));
 		Assert.Equal(new[] { "Left" }, Items(switcher, true));
 
 		site.Window.KeyPress(Key.Tab, RawInputModifiers.Control, PhysicalKey.Tab, null);

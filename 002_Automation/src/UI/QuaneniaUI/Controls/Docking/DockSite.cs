@@ -242,7 +242,7 @@ namespace QuaneniaSoftware.UI.Avalonia.Controls.Docking {
 		internal MenuFlyout CreateWindowListMenu(DockHost dockHost, Dock side) {
 			var menuItems = new List<Control>();
 
-			var collection = dockHost.GetAutoHideContainers(side);
+			var collection = dockHost.GetToolWindows(side);
 			if (collection != null) {
 				foreach (var tool in collection) {
 					if (tool?.Windows != null) {

@@ -1,6 +1,7 @@
 using Avalonia;
 using Avalonia.Controls;
 using Avalonia.Controls.Primitives;
+using Avalonia.Headless;
 using Avalonia.Headless.XUnit;
 using Avalonia.Input;
 using Avalonia.Styling;
@@ -237,6 +238,26 @@ namespace QuaneniaSoftware.Tests.Fundamentals {
 
 			Press(window, Key.Enter);
 			Assert.Equal(MessageBoxResult.No, await task);
+		}
+
+		[AvaloniaFact]
+		public async Task Overlay_KeepsTheKeyboardAndItsFocusVisualsWithinItself() {
+			var beneath = new Button { Content = "Beneath" };
+			var window = ShowWindow(beneath);
+			var task = MessageBox.Show(window, "Text", null, YesNoCancel);
+			var host = FindOverlay(window)!;
+
+			window.MouseDown(new Point(5, 5), MouseButton.Left);
+			window.MouseUp(new Point(5, 5), MouseButton.Left);
+			Press(window, Key.Tab);
+
+			Assert.False(beneath.IsFocused);
+			Assert.True(host.IsKeyboardFocusWithin && !host.IsFocused);
+			// The focus visual is drawn in an adorner layer within the overlay, not under it
+			var focused = (Visual)window.FocusManager!.GetFocusedElement()!;
+			Assert.True(host.IsVisualAncestorOf(AdornerLayer.GetAdornerLayer(focused)!));
+			Press(window, Key.Escape);
+			Assert.Equal(MessageBoxResult.Cancel, await task);
 		}
 
 		[AvaloniaFact]

@@ -25,7 +25,7 @@ namespace QuaneniaSoftware.Tests.Fundamentals {
 			windowControl.GetVisualDescendants().OfType<Button>().Single(b => b.Name == name);
 
 		[AvaloniaFact]
-		public void WindowControl_StandsAtItsLeftAndTop_MovesByItsTitleBar_AndResizesByItsEdge() {
+		public void WindowControl_StandsAtItsLeftAndTop_MovesByItsTitleBar_AndResizesByItsEdges() {
 			var (window, windowControl) = ShowInCanvas();
 			var events = new List<string>();
 			windowControl.DragMoved += (_, _) => events.Add("moved");
@@ -42,7 +42,12 @@ namespace QuaneniaSoftware.Tests.Fundamentals {
 			var rightEdge = new Point(90 + 300 - 2, 50 + 100);
 			Drag(window, rightEdge, rightEdge + new Point(60, 0));
 			Assert.Equal(new Rect(90, 50, 360, 200), windowControl.Bounds);
-			Assert.Equal(new[] { "moved", "resized" }, events);
+
+			// The top edge lies over the title bar: it resizes, it does not move
+			var topEdge = new Point(90 + 180, 50 + 2);
+			Drag(window, topEdge, topEdge - new Point(0, 30));
+			Assert.Equal(new Rect(90, 20, 360, 230), windowControl.Bounds);
+			Assert.Equal(new[] { "moved", "resized", "resized" }, events);
 		}
 
 		[AvaloniaFact]

@@ -34,6 +34,19 @@ public class OverlayHost : ContentControl
 			this.Focus();
 	}
 
+	/// <inheritdoc/>
+	protected override void OnKeyDown(KeyEventArgs e)
+	{
+		// Tab from the overlay itself goes into its content, not to the window beneath
+		if ((e.Key == Key.Tab) && this.IsFocused && (this.GetFirstTabStopVisualDescendant() is { } element))
+		{
+			element.Focus(NavigationMethod.Tab);
+			e.Handled = true;
+		}
+
+		base.OnKeyDown(e);
+	}
+
 	/// <summary>
 	/// Called when a pointer is pressed anywhere within the overlay, before the element under the pointer handles it.
 	/// </summary>

@@ -1411,6 +1411,10 @@ public class WindowControl : ContentControl
         if (e.ClickCount != 1)
             return;
 
+        // A press on the resize border over the title bar resizes the window (see OnPointerPressed)
+        if (HitTestResizeOperation(e.GetPosition(this)) != ResizeOperation.None)
+            return;
+
         var pointerPoint = e.GetCurrentPoint(sender as Visual);
         if (!pointerPoint.Properties.IsLeftButtonPressed)
             return;

@@ -1,6 +1,5 @@
 using Avalonia;
 using Avalonia.Controls;
-using Avalonia.Interactivity;
 using QuaneniaSoftware.UI.Avalonia.Controls;
 using QuaneniaSoftware.UI.Avalonia.Controls.Bars;
 using QuaneniaSoftware.UI.Avalonia.Controls.Docking;
@@ -23,15 +22,24 @@ namespace QuaneniaSoftware.Example {
 		/// </summary>
 		public MainWindow() {
 			this.InitializeComponent();
+
+			// The bar buttons bind their commands to the methods below: a Quick Access Toolbar copy of a button copies its command
+			this.DataContext = this;
+
+			// The drop-down and more-button menus show a gallery of the ItemsSource items
+			string[] fonts = ["Arial", "Calibri", "Consolas"];
+			this.ribbonFontBox.ItemsSource = fonts;
+			this.toolBarFontBox.ItemsSource = fonts;
+			this.stylesGallery.ItemsSource = new[] { "Normal", "Title", "Subtitle", "Heading 1", "Heading 2", "Heading 3", "Quote", "Emphasis", "Strong", "Caption" };
 		}
 
-		private async void OnMessageBox(object? sender, RoutedEventArgs e)
+		internal async void ShowMessageBox()
 			=> await MessageBox.Show(this, "Save the changes?", "Example",
 				MessageBoxButtons.Yes | MessageBoxButtons.No | MessageBoxButtons.Cancel, MessageBoxImage.Question, MessageBoxResult.Yes);
 
-		private void OnPromptDialog(object? sender, RoutedEventArgs e) => this.ShowPrompt(UserPromptDisplayMode.Dialog);
+		internal void ShowPromptDialog() => this.ShowPrompt(UserPromptDisplayMode.Dialog);
 
-		private void OnPromptOverlay(object? sender, RoutedEventArgs e) => this.ShowPrompt(UserPromptDisplayMode.Overlay);
+		internal void ShowPromptOverlay() => this.ShowPrompt(UserPromptDisplayMode.Overlay);
 
 		private async void ShowPrompt(UserPromptDisplayMode mode)
 			=> await UserPromptBuilder.Configure()
@@ -47,7 +55,7 @@ namespace QuaneniaSoftware.Example {
 				.WithButton(b => b.WithResult(MessageBoxResult.Cancel).UseAsCloseResult())
 				.Show();
 
-		private async void OnException(object? sender, RoutedEventArgs e) {
+		internal async void ShowException() {
 			try {
 				throw new InvalidOperationException("Something failed.");
 			}
@@ -56,40 +64,43 @@ namespace QuaneniaSoftware.Example {
 			}
 		}
 
-		private void OnWindowControl(object? sender, RoutedEventArgs e) {
+		internal void ShowWindowControl() {
 			var host = new WindowControlOverlayHost { Content = new TextBlock { Text = "An in-app window: drag it by its title bar, resize it by its edges.", Margin = new Thickness(24) } };
 			host.AddHandler(WindowControl.ClosedEvent, (_, _) => WindowOverlayManager.Hide(this, host));
 			WindowOverlayManager.Show(this, host);
 		}
 
-		private void OnSaveLayout(object? sender, RoutedEventArgs e)
+		internal void SaveLayout()
 			=> this.savedLayout = new DockSiteLayoutSerializer().SaveToString(this.dockSite);
 
-		private void OnRestoreLayout(object? sender, RoutedEventArgs e) {
+		internal void RestoreLayout() {
 			if (this.savedLayout != null)
 				new DockSiteLayoutSerializer().LoadFromString(this.savedLayout, this.dockSite);
 		}
 
-		private void OnSaveRibbon(object? sender, RoutedEventArgs e)
+		internal void SaveRibbon()
 			=> this.savedRibbon = new RibbonSerializer().Serialize(this.ribbon);
 
-		private void OnRestoreRibbon(object? sender, RoutedEventArgs e) {
+		internal void RestoreRibbon() {
 			if (this.savedRibbon != null)
 				new RibbonSerializer().Deserialize(this.ribbon, this.savedRibbon);
 		}
 
-		private void OnFloat(object? sender, RoutedEventArgs e) => this.dockSite.ActiveWindow?.Float();
+		internal void Float() => this.dockSite.ActiveWindow?.Float();
 
-		private void OnAutoHide(object? sender, RoutedEventArgs e) => (this.dockSite.ActiveWindow as ToolWindow)?.AutoHide();
+		internal void AutoHide() => (this.dockSite.ActiveWindow as ToolWindow)?.AutoHide();
 
-		private void OnDock(object? sender, RoutedEventArgs e) => (this.dockSite.ActiveWindow as ToolWindow)?.Dock();
+		internal void Dock() => (this.dockSite.ActiveWindow as ToolWindow)?.Dock();
 
-		private void OnNewDocument(object? sender, RoutedEventArgs e) {
-			var document = new DocumentWindow { Title = $"Document {++this.documentCount}", Content = new TextBox { AcceptsReturn = true }, DockSite = this.dockSite };
+		internal void NewDocument() => this.OpenDocument($"Document {++this.documentCount}");
+
+		internal void OpenDocument(object? recentDocument) {
+			this.backstage.IsOpen = false;
+			var document = new DocumentWindow { Title = (recentDocument as RecentDocumentItem)?.DocumentName ?? recentDocument?.ToString(), Content = new TextBox { AcceptsReturn = true }, DockSite = this.dockSite };
 			document.Activate();
 		}
 
-		private void OnToggleMdiKind(object? sender, RoutedEventArgs e)
+		internal void ToggleMdiKind()
 			=> this.dockSite.MdiKind = this.dockSite.MdiKind == MdiKind.Standard ? MdiKind.Tabbed : MdiKind.Standard;
 
 		private void OnNewTabRequested(object? sender, EventArgs e) {

@@ -67,6 +67,7 @@ public class BarComboBoxTests
 		textBox.Command = new DelegateCommand<object?>(_ => runs.Add(textBox.Text));
 		var window = Show(new StackPanel { Children = { textBox } });
 		Assert.Equal("Size", textBox.Watermark);
+		Assert.Null(textBox.InnerRightContent);
 
 		textBox.Focus();
 		textBox.SelectAll();

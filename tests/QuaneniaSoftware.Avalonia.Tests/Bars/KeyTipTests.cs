@@ -335,6 +335,22 @@ public class KeyTipTests
 	}
 
 	[AvaloniaFact]
+	public void KeyTip_StaysAtTheBottomOfItsTarget_WhenTheTargetResizes()
+	{
+		var button = new BarButton { Label = "Paste" };
+		var window = Show(new StandaloneToolBar { [KeyTipService.IsRootKeyTipScopeProperty] = true, Items = { button } });
+
+		Type(window, Key.LeftAlt);
+		var tip = KeyTipControls(window).Single();
+		double AboveBottom() => button.Bounds.Height - tip.TranslatePoint(default, button)!.Value.Y;
+		var aboveBottom = AboveBottom();
+		button.MinHeight = button.Bounds.Height + 40;
+		Dispatcher.UIThread.RunJobs();
+		Assert.Equal(aboveBottom, AboveBottom());
+		Type(window, Key.Escape);
+	}
+
+	[AvaloniaFact]
 	public void QuickAccessToolBarItems_AreNumbered_OneToNineThen01To09_WithThePrefix()
 	{
 		var qat = new RibbonQuickAccessToolBar { KeyTipTextPrefix = "Q" };
@@ -424,6 +440,29 @@ public class KeyTipTests
 
 		Type(window, Key.LeftAlt, Key.H, Key.U);
 		Assert.Equal(["Underline"], log);
+	}
+
+	[AvaloniaFact]
+	public void CollapsedGroup_ShowsTheKeyTipsOfItsItemsAgain_AfterOneWasInvoked()
+	{
+		var log = new List<string>();
+		var font = new RibbonGroup { Label = "Font" };
+		foreach (var label in new[] { "Bold", "Italic", "Underline", "Grow", "Shrink", "Erase", "Highlight" })
+			font.Items.Add(new BarButton { Label = label, Command = Command(log, label) });
+		var ribbon = new Ribbon { Items = { new RibbonTabItem { Label = "Home", Items = {
+			new RibbonGroup { Label = "Clipboard", Items = { new BarButton { Label = "Paste" }, new BarButton { Label = "Copy" } } }, font } } } };
+		var window = Show(ribbon, width: 400);
+
+		Type(window, Key.LeftAlt, Key.H, Key.F, Key.I);
+		Assert.Equal(["Italic"], log);
+		Type(window, Key.LeftAlt, Key.H, Key.F);
+		Assert.Equal(["B", "E", "G", "H", "I", "S", "U"], KeyTips(window));
+		Type(window, Key.B);
+		Type(window, Key.LeftAlt, Key.H, Key.U);
+		Type(window, Key.LeftAlt, Key.H, Key.F);
+		Assert.Equal(["B", "E", "G", "H", "I", "S", "U"], KeyTips(window));
+		Type(window, Key.G);
+		Assert.Equal(["Italic", "Bold", "Underline", "Grow"], log);
 	}
 
 	#endregion

@@ -3,6 +3,7 @@ using Avalonia.Controls;
 using Avalonia.Controls.Primitives;
 using Avalonia.Headless;
 using Avalonia.Headless.XUnit;
+using Avalonia.Layout;
 using Avalonia.Threading;
 using Avalonia.VisualTree;
 using QuaneniaSoftware.UI.Avalonia.Controls.Bars;
@@ -96,12 +97,14 @@ public class RibbonLayoutTests
 		Assert.True(example.Ribbon.Bounds.Height < classicHeight);
 		Assert.NotEqual(VariantSize.Large, example.Paste.VariantSize);
 		Assert.False(IsShown(clipboardLabel));
+		Assert.Equal(Orientation.Horizontal, ((RibbonControlGroup)example.Cut.Parent!).Orientation);
 
 		example.Ribbon.SetLayoutModeCommand.Execute(RibbonLayoutMode.Classic);
 		Dispatcher.UIThread.RunJobs();
 		Assert.Equal(classicHeight, example.Ribbon.Bounds.Height);
 		Assert.Equal(VariantSize.Large, example.Paste.VariantSize);
 		Assert.True(IsShown(clipboardLabel));
+		Assert.Equal(Orientation.Vertical, ((RibbonControlGroup)example.Cut.Parent!).Orientation);
 
 		example.Ribbon.GroupLabelMode = RibbonGroupLabelMode.Hidden;
 		Dispatcher.UIThread.RunJobs();

@@ -46,7 +46,9 @@ public class StandaloneToolBarTests
 		Assert.True(overflowButton.Flyout!.IsOpen);
 		Assert.True(buttons[5].IsEffectivelyVisible);
 
-		overflowButton.Flyout.Hide();
+		Click(buttons[5]);
+		Assert.False(overflowButton.Flyout.IsOpen);
+
 		window.Width = 1000;
 		Dispatcher.UIThread.RunJobs();
 

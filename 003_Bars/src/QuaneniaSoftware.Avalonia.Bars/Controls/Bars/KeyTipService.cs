@@ -929,6 +929,7 @@ public class KeyTipService {
 				adornerLayer.Children.Add(canvas);
 				Adorner = canvas;
 				UpdatePosition(args);
+				canvas.SizeChanged += (sender, e) => UpdatePosition(args);
 			}
 		}
 		public bool IsMatch(string prefix) {

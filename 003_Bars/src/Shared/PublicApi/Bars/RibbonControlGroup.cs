@@ -292,6 +292,7 @@ namespace QuaneniaSoftware.UI.Avalonia.Controls.Bars {
 				this.isChangingLayoutMode = false;
 			}
 
+			this.UpdateLayoutMode();
 			this.RefreshExternalHeaders();
 		}
 
@@ -356,7 +357,7 @@ namespace QuaneniaSoftware.UI.Avalonia.Controls.Bars {
 			}
 
 			if (variantSize == VariantSize.Medium) {
-				this.Orientation = this.CanArrangeVertically ? Orientation.Vertical : Orientation.Horizontal;
+				this.Orientation = (this.CanArrangeVertically && (this.LayoutMode == RibbonLayoutMode.Classic)) ? Orientation.Vertical : Orientation.Horizontal;
 				this.ItemVariantSize = VariantSize.Medium;
 			}
 			else if (variantSize == VariantSize.Large) {
@@ -364,7 +365,7 @@ namespace QuaneniaSoftware.UI.Avalonia.Controls.Bars {
 				this.ItemVariantSize = VariantSize.Large;
 			}
 			else {
-				this.Orientation = this.CanArrangeVertically ? Orientation.Vertical : Orientation.Horizontal;
+				this.Orientation = (this.CanArrangeVertically && (this.LayoutMode == RibbonLayoutMode.Classic)) ? Orientation.Vertical : Orientation.Horizontal;
 				this.ItemVariantSize = VariantSize.Small;
 			}
 		}

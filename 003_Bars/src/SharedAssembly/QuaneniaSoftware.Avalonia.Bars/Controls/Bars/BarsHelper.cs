@@ -141,8 +141,8 @@ internal static class BarsHelper {
 					if (panel.TemplatedParent is RibbonQuickAccessToolBar quickAccessToolBar)
 						return quickAccessToolBar.Ribbon;
 				}
-				else if (visual is PopupRoot popup)
-					return GetRootBarControlVisualAncestor(popup.Parent?.TemplatedParent as Visual);
+				else if ((visual is IPopupHost) && (visual is Control { Parent: Popup popup }))
+					return (popup.TemplatedParent as IRootBarControl) ?? GetRootBarControlVisualAncestor((popup.TemplatedParent ?? popup.Parent) as Visual);
 				else if (visual is ItemsPresenter itemsPresenter)
 					if (itemsPresenter.TemplatedParent is Ribbon ribbon)
 						return ribbon;

@@ -7,10 +7,12 @@ using QuaneniaSoftware.UI.Avalonia.Controls.Docking;
 
 /// <summary>
 /// Follows the drag of a native floating window: the pointer locations are screen pixels, and the dock guides show over
-/// the dock hosts of the windows that hold the dock site and its linked dock sites.
+/// the dock hosts of the windows that hold the dock site and its linked dock sites, in a topmost adornment window so that
+/// the dragged window does not hide them.
 /// </summary>
 internal class FloatingDockView : FloatingWindowDragController
 {
+	private DockedPopupWindow? adornmentWindow;
 	private DockSite? previewDockSite;
 
 	/// <summary>
@@ -26,11 +28,9 @@ internal class FloatingDockView : FloatingWindowDragController
 	/// <inheritdoc/>
 	protected override void ClearDragPreview()
 	{
-		if (this.previewDockSite != null)
-		{
-			this.previewDockSite.DragPreview = null;
-			this.previewDockSite = null;
-		}
+		this.adornmentWindow?.Close();
+		this.adornmentWindow = null;
+		this.previewDockSite = null;
 
 		base.ClearDragPreview();
 	}
@@ -60,18 +60,17 @@ internal class FloatingDockView : FloatingWindowDragController
 	/// <inheritdoc/>
 	protected override void ShowPreview(DockGuideOverlay dockGuidePanel)
 	{
-		if (this.previewDockSite != null)
-			this.previewDockSite.DragPreview = null;
+		var dockHost = this.GetCurrentDockHost();
+		this.previewDockSite = dockHost?.DockSite;
+		if ((dockHost == null) || (this.previewDockSite == null))
+			return;
 
-		this.previewDockSite = this.GetCurrentDockHost()?.DockSite;
-		if (this.previewDockSite != null)
-			this.previewDockSite.DragPreview = dockGuidePanel;
+		this.adornmentWindow = new DockedPopupWindow(dockHost, dockGuidePanel, false, true, true);
+		this.previewDockSite.InitializeDockingAdornmentWindow(this.adornmentWindow);
+		this.adornmentWindow.Undock();
 	}
 
 	/// <inheritdoc/>
 	protected override Point ToHostPoint(Control control, Point point)
-	{
-		var transform = this.previewDockSite?.TransformToVisual(control);
-		return transform.HasValue ? transform.Value.Transform(point) : point;
-	}
+		=> (this.previewDockSite != null) ? control.PointToClient(this.previewDockSite.PointToScreen(point)) : point;
 }

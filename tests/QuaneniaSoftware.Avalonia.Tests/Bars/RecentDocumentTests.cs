@@ -35,6 +35,16 @@ public class RecentDocumentTests
 
 		Assert.Equal(new[] { "Pinned", "Today", "Yesterday", "Older" }, Groups(control));
 		Assert.Equal(new[] { "pinned.txt", "today.txt", "yesterday.txt", "old.txt" }, Names(control));
+
+		// Without grouping the list is flat, and its documents open too
+		var opened = new List<object?>();
+		var older = Document("older.txt", now.AddDays(-3));
+		var flat = new RecentDocumentControl { AllowGrouping = false, OpenCommand = new DelegateCommand<object?>(p => opened.Add(p)), Items = { older, Document("new.txt", now) } };
+		Show(flat);
+		Assert.Empty(Groups(flat));
+		Assert.Equal(new[] { "new.txt", "older.txt" }, Names(flat));
+		Click(older);
+		Assert.Same(older, Assert.Single(opened));
 	}
 
 	[AvaloniaFact]
@@ -52,6 +62,9 @@ public class RecentDocumentTests
 		Assert.True(documents[1].IsPinned);
 		Assert.Equal(new[] { "Pinned", "Today" }, Groups(control));
 		Assert.Equal(new[] { "b.txt", "a.txt" }, Names(control));
+
+		// Without an open command, the regrouped documents stay enabled
+		Assert.All(documents, d => Assert.True(d.IsEffectivelyEnabled));
 
 		documents[1].TogglePin();
 		Dispatcher.UIThread.RunJobs();
@@ -75,5 +88,13 @@ public class RecentDocumentTests
 
 		Click(menuItems[1]);
 		Assert.True(document.IsPinned);
+
+		// The regrouped document still opens, and takes a new open command
+		Click(document);
+		Assert.Equal(2, opened.Count);
+		var reopened = 0;
+		control.OpenCommand = new DelegateCommand<object?>(_ => reopened++);
+		Click(document);
+		Assert.Equal((2, 1), (opened.Count, reopened));
 	}
 }

@@ -152,6 +152,11 @@ public class RibbonLayoutTests
 		ribbon.SetIsMinimizedCommand.Execute(true);
 		Dispatcher.UIThread.RunJobs();
 		Assert.True(ribbon.IsMinimized);
+
+		// A double-click on a header of the minimized ribbon restores it
+		Click(headers[0], clickCount: 2);
+		Assert.False(ribbon.IsMinimized);
+		Assert.Equal(expandedHeight, ribbon.Bounds.Height);
 	}
 
 	[AvaloniaFact]

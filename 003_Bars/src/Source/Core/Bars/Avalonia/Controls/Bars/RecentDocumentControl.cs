@@ -293,7 +293,11 @@ namespace QuaneniaSoftware.UI.Avalonia.Controls.Bars
 			}
 		}
 
-		private void OnOpenCommandChanged() => BarsHelper.TransferPropertyValueToItemsControlChildren<RecentDocumentItem>(this, Button.CommandProperty, x => this.OpenCommand);
+		private void OnOpenCommandChanged()
+		{
+			BarsHelper.TransferPropertyValueToItemsControlChildren<RecentDocumentItem>(this, Button.CommandProperty, x => this.OpenCommand);
+			BarsHelper.ExecuteOnItemsControlChildren<Primitives.GroupItem>(this, x => BarsHelper.ExecuteOnItemsControlChildren<RecentDocumentItem>(x, y => y.Command = this.OpenCommand));
+		}
 
 		private void ResetAutomationPeerChildrenCache() => (ControlAutomationPeer.FromElement(this) as RecentDocumentControlAutomationPeer)?.ResetChildrenCache();
 
@@ -407,11 +411,13 @@ namespace QuaneniaSoftware.UI.Avalonia.Controls.Bars
 		protected override void PrepareContainerForItemOverride(Control container, object? item, int index)
 		{
 			base.PrepareContainerForItemOverride(container, item, index);
+			BarsHelper.TransferPropertyValueToControlChild<RecentDocumentItem>(container, Button.CommandProperty, this.OpenCommand);
 
 			if (container is Primitives.GroupItem groupItem && item is Data.CollectionViewGroup collectionViewGroup)
 			{
 				groupItem.Header = collectionViewGroup.Name;
 				groupItem.ItemsSource = (IReadOnlyList<object?>)(collectionViewGroup.Items);
+				BarsHelper.ExecuteOnItemsControlChildren<RecentDocumentItem>(groupItem, x => x.Command = this.OpenCommand);
 			}
 		}
 

@@ -73,6 +73,30 @@ public class BadgeTests
 	}
 
 	[AvaloniaFact]
+	public void AttachedBadge_FollowsItsControlWhenMovedElsewhereAndBack()
+	{
+		var button = new Button { Content = "Inbox", Width = 100, Height = 40, HorizontalAlignment = HorizontalAlignment.Left };
+		var badge = new NumericBadge { Count = 5 };
+		BadgeService.SetBadge(button, badge);
+		// A panel with its own adorner layer, moved as docking moves a tool window's content
+		var panel = new VisualLayerManager { Child = new StackPanel { Margin = new Thickness(0, 20, 0, 0), Children = { button } } };
+		var first = new Border { Child = panel };
+		var second = new Border();
+		var window = Show(new StackPanel { Children = { first, second } });
+
+		foreach (var (from, to) in new[] { (first, second), (second, first), (first, second) })
+		{
+			from.Child = null;
+			to.Child = panel;
+			Dispatcher.UIThread.RunJobs();
+
+			Assert.Same(AdornerLayer.GetAdornerLayer(button), badge.GetVisualParent()!.GetVisualParent());
+			var insideBadge = new Point(Canvas.GetLeft(badge) + 3, Canvas.GetTop(badge) + badge.Bounds.Height / 2);
+			Assert.Equal(((ISolidColorBrush)badge.Background!).Color, PixelAt(window, button, insideBadge));
+		}
+	}
+
+	[AvaloniaFact]
 	public void NumericBadge_ShowsOverflowTextAndHidesAtZero()
 	{
 		var badge = new NumericBadge { Count = 150 };

@@ -43,6 +43,25 @@ namespace QuaneniaSoftware.Tests.Fundamentals {
 		}
 
 		[AvaloniaFact]
+		public async Task MessageBox_TakesTheGlobalCallbackAndTheCallersConfiguration() {
+			var window = ShowWindow();
+			var isActive = true;
+			MessageBox.RegisterGlobalBuilderConfigureCallback(b => { if (isActive) b.WithFooterContent("Sent by the app"); });
+			try {
+				var task = MessageBox.Show(window, "Text", null, MessageBoxButtons.OK, configure: b => b.WithCheckBoxContent("Remember"));
+				var host = FindOverlay(window)!;
+
+				Assert.Contains("Sent by the app", Texts(host));
+				Assert.Contains("Remember", Texts(host));
+				Press(window, Key.Escape);
+				Assert.Equal(MessageBoxResult.OK, await task);
+			}
+			finally {
+				isActive = false;
+			}
+		}
+
+		[AvaloniaFact]
 		public async Task Builder_ShowsItsPartsAsAnOverlay_AndHandsBackTheCheckBoxAndResult() {
 			var window = ShowWindow();
 			var isChecked = false;
@@ -178,6 +197,9 @@ namespace QuaneniaSoftware.Tests.Fundamentals {
 			Assert.Contains("Content", text);
 			Assert.Contains("Yes   No", text);
 
+			// Without a Cancel or Close button, Esc leaves the dialog open
+			Press(dialog, Key.Escape);
+			Assert.True(dialog.IsVisible);
 			Click(dialog, Button(control, "Yes"));
 			Assert.Equal(MessageBoxResult.Yes, await task);
 			Assert.False(dialog.IsVisible);

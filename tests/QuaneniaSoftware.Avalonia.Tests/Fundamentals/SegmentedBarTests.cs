@@ -1,5 +1,6 @@
 using Avalonia;
 using Avalonia.Controls;
+using Avalonia.Controls.Primitives;
 using Avalonia.Headless;
 using Avalonia.Headless.XUnit;
 using Avalonia.Input;
@@ -57,6 +58,30 @@ public class SegmentedBarTests
 		Assert.Contains(":selected", month.Classes);
 		Assert.Equal(month.Bounds.Size, Highlight(bar).Bounds.Size);
 		Assert.Equal(month.TranslatePoint(default, window), Highlight(bar).TranslatePoint(default, window));
+	}
+
+	[AvaloniaFact]
+	public void NarrowBar_ScrollsToItsHiddenSegments()
+	{
+		var (window, bar) = Show();
+		bar.Width = 100;
+		Dispatcher.UIThread.RunJobs();
+		var month = (SegmentedBarItem)bar.ContainerFromIndex(2)!;
+		var forward = bar.GetVisualDescendants().OfType<RepeatButton>().Single(b => b.Name == "PART_ScrollForwardButton");
+
+		Assert.False(ScrollableOverflowPresenter.IsDescendantVisibleWithin(month));
+		for (var i = 0; (i < 10) && forward.IsVisible; i++)
+		{
+			window.MouseDown(Center(forward, window), MouseButton.Left);
+			window.MouseUp(Center(forward, window), MouseButton.Left);
+			Dispatcher.UIThread.RunJobs();
+		}
+		Assert.True(ScrollableOverflowPresenter.IsDescendantVisibleWithin(month));
+
+		window.MouseDown(Center(month, window), MouseButton.Left);
+		window.MouseUp(Center(month, window), MouseButton.Left);
+		Dispatcher.UIThread.RunJobs();
+		Assert.Equal(2, bar.SelectedIndex);
 	}
 
 	[AvaloniaFact]

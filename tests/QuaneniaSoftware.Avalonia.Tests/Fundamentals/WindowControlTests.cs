@@ -64,6 +64,7 @@ namespace QuaneniaSoftware.Tests.Fundamentals {
 			Assert.Equal(new Rect(40, 30, 300, 200), windowControl.Bounds);
 			Click(window, CaptionButton(windowControl, "PART_MinimizeButton"));
 			Assert.Equal(WindowControl.MinimizedWidth, windowControl.Bounds.Width);
+			Assert.DoesNotContain("Body", Texts(windowControl));
 
 			Click(window, CaptionButton(windowControl, "PART_CloseButton"));
 			Assert.False(windowControl.IsVisible);

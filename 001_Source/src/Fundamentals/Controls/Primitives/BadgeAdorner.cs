@@ -135,7 +135,12 @@ internal class BadgeAdorner : Canvas, IDisposable
 	// Subscribed to the AttachedToVisualTree/DetachedFromVisualTree events of adorned Control
 	private void AdornedElement_AttachedToVisualTree(object? sender, VisualTreeAttachmentEventArgs c)
 	{
-		this.EnsureAttachedToAdornerLayer();
+		// An adorner layer within the attached subtree attaches after the adorned element: join it once the subtree is attached
+		Dispatcher.UIThread.Post(() =>
+		{
+			if (adornedNormal.IsAttachedToVisualTree() && this.GetVisualParent() is null)
+				this.EnsureAttachedToAdornerLayer();
+		});
 	}
 
 	// Subscribed to the AttachedToVisualTree/DetachedFromVisualTree events of adorned Control

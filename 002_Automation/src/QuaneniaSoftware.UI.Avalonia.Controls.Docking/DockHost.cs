@@ -335,8 +335,12 @@ public class DockHost : TemplatedControl, IDockGuideHost, IDockSiteCore
 			if ((workspace == null) || (oldValue == value))
 				return;
 
+			// Without a new host the documents close, which needs them still in the layout
+			if (value == null)
+				this.dockSite?.CreateDockSiteAdapter().TransferWindowContainer(this, oldValue, value);
 			workspace.SetParentMdiHost(value);
-			this.dockSite?.CreateDockSiteAdapter().TransferWindowContainer(this, oldValue, value);
+			if (value != null)
+				this.dockSite?.CreateDockSiteAdapter().TransferWindowContainer(this, oldValue, value);
 		}
 	}
 

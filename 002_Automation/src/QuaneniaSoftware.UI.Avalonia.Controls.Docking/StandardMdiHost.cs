@@ -75,7 +75,10 @@ public class StandardMdiHost : MdiHostBase, DockHostLayout, DockedElement, IDock
 		foreach (var window in this.windows.OrderBy(w => w.IsActive).ThenBy(w => w.LastActiveDateTime))
 		{
 			if (this.windowControls.TryGetValue(window, out var control))
+			{
 				SetBounds(control, new Rect(index * CascadeOffset, index * CascadeOffset, size.Width, size.Height));
+				control.ZIndex = index;
+			}
 			index++;
 		}
 	}
@@ -175,9 +178,9 @@ public class StandardMdiHost : MdiHostBase, DockHostLayout, DockedElement, IDock
 		if (!this.windowControls.TryGetValue(window, out var control))
 			return false;
 
-		var zIndex = this.windowControls.Values.Max(c => c.ZIndex);
-		var changed = (control.ZIndex < zIndex) || (this.PrimaryWindow != window);
-		if (control.ZIndex < zIndex)
+		var zIndex = this.windowControls.Values.Where(c => c != control).Select(c => c.ZIndex).DefaultIfEmpty(int.MinValue).Max();
+		var changed = (control.ZIndex <= zIndex) || (this.PrimaryWindow != window);
+		if (control.ZIndex <= zIndex)
 			control.ZIndex = zIndex + 1;
 		this.PrimaryWindow = window;
 		return changed;
@@ -254,8 +257,8 @@ public class StandardMdiHost : MdiHostBase, DockHostLayout, DockedElement, IDock
 
 		foreach (var control in this.windowControls.Values)
 		{
-			Canvas.SetLeft(control, 0);
-			Canvas.SetTop(control, 0);
+			control.Left = 0;
+			control.Top = 0;
 			control.Width = this.Bounds.Width;
 			control.Height = this.Bounds.Height;
 		}

@@ -34,6 +34,11 @@ public class StandardMdiTests
 		Assert.Same(site.Doc1.ParentContainer, site.Doc2.ParentContainer);
 		Assert.IsType<TabbedMdiContainer>(site.Doc1.ParentContainer);
 		Assert.True(site.Doc1.IsOpen && site.Doc2.IsOpen);
+
+		// Without an MDI host the documents close
+		site.DockSite.SetMdiKindCommand.Execute(MdiKind.None);
+		site.Layout();
+		Assert.False(site.Doc1.IsOpen || site.Doc2.IsOpen);
 	}
 
 	[AvaloniaFact]
@@ -67,5 +72,30 @@ public class StandardMdiTests
 		site.Layout();
 		Assert.False(host.AreWindowsMaximized);
 		Assert.NotEqual(doc1.Left, doc2.Left);
+	}
+
+	[AvaloniaFact]
+	public void RestoringMaximizedWindows_PutsThemBack_AndActivatingOrCascadingBringsTheActiveOneToTheFront()
+	{
+		var site = new DockingTestSite();
+		site.DockSite.MdiKind = MdiKind.Standard;
+		site.Layout();
+		var doc1 = WindowControlOf(site.Doc1);
+		var doc2 = WindowControlOf(site.Doc2);
+
+		doc2.WindowState = WindowState.Maximized;
+		site.Layout();
+		doc2.WindowState = WindowState.Normal;
+		site.Layout();
+		Assert.Equal(new Point(24, 24), doc2.Bounds.Position);
+
+		site.Doc1.Activate();
+		site.Layout();
+		Assert.True(doc1.ZIndex > doc2.ZIndex);
+
+		site.DockSite.CascadeDocumentsCommand.Execute(null);
+		site.Layout();
+		Assert.True(doc1.Bounds.X > doc2.Bounds.X);
+		Assert.True(doc1.ZIndex > doc2.ZIndex);
 	}
 }

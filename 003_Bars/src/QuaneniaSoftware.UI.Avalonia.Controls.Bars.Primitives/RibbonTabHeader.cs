@@ -90,6 +90,8 @@ public class RibbonTabHeader : ContentControl, ISupportsCoerceKeyTipText
 	static RibbonTabHeader()
 	{
 		FocusableProperty.OverrideDefaultValue<RibbonTabHeader>(true);
+		// The header shows its label: a screen tip that only repeats it is not shown
+		BarControlService.IsLabelVisibleProperty.OverrideDefaultValue<RibbonTabHeader>(true);
 
 		IsSelectedProperty.Changed.AddClassHandler<RibbonTabHeader>(static (x, _) => x.OnIsSelectedChanged());
 		ContextualTabGroupProperty.Changed.AddClassHandler<RibbonTabHeader>(static (x, _) => x.PseudoClasses.SetWorkaround(":contextual", x.ContextualTabGroup is not null));

@@ -96,6 +96,9 @@ public class RibbonGroup : ItemsControl, ISubContainerVariantSizeItem
 		VariantSizeProperty.OverrideDefaultValue<RibbonGroup>(VariantSize.Large);
 		BarControlService.CanCloneToRibbonQuickAccessToolBarProperty.OverrideDefaultValue<RibbonGroup>(true);
 
+		// The group shows its label: a screen tip that only repeats it is not shown
+		BarControlService.IsLabelVisibleProperty.OverrideDefaultValue<RibbonGroup>(true);
+
 		VariantSizeProperty.Changed.AddClassHandler<RibbonGroup>(static (x, _) => x.UpdateCollapsedState());
 		LayoutModeProperty.Changed.AddClassHandler<RibbonGroup>(static (x, _) => x.UpdatePseudoClasses());
 		Ribbon.GroupLabelModeProperty.Changed.AddClassHandler<RibbonGroup>(static (x, _) => x.UpdatePseudoClasses());

@@ -6,6 +6,7 @@ using Avalonia.Input;
 using Avalonia.Threading;
 using Avalonia.VisualTree;
 using QuaneniaSoftware.UI.Avalonia.Controls.Bars;
+using QuaneniaSoftware.UI.Avalonia.Controls.Bars.Primitives;
 using QuaneniaSoftware.UI.Avalonia.Themes;
 using Xunit;
 
@@ -120,6 +121,15 @@ public class ScreenTipTests
 		Assert.Equal("Ctrl+B", Assert.IsType<ScreenTip>(ToolTip.GetTip(button)).InputGestureText);
 		button.IsInputGestureTextVisible = false;
 		Assert.Null(ToolTip.GetTip(button));
+
+		// A tab header and a group show their labels, so they have no tip (which the items in the group would show too)
+		var group = new RibbonGroup { Label = "Clipboard" };
+		var ribbon = new Ribbon { Items = { new RibbonTabItem { Label = "Home", Items = { group } } } };
+		Show(ribbon);
+		Assert.Null(ToolTip.GetTip(ribbon.GetVisualDescendants().OfType<RibbonTabHeader>().Single()));
+		Assert.Null(ToolTip.GetTip(group));
+		ToolTip.SetTip(group, "Copy and paste.");
+		Assert.Equal("Clipboard", Assert.IsType<ScreenTip>(ToolTip.GetTip(group)).Header);
 	}
 
 	[AvaloniaFact]

@@ -408,6 +408,8 @@ public class DockHost : TemplatedControl, IDockGuideHost, IDockSiteCore
 		if (popup != null)
 		{
 			popup.Content = null;
+			// Laid out while what the popup held is in no window: no pass of this window reaches it where it goes next
+			TopLevel.GetTopLevel(popup)?.UpdateLayout();
 			this.autoHidePopupHost?.Children.Remove(popup);
 		}
 

@@ -45,13 +45,16 @@ internal class FloatingDockView : FloatingWindowDragController
 		var dockSites = new[] { this.DockSite }.Concat(this.DockSite.LinkedDockSites);
 		foreach (var dockSite in dockSites)
 		{
-			var dockHost = dockSite.PrimaryDockHost;
-			if ((dockHost == null) || !dockHost.IsEffectivelyVisible || (TopLevel.GetTopLevel(dockHost) == null))
-				continue;
+			// Floating windows stand above their dock site, the last active first
+			foreach (var dockHost in dockSite.GetFloatingHostsOrdered().Reverse().Append(dockSite.PrimaryDockHost))
+			{
+				if ((dockHost == null) || (dockHost == this.FloatingDockHost) || !dockHost.IsEffectivelyVisible || (TopLevel.GetTopLevel(dockHost) == null))
+					continue;
 
-			var hostPoint = dockHost.PointToClient(new PixelPoint((int)point.X, (int)point.Y));
-			if (new Rect(dockHost.Bounds.Size).Contains(hostPoint))
-				return dockHost;
+				var hostPoint = dockHost.PointToClient(new PixelPoint((int)point.X, (int)point.Y));
+				if (new Rect(dockHost.Bounds.Size).Contains(hostPoint))
+					return dockHost;
+			}
 		}
 
 		return null;

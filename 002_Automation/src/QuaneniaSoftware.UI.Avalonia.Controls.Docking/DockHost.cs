@@ -943,7 +943,8 @@ public class DockHost : TemplatedControl, IDockGuideHost, IDockSiteCore
 				newElement.DockHost = this;
 		}
 
-		if (this.IsPrimary)
+		// A child set while the layout is being rebuilt (suppressed reset) does not hold the workspace yet
+		if (this.IsPrimary && !this.suppressDockHostReset)
 			this.dockSite!.RefreshMdiState();
 		if (!this.isInvalidated && !this.isLayoutSuspended)
 			this.RefreshLayout();

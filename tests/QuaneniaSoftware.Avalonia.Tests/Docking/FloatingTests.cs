@@ -148,6 +148,26 @@ public class FloatingTests
 	}
 
 	[AvaloniaFact]
+	public void DockingAtANewOuterSide_KeepsTheMdiKindAndTheFloatingDocument()
+	{
+		var site = new DockingTestSite();
+		var kinds = new List<MdiKind>();
+		site.DockSite.MdiKindChanged += (_, _) => kinds.Add(site.DockSite.MdiKind);
+		site.Doc1.Float();
+		site.Layout();
+
+		// The horizontal root split is nested in a new vertical one
+		site.Right.Dock(site.DockSite.PrimaryDockHost!, Dock.Top);
+		site.Layout();
+
+		Assert.Equal(MdiKind.Tabbed, site.DockSite.MdiKind);
+		Assert.Empty(kinds);
+		Assert.True(site.DockSite.CascadeDocumentsCommand.CanExecute(null));
+		Assert.True(site.Doc1.IsFloating);
+		Assert.NotNull(FloatingWindowOf(site, site.Doc1));
+	}
+
+	[AvaloniaFact]
 	public void WindowsDragOver_DecidesWhichDockGuidesShow()
 	{
 		var site = new DockingTestSite();

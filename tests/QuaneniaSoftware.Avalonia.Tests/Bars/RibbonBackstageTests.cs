@@ -64,6 +64,28 @@ public class RibbonBackstageTests
 	}
 
 	[AvaloniaFact]
+	public void Backstage_DrawsItsFocusRectanglesAboveTheWindow_AndKeepsTheFocusWhenADocumentIsPinned()
+	{
+		var report = new RecentDocumentItem { Location = new Uri("file:///docs/report.txt") };
+		var recent = new RecentDocumentControl { Items = { new RecentDocumentItem { Location = new Uri("file:///docs/notes.txt"), IsPinned = true }, report } };
+		var backstage = new RibbonBackstage { Items = { new RibbonBackstageTabItem { Header = "Open", Content = recent } } };
+		var ribbon = RibbonWith(backstage);
+		var window = ShowRibbon(ribbon);
+		Click(ApplicationButtonOf(ribbon));
+
+		// Adorners (focus rectangles, key tips) go to the backstage's own layer: the window's lies under the overlay
+		var layer = global::Avalonia.Controls.Primitives.AdornerLayer.GetAdornerLayer(report);
+		Assert.True(backstage.FindAncestorOfType<RibbonBackstageOverlayHost>()!.IsVisualAncestorOf(layer!));
+
+		// Pinning moves the document to another group; it keeps the focus, so Esc still closes the backstage
+		Click(report.GetVisualDescendants().OfType<Button>().Single(b => b.Name == "PART_PinButton"));
+		Assert.True(report.IsPinned);
+		Assert.True(report.IsKeyboardFocusWithin);
+		PressKey(window, Key.Escape);
+		Assert.False(backstage.IsOpen);
+	}
+
+	[AvaloniaFact]
 	public void Opening_SelectsTheFirstEnabledVisibleTab_UnlessTheBackstageKeepsItsSelection()
 	{
 		var hidden = new RibbonBackstageTabItem { Header = "New", IsVisible = false };

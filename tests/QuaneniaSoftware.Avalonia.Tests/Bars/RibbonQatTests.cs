@@ -219,10 +219,11 @@ public class RibbonQatTests
 		var find = new BarTextBox { Key = "Find", Label = "Find", Text = "abc" };
 		var font = new BarComboBox { Key = "Font", Label = "Font", ItemsSource = new[] { "Arial", "Courier", "Times" }, SelectedIndex = 0 };
 		var styles = new RibbonGallery { Key = "Styles", Label = "Styles", ItemsSource = new[] { "Red", "Green", "Blue" } };
-		var ribbon = RibbonWith(find, font, styles);
+		var bold = new BarToggleButton { Key = "Bold", Label = "Bold" };
+		var ribbon = RibbonWith(find, font, styles, bold);
 		ShowRibbon(ribbon, width: 1000);
 		var toolBar = ToolBarOf(ribbon);
-		foreach (var item in new AvaloniaObject[] { find, font, styles })
+		foreach (var item in new AvaloniaObject[] { find, font, styles, bold })
 			ribbon.AddToQuickAccessToolBarCommand.Execute(item);
 		Dispatcher.UIThread.RunJobs();
 		var findClone = Assert.IsType<BarTextBox>(toolBar.Items[0]);
@@ -245,6 +246,13 @@ public class RibbonQatTests
 		Click(popupGallery.GetVisualDescendants().OfType<BarGalleryItem>().ElementAt(1));
 		Assert.Equal(1, stylesClone.SelectedIndex);
 		Assert.Equal(1, styles.SelectedIndex);
+
+		// A toggle clone checks the original, and shows it checked from elsewhere
+		var boldClone = Assert.IsType<BarToggleButton>(toolBar.Items[3]);
+		Click(boldClone);
+		Assert.True(bold.IsChecked);
+		bold.IsChecked = false;
+		Assert.False(boldClone.IsChecked);
 
 		ribbon.RemoveFromQuickAccessToolBarCommand.Execute(findClone);
 		Assert.Empty(toolBar.Items.OfType<BarTextBox>());

@@ -554,6 +554,13 @@ namespace QuaneniaSoftware.UI.Avalonia.Controls.Bars
 					gallery.BindToProperty(SelectingItemsControl.SelectedIndexProperty, item, SelectingItemsControl.SelectedIndexProperty, BindingMode.TwoWay),
 				};
 			}
+			else if (item is BarToggleButton && clone is BarToggleButton toggleButton)
+			{
+				registeredElements[key] = new HashSet<IDisposable>
+				{
+					toggleButton.BindToProperty(BarToggleButton.IsCheckedProperty, item, BarToggleButton.IsCheckedProperty, BindingMode.TwoWay),
+				};
+			}
 
 			items.Add(clone);
 

@@ -430,8 +430,13 @@ namespace QuaneniaSoftware.UI.Avalonia.Controls.Bars
 		/// </summary>
 		public void Refresh()
 		{
+			// The items move between groups and lose the keyboard focus on the way: give it back to the element that had it
+			var focused = TopLevel.GetTopLevel(this)?.FocusManager?.GetFocusedElement() as Control;
+			var hadFocus = (focused != null) && this.IsVisualAncestorOf(focused);
 			if (_collectionView != null)
 				_collectionView.Refresh();
+			if (hadFocus)
+				global::Avalonia.Threading.Dispatcher.UIThread.Post(() => focused!.Focus(), global::Avalonia.Threading.DispatcherPriority.Background);
 		}
 
 		#endregion

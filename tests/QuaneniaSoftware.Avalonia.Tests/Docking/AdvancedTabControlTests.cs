@@ -110,6 +110,25 @@ public class AdvancedTabControlTests
 	}
 
 	[AvaloniaFact]
+	public void DraggingADockedTab_RaisesTabDragStartingOnceItLeavesTheStrip_SoTheDockSiteTakesOverTheDrag()
+	{
+		var site = new DockingTestSite();
+		var start = site.Center(DockingTestSite.TabOf(site.Doc1));
+		var alongStrip = site.Center(DockingTestSite.TabOf(site.Doc2));
+		var drop = site.BoundsOf(site.Workspace).TopLeft + new Point(20, 80);
+
+		// Within the strip the tab control keeps the drag to itself
+		site.Press(start, start + new Point(12, 0), alongStrip);
+		Assert.Null(site.FindOrNull<FloatingWindowControl>(f => f.IsVisible));
+
+		site.MoveTo(drop);
+		Assert.NotNull(site.FindOrNull<FloatingWindowControl>(f => f.IsVisible));
+		site.Release(drop);
+		Assert.True(site.Doc1.IsFloating);
+		Assert.False(site.Doc2.IsFloating);
+	}
+
+	[AvaloniaFact]
 	public void PinButton_PinsTheTab_WhichMovesBeforeTheNormalTabs()
 	{
 		var (window, tabControl) = Show(600, "One", "Two", "Three");

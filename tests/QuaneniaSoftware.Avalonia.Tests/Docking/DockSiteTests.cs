@@ -288,6 +288,28 @@ public class DockSiteTests
 	}
 
 	[AvaloniaFact]
+	public void TitleBarRightClick_OpensTheToolWindowMenu_WhoseCommandsWork()
+	{
+		var site = new DockingTestSite();
+		DockingMenuEventArgs? args = null;
+		site.DockSite.MenuOpening += (_, e) => args = e;
+
+		site.Click(DockingTestSite.Part<Control>(site.LeftContainer, "PART_TitleBar"), MouseButton.Right);
+		Assert.NotNull(args);
+		Assert.Equal(DockingMenuKind.TitleBarContext, args!.Kind);
+		Assert.Same(site.Left, args.Window);
+		Assert.True(args.Menu.IsOpen);
+		var items = args.Menu.Items.OfType<MenuItem>().ToArray();
+		Assert.Equal(new[] { "MakeFloatingWindowDockingMenuItem", "MakeDockedWindowDockingMenuItem", "MakeDocumentWindowDockingMenuItem", "ToggleWindowAutoHideStateDockingMenuItem", "CloseWindowDockingMenuItem" }, items.Select(i => i.Name));
+
+		var autoHide = items.First(i => i.Name == "ToggleWindowAutoHideStateDockingMenuItem");
+		autoHide.Command!.Execute(autoHide.CommandParameter);
+		args.Menu.Hide();
+		site.Layout();
+		Assert.Equal(DockingWindowState.AutoHide, site.Left.State);
+	}
+
+	[AvaloniaFact]
 	public void ToHierarchyString_DescribesTheTree()
 	{
 		var site = new DockingTestSite();

@@ -78,6 +78,45 @@ public class LayoutSerializerTests
 			Assert.NotSame(site.Bottom.ParentContainer, output.ParentContainer);
 	}
 
+	/// <summary>Saves the layout of a site that also has a "Doc 3" document beside Doc 2, in a tab group of their own.</summary>
+	private static string SaveWithThirdDocument()
+	{
+		var site = new DockingTestSite();
+		site.Doc2.MoveToNewVerticalContainerCommand.Execute(null);
+		site.Layout();
+		site.Doc2.ParentContainer!.Windows.Add(new DocumentWindow { Name = "doc3", Title = "Doc 3" });
+		site.Layout();
+		return Save(site);
+	}
+
+	[AvaloniaTheory]
+	[InlineData(DockingWindowDeserializationBehavior.Discard)]
+	[InlineData(DockingWindowDeserializationBehavior.AutoCreate)]
+	[InlineData(DockingWindowDeserializationBehavior.LazyLoad)]
+	public void DocumentWindowDeserializationBehavior_DecidesWhatBecomesOfADocumentTheSiteDoesNotHave(DockingWindowDeserializationBehavior behavior)
+	{
+		var xml = SaveWithThirdDocument();
+		var site = new DockingTestSite();
+
+		Restore(site, xml, new DockSiteLayoutSerializer { DocumentWindowDeserializationBehavior = behavior });
+		var doc3 = site.DockSite.DocumentWindows.FirstOrDefault(w => w.Name == "doc3");
+		if (behavior == DockingWindowDeserializationBehavior.AutoCreate)
+		{
+			Assert.Equal("Doc 3", doc3!.Title);
+			Assert.Same(site.Doc2.ParentContainer, doc3.ParentContainer);
+			Assert.NotSame(site.Doc1.ParentContainer, doc3.ParentContainer);
+			return;
+		}
+
+		Assert.Null(doc3);
+		site.Doc1.Activate();
+		doc3 = new DocumentWindow { Name = "doc3", Title = "Doc 3" };
+		site.DockSite.DocumentWindows.Add(doc3);
+		doc3.Open();
+		site.Layout();
+		Assert.Same((behavior == DockingWindowDeserializationBehavior.LazyLoad) ? site.Doc2.ParentContainer : site.Doc1.ParentContainer, doc3.ParentContainer);
+	}
+
 	[AvaloniaFact]
 	public void DockingWindowDeserializing_LetsTheAppSupplyAWindow()
 	{

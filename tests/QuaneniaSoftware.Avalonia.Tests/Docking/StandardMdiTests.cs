@@ -72,6 +72,14 @@ public class StandardMdiTests
 		site.Layout();
 		Assert.False(host.AreWindowsMaximized);
 		Assert.NotEqual(doc1.Left, doc2.Left);
+
+		// Without auto-cascade a new document opens at the origin
+		host.IsAutoCascadeEnabled = false;
+		var doc3 = new DocumentWindow { Title = "Doc 3" };
+		site.DockSite.DocumentWindows.Add(doc3);
+		doc3.Open();
+		site.Layout();
+		Assert.Equal(new Point(0, 0), WindowControlOf(doc3).Bounds.Position);
 	}
 
 	[AvaloniaFact]

@@ -52,6 +52,27 @@ public class SwitcherTests
 	}
 
 	[AvaloniaFact]
+	public void ArrowKeysMoveTheSelection_AndEnterActivatesIt()
+	{
+		var site = SiteWithHistory();
+		var switcher = Assert.IsType<StandardSwitcher>(site.DockSite.Switcher);
+
+		site.Window.KeyPress(Key.Tab, RawInputModifiers.Control, PhysicalKey.Tab, null);
+		site.Layout();
+		site.Key(Key.Down, RawInputModifiers.Control);
+		Assert.Equal(new[] { "Doc 1" }, Items(switcher, true));
+		site.Key(Key.Right, RawInputModifiers.Control);
+		Assert.Equal(new[] { "Bottom" }, Items(switcher, true));
+		site.Key(Key.Up, RawInputModifiers.Control);
+		site.Key(Key.Left, RawInputModifiers.Control);
+		Assert.Equal(new[] { "Left" }, Items(switcher, true));
+
+		site.Key(Key.Enter, RawInputModifiers.Control);
+		Assert.False(switcher.IsOpen);
+		Assert.Same(site.Left, site.DockSite.ActiveWindow);
+	}
+
+	[AvaloniaFact]
 	public void Esc_ClosesTheSwitcher_AndKeepsTheActiveWindow()
 	{
 		var site = SiteWithHistory();

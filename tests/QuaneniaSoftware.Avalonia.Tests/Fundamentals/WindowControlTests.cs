@@ -109,6 +109,21 @@ namespace QuaneniaSoftware.Tests.Fundamentals {
 			Assert.Equal(new Point((900 - size.Width) / 2 - 100, (700 - size.Height) / 2 - 100), windowControl.Bounds.Position);
 		}
 
+		[AvaloniaFact]
+		public void OverlayHost_KeepsAMaximizedWindowControlFilling_TheResizedWindow() {
+			var host = new WindowControlOverlayHost { Content = new Border { Width = 200, Height = 100 } };
+			var window = ShowWindow(host);
+			var windowControl = host.GetVisualDescendants().OfType<WindowControl>().Single();
+
+			Click(window, CaptionButton(windowControl, "PART_MaximizeButton"));
+			Assert.Equal(new Rect(0, 0, 900, 700), windowControl.Bounds);
+
+			window.Width = 600;
+			window.Height = 500;
+			Settle();
+			Assert.Equal(new Rect(0, 0, 600, 500), windowControl.Bounds);
+		}
+
 	}
 
 }

@@ -63,6 +63,12 @@ public class WindowControlOverlayHost : OverlayHost {
 				}
 			}
 
+			// A maximized window control follows the size of the host
+			if (this.WindowControl is { WindowState: WindowState.Maximized } maximizedControl && maximizedControl.GetVisualParent() is { } parent) {
+				maximizedControl.Width = parent.Bounds.Width;
+				maximizedControl.Height = parent.Bounds.Height;
+			}
+
 			return result;
 		}
 		finally {

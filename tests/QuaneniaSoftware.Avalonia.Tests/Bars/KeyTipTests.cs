@@ -134,10 +134,9 @@ public class KeyTipTests
 		Assert.Empty(KeyTips(window));
 	}
 
-	[AvaloniaFact]
-	public void CollapsedGroup_OpensWithTheKeyTipsOfItsItems()
+	/// <summary>Shows a ribbon whose Home tab has a Clipboard group and a Font group too narrow to show its seven buttons.</summary>
+	private static Window ShowCollapsedFontGroup(List<string> log)
 	{
-		var log = new List<string>();
 		var font = new RibbonGroup { Label = "Font" };
 		foreach (var label in new[] { "Bold", "Italic", "Underline", "Grow", "Shrink", "Erase", "Highlight" })
 			font.Items.Add(new BarButton { Label = label, Command = Command(log, label) });
@@ -145,6 +144,14 @@ public class KeyTipTests
 			new RibbonGroup { Label = "Clipboard", Items = { new BarButton { Label = "Paste" }, new BarButton { Label = "Copy" } } }, font } } } };
 		var window = Show(ribbon, width: 400);
 		Assert.Equal(VariantSize.Collapsed, font.VariantSize);
+		return window;
+	}
+
+	[AvaloniaFact]
+	public void CollapsedGroup_OpensWithTheKeyTipsOfItsItems()
+	{
+		var log = new List<string>();
+		var window = ShowCollapsedFontGroup(log);
 
 		Type(window, Key.LeftAlt, Key.H);
 		Assert.Equal(["C", "F", "P"], KeyTips(window));
@@ -430,13 +437,7 @@ public class KeyTipTests
 	public void ItemsOfACollapsedGroup_CanBeTypedDirectlyFromTheTab()
 	{
 		var log = new List<string>();
-		var font = new RibbonGroup { Label = "Font" };
-		foreach (var label in new[] { "Bold", "Italic", "Underline", "Grow", "Shrink", "Erase", "Highlight" })
-			font.Items.Add(new BarButton { Label = label, Command = Command(log, label) });
-		var ribbon = new Ribbon { Items = { new RibbonTabItem { Label = "Home", Items = {
-			new RibbonGroup { Label = "Clipboard", Items = { new BarButton { Label = "Paste" }, new BarButton { Label = "Copy" } } }, font } } } };
-		var window = Show(ribbon, width: 400);
-		Assert.Equal(VariantSize.Collapsed, font.VariantSize);
+		var window = ShowCollapsedFontGroup(log);
 
 		Type(window, Key.LeftAlt, Key.H, Key.U);
 		Assert.Equal(["Underline"], log);
@@ -446,12 +447,7 @@ public class KeyTipTests
 	public void CollapsedGroup_ShowsTheKeyTipsOfItsItemsAgain_AfterOneWasInvoked()
 	{
 		var log = new List<string>();
-		var font = new RibbonGroup { Label = "Font" };
-		foreach (var label in new[] { "Bold", "Italic", "Underline", "Grow", "Shrink", "Erase", "Highlight" })
-			font.Items.Add(new BarButton { Label = label, Command = Command(log, label) });
-		var ribbon = new Ribbon { Items = { new RibbonTabItem { Label = "Home", Items = {
-			new RibbonGroup { Label = "Clipboard", Items = { new BarButton { Label = "Paste" }, new BarButton { Label = "Copy" } } }, font } } } };
-		var window = Show(ribbon, width: 400);
+		var window = ShowCollapsedFontGroup(log);
 
 		Type(window, Key.LeftAlt, Key.H, Key.F, Key.I);
 		Assert.Equal(["Italic"], log);

@@ -11,6 +11,7 @@ using Avalonia.Controls.Primitives;
 using Avalonia.Controls.Templates;
 using Avalonia.Media;
 using Avalonia.Styling;
+using Avalonia.Threading;
 using Avalonia.VisualTree;
 using QuaneniaSoftware.Properties.Bars;
 using QuaneniaSoftware.UI.Avalonia.Controls.Bars.Automation.Peers;
@@ -436,7 +437,7 @@ namespace QuaneniaSoftware.UI.Avalonia.Controls.Bars
 			if (_collectionView != null)
 				_collectionView.Refresh();
 			if (hadFocus)
-				global::Avalonia.Threading.Dispatcher.UIThread.Post(() => focused!.Focus(), global::Avalonia.Threading.DispatcherPriority.Background);
+				Dispatcher.UIThread.Post(() => focused!.Focus(), DispatcherPriority.Background);
 		}
 
 		#endregion

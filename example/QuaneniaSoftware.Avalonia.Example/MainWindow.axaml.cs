@@ -34,8 +34,8 @@ namespace QuaneniaSoftware.Example {
 		}
 
 		internal async void ShowMessageBox()
-			=> await MessageBox.Show(this, "Save the changes?", "Example",
-				MessageBoxButtons.Yes | MessageBoxButtons.No | MessageBoxButtons.Cancel, MessageBoxImage.Question, MessageBoxResult.Yes);
+			=> this.WriteOutput("Message box: " + await MessageBox.Show(this, "Save the changes?", "Example",
+				MessageBoxButtons.Yes | MessageBoxButtons.No | MessageBoxButtons.Cancel, MessageBoxImage.Question, MessageBoxResult.Yes));
 
 		internal void ShowPromptDialog() => this.ShowPrompt(UserPromptDisplayMode.Dialog);
 
@@ -53,6 +53,7 @@ namespace QuaneniaSoftware.Example {
 				.WithExpandedInformation("Show files", "Hide files", "a.txt\nb.txt\nc.txt")
 				.WithButton(b => b.WithResult(MessageBoxResult.Yes).WithContent("_Delete").UseAsDefaultResult())
 				.WithButton(b => b.WithResult(MessageBoxResult.Cancel).UseAsCloseResult())
+				.AfterShow((prompt, result) => this.WriteOutput($"Prompt: {result}, do not ask again: {prompt.Instance!.IsChecked}"))
 				.Show();
 
 		internal async void ShowException() {
@@ -60,8 +61,13 @@ namespace QuaneniaSoftware.Example {
 				throw new InvalidOperationException("Something failed.");
 			}
 			catch (Exception ex) {
-				await UserPromptBuilder.Configure().WithOwner(this).ForException(ex).Show();
+				this.WriteOutput("Exception: " + await UserPromptBuilder.Configure().WithOwner(this).ForException(ex).Show());
 			}
+		}
+
+		private void WriteOutput(string line) {
+			var output = (TextBox)this.outputWindow.Content!;
+			output.Text += Environment.NewLine + line;
 		}
 
 		internal void ShowWindowControl() {

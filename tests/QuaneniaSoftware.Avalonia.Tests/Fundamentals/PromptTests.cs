@@ -32,11 +32,11 @@ namespace QuaneniaSoftware.Tests.Fundamentals {
 			Assert.Contains("Save the changes?", Texts(host));
 			Assert.Contains("Editor", Texts(host));
 			Assert.Contains(host.GetVisualDescendants().OfType<Image>(), image => image.Source is not null && image.IsEffectivelyVisible);
-			Assert.Equal(new[] { "Yes", "No", "Cancel" }, ButtonLabels(host));
+			Assert.Equal(new[] { "_Yes", "_No", "Cancel" }, ButtonLabels(host));
 			var prompt = host.GetVisualDescendants().OfType<WindowControl>().Single();
 			Assert.Equal(new Point(450, 350), Center(prompt, window));
 
-			Click(window, Button(host, "No"));
+			Click(window, Button(host, "_No"));
 
 			Assert.Equal(MessageBoxResult.No, await task);
 			Assert.Null(FindOverlay(window));
@@ -151,7 +151,7 @@ namespace QuaneniaSoftware.Tests.Fundamentals {
 				.Show();
 			var host = FindOverlay(window)!;
 
-			Assert.Equal(new[] { "_Save", "Ask _later", "No" }, ButtonLabels(host));
+			Assert.Equal(new[] { "_Save", "Ask _later", "_No" }, ButtonLabels(host));
 			var save = Button(host, "_Save");
 			Assert.Contains("buttonresult-yes", save.Classes);
 			Assert.Contains("danger", save.Classes);
@@ -200,7 +200,7 @@ namespace QuaneniaSoftware.Tests.Fundamentals {
 			// Without a Cancel or Close button, Esc leaves the dialog open
 			Press(dialog, Key.Escape);
 			Assert.True(dialog.IsVisible);
-			Click(dialog, Button(control, "Yes"));
+			Click(dialog, Button(control, "_Yes"));
 			Assert.Equal(MessageBoxResult.Yes, await task);
 			Assert.False(dialog.IsVisible);
 		}
@@ -214,8 +214,8 @@ namespace QuaneniaSoftware.Tests.Fundamentals {
 			Assert.Equal("Cancel", MessageBoxResult.Cancel.ToUIButtonText());
 			Assert.Null(MessageBoxResult.CustomButton.ToUIButtonText());
 			Assert.Equal("OK", converter.Convert(MessageBoxResult.OK, typeof(object), null, System.Globalization.CultureInfo.InvariantCulture));
-			Assert.Equal("Retry", converter.Convert(button, typeof(object), null, System.Globalization.CultureInfo.InvariantCulture));
-			Assert.Equal("Ignore", converter.Convert("Ignore", typeof(object), null, System.Globalization.CultureInfo.InvariantCulture));
+			Assert.Equal("_Retry", converter.Convert(button, typeof(object), null, System.Globalization.CultureInfo.InvariantCulture));
+			Assert.Equal("_Ignore", converter.Convert("Ignore", typeof(object), null, System.Globalization.CultureInfo.InvariantCulture));
 			Assert.Equal("Later", converter.Convert("Later", typeof(object), null, System.Globalization.CultureInfo.InvariantCulture));
 		}
 
@@ -245,7 +245,7 @@ namespace QuaneniaSoftware.Tests.Fundamentals {
 
 			Assert.NotNull(FindOverlay(window));
 			Assert.True(windowControl.IsVisible);
-			Click(window, Button(host, "No"));
+			Click(window, Button(host, "_No"));
 			Assert.Equal(MessageBoxResult.No, await task);
 		}
 
@@ -256,7 +256,7 @@ namespace QuaneniaSoftware.Tests.Fundamentals {
 			var host = FindOverlay(window)!;
 
 			Assert.Equal(new[] { false, true, false }, Buttons(host).Select(b => b.Classes.Contains("accent")));
-			Assert.True(Button(host, "No").IsFocused);
+			Assert.True(Button(host, "_No").IsFocused);
 
 			Press(window, Key.Enter);
 			Assert.Equal(MessageBoxResult.No, await task);
@@ -300,10 +300,10 @@ namespace QuaneniaSoftware.Tests.Fundamentals {
 				.Show();
 			var host = FindOverlay(window)!;
 
-			Click(window, Button(host, "Abort"));
+			Click(window, Button(host, "_Abort"));
 			Assert.NotNull(FindOverlay(window));
 
-			Click(window, Button(host, "Ignore"));
+			Click(window, Button(host, "_Ignore"));
 			Assert.Equal(new object?[] { MessageBoxResult.Abort, MessageBoxResult.Ignore }, responses);
 			Assert.Equal(MessageBoxResult.Retry, await task);
 		}
@@ -322,15 +322,15 @@ namespace QuaneniaSoftware.Tests.Fundamentals {
 				.Show();
 			var host = FindOverlay(window)!;
 
-			Assert.Equal(new[] { "OK", "Yes", "No", "Abort", "Retry", "Ignore", "Close", "Cancel", "Help" }, ButtonLabels(host));
+			Assert.Equal(new[] { "OK", "_Yes", "_No", "_Abort", "_Retry", "_Ignore", "_Close", "Cancel", "_Help" }, ButtonLabels(host));
 			Assert.Equal(new[] { "OK" }, Buttons(host).Where(b => b.Classes.Contains("accent")).Select(b => string.Join("", Texts(b))));
 
-			Click(window, Button(host, "Help"));
+			Click(window, Button(host, "_Help"));
 			Press(window, Key.F1);
 			Assert.Equal(2, helpCount);
 			Assert.NotNull(FindOverlay(window));
 
-			Click(window, Button(host, "Retry"));
+			Click(window, Button(host, "_Retry"));
 			Assert.Equal(MessageBoxResult.Retry, await task);
 		}
 

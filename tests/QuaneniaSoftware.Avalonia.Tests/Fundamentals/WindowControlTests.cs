@@ -51,6 +51,20 @@ namespace QuaneniaSoftware.Tests.Fundamentals {
 		}
 
 		[AvaloniaFact]
+		public void DragResize_PastTheOppositeEdges_StopsWhereTheTitleBarStillFits() {
+			var (window, windowControl) = ShowInCanvas();
+
+			var bottomRight = new Point(40 + 300 - 2, 30 + 200 - 2);
+			Drag(window, bottomRight, bottomRight - new Point(400, 300));
+
+			Assert.Equal(new Rect(40, 30, 160, 34), windowControl.Bounds);
+			var closeButton = CaptionButton(windowControl, "PART_CloseButton");
+			Assert.True(windowControl.Bounds.Contains(closeButton.TranslatePoint(new Point(closeButton.Bounds.Width, closeButton.Bounds.Height), window)!.Value));
+			Click(window, closeButton);
+			Assert.False(windowControl.IsVisible);
+		}
+
+		[AvaloniaFact]
 		public void CaptionButtons_MaximizeRestoreMinimizeAndClose_TheWindowControl() {
 			var (window, windowControl) = ShowInCanvas();
 			var events = new List<string>();

@@ -1436,7 +1436,7 @@ public class UserPromptControl : HeaderedContentControl
         return BadAcceleratorText(accessText.Text);
       case Button button:
         return GetButtonClipboardText(button)
-          ?? ToClipboardText(button.Content)
+          ?? (button.Content is string content ? BadAcceleratorText(content) : ToClipboardText(button.Content))
           ?? BadAcceleratorText(UserPromptExtensions.ToUIButtonText(GetButtonResult(button)));
       case TextBlock textBlock:
         return textBlock.Text;

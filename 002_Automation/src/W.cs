@@ -931,12 +931,13 @@ namespace QuaneniaSoftware.UI.Avalonia.Controls.Docking {
 		
 		private bool ActivateTab(bool nextTab) {
 			var initialTabItem = SelectedTab;
-			var tabIndex = initialTabItem != null ? IndexFromContainer(initialTabItem) : -1;
+			var tabItems = TabPanel?.GetTabItemElements(null).ToList();
+			var tabIndex = initialTabItem != null && tabItems != null ? tabItems.IndexOf(initialTabItem) : -1;
 			if (tabIndex == -1) return false;
 			
 			var nextTabIndex = tabIndex + (nextTab ? 1 : -1);
-			if (nextTabIndex >= Items.Count) nextTabIndex = 0;
-			else if (nextTabIndex < 0) nextTabIndex = Items.Count - 1;
+			if (nextTabIndex >= tabItems!.Count) nextTabIndex = 0;
+			else if (nextTabIndex < 0) nextTabIndex = tabItems.Count - 1;
 			
 			return ActivateTabItemByIndex(nextTabIndex);
 		}
@@ -1058,7 +1059,8 @@ namespace QuaneniaSoftware.UI.Avalonia.Controls.Docking {
 			var focusTarget = SelectedTab?.GetFocusTarget() as InputElement;
 			if ((focusTarget != null) && presenter.IsVisualAncestorOf(focusTarget) && focusTarget.Focus()) return;
 			
-			FocusHelper.IsElementFocused(presenter);
+			// Content that takes no focus leaves it on the tab, where the tab keys still reach the control
+			if (!FocusHelper.IsElementFocused(presenter)) SelectedTab?.Focus();
 		}
 		
 		private ScrollableOverflowPresenter? ScrollableOverflowPresenter {

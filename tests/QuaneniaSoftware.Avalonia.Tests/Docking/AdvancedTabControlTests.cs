@@ -202,17 +202,24 @@ public class AdvancedTabControlTests
 	}
 
 	[AvaloniaFact]
-	public void CtrlTabAndCtrlShiftTab_ActivateTheNextAndPreviousTabs()
+	public void CtrlTabAndCtrlShiftTab_ActivateTheNextAndPreviousTabs_InTheOrderShown()
 	{
-		var (window, tabControl) = Show(600, "One", "Two", "Three");
-		((TextBox)Tab(tabControl, "One").Content!).Focus();
+		var (window, tabControl) = Show(600, "Preview", "One", "Start", "Two");
+		Tab(tabControl, "Preview").LayoutKind = TabLayoutKind.Preview;
+		Tab(tabControl, "Preview").Content = new TextBlock { Text = "Takes no focus" };
+		Tab(tabControl, "Start").LayoutKind = TabLayoutKind.Pinned;
+		tabControl.SelectedItem = Tab(tabControl, "Start");
+		Layout(window);
+		((TextBox)Tab(tabControl, "Start").Content!).Focus();
 
-		window.KeyPress(Key.Tab, RawInputModifiers.Control, PhysicalKey.Tab, null);
-		Assert.Equal("Two", ((AdvancedTabItem)tabControl.SelectedItem!).Header);
+		var visited = new List<object?>();
+		foreach (var modifiers in new[] { RawInputModifiers.None, RawInputModifiers.None, RawInputModifiers.None, RawInputModifiers.None, RawInputModifiers.Shift })
+		{
+			window.KeyPress(Key.Tab, RawInputModifiers.Control | modifiers, PhysicalKey.Tab, null);
+			visited.Add(((AdvancedTabItem)tabControl.SelectedItem!).Header);
+		}
 
-		window.KeyPress(Key.Tab, RawInputModifiers.Control | RawInputModifiers.Shift, PhysicalKey.Tab, null);
-		window.KeyPress(Key.Tab, RawInputModifiers.Control | RawInputModifiers.Shift, PhysicalKey.Tab, null);
-		Assert.Equal("Three", ((AdvancedTabItem)tabControl.SelectedItem!).Header);
+		Assert.Equal(new[] { "One", "Two", "Preview", "Start", "Preview" }, visited);
 		Assert.True(tabControl.IsKeyboardFocusWithin);
 	}
 

@@ -59,11 +59,48 @@ public class DockSiteTests
 		Assert.True(tool.IsOpen && document.IsOpen);
 		Assert.Equal(DockingWindowState.Document, document.State);
 		Assert.Contains(document, site.MdiHost.GetDocuments());
+		// The item is the tab's context content, shown only through a template: the header shows once
+		Assert.Equal(new[] { "Output" }, DockingTestSite.TabOf(tool).GetVisualDescendants().OfType<TextBlock>().Where(t => t.IsEffectivelyVisible).Select(t => t.Text));
 
 		documents.Remove("Readme.txt");
 		site.Layout();
 		Assert.DoesNotContain(document, site.DockSite.DocumentWindows);
 		Assert.False(document.IsCurrentlyOpen);
+	}
+
+	[AvaloniaFact]
+	public void ItemsSources_OfWindows_UseTheWindowsThemselves_ThroughCloseAndOpen()
+	{
+		var site = new DockingTestSite();
+		var tools = new ObservableCollection<ToolWindow>();
+		var documents = new ObservableCollection<DocumentWindow>();
+		site.DockSite.ToolItemsSource = tools;
+		site.DockSite.DocumentItemsSource = documents;
+		var tool = new ToolWindow { Title = "Tool A", Content = new TextBox() };
+		var document = new DocumentWindow { Title = "Doc A", Content = new TextBox() };
+		tools.Add(tool);
+		documents.Add(document);
+		tool.Open();
+		document.Open();
+		site.Layout();
+		Assert.True(tool.IsOpen && document.IsOpen);
+		Assert.IsType<TextBox>(tool.Content);
+		Assert.IsType<TextBox>(document.Content);
+
+		tool.Close();
+		document.Close();
+		site.Layout();
+		Assert.False(tool.IsOpen || document.IsOpen);
+
+		// A closed document is destroyed: put back in the source, it opens again
+		documents.Remove(document);
+		documents.Add(document);
+
+		tool.Open();
+		document.Open();
+		site.Layout();
+		Assert.True(tool.IsOpen && document.IsOpen);
+		Assert.True(document.Content is TextBox { IsEffectivelyVisible: true });
 	}
 
 	[AvaloniaFact]

@@ -69,8 +69,10 @@ namespace QuaneniaSoftware.UI.Avalonia.Controls.Docking {
 		/// <param name="kind">The kind of item being cleared.</param>
 		protected virtual void ClearContainerForItemOverride(DockingWindow container, object item, DockingWindowItemKind kind) {
 			ClearContainerTheme(container);
-			container.ContentTemplate = null;
-			container.Content = item;
+			if (container != item) {
+				container.ContentTemplate = null;
+				container.Content = item;
+			}
 		}
 
 		/// <summary>
@@ -194,17 +196,20 @@ namespace QuaneniaSoftware.UI.Avalonia.Controls.Docking {
 		protected virtual void PrepareContainerForItemOverride(DockingWindow container, object item, DockingWindowItemKind kind) {
 			switch (kind) {
 				case DockingWindowItemKind.Document:
-					container.ContentTemplate = DocumentItemTemplate;
+					if (container != item)
+						container.ContentTemplate = DocumentItemTemplate;
 					ApplyContainerTheme(item, container, DocumentItemContainerTheme);
 					break;
 
 				default:
-					container.ContentTemplate = ToolItemTemplate;
+					if (container != item)
+						container.ContentTemplate = ToolItemTemplate;
 					ApplyContainerTheme(item, container, ToolItemContainerTheme);
 					break;
 			}
 
-			container.Content = item;
+			if (container != item)
+				container.Content = item;
 		}
 
 		/// <summary>

@@ -1,13 +1,15 @@
+using Avalonia;
 using Avalonia.Automation.Peers;
 using Avalonia.Controls;
 using QuaneniaSoftware.UI.Avalonia.Controls.Bars.Automation.Peers;
+using QuaneniaSoftware.UI.Avalonia.Controls.Bars.Primitives;
 
 namespace QuaneniaSoftware.UI.Avalonia.Controls.Bars;
 
 /// <summary>
 /// Represents a button in the header column of a <see cref="RibbonBackstage"/>, which runs a command instead of showing a page.
 /// </summary>
-public class RibbonBackstageHeaderButton : Button
+public class RibbonBackstageHeaderButton : Button, ISupportsCoerceKeyTipText
 {
 	/// <summary>
 	/// Initializes static members of the <see cref="RibbonBackstageHeaderButton"/> class.
@@ -15,6 +17,8 @@ public class RibbonBackstageHeaderButton : Button
 	static RibbonBackstageHeaderButton()
 	{
 		KeyTipService.KeyTipInvokedEvent.AddClassHandler<RibbonBackstageHeaderButton>(static (x, e) => x.OnKeyTipInvoked(e));
+		// A string content is the label that an empty key tip text is generated from
+		ContentProperty.Changed.AddClassHandler<RibbonBackstageHeaderButton>(static (x, _) => BarControlService.SetLabel(x, x.Content as string));
 	}
 
 	/// <inheritdoc/>

@@ -3,13 +3,14 @@ using Avalonia.Automation.Peers;
 using Avalonia.Controls;
 using Avalonia.Input;
 using QuaneniaSoftware.UI.Avalonia.Controls.Bars.Automation.Peers;
+using QuaneniaSoftware.UI.Avalonia.Controls.Bars.Primitives;
 
 namespace QuaneniaSoftware.UI.Avalonia.Controls.Bars;
 
 /// <summary>
 /// Represents a tab of a <see cref="RibbonBackstage"/>: a header in the backstage's header column and the page it shows.
 /// </summary>
-public class RibbonBackstageTabItem : TabItem
+public class RibbonBackstageTabItem : TabItem, ISupportsCoerceKeyTipText
 {
 	/// <summary>
 	/// Identifies the <see cref="KeyTipText"/> property.
@@ -23,6 +24,8 @@ public class RibbonBackstageTabItem : TabItem
 	static RibbonBackstageTabItem()
 	{
 		KeyTipService.KeyTipInvokedEvent.AddClassHandler<RibbonBackstageTabItem>(static (x, e) => x.OnKeyTipInvoked(e));
+		// A string header is the label that an empty key tip text is generated from
+		HeaderProperty.Changed.AddClassHandler<RibbonBackstageTabItem>(static (x, _) => BarControlService.SetLabel(x, x.Header as string));
 	}
 
 	/// <summary>

@@ -40,6 +40,23 @@ public class BarComboBoxTests
 	}
 
 	[AvaloniaFact]
+	public void EditableComboBox_WithoutACommand_RaisesTextCommittedOnce_ForTextThatMatchedAnItem()
+	{
+		var comboBox = new BarComboBox { IsEditable = true, ItemsSource = Fonts };
+		var committed = new List<string?>();
+		comboBox.TextCommitted += (_, _) => committed.Add(comboBox.Text);
+		var window = Show(new StackPanel { Children = { comboBox } });
+		Part<BarComboBoxEmbeddedTextBox>(comboBox, "PART_TextBox").Focus();
+
+		window.KeyTextInput("cal");
+		Dispatcher.UIThread.RunJobs();
+		PressKey(window, Key.Enter);
+
+		Assert.Equal("Calibri", comboBox.SelectedItem);
+		Assert.Equal(new[] { "Calibri" }, committed);
+	}
+
+	[AvaloniaFact]
 	public void ComboBox_DropDownGalleryPicksAnItem()
 	{
 		var comboBox = new BarComboBox { ItemsSource = Fonts };

@@ -165,28 +165,31 @@ public class KeyTipTests
 	}
 
 	[AvaloniaFact]
-	public void ApplicationButton_OpensTheBackstageWithTheKeyTipsOfItsTabs_AndEscapeClosesIt()
+	public void ApplicationButton_OpensTheBackstageWithKeyTipsGeneratedFromItsTabsAndButtons_AndEscapeClosesIt()
 	{
 		var protect = new Button { Content = "Protect", [KeyTipService.KeyTipTextProperty] = "P" };
+		var saved = 0;
 		var backstage = new RibbonBackstage { Items = {
-			new RibbonBackstageTabItem { Header = "Info", KeyTipText = "I", Content = new StackPanel { Children = { protect } } },
-			new RibbonBackstageTabItem { Header = "Options", KeyTipText = "T", Content = new TextBlock { Text = "Options" } } } };
+			new RibbonBackstageTabItem { Header = "Info", Content = new StackPanel { Children = { protect } } },
+			new RibbonBackstageHeaderButton { Content = "Save", Command = new DelegateCommand<object?>(_ => saved++) },
+			new RibbonBackstageTabItem { Header = "Options", Content = new TextBlock { Text = "Options" } } } };
 		var ribbon = new Ribbon { Items = { new RibbonTabItem { Label = "Home" } }, BackstageContent = backstage };
 		var window = Show(ribbon);
 
 		Type(window, Key.LeftAlt, Key.F);
 		Assert.True(backstage.IsOpen);
-		Assert.Equal(["I", "T"], KeyTips(window));
+		Assert.Equal(["I", "O", "S"], KeyTips(window));
 		Type(window, Key.I);
 		Assert.Equal(["P"], KeyTips(window));
 
 		Type(window, Key.Escape);
 		Assert.True(backstage.IsOpen);
-		Assert.Equal(["I", "T"], KeyTips(window));
+		Assert.Equal(["I", "O", "S"], KeyTips(window));
+		Type(window, Key.S);
+		Assert.Equal(1, saved);
+		Assert.Empty(KeyTips(window));
 		Type(window, Key.Escape);
 		Assert.False(backstage.IsOpen);
-		Type(window, Key.Escape);
-		Assert.Empty(KeyTips(window));
 	}
 
 	[AvaloniaFact]

@@ -330,10 +330,11 @@ namespace QuaneniaSoftware.UI.Avalonia.Controls.Bars.Primitives {
     /// Selects the specified item and executes the command.
     /// </summary>
     /// <param name="item">The item.</param>
-    /// <returns><see langword="true"/> if the command was executed; otherwise, <see langword="false"/>.</returns>
+    /// <returns><see langword="true"/>: selecting the item commits it, whether or not a command was executed.</returns>
     internal bool SelectItemAndExecuteCommand(object? item) {
       SelectedItem = item;
-      return CommandHelper.Invoke(Command, item, CommandOperation.Execute);
+      CommandHelper.Invoke(Command, item, CommandOperation.Execute);
+      return true;
     }
 
     // Handle CanExecuteChanged event

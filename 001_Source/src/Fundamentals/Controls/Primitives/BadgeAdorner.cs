@@ -155,6 +155,7 @@ internal class BadgeAdorner : Canvas, IDisposable
 		{
 			adornerLayer.Children.Remove(this);
 			SetValue(AdornerLayer.AdornedElementProperty, null);
+			adornerLayer = null;
 		}
 	}
 

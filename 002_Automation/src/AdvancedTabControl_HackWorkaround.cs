@@ -28,6 +28,7 @@ partial class AdvancedTabControl {
 		private bool _isDragging;
 		private bool _hasRaisedDragStarting;
 		private Visual? _positionRoot;
+		private InputElement? _captureTarget;
 		private readonly AdvancedTabControl _tabControl;
 		private readonly AdvancedTabPanel _tabPanel;
 
@@ -68,7 +69,7 @@ partial class AdvancedTabControl {
 			results.AttachPointer(pressedEventArgs);
 
 			tabControl._dragHandler = results;
-			return null;
+			return results;
 		}
 
 		/// <summary>Captures the pointer and listens to its events.</summary>
@@ -85,6 +86,7 @@ partial class AdvancedTabControl {
 
 			_pointer = pressedEventArgs.Pointer;
 			_pointer.Capture(captureTarget);
+			_captureTarget = captureTarget;
 			captureTarget.PointerCaptureLost += OnPointerCaptureLost;
 			captureTarget.PointerMoved += OnPointerMoved;
 			captureTarget.PointerReleased += OnPointerReleased;
@@ -147,7 +149,7 @@ partial class AdvancedTabControl {
 			_tabControl._dragHandler = null;
 		}
 
-		private void OnPointerCaptureLost(object? sender, PointerCaptureLostEventArgs e) => EndDrag(false, true);
+		private void OnPointerCaptureLost(object? sender, PointerCaptureLostEventArgs e) => EndDrag(true, false);
 
 		private void OnPointerMoved(object? sender, PointerEventArgs e) => HandlePointerMoved(e);
 
@@ -263,7 +265,8 @@ partial class AdvancedTabControl {
 			_pressScreenPoint = null;
 			if (_pointer == null) return;
 
-			var captured = _pointer.Captured;
+			var captured = _captureTarget;
+			_captureTarget = null;
 			if (captured != null) {
 				if (captured is InputElement inputElement) inputElement.PointerCaptureLost -= OnPointerCaptureLost;
 				captured.PointerMoved -= OnPointerMoved;

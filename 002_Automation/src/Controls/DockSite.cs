@@ -135,7 +135,7 @@ public partial class DockSite : TemplatedControl, IDockTarget, IDockSiteCore
 		else if (dockHost.IsFloating() && (dockHost.Parent != null) && (dockHost.DockSite != null)) {
 			var screenSize = dockHost.DockSite.SizeToScreen(dockHost.FloatingWindowSize);
 			var screenPoint = dockHost.DockSite.PointToScreen(new Point(point.X, point.Y));
-			var location = new PixelPoint(screenPoint.X + screenSize.Width / 2, screenPoint.Y - 10);
+			var location = new PixelPoint(screenPoint.X - screenSize.Width / 2, screenPoint.Y - 10);
 
 			dockHost.FloatingWindowLocation = new Point(location.X, location.Y);
 			dockHost.SetDragOffset(point);

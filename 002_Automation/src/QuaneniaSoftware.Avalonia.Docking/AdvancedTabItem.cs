@@ -309,7 +309,7 @@ namespace QuaneniaSoftware.UI.Avalonia.Controls.Docking
 
 		private void UpdateLoadOpacity()
 		{
-			this.Opacity = this.IsLoaded || this.IsLoadAnimationEnabled ? 0.5 : 1.0;
+			this.Opacity = !this.IsLoaded && this.IsLoadAnimationEnabled ? 0.0 : 1.0;
 		}
 
 		private void ProcessIsSelectedChanged()

@@ -23,6 +23,7 @@ public class SplitContainer : TemplatedControl, DockedElement
 		AvaloniaProperty.RegisterAttached<SplitContainer, Control, SplitContainer?>("ParentSplitContainer");
 
 	private readonly DeferrableObservableCollection<Control> children = new();
+	private readonly List<Control> knownChildren = new();
 	private DockHost? dockHost;
 	private Size? dockedSize;
 	private SplitContainerPanel? innerPanel;
@@ -134,9 +135,15 @@ public class SplitContainer : TemplatedControl, DockedElement
 
 	private void OnChildrenChanged(object? sender, NotifyCollectionChangedEventArgs e)
 	{
-		if (e.OldItems != null)
+		var isReset = e.Action == NotifyCollectionChangedAction.Reset;
+		var oldItems = isReset ? this.knownChildren.Except(this.children).ToList() : e.OldItems?.OfType<Control>().ToList();
+		var newItems = isReset ? this.children.Except(this.knownChildren).ToList() : e.NewItems?.OfType<Control>().ToList();
+		this.knownChildren.Clear();
+		this.knownChildren.AddRange(this.children);
+
+		if (oldItems != null)
 		{
-			foreach (var child in e.OldItems.OfType<Control>())
+			foreach (var child in oldItems)
 			{
 				if (child.GetValue(ParentSplitContainerProperty) == this)
 					child.ClearValue(ParentSplitContainerProperty);
@@ -145,9 +152,9 @@ public class SplitContainer : TemplatedControl, DockedElement
 			}
 		}
 
-		if (e.NewItems != null)
+		if (newItems != null)
 		{
-			foreach (var child in e.NewItems.OfType<Control>())
+			foreach (var child in newItems)
 			{
 				child.SetValue(ParentSplitContainerProperty, this);
 				if (child is DockedElement element)

@@ -162,6 +162,7 @@ public class SplitContainerPanel : Panel, IOrientedElement {
 	private void SlotElements_CollectionChanged(object? sender, NotifyCollectionChangedEventArgs e) {
 		if (e.Action == NotifyCollectionChangedAction.Reset) {
 			Children.Clear();
+			splitters.Clear();
 			foreach (var element in slotElements) {
 				if (element != null) Children.Add(element);
 			}

@@ -71,7 +71,7 @@ namespace QuaneniaSoftware.UI.Avalonia.Controls.Docking {
 			ClearContainerTheme(container);
 			if (container != item) {
 				container.ContentTemplate = null;
-				container.Content = item;
+				container.Content = null;
 			}
 		}
 
@@ -449,8 +449,8 @@ namespace QuaneniaSoftware.UI.Avalonia.Controls.Docking {
 			documentsView = new ReadOnlyObservableCollection<DockingWindow>(allWindows);
 			dockHosts = new ReadOnlyObservableCollection<DockHost>(dockHosts2);
 
-			this.DocumentWindows.CollectionChanged += OnToolWindowsChanged;
-			this.ToolWindows.CollectionChanged += OnDocumentWindowsChanged;
+			this.DocumentWindows.CollectionChanged += OnDocumentWindowsChanged;
+			this.ToolWindows.CollectionChanged += OnToolWindowsChanged;
 		}
 
 		//-----------------------------------------------------------------

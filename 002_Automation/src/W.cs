@@ -781,6 +781,7 @@ namespace QuaneniaSoftware.UI.Avalonia.Controls.Docking {
 			tabItem.BindToProperty(AdvancedTabItem.CanPinProperty, this, CanTabsPinProperty, BindingMode.OneWay);
 			tabItem.BindToProperty(AdvancedTabItem.CanPromoteProperty, this, CanTabsPromoteProperty, BindingMode.OneWay);
 			tabItem.BindToProperty(TemplatedControl.CornerRadiusProperty, this, TabCornerRadiusProperty, BindingMode.OneWay);
+			tabItem.BindToProperty(AdvancedTabItem.EmbeddedButtonThemeProperty, this, EmbeddedButtonThemeProperty, BindingMode.OneWay);
 			tabItem.BindToProperty(AdvancedTabItem.IsContentHorizontalProperty, this, IsTabContentHorizontalProperty, BindingMode.OneWay);
 			tabItem.BindToProperty(TemplatedControl.PaddingProperty, this, TabPaddingProperty, BindingMode.OneWay);
 			tabItem.BindToProperty(AdvancedTabItem.FarSlantExtentProperty, this, TabFarSlantExtentProperty, BindingMode.OneWay);

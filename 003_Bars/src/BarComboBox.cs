@@ -694,7 +694,7 @@ public class BarComboBox : BarMenuGalleryHostBase, ISupportsStarSizing, IVariant
 
 			this.HighlightItem(null);
 
-			Dispatcher.UIThread.Invoke(this.RaiseExpandCollapseAutomationEvent, DispatcherPriority.Loaded);
+			Dispatcher.UIThread.Post(this.RaiseExpandCollapseAutomationEvent, DispatcherPriority.Loaded);
 		}
 	}
 

@@ -276,7 +276,7 @@ namespace QuaneniaSoftware.UI.Avalonia.Controls.Bars.Primitives {
             nextItemCandidate = Items.Skip(itemIndex + 1).FirstOrDefault(i => i is not CollectionViewGroup);
 
           // Search for external focusable items
-          if (canFocusExternal) {
+          if (canFocusExternal && (container is not null || nextItemCandidate is null)) {
             TopLevel? topLevel = TopLevel.GetTopLevel(this);
             IInputElement? nextTopLevelElement = topLevel is not null ? KeyboardNavigationHelper.GetNext(this, direction, topLevel) : null;
             if (nextTopLevelElement?.Focus() == true)
@@ -294,7 +294,7 @@ namespace QuaneniaSoftware.UI.Avalonia.Controls.Bars.Primitives {
             nextItemCandidate = Items.Take(itemIndex).LastOrDefault(i => i is not CollectionViewGroup);
 
           // Search for external focusable items
-          if (canFocusExternal) {
+          if (canFocusExternal && (container is not null || nextItemCandidate is null)) {
             TopLevel? topLevel = TopLevel.GetTopLevel(this);
             IInputElement? nextTopLevelElement = topLevel is not null ? KeyboardNavigationHelper.GetNext(this, direction, topLevel) : null;
             if (nextTopLevelElement?.Focus() == true)

@@ -128,6 +128,7 @@ namespace QuaneniaSoftware.UI.Avalonia.Controls.Bars {
 				OpenBackstage();
 				return;
 			}
+			base.OnClick();
 		}
 
 		/// <summary>

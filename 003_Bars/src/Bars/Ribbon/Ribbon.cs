@@ -526,7 +526,7 @@ public partial class Ribbon : global::Avalonia.Controls.Primitives.SelectingItem
 				tabHeaderItems.Add(tabItem);
 		}
 		for (int index = tabHeaderItems.Count - 1; index >= tabItemCount; index--) {
-			tabHeaderItems.RemoveAt(count);
+			tabHeaderItems.RemoveAt(index);
 		}
 	}
 }

@@ -44,8 +44,6 @@ public class OverflowingItemsControlInlinePanel : Panel, IOrientedElement
 		{
 			if (child.IsVisible)
 			{
-				var itemSpacing = (index++ > 0 ? this.ItemSpacing : 0);
-
 				var variableExtent = GetOverflowVisibilityMode(child) switch
 				{
 					OverflowVisibilityMode.VisibleWhenOverflowed => isOverflowed ? this.GetSizeExtent(child.DesiredSize) : 0,
@@ -53,6 +51,8 @@ public class OverflowingItemsControlInlinePanel : Panel, IOrientedElement
 					OverflowVisibilityMode.NeverVisible => 0,
 					_ => this.GetSizeExtent(child.DesiredSize),
 				};
+
+				var itemSpacing = (variableExtent > 0 && index++ > 0 ? this.ItemSpacing : 0);
 
 				child.Arrange(this.CreateRect(currentOffset + itemSpacing, 0, variableExtent, this.GetSizeAscent(finalSize)));
 

@@ -220,7 +220,8 @@ public class RibbonControlGroupPanel : AnimatedPanelBase, IOrientedElement {
 				x += Math.Max(2, Math.Max(previousSpacingAfterExtent, spacerBeforeExtent));
 			if (starSizingChild != child)
 				x += child.DesiredSize.Width;
-			y = Math.Max(y, child.DesiredSize.Height);
+			if (starSizingChild != child)
+				y = Math.Max(y, child.DesiredSize.Height);
 
 			previousSpacingAfterExtent = spacerAfterExtent;
 		}
@@ -229,6 +230,7 @@ public class RibbonControlGroupPanel : AnimatedPanelBase, IOrientedElement {
 		if (starSizingChild is not null) {
 			starSizingChild.Measure(new Size(Math.Max(0, availableSize.Width - x), availableSize.Height));
 			x += starSizingChild.DesiredSize.Width;
+			y = Math.Max(y, starSizingChild.DesiredSize.Height);
 		}
 
 		if (Owner is not null) {

@@ -193,7 +193,7 @@ public class RibbonGallery : BarMenuGalleryHostBase, IVariantSizeItem, ISupports
 	internal int GetCurrentColumnCount()
 	{
 		var minColumnCount = Math.Min(this.MinColumnCount, this.MaxColumnCount);
-		return Math.Min(this.MaxColumnCount, minColumnCount + Math.Max(0, this.variantStepIndex));
+		return minColumnCount + Math.Min(this.MaxColumnCount - minColumnCount, Math.Max(0, this.variantStepIndex));
 	}
 
 	/// <summary>

@@ -38,7 +38,7 @@ public class RecentDocumentItem : Button {
     if (thisObj is null)
       return b;
 
-    if (thisObj.DocumentName != null)
+    if (b != null)
       return b;
 
     try {

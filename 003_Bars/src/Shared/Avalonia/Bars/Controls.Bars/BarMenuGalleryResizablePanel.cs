@@ -135,7 +135,7 @@ namespace QuaneniaSoftware.UI.Avalonia.Controls.Bars.Primitives {
 			var requestedSize = this.RequestedSize;
 			if (requestedSize != null) {
 				constraint = new Size(
-					Math.Min(constraint.Width, Math.Max(this.MinimumMeasureWidth, requestedSize.Value.Width) + this.GetGallerySeparatorArrangeHeight()),
+					Math.Min(constraint.Width, Math.Max(this.MinimumMeasureWidth, requestedSize.Value.Width)),
 					Math.Min(constraint.Height, Math.Max(this.GetMinimumMeasureHeight(), requestedSize.Value.Height))
 				);
 			}

@@ -155,6 +155,8 @@ namespace QuaneniaSoftware.UI.Avalonia.Controls.Bars
 		/// <param name="removeFromVisualTree">A value indicating whether to remove the <see cref="RibbonBackstageOverlayHost"/> from the visual tree.</param>
 		internal void CloseInternal(Boolean removeFromVisualTree = false)
 		{
+			this.isOpenChangedByAttachedVisualTree = false;
+
 			// Hide the RibbonBackstageOverlayHost by removing from the TopLevel's OverlayDecorator
 			if (this.ribbonBackstageOverlayHost != null)
 			{

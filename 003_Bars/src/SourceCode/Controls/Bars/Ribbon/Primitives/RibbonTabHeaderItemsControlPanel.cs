@@ -224,7 +224,11 @@ namespace QuaneniaSoftware.UI.Avalonia.Controls.Bars.Primitives {
 							break;
 
 						var reduction = Math.Min(excessWidth, Math.Max(1, this[0].SelectionWidth - this[1].SelectionWidth));
-						this[0].SelectionWidth -= reduction;
+						if (reduction >= this[0].SelectionWidth - this[0].MinWidth) {
+							reduction = this[0].SelectionWidth - this[0].MinWidth;
+							this[0].SelectionWidth = this[0].MinWidth;
+						} else
+							this[0].SelectionWidth -= reduction;
 						excessWidth -= reduction;
 					}
 

@@ -60,6 +60,7 @@ namespace Daldevel.SendCtrlC
                 {
                     if (!GenerateConsoleCtrlEvent(0, 0))
                         return 1;
+                    return 0;
                 }
                 finally
                 {

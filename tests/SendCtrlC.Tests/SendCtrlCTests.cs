@@ -34,7 +34,7 @@ namespace Daldevel.SendCtrlC.Tests {
 		public void SendsCtrlCToTheProcess() {
 			using var child = StartWaitingChild();
 			try {
-				RunSendCtrlC(child.Id.ToString());
+				Assert.Equal(0, RunSendCtrlC(child.Id.ToString()));
 				Assert.True(child.WaitForExit(10000), "the child did not end");
 				Assert.Equal(128 + SigInt, child.ExitCode);
 			}

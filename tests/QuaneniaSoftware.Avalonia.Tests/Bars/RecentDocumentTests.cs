@@ -45,6 +45,11 @@ public class RecentDocumentTests
 		Assert.Equal(new[] { "new.txt", "older.txt" }, Names(flat));
 		Click(older);
 		Assert.Same(older, Assert.Single(opened));
+
+		// The name follows the location, unless one is given
+		older.Location = new Uri("file:///docs/renamed.txt");
+		Assert.Equal("renamed.txt", older.DocumentName);
+		Assert.Equal("Budget", new RecentDocumentItem { DocumentName = "Budget", Location = new Uri("file:///docs/budget.xlsx") }.DocumentName);
 	}
 
 	[AvaloniaFact]

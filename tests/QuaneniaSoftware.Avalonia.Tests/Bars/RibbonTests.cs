@@ -36,6 +36,10 @@ public class RibbonTests
 		var applicationButton = ribbon.GetVisualDescendants().OfType<RibbonApplicationButton>().Single();
 		Assert.Contains(":label-only", applicationButton.Classes);
 		Assert.True(group.TranslatePoint(default, ribbon)!.Value.Y >= HeaderOf(ribbon, tab).Bounds.Bottom);
+		// Without a backstage, the application button runs its command
+		applicationButton.Command = new DelegateCommand<object?>(_ => pasted++);
+		Click(applicationButton);
+		Assert.Equal(2, pasted);
 	}
 
 	[AvaloniaFact]

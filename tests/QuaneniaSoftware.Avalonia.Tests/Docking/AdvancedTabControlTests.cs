@@ -6,6 +6,7 @@ using Avalonia.Headless.XUnit;
 using Avalonia.Input;
 using Avalonia.Layout;
 using Avalonia.Media;
+using Avalonia.Styling;
 using Avalonia.Threading;
 using Avalonia.VisualTree;
 using QuaneniaSoftware.UI.Avalonia.Controls;
@@ -89,6 +90,11 @@ public class AdvancedTabControlTests
 
 		Assert.Equal(new[] { "Two" }, closing);
 		Assert.Equal(new[] { "One", "Three" }, Headers(tabControl));
+
+		// An embedded button theme set on the tab control reaches the close buttons
+		var theme = new ControlTheme(typeof(Button));
+		tabControl.EmbeddedButtonTheme = theme;
+		Assert.Same(theme, Part<Button>(Tab(tabControl, "One"), "PART_CloseButton").Theme);
 	}
 
 	[AvaloniaFact]
@@ -153,6 +159,7 @@ public class AdvancedTabControlTests
 		var (window, tabControl) = Show(600, "One");
 		Assert.False(Part<NewTabButton>(tabControl, "PART_NewTabButton").IsVisible);
 		tabControl.HasNewTabButton = true;
+		tabControl.IsAnimationEnabled = true;
 		var requests = 0;
 		tabControl.NewTabRequested += (_, _) =>
 		{
@@ -169,6 +176,9 @@ public class AdvancedTabControlTests
 		Assert.Equal(1, requests);
 		Assert.Equal(new[] { "One", "New" }, ShownHeaders(tabControl));
 		Assert.True(newTabButton.Bounds.X >= Tab(tabControl, "New").Bounds.Right);
+
+		// The new tab fades in to full opacity
+		Assert.Equal(1d, Tab(tabControl, "New").GetBaseValue(Visual.OpacityProperty).Value);
 	}
 
 	[AvaloniaFact]

@@ -94,6 +94,11 @@ public class BadgeTests
 			var insideBadge = new Point(Canvas.GetLeft(badge) + 3, Canvas.GetTop(badge) + badge.Bounds.Height / 2);
 			Assert.Equal(((ISolidColorBrush)badge.Background!).Color, PixelAt(window, button, insideBadge));
 		}
+
+		// Into another window, as a floated tool window's content: the badge joins that window's adorner layer
+		((StackPanel)panel.Child).Children.Remove(button);
+		Show(new StackPanel { Children = { button } });
+		Assert.Same(AdornerLayer.GetAdornerLayer(button), badge.GetVisualParent()!.GetVisualParent());
 	}
 
 	[AvaloniaFact]

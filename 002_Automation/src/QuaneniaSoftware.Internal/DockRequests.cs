@@ -96,7 +96,7 @@ internal interface DragListener : IDisposable
 /// <summary>
 /// Represents a window that other floating windows snap to.
 /// </summary>
-internal interface IDockTarget2
+internal interface ISnapTarget
 {
 	/// <summary>
 	/// Gets the screen bounds of the window.

@@ -142,7 +142,7 @@ internal class DockSiteCoordinator {
 			});
 		}
 
-		FocusHelper.IsElementFocused(window);
+		FocusHelper.TryFocusContent(window);
 	}
 
 	/// <summary>Closes the specified dockable windows.</summary>
@@ -1504,7 +1504,7 @@ internal class DockSiteCoordinator {
 				if (FocusHelper.GetFocusedElement(this.dockSite) is DockHost focusedDockHost && focusedDockHost.IsFloating() && focusedDockHost.IsEmpty) {
 					DockHost? primaryDockHost = this.dockSite.PrimaryDockHost;
 					if (primaryDockHost != null)
-						FocusHelper.IsElementFocused(primaryDockHost);
+						FocusHelper.TryFocusContent(primaryDockHost);
 				}
 			}
 
@@ -1541,7 +1541,7 @@ internal class DockSiteCoordinator {
 
 	/// <summary>Closes and destroys the specified window.</summary>
 	/// <param name="window">The window.</param>
-	public void RemoveWindow2(DockingWindow? window) {
+	public void RemoveWindow(DockingWindow? window) {
 		if (window == null)
 			return;
 
@@ -2062,7 +2062,7 @@ internal class DockSiteCoordinator {
 		}
 		else {
 			createTarget.Invoke(this, floatingHost, false);
-			FocusHelper.IsElementFocused(dockingWindow);
+			FocusHelper.TryFocusContent(dockingWindow);
 		}
 
 		this.CompleteOperation();
@@ -2099,7 +2099,7 @@ internal class DockSiteCoordinator {
 
 		floatingWindow.ApplyState(false, true, false);
 
-		FocusHelper.IsElementFocused(floatingDockHost);
+		FocusHelper.TryFocusContent(floatingDockHost);
 		this.CompleteOperation();
 		return true;
 	}

@@ -142,7 +142,7 @@ namespace QuaneniaSoftware.Internal
 			if (dockHost == null)
 				return;
 
-			FocusHelper.IsElementFocused(dockHost);
+			FocusHelper.TryFocusContent(dockHost);
 		}
 
 		#endregion
@@ -487,14 +487,14 @@ namespace QuaneniaSoftware.Internal
 
 		#region DockChromedWindow
 
-		private class DockChromedWindow : ChromedWindow, IDockTarget2
+		private class DockChromedWindow : ChromedWindow, ISnapTarget
 		{
 			private const uint WM_SIZING = 0x0214;
 
 			private PixelVector? dragOffset;
 			private double magnetismGap;
 			private double magnetismGapDistance;
-			private List<IDockTarget2>? dragContexts;
+			private List<ISnapTarget>? dragContexts;
 
 			private Rect CheckSnapping(PixelPoint cursorPoint, Rect rootRect)
 			{
@@ -523,9 +523,9 @@ namespace QuaneniaSoftware.Internal
 			}
 
 			/// <summary>
-			/// Gets edges of the bounds of the <see cref="IDockTarget2" />.
+			/// Gets edges of the bounds of the <see cref="ISnapTarget" />.
 			/// </summary>
-			Rect IDockTarget2.Bounds => base.Bounds;
+			Rect ISnapTarget.Bounds => base.Bounds;
 
 			private Rect CheckSizing(ResizeOperation adjustMask, Rect rootRect)
 			{
@@ -694,7 +694,7 @@ namespace QuaneniaSoftware.Internal
 				if (!(magnetismGapDistance > 0d))
 					return;
 
-				dragContexts = new List<IDockTarget2>();
+				dragContexts = new List<ISnapTarget>();
 				foreach (var item in dockSite.GetAllDockHosts())
 				{
 					if (item == null)
@@ -723,14 +723,14 @@ namespace QuaneniaSoftware.Internal
 		/// <summary>
 		/// Provides a window's bounds for magnetized docking.
 		/// </summary>
-		private class WindowDockTarget : IDockTarget2
+		private class WindowDockTarget : ISnapTarget
 		{
 			private Rect bounds;
 
 			/// <summary>
 			/// Initializes a new instance of the <see cref="WindowDockTarget" /> class.
 			/// </summary>
-			/// <param name="window">The <see cref="Window" /> to use for the <see cref="IDockTarget2" />.</param>
+			/// <param name="window">The <see cref="Window" /> to use for the <see cref="ISnapTarget" />.</param>
 			public WindowDockTarget(Window window)
 			{
 				// Windows can only have whole number pixel positions (no fractional pixels)
@@ -740,7 +740,7 @@ namespace QuaneniaSoftware.Internal
 			}
 
 			/// <summary>
-			/// Gets edges of the bounds of the <see cref="IDockTarget2" />.
+			/// Gets edges of the bounds of the <see cref="ISnapTarget" />.
 			/// </summary>
 			public Rect Bounds
 			{

@@ -303,7 +303,7 @@ namespace QuaneniaSoftware.Internal
 		/// <exception cref="ArgumentNullException">
 		/// <paramref name="targetElement"/> is <see langword="null"/>.
 		/// </exception>
-		public static bool IsElementFocused(InputElement targetElement) => HasProperFocusWithin(targetElement, null);
+		public static bool TryFocusContent(InputElement targetElement) => HasProperFocusWithin(targetElement, null);
 
 		/// <summary>
 		/// Returns the <see cref="IInputElement"/> that has focus or <see langword="null"/> if there is no such element.

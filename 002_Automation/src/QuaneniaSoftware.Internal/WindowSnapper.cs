@@ -8,7 +8,7 @@ namespace QuaneniaSoftware.Internal
 {
 	internal static class WindowSnapper
 	{
-		public static Rect GetSnappedBounds(double buffer, double snapTolerance, IEnumerable<IDockTarget2> windows, IDockTarget2 sourceWindow, Rect windowRect)
+		public static Rect GetSnappedBounds(double buffer, double snapTolerance, IEnumerable<ISnapTarget> windows, ISnapTarget sourceWindow, Rect windowRect)
 		{
 			if (windows == null)
 				throw new ArgumentNullException("windows");
@@ -19,7 +19,7 @@ namespace QuaneniaSoftware.Internal
 			double bestDistanceX = snapTolerance;
 			double bestDistanceY = snapTolerance;
 			Rect result = windowRect;
-			foreach (IDockTarget2 item in windows)
+			foreach (ISnapTarget item in windows)
 			{
 				if (item != null && item != sourceWindow)
 				{
@@ -76,7 +76,7 @@ namespace QuaneniaSoftware.Internal
 		}
 
 		[SuppressMessage("Microsoft.Maintainability", "CA1502:AvoidExcessiveComplexity")]
-		public static double GetDockSnappedCoordinate(double buffer, double snapTolerance, IEnumerable<IDockTarget2> windows, IDockTarget2 sourceWindow, Rect windowRect, double splitterBorderPos, Dock dock)
+		public static double GetDockSnappedCoordinate(double buffer, double snapTolerance, IEnumerable<ISnapTarget> windows, ISnapTarget sourceWindow, Rect windowRect, double splitterBorderPos, Dock dock)
 		{
 			if (windows == null)
 				throw new ArgumentNullException("windows");
@@ -86,7 +86,7 @@ namespace QuaneniaSoftware.Internal
 			snapTolerance = Math.Max(0.0, snapTolerance);
 			double result = splitterBorderPos;
 			double bestDistance = snapTolerance;
-			foreach (IDockTarget2 item in windows)
+			foreach (ISnapTarget item in windows)
 			{
 				if (item != null && item != sourceWindow)
 				{

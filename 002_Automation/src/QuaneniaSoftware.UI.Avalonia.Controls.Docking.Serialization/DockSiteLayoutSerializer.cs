@@ -330,7 +330,7 @@ namespace QuaneniaSoftware.UI.Avalonia.Controls.Docking.Serialization
                 windowManager.Restore(new SetterList<DockingWindow>(documentWindow), dockSite.PrimaryDockHost, DockingWindowState.Document);
               }
               else if (shouldDestroyUnspecifiedDocumentWindows) {
-                windowManager.RemoveWindow2(documentWindow);
+                windowManager.RemoveWindow(documentWindow);
               }
             }
           }

@@ -1061,7 +1061,7 @@ namespace QuaneniaSoftware.UI.Avalonia.Controls.Docking {
 			if ((focusTarget != null) && presenter.IsVisualAncestorOf(focusTarget) && focusTarget.Focus()) return;
 			
 			// Content that takes no focus leaves it on the tab, where the tab keys still reach the control
-			if (!FocusHelper.IsElementFocused(presenter)) SelectedTab?.Focus();
+			if (!FocusHelper.TryFocusContent(presenter)) SelectedTab?.Focus();
 		}
 		
 		private ScrollableOverflowPresenter? ScrollableOverflowPresenter {

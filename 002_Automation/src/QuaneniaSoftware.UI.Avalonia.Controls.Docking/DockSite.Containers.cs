@@ -27,7 +27,7 @@ public partial class DockSite : TemplatedControl, IDockTarget, IDockSiteCore
 		if (dockHostId == Guid.Empty)
 			return AddDockHost();
 
-		var dockHost = dockHosts2.FirstOrDefault(dh => dh.UniqueId == dockHostId);
+		var dockHost = floatingDockHosts.FirstOrDefault(dh => dh.UniqueId == dockHostId);
 		if (dockHost is null) {
 			dockHost = AddDockHost();
 			dockHost.UniqueId = dockHostId;
@@ -92,7 +92,7 @@ public partial class DockSite : TemplatedControl, IDockTarget, IDockSiteCore
 		if (isForDockingAdornmentBounds)
 			return new FloatPreviewHost(dockHost);
 
-		return new FloatingWindowHost2(dockHost);
+		return new HostedFloatingWindowHost(dockHost);
 	}
 
 	internal DockSiteCoordinator CreateDockSiteAdapter()
@@ -170,11 +170,11 @@ public partial class DockSite : TemplatedControl, IDockTarget, IDockSiteCore
 	}
 
 	internal void RemoveDockHost(DockHost dockHost) {
-		if (dockHosts2.Contains(dockHost)) {
+		if (floatingDockHosts.Contains(dockHost)) {
 			var layout = dockHost.MdiHost;
 			layout?.DetachFromPrimaryDockHost();
 
-			dockHosts2.Remove(dockHost);
+			floatingDockHosts.Remove(dockHost);
 		}
 
 		if (PrimaryDockHost == dockHost)

@@ -28,7 +28,7 @@ public partial class DockSite : TemplatedControl, IDockTarget, IDockSiteCore {
 	private DateTime lastUpdateTime = DateTime.Now;
 	private readonly List<DockingWindow> documentContainers = new();
 	private readonly List<DockingWindow> toolContainers = new();
-	private readonly ObservableCollection<DockHost> dockHosts2 = new();
+	private readonly ObservableCollection<DockHost> floatingDockHosts = new();
 	private readonly DockingWindowCollection allWindows = new();
 	private readonly DocumentWindowCollection documentWindows = new();
 	private readonly ToolWindowCollection toolWindows = new();
@@ -397,14 +397,14 @@ public partial class DockSite : TemplatedControl, IDockTarget, IDockSiteCore {
 	/// <param name="restore">Whether the floating dock hosts that contain docking windows are shown again.</param>
 	private void DetachFloatingDockHosts(bool restore) {
 		if (restore) {
-			foreach (var host in this.dockHosts2) {
+			foreach (var host in this.floatingDockHosts) {
 				if (host == null || host.IsEmpty) continue;
 				if (host.Child is DockedElement element && element.ContainsDockingWindows)
 					host.ShowWindow(false);
 			}
 		}
 		else if (this.CanFloatingDockHostsHideOnDockSiteUnload && !this.ShouldHostFloatingWindows()) {
-			foreach (var host in this.dockHosts2)
+			foreach (var host in this.floatingDockHosts)
 				host?.HideWindow();
 		}
 	}

@@ -790,7 +790,7 @@ namespace QuaneniaSoftware.UI.Avalonia.Controls.Docking {
 			var dockHost = this.CreateDockHost();
 			dockHost.DockSite = this;
 
-			this.dockHosts2.Add(dockHost);
+			this.floatingDockHosts.Add(dockHost);
 
 			return dockHost;
 		}

@@ -447,7 +447,7 @@ namespace QuaneniaSoftware.UI.Avalonia.Controls.Docking {
 		/// </summary>
 		public void DockSiteRegistryConstructor() {
 			documentsView = new ReadOnlyObservableCollection<DockingWindow>(allWindows);
-			dockHosts = new ReadOnlyObservableCollection<DockHost>(dockHosts2);
+			dockHosts = new ReadOnlyObservableCollection<DockHost>(floatingDockHosts);
 
 			this.DocumentWindows.CollectionChanged += OnDocumentWindowsChanged;
 			this.ToolWindows.CollectionChanged += OnToolWindowsChanged;
@@ -474,9 +474,9 @@ namespace QuaneniaSoftware.UI.Avalonia.Controls.Docking {
 		/// <returns>A unioned collection of all registered dock hosts.</returns>
 		internal IEnumerable<DockHost> GetAllDockHosts() {
 			if (dockHost == null)
-				return dockHosts2;
+				return floatingDockHosts;
 
-			return dockHosts2.Union(new SetterList<DockHost>(dockHost));
+			return floatingDockHosts.Union(new SetterList<DockHost>(dockHost));
 		}
 
 		/// <summary>
@@ -539,7 +539,7 @@ namespace QuaneniaSoftware.UI.Avalonia.Controls.Docking {
 		/// </summary>
 		void UpdateFloatingDockHosts() {
 			var layout = hostLayout;
-			foreach (var host in dockHosts2) {
+			foreach (var host in floatingDockHosts) {
 				if (host != null)
 					host.MdiHost = layout?.CloneForFloatingDockHost();
 			}

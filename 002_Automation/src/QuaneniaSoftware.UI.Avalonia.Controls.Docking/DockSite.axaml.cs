@@ -346,7 +346,7 @@ public partial class DockSite : TemplatedControl, IDockTarget, IDockSiteCore
     /// </summary>
     private void RefreshDockHosts()
         {
-        foreach (var host in dockHosts2)
+        foreach (var host in floatingDockHosts)
             {
             if (host == null)
                 continue;

@@ -570,7 +570,7 @@ public abstract class DockingWindow : ContentControl, IDockTarget, IDockSiteCore
 	/// Closes the window and unregisters it from its dock site.
 	/// </summary>
 	public void Destroy()
-		=> this.DockSite?.CreateDockSiteAdapter().RemoveWindow2(this);
+		=> this.DockSite?.CreateDockSiteAdapter().RemoveWindow(this);
 
 	/// <summary>
 	/// Floats the window.

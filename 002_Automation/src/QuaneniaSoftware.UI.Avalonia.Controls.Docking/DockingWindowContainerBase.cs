@@ -302,7 +302,7 @@ public abstract class DockingWindowContainerBase : TemplatedControl, DockedEleme
 	internal void TryFocusSelectedWindow()
 	{
 		if (this.selectedWindow != null)
-			FocusHelper.IsElementFocused(this.selectedWindow);
+			FocusHelper.TryFocusContent(this.selectedWindow);
 	}
 
 	/// <summary>

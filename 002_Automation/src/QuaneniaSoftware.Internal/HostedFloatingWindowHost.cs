@@ -14,13 +14,13 @@ namespace QuaneniaSoftware.Internal
 	/// <summary>
 	/// Represents a floating host that presents a <see cref="DockHost"/> within a floating window control.
 	/// </summary>
-	internal class FloatingWindowHost2 : FloatingHostBase
+	internal class HostedFloatingWindowHost : FloatingHostBase
 	{
 		/// <summary>
-		/// Initializes a new instance of the <see cref="FloatingWindowHost2"/> class.
+		/// Initializes a new instance of the <see cref="HostedFloatingWindowHost"/> class.
 		/// </summary>
 		/// <param name="host">The hosted <see cref="DockHost"/>.</param>
-		public FloatingWindowHost2(DockHost host) : base(host) => ((ContentControl)FloatingWindow()).Content = host;
+		public HostedFloatingWindowHost(DockHost host) : base(host) => ((ContentControl)FloatingWindow()).Content = host;
 
 		/// <summary>
 		/// Updates the title bar elements.

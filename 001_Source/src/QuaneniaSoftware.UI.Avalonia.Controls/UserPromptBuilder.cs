@@ -1185,9 +1185,9 @@ public sealed class UserPromptBuilder
 	{
 		WindowStartupLocation? requestedStartupLocation = ((ActualDisplayMode.GetValueOrDefault() == UserPromptDisplayMode.Overlay) ? global::Avalonia.Controls.WindowStartupLocation.CenterOwner : WindowStartupLocation);
 		UserPromptWindow? avaloniaWindow = null;
-		double? num = AdjustStartupLocation(Instance!, requestedStartupLocation, out var centeredStartupLocation);
+		double? width = AdjustStartupLocation(Instance!, requestedStartupLocation, out var centeredStartupLocation);
 		WindowStartupLocation? windowStartupLocation = centeredStartupLocation ?? requestedStartupLocation;
-		if (num.HasValue || windowStartupLocation.HasValue)
+		if (width.HasValue || windowStartupLocation.HasValue)
 		{
 			avaloniaWindow = TopLevel.GetTopLevel(Instance) as UserPromptWindow;
 			if (windowStartupLocation.HasValue && avaloniaWindow != null)
@@ -1195,7 +1195,7 @@ public sealed class UserPromptBuilder
 				avaloniaWindow.WindowStartupLocation = windowStartupLocation.Value;
 			}
 		}
-		if (!num.HasValue)
+		if (!width.HasValue)
 		{
 			return;
 		}
@@ -1205,12 +1205,12 @@ public sealed class UserPromptBuilder
 			{
 				if (avaloniaWindow.WindowStartupLocation == global::Avalonia.Controls.WindowStartupLocation.CenterScreen || avaloniaWindow.WindowStartupLocation == global::Avalonia.Controls.WindowStartupLocation.CenterOwner)
 				{
-					double num2 = avaloniaWindow.Width - num.Value;
+					double widthChange = avaloniaWindow.Width - width.Value;
 					PixelPoint position = avaloniaWindow.Position;
-					position = position.WithX(position.X + (int)(num2 / 2.0).Round(RoundMode.Normal));
+					position = position.WithX(position.X + (int)(widthChange / 2.0).Round(RoundMode.Normal));
 					avaloniaWindow.Position = position;
 				}
-				avaloniaWindow.Width = num.Value;
+				avaloniaWindow.Width = width.Value;
 				if (avaloniaWindow.SizeToContent == SizeToContent.WidthAndHeight)
 				{
 					avaloniaWindow.SizeToContent = SizeToContent.Height;
@@ -1220,10 +1220,10 @@ public sealed class UserPromptBuilder
 		}
 		if (Instance!.FindAncestorOfType<WindowControl>() is WindowControl windowControl && windowControl.CanResize)
 		{
-			windowControl.Width = num.Value;
+			windowControl.Width = width.Value;
 			return;
 		}
-		Instance.Width = num.Value;
+		Instance.Width = width.Value;
 	}
 
 	/// <summary>
@@ -1238,10 +1238,10 @@ public sealed class UserPromptBuilder
 	private double? AdjustStartupLocation(UserPromptControl control, WindowStartupLocation? requestedStartupLocation, out WindowStartupLocation? centeredStartupLocation)
 	{
 		centeredStartupLocation = null;
-		bool flag = !requestedStartupLocation.HasValue || requestedStartupLocation.Value == global::Avalonia.Controls.WindowStartupLocation.CenterOwner;
-		bool flag2 = !requestedStartupLocation.HasValue || requestedStartupLocation.Value != global::Avalonia.Controls.WindowStartupLocation.CenterOwner;
+		bool canCenterOnOwner = !requestedStartupLocation.HasValue || requestedStartupLocation.Value == global::Avalonia.Controls.WindowStartupLocation.CenterOwner;
+		bool canCenterOnScreen = !requestedStartupLocation.HasValue || requestedStartupLocation.Value != global::Avalonia.Controls.WindowStartupLocation.CenterOwner;
 		Layoutable layoutable = control;
-		if (layoutable != null && (flag || flag2))
+		if (layoutable != null && (canCenterOnOwner || canCenterOnScreen))
 		{
 			TopLevel? topLevel = GetOwnerInternal();
 			if (!(topLevel is Window window) || !window.IsLoaded)
@@ -1253,45 +1253,45 @@ public sealed class UserPromptBuilder
 				workingArea = new Size(workingArea.Width / scaling.X, workingArea.Height / scaling.Y);
 				if (topLevel == null)
 				{
-					flag = false;
-					flag2 = true;
+					canCenterOnOwner = false;
+					canCenterOnScreen = true;
 				}
 			}
 			else
 			{
-				flag2 = false;
-				flag = true;
+				canCenterOnScreen = false;
+				canCenterOnOwner = true;
 			}
 			if (topLevel == null)
 			{
-				flag = false;
+				canCenterOnOwner = false;
 			}
 			Size clientSize;
-			foreach (int num in new int[2] { 0, 1 })
+			foreach (int pass in new int[2] { 0, 1 })
 			{
-				if (num == 0 && !flag)
+				if (pass == 0 && !canCenterOnOwner)
 				{
 					continue;
 				}
-				if (num == 1 && !flag2)
+				if (pass == 1 && !canCenterOnScreen)
 				{
 					break;
 				}
-				clientSize = ((num == 0) ? topLevel!.ClientSize : workingArea);
-				double num2 = Math.Min(AutoSizeMinimumWidth, clientSize.Width);
-				double num3 = clientSize.Height * 0.7;
+				clientSize = ((pass == 0) ? topLevel!.ClientSize : workingArea);
+				double minimumWidth = Math.Min(AutoSizeMinimumWidth, clientSize.Width);
+				double maximumHeight = clientSize.Height * 0.7;
 				double width = clientSize.Width;
-				List<double> list = new List<double>(5) { num2 };
+				List<double> list = new List<double>(5) { minimumWidth };
 				double[] array = new double[4] { 0.5, 0.625, 0.75, 0.875 };
-				foreach (double num4 in array)
+				foreach (double fraction in array)
 				{
-					double num5 = width * num4;
-					if (num5 > num2 && num5 < clientSize.Width)
+					double fractionWidth = width * fraction;
+					if (fractionWidth > minimumWidth && fractionWidth < clientSize.Width)
 					{
-						list.Add(num5);
+						list.Add(fractionWidth);
 					}
 				}
-				double result = num2;
+				double result = minimumWidth;
 				foreach (double item in list)
 				{
 					result = item;
@@ -1300,17 +1300,17 @@ public sealed class UserPromptBuilder
 					{
 						break;
 					}
-					if (layoutable.DesiredSize.Height <= num3)
+					if (layoutable.DesiredSize.Height <= maximumHeight)
 					{
 						break;
 					}
 				}
-				if (num == 0 && layoutable.DesiredSize.Width <= clientSize.Width && layoutable.DesiredSize.Height <= clientSize.Height)
+				if (pass == 0 && layoutable.DesiredSize.Width <= clientSize.Width && layoutable.DesiredSize.Height <= clientSize.Height)
 				{
 					centeredStartupLocation = global::Avalonia.Controls.WindowStartupLocation.CenterOwner;
 					return result;
 				}
-				if (num == 1)
+				if (pass == 1)
 				{
 					centeredStartupLocation = global::Avalonia.Controls.WindowStartupLocation.CenterScreen;
 					return result;
@@ -1353,24 +1353,24 @@ public sealed class UserPromptBuilder
 	/// <returns>The owner of the prompt; otherwise, <c>null</c>.</returns>
 	private TopLevel? GetOwnerInternal()
 	{
-		TopLevel? topLevel = null;
-		TopLevel? topLevel2 = Owner;
-		if (topLevel2 == null)
+		TopLevel? defaultOwner = null;
+		TopLevel? owner = Owner;
+		if (owner == null)
 		{
 			IApplicationLifetime? applicationLifetime = Application.Current?.ApplicationLifetime;
 			if (!(applicationLifetime is IClassicDesktopStyleApplicationLifetime))
 			{
 				if (applicationLifetime is ISingleViewApplicationLifetime { MainView: var mainView })
 				{
-					topLevel = TopLevel.GetTopLevel(mainView);
+					defaultOwner = TopLevel.GetTopLevel(mainView);
 				}
 			}
 			else
 			{
-				topLevel = UserPromptWindow.GetDefaultOwner(null);
+				defaultOwner = UserPromptWindow.GetDefaultOwner(null);
 			}
 		}
-		return topLevel2 ?? topLevel;
+		return owner ?? defaultOwner;
 	}
 
 	/// <summary>

@@ -41,18 +41,18 @@ namespace QuaneniaSoftware.Internal
                             {
                                 continue;
                             }
-                            DockSite dockSite2 = item.DockSite;
-                            if (dockSite2 != null)
+                            DockSite hostDockSite = item.DockSite;
+                            if (hostDockSite != null)
                             {
-                                if (dockSite2.PrimaryDockHost == item)
+                                if (hostDockSite.PrimaryDockHost == item)
                                 {
-                                    dockHostMap[item] = Tuple.Create(dockSite2, (FloatingWindowControl)null);
+                                    dockHostMap[item] = Tuple.Create(hostDockSite, (FloatingWindowControl)null);
                                     continue;
                                 }
                                 FloatingWindowControl floatingWindowControl = item.FindAncestorOfType<FloatingWindowControl>();
-                                if (floatingWindowControl != null && dockSite2.ContainsFloatingWindow(floatingWindowControl))
+                                if (floatingWindowControl != null && hostDockSite.ContainsFloatingWindow(floatingWindowControl))
                                 {
-                                    dockHostMap[item] = Tuple.Create(dockSite2, floatingWindowControl);
+                                    dockHostMap[item] = Tuple.Create(hostDockSite, floatingWindowControl);
                                 }
                             }
                         }

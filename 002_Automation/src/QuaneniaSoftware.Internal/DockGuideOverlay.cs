@@ -42,8 +42,8 @@ namespace QuaneniaSoftware.Internal
 		private readonly DockGuideOuterLeft dockGuideOuterLeft;
 		private readonly DockGuideOuterRight dockGuideOuterRight;
 		private readonly DockGuideOuterTop dockGuideOuterTop;
-		private DockPreview dockPreview1;
-		private DockPreview dockPreview2;
+		private DockPreview activeDockPreview;
+		private DockPreview alternateDockPreview;
 		private readonly DockHost targetDockHost;
 
 		#endregion
@@ -94,20 +94,20 @@ namespace QuaneniaSoftware.Internal
 			Children.Add(dockPreviewCanvas);
 
 			// Create the dock preview controls
-			dockPreview1 = new DockPreview() {
+			activeDockPreview = new DockPreview() {
 				IsHitTestVisible = false,
 				Opacity = 0,
 				RenderTransform = new ScaleTransform(),
 				RenderTransformOrigin = new RelativePoint(new Point(0.5, 0.5), RelativeUnit.Relative),
 			};
-			dockPreview2 = new DockPreview() {
+			alternateDockPreview = new DockPreview() {
 				IsHitTestVisible = false,
 				Opacity = 0,
 				RenderTransform = new ScaleTransform(),
 				RenderTransformOrigin = new RelativePoint(new Point(0.5, 0.5), RelativeUnit.Relative),
 			};
-			dockPreviewCanvas.Children.Add(dockPreview1);
-			dockPreviewCanvas.Children.Add(dockPreview2);
+			dockPreviewCanvas.Children.Add(activeDockPreview);
+			dockPreviewCanvas.Children.Add(alternateDockPreview);
 
 			// Create the guide cross
 			dockGuideCross = new DockGuideCross() {
@@ -383,7 +383,7 @@ namespace QuaneniaSoftware.Internal
 		/// </summary>
 		/// <param name="rectIn">The original rect.</param>
 		private Rect AdjustForPreviewSize(Rect rectIn) {
-			var dockPreview = this.dockPreview1;
+			var dockPreview = this.activeDockPreview;
 			var previewHalf = (dockPreview == null) ? 0 : dockPreview.BorderThickness.Left;
 			
 			return new Rect(rectIn.X + previewHalf / 2, rectIn.Y + previewHalf / 2, Math.Max(0, rectIn.Width - previewHalf), Math.Max(0, rectIn.Height - previewHalf));
@@ -401,20 +401,20 @@ namespace QuaneniaSoftware.Internal
 		/// <param name="top">The y-coordinate of the top-left corner of the dock preview.</param>
 		/// <param name="dockPreviewShapeGeometry">The geometry of the dock preview shape, or <see langword="null" /> to hide it.</param>
 		private void DockPreviews_Show(double left, double top, Geometry? dockPreviewShapeGeometry) {
-			if (this.dockPreview1 != null && this.dockPreview2 != null) {
-				if (this.dockPreview1.Opacity > 0) {
+			if (this.activeDockPreview != null && this.alternateDockPreview != null) {
+				if (this.activeDockPreview.Opacity > 0) {
 					// Hide the current preview and swap to the other one
-					this.AnimateControl(this.dockPreview1, true, DockGuideAnimationKinds.FadeAndZoom, (dockPreviewShapeGeometry != null) ? 0d : 0.4d, 0d, false);
-					var swapDockPreview = this.dockPreview1;
-					this.dockPreview1 = this.dockPreview2;
-					this.dockPreview2 = swapDockPreview;
+					this.AnimateControl(this.activeDockPreview, true, DockGuideAnimationKinds.FadeAndZoom, (dockPreviewShapeGeometry != null) ? 0d : 0.4d, 0d, false);
+					var swapDockPreview = this.activeDockPreview;
+					this.activeDockPreview = this.alternateDockPreview;
+					this.alternateDockPreview = swapDockPreview;
 				}
 
-				Canvas.SetLeft(this.dockPreview1, left);
-				Canvas.SetTop(this.dockPreview1, top);
-				this.dockPreview1.Geometry = dockPreviewShapeGeometry;
+				Canvas.SetLeft(this.activeDockPreview, left);
+				Canvas.SetTop(this.activeDockPreview, top);
+				this.activeDockPreview.Geometry = dockPreviewShapeGeometry;
 				if (dockPreviewShapeGeometry != null)
-					this.AnimateControl(this.dockPreview1, false, DockGuideAnimationKinds.FadeAndZoom, 0d, 0.4d, false);
+					this.AnimateControl(this.activeDockPreview, false, DockGuideAnimationKinds.FadeAndZoom, 0d, 0.4d, false);
 			}
 		}
 

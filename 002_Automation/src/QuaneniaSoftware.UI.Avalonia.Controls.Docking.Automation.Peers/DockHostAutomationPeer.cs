@@ -89,11 +89,11 @@ public class DockHostAutomationPeer : ControlAutomationPeer
 				Control autoHidePopup = dockHost.AutoHidePopup;
 				if (autoHidePopup != null)
 				{
-					AutomationPeer automationPeer2 = ControlAutomationPeer.CreatePeerForElement(autoHidePopup);
-					if (automationPeer2 != null)
+					AutomationPeer autoHidePopupPeer = ControlAutomationPeer.CreatePeerForElement(autoHidePopup);
+					if (autoHidePopupPeer != null)
 					{
 						list = list ?? new List<AutomationPeer>();
-						list.Add(automationPeer2);
+						list.Add(autoHidePopupPeer);
 					}
 				}
 			}

@@ -68,7 +68,7 @@ public abstract class DockingWindowContainerBaseAutomationPeer : ControlAutomati
 	{
 		IReadOnlyList<AutomationPeer> children = base.GetChildrenCore();
 		List<AutomationPeer> list = ((children != null) ? children.OfType<TitleBarPanelAutomationPeer>().Cast<AutomationPeer>().ToList() : null);
-		List<AutomationPeer> list2 = list;
+		List<AutomationPeer> childPeers = list;
 		DockingWindowContainerBase dockingWindowContainerBase = base.Owner as DockingWindowContainerBase;
 		if (dockingWindowContainerBase != null)
 		{
@@ -78,25 +78,25 @@ public abstract class DockingWindowContainerBaseAutomationPeer : ControlAutomati
 				AutomationPeer automationPeer = ControlAutomationPeer.CreatePeerForElement(panel);
 				if (automationPeer != null)
 				{
-					list2 = list2 ?? new List<AutomationPeer>();
-					list2.Add(automationPeer);
+					childPeers = childPeers ?? new List<AutomationPeer>();
+					childPeers.Add(automationPeer);
 				}
 			}
 			AdvancedTabItem[] array = dockingWindowContainerBase.GetVisibleOrderedTabItems().ToArray();
 			if (array.Length != 0)
 			{
-				AdvancedTabItem[] array2 = array;
-				foreach (AdvancedTabItem advancedTabItem in array2)
+				AdvancedTabItem[] visibleTabItems = array;
+				foreach (AdvancedTabItem advancedTabItem in visibleTabItems)
 				{
 					if (advancedTabItem == null)
 					{
 						continue;
 					}
-					AutomationPeer automationPeer2 = ControlAutomationPeer.CreatePeerForElement(advancedTabItem);
-					if (automationPeer2 != null)
+					AutomationPeer tabItemPeer = ControlAutomationPeer.CreatePeerForElement(advancedTabItem);
+					if (tabItemPeer != null)
 					{
-						list2 = list2 ?? new List<AutomationPeer>();
-						list2.Add(automationPeer2);
+						childPeers = childPeers ?? new List<AutomationPeer>();
+						childPeers.Add(tabItemPeer);
 					}
 				}
 			}
@@ -109,16 +109,16 @@ public abstract class DockingWindowContainerBaseAutomationPeer : ControlAutomati
 					{
 						continue;
 					}
-					AutomationPeer automationPeer3 = ControlAutomationPeer.CreatePeerForElement(item);
-					if (automationPeer3 != null)
+					AutomationPeer windowPeer = ControlAutomationPeer.CreatePeerForElement(item);
+					if (windowPeer != null)
 					{
-						list2 = list2 ?? new List<AutomationPeer>();
-						list2.Add(automationPeer3);
+						childPeers = childPeers ?? new List<AutomationPeer>();
+						childPeers.Add(windowPeer);
 					}
 				}
 			}
 		}
-		return list2?.AsReadOnly();
+		return childPeers?.AsReadOnly();
 	}
 
 	protected override string GetClassNameCore()

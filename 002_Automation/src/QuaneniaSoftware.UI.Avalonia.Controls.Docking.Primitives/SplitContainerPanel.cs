@@ -400,8 +400,8 @@ public class SplitContainerPanel : Panel, IOrientedElement {
 		foreach (var element in slotElements) {
 			if (element == null) { continue; }
 			
-			var size2 = GetSlotLength(element);
-			element.Measure(OrientedElementExtensions.CreateSize(this, size2, orthogonalSize));
+			var slotLength = GetSlotLength(element);
+			element.Measure(OrientedElementExtensions.CreateSize(this, slotLength, orthogonalSize));
 			if (!IsDockingSlotElement(element)) { continue; }
 
 			desiredSize = OrientedElementExtensions.CreateSize(this, OrientedElementExtensions.GetSizeExtent(this, desiredSize) + OrientedElementExtensions.GetSizeExtent(this, element.DesiredSize), Math.Max(OrientedElementExtensions.GetSizeAscent(this, desiredSize), OrientedElementExtensions.GetSizeAscent(this, element.DesiredSize)));

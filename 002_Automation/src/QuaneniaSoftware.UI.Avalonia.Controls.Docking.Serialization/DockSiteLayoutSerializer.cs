@@ -75,10 +75,10 @@ namespace QuaneniaSoftware.UI.Avalonia.Controls.Docking.Serialization
       while (enumerator.MoveNext()) {
         var objCurrent = enumerator.Current;
         var childContainers = new ToolWindowContainerCollection();
-        using var enumerator1 = objCurrent.Children.GetEnumerator();
+        using var containerEnumerator = objCurrent.Children.GetEnumerator();
 
-        while (enumerator1.MoveNext()) {
-          var childContainersNode = enumerator1.Current;
+        while (containerEnumerator.MoveNext()) {
+          var childContainersNode = containerEnumerator.Current;
           var toolWindowContainer = this.deserializeToolWindowContainer(dockSite, layout, dockHost, childContainersNode, DockingWindowState.AutoHide);
           if (toolWindowContainer.GetWindows().Any()) {
             childContainers.Add(toolWindowContainer);
@@ -272,14 +272,14 @@ namespace QuaneniaSoftware.UI.Avalonia.Controls.Docking.Serialization
           var eventArgs = new DockingWindowDeserializingEventArgs(window, windowNode);
           this.RaiseDockingWindowDeserializing(eventArgs);
 
-          if (eventArgs.Window is DocumentWindow { } documentWindow1) {
-            if (!dockSite.DocumentWindows.Contains(documentWindow1)) {
-              dockSite.DocumentWindows.Add(documentWindow1);
+          if (eventArgs.Window is DocumentWindow { } documentWindow) {
+            if (!dockSite.DocumentWindows.Contains(documentWindow)) {
+              dockSite.DocumentWindows.Add(documentWindow);
             }
 
-            reorderedDocumentWindows?.Remove(documentWindow1);
+            reorderedDocumentWindows?.Remove(documentWindow);
 
-            this.deserializeDocumentWindow_(windowNode, documentWindow1);
+            this.deserializeDocumentWindow_(windowNode, documentWindow);
           }
           else if (this.DocumentWindowDeserializationBehavior == DockingWindowDeserializationBehavior.LazyLoad) {
             dockSite.RegisterSerializedWindow(windowNode);
@@ -593,12 +593,12 @@ namespace QuaneniaSoftware.UI.Avalonia.Controls.Docking.Serialization
         container.SuspendWindowIndexing(true);
 
         foreach (var childNode in obj.Children) {
-          if (childNode is XmlToolWindowReference obj1) {
-            var deserializedItem = this.deserializeToolWindowReference_(dockSite, layout, obj1);
+          if (childNode is XmlToolWindowReference toolWindowReference) {
+            var deserializedItem = this.deserializeToolWindowReference_(dockSite, layout, toolWindowReference);
 
             if (deserializedItem is ToolWindow toolWindow) {
               container.Windows.Add(toolWindow);
-              if ((obj1.UniqueId != Guid.Empty) && (obj1.UniqueId == obj.SelectedWindowUniqueId)) {
+              if ((toolWindowReference.UniqueId != Guid.Empty) && (toolWindowReference.UniqueId == obj.SelectedWindowUniqueId)) {
                 container.SelectedWindow = toolWindow;
               }
             }

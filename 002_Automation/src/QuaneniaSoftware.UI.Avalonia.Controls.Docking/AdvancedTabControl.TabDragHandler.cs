@@ -268,7 +268,7 @@ partial class AdvancedTabControl {
 			var captured = _captureTarget;
 			_captureTarget = null;
 			if (captured != null) {
-				if (captured is InputElement inputElement) inputElement.PointerCaptureLost -= OnPointerCaptureLost;
+				captured.PointerCaptureLost -= OnPointerCaptureLost;
 				captured.PointerMoved -= OnPointerMoved;
 				captured.PointerReleased -= OnPointerReleased;
 			}

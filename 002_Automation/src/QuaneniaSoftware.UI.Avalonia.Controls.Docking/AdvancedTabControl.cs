@@ -852,7 +852,7 @@ namespace QuaneniaSoftware.UI.Avalonia.Controls.Docking {
 			// Show the replacement menu instead
 			if (e is CancelEventArgs cancelEventArgs) {
 				cancelEventArgs.Cancel = true;
-				if (args.Menu is { } menu2) menu2.ShowAt(menuButton);
+				if (args.Menu is { } replacementMenu) replacementMenu.ShowAt(menuButton);
 			}
 		}
 
@@ -1219,12 +1219,12 @@ namespace QuaneniaSoftware.UI.Avalonia.Controls.Docking {
 							var lastItem = tabPanel.GetTabItemElements(null).LastOrDefault();
 							if (lastItem != null) {
 								var controlVisualPoint = transformVisual.Transform(new Point(tabPanel.Bounds.Size.Width, tabPanel.Bounds.Size.Height));
-								var point2 = transformVisual.Transform(AnimatedPanelBase.GetArrangeBounds(lastItem).BottomRight);
+								var lastItemVisualPoint = transformVisual.Transform(AnimatedPanelBase.GetArrangeBounds(lastItem).BottomRight);
 								requiresFarTabSquareCorner = TabStripPlacement switch {
-									Dock.Left => (point2.Y + CornerRadius.BottomLeft) >= controlVisualPoint.Y,
-									Dock.Top => (point2.X + CornerRadius.TopRight) >= controlVisualPoint.X,
-									Dock.Right => (point2.Y + CornerRadius.BottomRight) >= controlVisualPoint.Y,
-									_ => (point2.X + CornerRadius.BottomRight) >= controlVisualPoint.X
+									Dock.Left => (lastItemVisualPoint.Y + CornerRadius.BottomLeft) >= controlVisualPoint.Y,
+									Dock.Top => (lastItemVisualPoint.X + CornerRadius.TopRight) >= controlVisualPoint.X,
+									Dock.Right => (lastItemVisualPoint.Y + CornerRadius.BottomRight) >= controlVisualPoint.Y,
+									_ => (lastItemVisualPoint.X + CornerRadius.BottomRight) >= controlVisualPoint.X
 								} && lastItem.HasVisibleBackground();
 							}
 							break;

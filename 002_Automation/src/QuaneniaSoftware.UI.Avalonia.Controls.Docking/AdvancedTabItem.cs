@@ -720,15 +720,15 @@ namespace QuaneniaSoftware.UI.Avalonia.Controls.Docking
 				if (advancedTabControl.Items.Count <= 0)
 					return;
 
-				int index1 = advancedTabControl.Items.IndexOf(ownerItem);
-				if (index1 != -1)
-					advancedTabControl.Items.RemoveAt(index1);
+				int itemIndex = advancedTabControl.Items.IndexOf(ownerItem);
+				if (itemIndex != -1)
+					advancedTabControl.Items.RemoveAt(itemIndex);
 			}
 			else if (itemsSourceReadOnly is IList list)
 			{
-				int index2 = list.IndexOf(ownerItem);
-				if (index2 != -1)
-					list.RemoveAt(index2);
+				int sourceIndex = list.IndexOf(ownerItem);
+				if (sourceIndex != -1)
+					list.RemoveAt(sourceIndex);
 			}
 		}
 

@@ -245,29 +245,29 @@ public partial class DockSite : TemplatedControl, IDockTarget, IDockSiteCore
 			return;
 		
 		var sortedWindows = floatingWindowsPanel.Children.OfType<FloatingWindowControl>().OrderBy(s => s.ZIndex).ToArray();
-		var index1 = Array.IndexOf(sortedWindows, firstWindow);
-		var index2 = Array.IndexOf(sortedWindows, secondWindow);
+		var firstIndex = Array.IndexOf(sortedWindows, firstWindow);
+		var secondIndex = Array.IndexOf(sortedWindows, secondWindow);
 		
-		if (index1 == -1 || index2 == -1)
+		if (firstIndex == -1 || secondIndex == -1)
 			return;
 
-		if (index1 <= index2)
+		if (firstIndex <= secondIndex)
 		{
-			if (index1 < index2 - 1)
+			if (firstIndex < secondIndex - 1)
 			{
-				var value1 = sortedWindows[index2].ZIndex;
-				sortedWindows[index1].ZIndex = --value1;
-				for (var index3 = index2 - 1; index3 > index1; --index3)
-					sortedWindows[index3].ZIndex = --value1;
+				var zIndex = sortedWindows[secondIndex].ZIndex;
+				sortedWindows[firstIndex].ZIndex = --zIndex;
+				for (var windowIndex = secondIndex - 1; windowIndex > firstIndex; --windowIndex)
+					sortedWindows[windowIndex].ZIndex = --zIndex;
 			}
 		}
 		else
 		{
-			var index5 = sortedWindows[index1].ZIndex;
+			var zIndex = sortedWindows[firstIndex].ZIndex;
 			
-			for (var index6 = index1 - 1; index6 >= index2; --index6)
-				sortedWindows[index6].ZIndex = --index5;
-			sortedWindows[index1].ZIndex = --index5;
+			for (var windowIndex = firstIndex - 1; windowIndex >= secondIndex; --windowIndex)
+				sortedWindows[windowIndex].ZIndex = --zIndex;
+			sortedWindows[firstIndex].ZIndex = --zIndex;
 		}
 	}
 

@@ -260,7 +260,7 @@ public class RibbonControlGroupPanel : AnimatedPanelBase, IOrientedElement {
 		var itemCount = base.Children.Where(e => e.IsVisible).Count();
 		var currentRow = 0;
 		var columnSizes = new Size[Math.Max(0, itemCount - 1) / rows + 1];
-		var maxWidth = 0.0;
+		var maxChildHeight = 0.0;
 		foreach (var child in base.Children) {
 			// Ignore invisible
 			if (!child.IsVisible)
@@ -275,22 +275,22 @@ public class RibbonControlGroupPanel : AnimatedPanelBase, IOrientedElement {
 				columnSize = columnSize.WithHeight(columnSize.Height + 2);
 			columnSize = columnSize.WithHeight(columnSize.Height + child.DesiredSize.Height);
 			columnSizes[columnIndex] = columnSize;
-			maxWidth = Math.Max(maxWidth, child.DesiredSize.Height);
+			maxChildHeight = Math.Max(maxChildHeight, child.DesiredSize.Height);
 			++currentRow;
 		}
 
 		var totalWidth = columnSizes.Sum(s => s.Width) + (columnSizes.Length - 1) * 2;
-		var lastImageWidth = columnSizes.Max(s => s.Height);
+		var totalHeight = columnSizes.Max(s => s.Height);
 		if (columnSizes.Length == 1) {
 			// Reserve space for any unused rows
-			var remainingWidth = rows - currentRow;
-			if (remainingWidth > 0) {
-				lastImageWidth += remainingWidth * (2 + maxWidth);
+			var remainingRows = rows - currentRow;
+			if (remainingRows > 0) {
+				totalHeight += remainingRows * (2 + maxChildHeight);
 			}
 		}
 		ClearValue(BarControlService.PanelSpacingSuggestionProperty);
 
-		return new Size(totalWidth, lastImageWidth);
+		return new Size(totalWidth, totalHeight);
 	}
 	/// <summary>
 	/// Gets the owner. 

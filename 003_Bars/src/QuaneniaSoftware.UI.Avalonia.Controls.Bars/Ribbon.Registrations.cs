@@ -180,16 +180,16 @@ public partial class Ribbon : SelectingItemsControl, ICustomKeyboardNavigation, 
     IInputElement element,
     NavigationDirection direction)
   {
-    IInputElement? inputElement = (IInputElement?) null;
-    if (element is Visual element1)
+    IInputElement? inputElement = null;
+    if (element is Visual elementVisual)
     {
-      Visual visual = (Visual) this;
-      PopupRoot? popupRoot = element1.FindAncestorOfType<PopupRoot>(false);
+      Visual visual = this;
+      PopupRoot? popupRoot = elementVisual.FindAncestorOfType<PopupRoot>(false);
       if (popupRoot != null)
-        visual = (Visual) popupRoot;
+        visual = popupRoot;
       inputElement = KeyboardNavigationHelper.GetNext(element, direction, visual);
-      if (inputElement is Visual visual1 && ((Visual) this.TabHeaderItemsControl).IsVisualAncestorOf(visual1) && !((Visual) this.TabHeaderItemsControl).IsVisualAncestorOf((Visual) element1) && this.SelectedTabItem != null)
-        inputElement = (IInputElement?) this.TabHeaderItemsControl?.ContainerFromItem((object) this.SelectedTabItem);
+      if (inputElement is Visual nextVisual && this.TabHeaderItemsControl.IsVisualAncestorOf(nextVisual) && !this.TabHeaderItemsControl.IsVisualAncestorOf(elementVisual) && this.SelectedTabItem != null)
+        inputElement = this.TabHeaderItemsControl?.ContainerFromItem(this.SelectedTabItem);
     }
     return (inputElement != null, inputElement);
   }

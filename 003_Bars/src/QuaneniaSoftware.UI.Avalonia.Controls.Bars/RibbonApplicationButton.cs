@@ -124,7 +124,7 @@ namespace QuaneniaSoftware.UI.Avalonia.Controls.Bars {
 		/// Called when the control is clicked by the user.
 		/// </summary>
 		protected override void OnClick() {
-			while (HasBackstage) {
+			if (HasBackstage) {
 				OpenBackstage();
 				return;
 			}

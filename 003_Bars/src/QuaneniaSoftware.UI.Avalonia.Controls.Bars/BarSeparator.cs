@@ -3,6 +3,7 @@ using Avalonia.Automation.Peers;
 using Avalonia.Controls;
 using Avalonia.Controls.Metadata;
 using Avalonia.Controls.Primitives;
+using Avalonia.Layout;
 
 namespace QuaneniaSoftware.UI.Avalonia.Controls.Bars {
 	/// <summary>
@@ -18,14 +19,14 @@ namespace QuaneniaSoftware.UI.Avalonia.Controls.Bars {
 		/// Updates the pseudo classes.
 		/// </summary>
 		private void UpdatePseudoClasses() {
-			var isHorizontal = true;
+			var isHorizontal = BarControlService.GetItemLayoutOrientation(this) == Orientation.Horizontal;
 			PseudoClassesExtensionsWorkaround.SetWorkaround(PseudoClasses, ":horizontal", isHorizontal);
 			PseudoClassesExtensionsWorkaround.SetWorkaround(PseudoClasses, ":vertical", !isHorizontal);
 		}
 
 		static BarSeparator() {
 			BarControlService.IsVerticalLayoutOrientationSupportedProperty.OverrideDefaultValue<BarSeparator>(true);
-			BarControlService.IsVerticalLayoutOrientationSupportedProperty.Changed.AddClassHandler<BarSeparator>(static (x, e) => x.UpdatePseudoClasses());
+			BarControlService.ItemLayoutOrientationProperty.Changed.AddClassHandler<BarSeparator>(static (x, e) => x.UpdatePseudoClasses());
 		}
 
 		public BarSeparator() {

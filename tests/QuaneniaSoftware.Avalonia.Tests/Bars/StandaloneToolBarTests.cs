@@ -74,6 +74,19 @@ public class StandaloneToolBarTests
 	}
 
 	[AvaloniaFact]
+	public void InAVerticalToolBar_ASeparatorIsAHorizontalLine()
+	{
+		var toolBar = CreateToolBar(out var buttons, out var separator);
+		toolBar.Orientation = Orientation.Vertical;
+		Show(toolBar, height: 600);
+
+		Assert.False(IsInOverflowPanel(buttons[3]));
+		var line = Part<Border>(separator, "PART_Line");
+		Assert.Equal(1, line.Bounds.Height);
+		Assert.True(line.Bounds.Width > 1);
+	}
+
+	[AvaloniaFact]
 	public void PopupButtonsInAToolBar_AreSmallAndVisible_AndOpenTheirMenu()
 	{
 		var popup = new BarPopupButton { Label = "Paste", VariantSize = VariantSize.Large, Items = { new BarMenuItem { Label = "Paste Special" } } };
